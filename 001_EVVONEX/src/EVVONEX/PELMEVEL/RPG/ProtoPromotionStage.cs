@@ -1,0 +1,36 @@
+using EVVONEX.Core;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.Sim;
+using System.Collections.Generic;
+
+namespace EVVONEX.PELMEVEL.RPG
+{
+	[ProtoName("stage")]
+	public class ProtoPromotionStage : ProtoObject, IScriptInspectable
+	{
+		[ProtoIndex]
+		public int Index;
+
+		[ProtoSchema("@required_tier", Type)]
+		public int RequiredTier;
+
+        [ProtoSchema(".skins.*", Type)]
+		public Dictionary<string, ProtoCharacter> Skins;
+
+		[ProtoSchema("recipe", Type)]
+		public List<Cost> RecipeCosts;
+
+		[ScriptFunction]
+		public ProtoCharacter BaseSkin { get { return Skins.GetOrDefault("base", null); } }
+
+		[ScriptFunction]
+		public ProtoCharacter GetSkinOrBase(string skin_)
+		{
+			// An unknown skin name falls back to the base skin. This can still be null if "base"
+			// is missing.
+			return Skins.GetOrDefault(skin_, BaseSkin);
+		}
+	}
+}

@@ -1,0 +1,612 @@
+using System;
+using EVVONEX.Core.Serialization;
+using System.Collections.Generic;
+using EVVONEX.Core;
+using EVVONEX.Core.Values;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.Mail;
+using EVVONEX.PELMEVEL.RPG.Generated;
+using EVVONEX.PELMEVEL.RPG.Effects;
+using EVVONEX.PELMEVEL.Sim;
+using EVVONEX.Core.Math;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Events;
+using EVVONEX.Core.Collections;
+using EVVONEX.Core.Localization;
+
+
+
+/// <summary>
+/// Table of the types the serializer may create, each paired with the factory that builds a blank
+/// instance. All entries are added in the private constructor, so the single Instance below holds
+/// the whole table.
+/// </summary>
+public class SerializableTypes : BFSerializableTypeRegistry
+{
+    /// <summary>
+    /// Private, so Instance is the only registry of this class.
+    /// </summary>
+    private SerializableTypes()
+    {
+        // default(...) gives the all-zero value for a struct and null for a class, so these
+        // factories never run constructor code.
+        Register(typeof(BFColor), () => { return default(BFColor); });
+        Register(typeof(FixedPointNumber), () => { return default(FixedPointNumber); });
+        Register(typeof(FVector2), () => { return default(FVector2); });
+        Register(typeof(FVector3), () => { return default(FVector3); });
+        // The enum factories return a named member rather than default(...). A value made by the
+        // factory starts as that member, for example ValueModifier.Ops.Add here.
+        Register(typeof(ValueModifier.Ops), () => { return ValueModifier.Ops.Add; });
+        Register(typeof(DialogEffect.ShowType), () => { return DialogEffect.ShowType.Push; });
+        Register(typeof(ProtoMailReward.RewardType), () => { return ProtoMailReward.RewardType.LargeTokens; });
+        Register(typeof(Requirement.Op), () => { return Requirement.Op.And; });
+        Register(typeof(LogEffect.LogType), () => { return LogEffect.LogType.Log; });
+        Register(typeof(SimActionEffect.SimType), () => { return SimActionEffect.SimType.Auto; });
+        Register(typeof(ModifyIgnoreListCommand.ModifyAction), () => { return ModifyIgnoreListCommand.ModifyAction.Add; });
+        Register(typeof(ProtoScheduledEvent.EventType), () => { return ProtoScheduledEvent.EventType.Generic; });
+        Register(typeof(ProtoShopItem.IconTypes), () => { return ProtoShopItem.IconTypes.Textured; });
+        Register(typeof(SerializableProtoReference), () => { return default(SerializableProtoReference); });
+        // byte, int and long are key types of dictionaries registered below, and int also appears
+        // in lists and arrays. Each of these factories returns 0.
+        Register(typeof(byte), () => { return default(byte); });
+        Register(typeof(int), () => { return default(int); });
+        Register(typeof(long), () => { return default(long); });
+        // These are registered without a factory. The interfaces in this run cannot be created
+        // with new, and string has no parameterless constructor, so there is nothing for a factory
+        // to build.
+        Register(typeof(Expression));
+        Register(typeof(IEventHandler));
+        Register(typeof(IEventScope));
+        Register(typeof(ICallbackOperation));
+        Register(typeof(IModifier));
+        Register(typeof(Dice));
+        Register(typeof(Dice.Die));
+        Register(typeof(Effect));
+        Register(typeof(ProtoObject));
+        Register(typeof(ActionCommand));
+        Register(typeof(SessionRequestEffect));
+        Register(typeof(IndexedAbilities));
+        Register(typeof(IndexedCharacters));
+        Register(typeof(IProtoValue));
+        Register(typeof(NewDayCommand));
+        Register(typeof(DevContextCommand));
+        Register(typeof(UserCommand));
+        Register(typeof(string));
+        // Each factory from here on calls a parameterless constructor. Every type listed must keep
+        // one that this class can reach, or this file stops compiling.
+        Register(typeof(ArrayExpression), () => { return new ArrayExpression(); });
+        Register(typeof(FunctionExpression), () => { return new FunctionExpression(); });
+        Register(typeof(KeyValueExpression), () => { return new KeyValueExpression(); });
+        Register(typeof(LambdaExpression), () => { return new LambdaExpression(); });
+        Register(typeof(LiteralExpression), () => { return new LiteralExpression(); });
+        Register(typeof(MapExpression), () => { return new MapExpression(); });
+        Register(typeof(OptionalExpression), () => { return new OptionalExpression(); });
+        Register(typeof(PropertyExpression), () => { return new PropertyExpression(); });
+        Register(typeof(StringExpression), () => { return new StringExpression(); });
+        // Each closed BFLinkedList type is a separate runtime type and needs its own entry. The
+        // same five are also passed to their RegisterTypes helpers at the end of the constructor.
+        Register(typeof(BFLinkedList<IEventHandler>), () => { return new BFLinkedList<IEventHandler>(); });
+        Register(typeof(BFLinkedList<RPGSim.BattleResult>), () => { return new BFLinkedList<RPGSim.BattleResult>(); });
+        Register(typeof(BFLinkedList<ScheduledEvent>), () => { return new BFLinkedList<ScheduledEvent>(); });
+        Register(typeof(BFLinkedList<SimCommand>), () => { return new BFLinkedList<SimCommand>(); });
+        Register(typeof(BFLinkedList<SimObject>), () => { return new BFLinkedList<SimObject>(); });
+        Register(typeof(EventDispatcher), () => { return new EventDispatcher(); });
+        Register(typeof(LocalizedString), () => { return new LocalizedString(); });
+        Register(typeof(LocalizedStringExpression), () => { return new LocalizedStringExpression(); });
+        Register(typeof(ModifierList), () => { return new ModifierList(); });
+        // Written with its full name because both System and EVVONEX.Core are imported, and a bare
+        // Random would be ambiguous between System.Random and this type.
+        Register(typeof(EVVONEX.Core.Random), () => { return new EVVONEX.Core.Random(); });
+        Register(typeof(SerializableCallbackToken), () => { return new SerializableCallbackToken(); });
+        Register(typeof(TagCollection), () => { return new TagCollection(); });
+        Register(typeof(TagTest), () => { return new TagTest(); });
+        Register(typeof(ValueModifier), () => { return new ValueModifier(); });
+        Register(typeof(MailMessage), () => { return new MailMessage(); });
+        Register(typeof(UserInfo), () => { return new UserInfo(); });
+        Register(typeof(AddControlEffect), () => { return new AddControlEffect(); });
+        Register(typeof(AddTooltipEffect), () => { return new AddTooltipEffect(); });
+        Register(typeof(AlignPositionEffect), () => { return new AlignPositionEffect(); });
+        Register(typeof(AttemptPushPlayerProfileUIEffect), () => { return new AttemptPushPlayerProfileUIEffect(); });
+        Register(typeof(AttemptPushTowerUIEffect), () => { return new AttemptPushTowerUIEffect(); });
+        Register(typeof(ClampPositionEffect), () => { return new ClampPositionEffect(); });
+        Register(typeof(ClickControlEffect), () => { return new ClickControlEffect(); });
+        Register(typeof(Cost), () => { return new Cost(); });
+        Register(typeof(DialogEffect), () => { return new DialogEffect(); });
+        Register(typeof(FitToContentsEffect), () => { return new FitToContentsEffect(); });
+        Register(typeof(OnClickEffect), () => { return new OnClickEffect(); });
+        Register(typeof(OnInitItemEffect), () => { return new OnInitItemEffect(); });
+        Register(typeof(PopDialogEffect), () => { return new PopDialogEffect(); });
+        Register(typeof(ProtoAchievement), () => { return new ProtoAchievement(); });
+        Register(typeof(ProtoAchievementsTree), () => { return new ProtoAchievementsTree(); });
+        Register(typeof(ProtoAction), () => { return new ProtoAction(); });
+        Register(typeof(ProtoAnimInfo), () => { return new ProtoAnimInfo(); });
+        Register(typeof(ProtoAnimSet), () => { return new ProtoAnimSet(); });
+        Register(typeof(ProtoAttachment), () => { return new ProtoAttachment(); });
+        Register(typeof(ProtoBattleFormation), () => { return new ProtoBattleFormation(); });
+        Register(typeof(ProtoBenefitBulletPoint), () => { return new ProtoBenefitBulletPoint(); });
+        Register(typeof(ProtoBFScrollPanel), () => { return new ProtoBFScrollPanel(); });
+        Register(typeof(ProtoBonus), () => { return new ProtoBonus(); });
+        Register(typeof(ProtoButton), () => { return new ProtoButton(); });
+        Register(typeof(ProtoCameraTransform), () => { return new ProtoCameraTransform(); });
+        Register(typeof(ProtoCharacterIconBox), () => { return new ProtoCharacterIconBox(); });
+        Register(typeof(ProtoCommand), () => { return new ProtoCommand(); });
+        Register(typeof(ProtoConsumableReminder), () => { return new ProtoConsumableReminder(); });
+        Register(typeof(ProtoControl), () => { return new ProtoControl(); });
+        Register(typeof(ProtoControl.ProtoControlList), () => { return new ProtoControl.ProtoControlList(); });
+        Register(typeof(ProtoControl.ProtoStyle), () => { return new ProtoControl.ProtoStyle(); });
+        Register(typeof(ProtoDialog), () => { return new ProtoDialog(); });
+        Register(typeof(ProtoEncounterCamera), () => { return new ProtoEncounterCamera(); });
+        Register(typeof(ProtoExlusivePopup), () => { return new ProtoExlusivePopup(); });
+        Register(typeof(ProtoFlowPanel), () => { return new ProtoFlowPanel(); });
+        Register(typeof(ProtoFormation), () => { return new ProtoFormation(); });
+        Register(typeof(ProtoGemSubscription), () => { return new ProtoGemSubscription(); });
+        Register(typeof(ProtoLabel), () => { return new ProtoLabel(); });
+        Register(typeof(ProtoLanguage), () => { return new ProtoLanguage(); });
+        Register(typeof(ProtoLight), () => { return new ProtoLight(); });
+        Register(typeof(ProtoMailReward), () => { return new ProtoMailReward(); });
+        Register(typeof(ProtoModel), () => { return new ProtoModel(); });
+        Register(typeof(ProtoPadding), () => { return new ProtoPadding(); });
+        Register(typeof(ProtoPanel), () => { return new ProtoPanel(); });
+        Register(typeof(ProtoPanel.ProtoFlowLayout), () => { return new ProtoPanel.ProtoFlowLayout(); });
+        Register(typeof(ProtoPlayer), () => { return new ProtoPlayer(); });
+        Register(typeof(ProtoPlayerTip), () => { return new ProtoPlayerTip(); });
+        Register(typeof(ProtoPopup), () => { return new ProtoPopup(); });
+        Register(typeof(ProtoProgressBar), () => { return new ProtoProgressBar(); });
+        Register(typeof(ProtoPurchaseIncentive), () => { return new ProtoPurchaseIncentive(); });
+        Register(typeof(ProtoQuest), () => { return new ProtoQuest(); });
+        Register(typeof(ProtoRadialSprite), () => { return new ProtoRadialSprite(); });
+        Register(typeof(ProtoRank), () => { return new ProtoRank(); });
+        Register(typeof(ProtoScrollPanel), () => { return new ProtoScrollPanel(); });
+        Register(typeof(ProtoServerError), () => { return new ProtoServerError(); });
+        Register(typeof(ProtoShopAdvertsCollection), () => { return new ProtoShopAdvertsCollection(); });
+        Register(typeof(ProtoSlicedSprite), () => { return new ProtoSlicedSprite(); });
+        Register(typeof(ProtoSprite), () => { return new ProtoSprite(); });
+        Register(typeof(ProtoTextureSprite), () => { return new ProtoTextureSprite(); });
+        Register(typeof(ProtoTiledSprite), () => { return new ProtoTiledSprite(); });
+        Register(typeof(ProtoTooltip), () => { return new ProtoTooltip(); });
+        Register(typeof(ProtoUX), () => { return new ProtoUX(); });
+        Register(typeof(ProtoVIPRank), () => { return new ProtoVIPRank(); });
+        Register(typeof(ProtoWidget), () => { return new ProtoWidget(); });
+        Register(typeof(RandomItem), () => { return new RandomItem(); });
+        Register(typeof(RandomTable), () => { return new RandomTable(); });
+        Register(typeof(Requirement), () => { return new Requirement(); });
+        Register(typeof(Ability), () => { return new Ability(); });
+        Register(typeof(AdvanceDungeonCommand), () => { return new AdvanceDungeonCommand(); });
+        Register(typeof(AnonymousActionCommand), () => { return new AnonymousActionCommand(); });
+        Register(typeof(BuiltInStrings), () => { return new BuiltInStrings(); });
+        Register(typeof(Character), () => { return new Character(); });
+        Register(typeof(DailyReward), () => { return new DailyReward(); });
+        Register(typeof(Dungeon), () => { return new Dungeon(); });
+        Register(typeof(DungeonRoom), () => { return new DungeonRoom(); });
+        Register(typeof(DungeonSim), () => { return new DungeonSim(); });
+        Register(typeof(DungeonStats), () => { return new DungeonStats(); });
+        Register(typeof(AddAbilityEffect), () => { return new AddAbilityEffect(); });
+        Register(typeof(AddArrowEffect), () => { return new AddArrowEffect(); });
+        Register(typeof(AddBattleLogEffect), () => { return new AddBattleLogEffect(); });
+        Register(typeof(LogEventEffect), () => { return new LogEventEffect(); });
+        Register(typeof(AddComponentEffect), () => { return new AddComponentEffect(); });
+        Register(typeof(AddEligibleRewardEffect), () => { return new AddEligibleRewardEffect(); });
+        Register(typeof(AddInternalMailEffect), () => { return new AddInternalMailEffect(); });
+        Register(typeof(AddUsedConsumableEffect), () => { return new AddUsedConsumableEffect(); });
+        Register(typeof(AllowInputEffect), () => { return new AllowInputEffect(); });
+        Register(typeof(AnimationEffect), () => { return new AnimationEffect(); });
+        Register(typeof(AsyncEffect), () => { return new AsyncEffect(); });
+        Register(typeof(AttachEffect), () => { return new AttachEffect(); });
+        Register(typeof(BindEffect), () => { return new BindEffect(); });
+        Register(typeof(CancelAllTasksEffect), () => { return new CancelAllTasksEffect(); });
+        Register(typeof(CancelNotificationEffect), () => { return new CancelNotificationEffect(); });
+        Register(typeof(CancelTaskEffect), () => { return new CancelTaskEffect(); });
+        Register(typeof(CloneEffect), () => { return new CloneEffect(); });
+        Register(typeof(ConsumeInternalMailEffect), () => { return new ConsumeInternalMailEffect(); });
+        Register(typeof(CustomEffect), () => { return new CustomEffect(); });
+        Register(typeof(DamageEffect), () => { return new DamageEffect(); });
+        Register(typeof(DetachEffect), () => { return new DetachEffect(); });
+        Register(typeof(DungeonProgressUIEffect), () => { return new DungeonProgressUIEffect(); });
+        Register(typeof(EnterNameEffect), () => { return new EnterNameEffect(); });
+        Register(typeof(EventEffect), () => { return new EventEffect(); });
+        Register(typeof(ExecuteAbilityEffect), () => { return new ExecuteAbilityEffect(); });
+        Register(typeof(FetchSessionDataEffect), () => { return new FetchSessionDataEffect(); });
+        Register(typeof(ForEachEffect), () => { return new ForEachEffect(); });
+        Register(typeof(GenerateEffect), () => { return new GenerateEffect(); });
+        Register(typeof(GrantGemSubscription), () => { return new GrantGemSubscription(); });
+        Register(typeof(GrantPurchaseIncentiveEffect), () => { return new GrantPurchaseIncentiveEffect(); });
+        Register(typeof(GrantPurchaseIncentiveRewardEffect), () => { return new GrantPurchaseIncentiveRewardEffect(); });
+        Register(typeof(HidePopupEffect), () => { return new HidePopupEffect(); });
+        Register(typeof(IfEffect), () => { return new IfEffect(); });
+        Register(typeof(IfEffect.Branch), () => { return new IfEffect.Branch(); });
+        Register(typeof(ImmediateEffect), () => { return new ImmediateEffect(); });
+        Register(typeof(IncrementQuestProgressEffect), () => { return new IncrementQuestProgressEffect(); });
+        Register(typeof(KillEffect), () => { return new KillEffect(); });
+        Register(typeof(LogEffect), () => { return new LogEffect(); });
+        Register(typeof(MessageBoxEffect), () => { return new MessageBoxEffect(); });
+        Register(typeof(ModifyEffect), () => { return new ModifyEffect(); });
+        Register(typeof(ModifySharedValuesEffect), () => { return new ModifySharedValuesEffect(); });
+        Register(typeof(ModifySimQuestEffect), () => { return new ModifySimQuestEffect(); });
+        Register(typeof(NavigateEffect), () => { return new NavigateEffect(); });
+        Register(typeof(OpenFriendDialogEffect), () => { return new OpenFriendDialogEffect(); });
+        Register(typeof(OpenGuildDialogEffect), () => { return new OpenGuildDialogEffect(); });
+        Register(typeof(OpenQuestsDialogEffect), () => { return new OpenQuestsDialogEffect(); });
+        Register(typeof(OpenShopDialogEffect), () => { return new OpenShopDialogEffect(); });
+        Register(typeof(OpenUrlEffect), () => { return new OpenUrlEffect(); });
+        Register(typeof(OptionsEffect), () => { return new OptionsEffect(); });
+        Register(typeof(OptionsEffect.ProtoOption), () => { return new OptionsEffect.ProtoOption(); });
+        Register(typeof(ParallelEffect), () => { return new ParallelEffect(); });
+        Register(typeof(PerformActionEffect), () => { return new PerformActionEffect(); });
+        Register(typeof(PlayAmbientEffect), () => { return new PlayAmbientEffect(); });
+        Register(typeof(PlayMusicEffect), () => { return new PlayMusicEffect(); });
+        Register(typeof(PlaySoundEffect), () => { return new PlaySoundEffect(); });
+        Register(typeof(PopupEffect), () => { return new PopupEffect(); });
+        Register(typeof(ProfileEffect), () => { return new ProfileEffect(); });
+        Register(typeof(QuitToTitleEffect), () => { return new QuitToTitleEffect(); });
+        Register(typeof(RateAppEffect), () => { return new RateAppEffect(); });
+        Register(typeof(RavePromptEffect), () => { return new RavePromptEffect(); });
+        Register(typeof(RefreshSharedValuesEffect), () => { return new RefreshSharedValuesEffect(); });
+        Register(typeof(RemoveArrowEffect), () => { return new RemoveArrowEffect(); });
+        Register(typeof(RemoveEffect), () => { return new RemoveEffect(); });
+        Register(typeof(RemoveInternalMailEffect), () => { return new RemoveInternalMailEffect(); });
+        Register(typeof(RemoveModifierEffect), () => { return new RemoveModifierEffect(); });
+        Register(typeof(RestrictInputEffect), () => { return new RestrictInputEffect(); });
+        Register(typeof(RollEffect), () => { return new RollEffect(); });
+        Register(typeof(ScheduleNotificationEffect), () => { return new ScheduleNotificationEffect(); });
+        Register(typeof(ScriptEligibleReward), () => { return new ScriptEligibleReward(); });
+        Register(typeof(SequenceEffect), () => { return new SequenceEffect(); });
+        Register(typeof(SerialEffect), () => { return new SerialEffect(); });
+        Register(typeof(ServerActionEffect), () => { return new ServerActionEffect(); });
+        Register(typeof(SetConsumableWarningEffect), () => { return new SetConsumableWarningEffect(); });
+        Register(typeof(SetSelectedConsumablesEffect), () => { return new SetSelectedConsumablesEffect(); });
+        Register(typeof(ShowRaveEffect), () => { return new ShowRaveEffect(); });
+        Register(typeof(ShowTitleDialogEffect), () => { return new ShowTitleDialogEffect(); });
+        Register(typeof(SimActionEffect), () => { return new SimActionEffect(); });
+        Register(typeof(SimCommandEffect), () => { return new SimCommandEffect(); });
+        Register(typeof(SpawnEffect), () => { return new SpawnEffect(); });
+        Register(typeof(SpawnUXEffect), () => { return new SpawnUXEffect(); });
+        Register(typeof(StartDungeonEffect), () => { return new StartDungeonEffect(); });
+        Register(typeof(StartFXEffect), () => { return new StartFXEffect(); });
+        Register(typeof(StartQuestEffect), () => { return new StartQuestEffect(); });
+        Register(typeof(StatEffect), () => { return new StatEffect(); });
+        Register(typeof(StopAmbientEffect), () => { return new StopAmbientEffect(); });
+        Register(typeof(StopDungeonEffect), () => { return new StopDungeonEffect(); });
+        Register(typeof(StopFXEffect), () => { return new StopFXEffect(); });
+        Register(typeof(StopMusicEffect), () => { return new StopMusicEffect(); });
+        Register(typeof(StopSoundEffect), () => { return new StopSoundEffect(); });
+        Register(typeof(SwitchEffect), () => { return new SwitchEffect(); });
+        Register(typeof(SwitchEffect.Case), () => { return new SwitchEffect.Case(); });
+        Register(typeof(SyncEffect), () => { return new SyncEffect(); });
+        Register(typeof(TokenToasterEffect), () => { return new TokenToasterEffect(); });
+        Register(typeof(TweenEffect), () => { return new TweenEffect(); });
+        Register(typeof(UnbindEffect), () => { return new UnbindEffect(); });
+        Register(typeof(UpdateBoxCollliderEffect), () => { return new UpdateBoxCollliderEffect(); });
+        Register(typeof(UpdateEligibleRewardsEffect), () => { return new UpdateEligibleRewardsEffect(); });
+        Register(typeof(UpdateNextDailyResetTimeEffect), () => { return new UpdateNextDailyResetTimeEffect(); });
+        Register(typeof(UpdateQuestsEffect), () => { return new UpdateQuestsEffect(); });
+        Register(typeof(UserRequestEffect), () => { return new UserRequestEffect(); });
+        Register(typeof(VarEffect), () => { return new VarEffect(); });
+        Register(typeof(WaitEffect), () => { return new WaitEffect(); });
+        Register(typeof(WhileEffect), () => { return new WhileEffect(); });
+        Register(typeof(WithEffect), () => { return new WithEffect(); });
+        Register(typeof(EligibleReward), () => { return new EligibleReward(); });
+        Register(typeof(Encounter), () => { return new Encounter(); });
+        Register(typeof(ExecuteAbilityCommand), () => { return new ExecuteAbilityCommand(); });
+        Register(typeof(GemSubscription), () => { return new GemSubscription(); });
+        Register(typeof(GemSubscriptionReward), () => { return new GemSubscriptionReward(); });
+        Register(typeof(GeneratedCharacter), () => { return new GeneratedCharacter(); });
+        Register(typeof(GeneratedDungeon), () => { return new GeneratedDungeon(); });
+        Register(typeof(GeneratedDungeonRoom), () => { return new GeneratedDungeonRoom(); });
+        Register(typeof(GeneratedEncounter), () => { return new GeneratedEncounter(); });
+        Register(typeof(GeneratedQuest), () => { return new GeneratedQuest(); });
+        Register(typeof(GeneratedSimObject), () => { return new GeneratedSimObject(); });
+        Register(typeof(Guild), () => { return new Guild(); });
+        Register(typeof(HeroRarity), () => { return new HeroRarity(); });
+        Register(typeof(ModifyIgnoreListCommand), () => { return new ModifyIgnoreListCommand(); });
+        Register(typeof(NamedCommand), () => { return new NamedCommand(); });
+        Register(typeof(Nationality), () => { return new Nationality(); });
+        Register(typeof(NewGameDayCommand), () => { return new NewGameDayCommand(); });
+        Register(typeof(NewServerDayCommand), () => { return new NewServerDayCommand(); });
+        Register(typeof(Player), () => { return new Player(); });
+        Register(typeof(PlayerFriendData), () => { return new PlayerFriendData(); });
+        Register(typeof(PlayerFriendList), () => { return new PlayerFriendList(); });
+        Register(typeof(PlayerFriendList.FriendMeta), () => { return new PlayerFriendList.FriendMeta(); });
+        Register(typeof(PlayerIgnoreList), () => { return new PlayerIgnoreList(); });
+        Register(typeof(PlayerIgnoreList.IgnoreInfo), () => { return new PlayerIgnoreList.IgnoreInfo(); });
+        Register(typeof(ProcessInternalMail), () => { return new ProcessInternalMail(); });
+        Register(typeof(ProtoAbility), () => { return new ProtoAbility(); });
+        Register(typeof(ProtoActionHandler), () => { return new ProtoActionHandler(); });
+        Register(typeof(ProtoActionHandlers), () => { return new ProtoActionHandlers(); });
+        Register(typeof(ProtoAdMapping), () => { return new ProtoAdMapping(); });
+        Register(typeof(ProtoBFScriptValue), () => { return new ProtoBFScriptValue(); });
+        Register(typeof(ProtoBitfieldSet), () => { return new ProtoBitfieldSet(); });
+        Register(typeof(ProtoBoolValue), () => { return new ProtoBoolValue(); });
+        Register(typeof(ProtoCharacter), () => { return new ProtoCharacter(); });
+        Register(typeof(ProtoCharacterClass), () => { return new ProtoCharacterClass(); });
+        Register(typeof(ProtoCharacterFamily), () => { return new ProtoCharacterFamily(); });
+        Register(typeof(ProtoChatMessage), () => { return new ProtoChatMessage(); });
+        Register(typeof(ProtoClamped), () => { return new ProtoClamped(); });
+        Register(typeof(ProtoDicitonary), () => { return new ProtoDicitonary(); });
+        Register(typeof(ProtoDivision), () => { return new ProtoDivision(); });
+        Register(typeof(ProtoDungeon), () => { return new ProtoDungeon(); });
+        Register(typeof(ProtoDungeonRegion), () => { return new ProtoDungeonRegion(); });
+        Register(typeof(ProtoDungeonRegion.Mode), () => { return new ProtoDungeonRegion.Mode(); });
+        Register(typeof(ProtoDungeonRoom), () => { return new ProtoDungeonRoom(); });
+        Register(typeof(ProtoEffect), () => { return new ProtoEffect(); });
+        Register(typeof(ProtoEffectHandler), () => { return new ProtoEffectHandler(); });
+        Register(typeof(ProtoEffectHandlers), () => { return new ProtoEffectHandlers(); });
+        Register(typeof(ProtoElement), () => { return new ProtoElement(); });
+        Register(typeof(ProtoEncounter), () => { return new ProtoEncounter(); });
+        Register(typeof(ProtoExperiment), () => { return new ProtoExperiment(); });
+        Register(typeof(ProtoFixValue), () => { return new ProtoFixValue(); });
+        Register(typeof(ProtoFunc), () => { return new ProtoFunc(); });
+        Register(typeof(ProtoGuild), () => { return new ProtoGuild(); });
+        Register(typeof(ProtoGuildPositionReward), () => { return new ProtoGuildPositionReward(); });
+        Register(typeof(ProtoGuildRank), () => { return new ProtoGuildRank(); });
+        Register(typeof(ProtoGuildTournament), () => { return new ProtoGuildTournament(); });
+        Register(typeof(ProtoIntValue), () => { return new ProtoIntValue(); });
+        Register(typeof(ProtoLeaderboard), () => { return new ProtoLeaderboard(); });
+        Register(typeof(ProtoLeaderboardCategory), () => { return new ProtoLeaderboardCategory(); });
+        Register(typeof(ProtoList), () => { return new ProtoList(); });
+        Register(typeof(ProtoModifiedValue), () => { return new ProtoModifiedValue(); });
+        Register(typeof(ProtoPositionReward), () => { return new ProtoPositionReward(); });
+        Register(typeof(ProtoPromotionStage), () => { return new ProtoPromotionStage(); });
+        Register(typeof(ProtoRegen), () => { return new ProtoRegen(); });
+        Register(typeof(ProtoRPGCharacter), () => { return new ProtoRPGCharacter(); });
+        Register(typeof(ProtoRune), () => { return new ProtoRune(); });
+        Register(typeof(ProtoScheduledEvent), () => { return new ProtoScheduledEvent(); });
+        Register(typeof(ProtoScoreboard), () => { return new ProtoScoreboard(); });
+        Register(typeof(ProtoSharedValueOperation), () => { return new ProtoSharedValueOperation(); });
+        Register(typeof(ProtoShopItem), () => { return new ProtoShopItem(); });
+        Register(typeof(ProtoSimObject), () => { return new ProtoSimObject(); });
+        Register(typeof(ProtoSimObject.ProtoChildList), () => { return new ProtoSimObject.ProtoChildList(); });
+        Register(typeof(ProtoSimObjectCollection), () => { return new ProtoSimObjectCollection(); });
+        Register(typeof(ProtoTournament), () => { return new ProtoTournament(); });
+        Register(typeof(ProtoValue), () => { return new ProtoValue(); });
+        Register(typeof(ProtoValue.AdminInfo), () => { return new ProtoValue.AdminInfo(); });
+        Register(typeof(ProtoValueCollection), () => { return new ProtoValueCollection(); });
+        Register(typeof(ProtoValueCollectionsByID), () => { return new ProtoValueCollectionsByID(); });
+        Register(typeof(ProtoVarValue), () => { return new ProtoVarValue(); });
+        Register(typeof(PurchaseIncentive), () => { return new PurchaseIncentive(); });
+        Register(typeof(Quest), () => { return new Quest(); });
+        Register(typeof(EVVONEX.PELMEVEL.RPG.Regen.Command), () => { return new EVVONEX.PELMEVEL.RPG.Regen.Command(); });
+        Register(typeof(RPGCharacter), () => { return new RPGCharacter(); });
+        Register(typeof(RPGData), () => { return new RPGData(); });
+        Register(typeof(RPGSim), () => { return new RPGSim(); });
+        Register(typeof(RPGSim.BattleResult), () => { return new RPGSim.BattleResult(); });
+        Register(typeof(RPGSim.BattleResult.CharacterStats), () => { return new RPGSim.BattleResult.CharacterStats(); });
+        // This shares its simple name with DungeonStats registered above, but the two are separate
+        // types, each with its own entry.
+        Register(typeof(RPGSim.BattleResult.DungeonStats), () => { return new RPGSim.BattleResult.DungeonStats(); });
+        Register(typeof(RPGSim.BattleResult.RoomStats), () => { return new RPGSim.BattleResult.RoomStats(); });
+        Register(typeof(RPGSim.PVPDungeonInfo), () => { return new RPGSim.PVPDungeonInfo(); });
+        Register(typeof(RPGSim.PVPDungeonRoomInfo), () => { return new RPGSim.PVPDungeonRoomInfo(); });
+        Register(typeof(RPGSim.ReplayData), () => { return new RPGSim.ReplayData(); });
+        Register(typeof(Rune), () => { return new Rune(); });
+        Register(typeof(RuneRarity), () => { return new RuneRarity(); });
+        Register(typeof(RuneSlot), () => { return new RuneSlot(); });
+        Register(typeof(ScheduledEligibleReward), () => { return new ScheduledEligibleReward(); });
+        Register(typeof(ScheduledEvent), () => { return new ScheduledEvent(); });
+        Register(typeof(ScheduledEvent.EndCommand), () => { return new ScheduledEvent.EndCommand(); });
+        Register(typeof(ScheduledEvent.StartCommand), () => { return new ScheduledEvent.StartCommand(); });
+        Register(typeof(SchedulerEntry), () => { return new SchedulerEntry(); });
+        Register(typeof(SetDungeonDefendersCommand), () => { return new SetDungeonDefendersCommand(); });
+        Register(typeof(SetSocialHeroCommand), () => { return new SetSocialHeroCommand(); });
+        Register(typeof(SetTeamCommand), () => { return new SetTeamCommand(); });
+        Register(typeof(StartDungeonCommand), () => { return new StartDungeonCommand(); });
+        Register(typeof(ValueCollection), () => { return new ValueCollection(); });
+        Register(typeof(EffectCommand), () => { return new EffectCommand(); });
+        Register(typeof(ExpressionCommand), () => { return new ExpressionCommand(); });
+        Register(typeof(QueuedActionCommand), () => { return new QueuedActionCommand(); });
+        Register(typeof(SimCommand), () => { return new SimCommand(); });
+        Register(typeof(SimObject), () => { return new SimObject(); });
+        Register(typeof(SimObjectCreateCommand), () => { return new SimObjectCreateCommand(); });
+        Register(typeof(SimRand), () => { return new SimRand(); });
+        Register(typeof(Simulation), () => { return new Simulation(); });
+        Register(typeof(Simulation.CreateSimObjectCommand), () => { return new Simulation.CreateSimObjectCommand(); });
+        Register(typeof(Simulation.RemoveSimObjectCommand), () => { return new Simulation.RemoveSimObjectCommand(); });
+        // object is the value type of several dictionaries and lists below, and new object() is
+        // the only instance this factory can make.
+        Register(typeof(object), () => { return new object(); });
+
+        // Every closed Dictionary type gets its own entry, since Dictionary<int, Rune> and
+        // Dictionary<string, Rune> are different runtime types. Where a value is itself a
+        // container, the inner container is registered on its own as well.
+        RegisterDictionaryType<Expression, Expression>();
+        RegisterDictionaryType<IEventHandler, SerializableCallbackToken>();
+        RegisterDictionaryType<IEventScope, BFLinkedList<IEventHandler>>();
+        RegisterDictionaryType<GeneratedCharacter, RPGSim.BattleResult.CharacterStats>();
+        RegisterDictionaryType<SimObject, Simulation.RemoveSimObjectCommand>();
+        RegisterDictionaryType<byte, string>();
+        RegisterDictionaryType<int, ProtoCommand>();
+        RegisterDictionaryType<int, EligibleReward>();
+        RegisterDictionaryType<int, ProtoSharedValueOperation>();
+        RegisterDictionaryType<int, ProtoSimObject>();
+        RegisterDictionaryType<int, ProtoValueCollection>();
+        RegisterDictionaryType<int, RPGCharacter>();
+        RegisterDictionaryType<int, Rune>();
+        RegisterDictionaryType<int, SimObject>();
+        RegisterDictionaryType<int, int>();
+        RegisterDictionaryType<int, long>();
+        // The inner Dictionary<string, object> has its own entry further down, through
+        // RegisterDictionaryType<string, object>.
+        RegisterDictionaryType<int, Dictionary<string, object>>();
+        RegisterDictionaryType<long, PlayerFriendData>();
+        RegisterDictionaryType<long, PlayerFriendList.FriendMeta>();
+        RegisterDictionaryType<long, PlayerIgnoreList.IgnoreInfo>();
+        RegisterDictionaryType<string, BFColor>();
+        RegisterDictionaryType<string, Expression>();
+        RegisterDictionaryType<string, BFLinkedList<IEventHandler>>();
+        RegisterDictionaryType<string, LocalizedString>();
+        RegisterDictionaryType<string, FixedPointNumber>();
+        RegisterDictionaryType<string, ProtoAchievement>();
+        RegisterDictionaryType<string, ProtoAchievementsTree>();
+        RegisterDictionaryType<string, ProtoAction>();
+        RegisterDictionaryType<string, ProtoAnimInfo>();
+        RegisterDictionaryType<string, ProtoAnimSet>();
+        RegisterDictionaryType<string, ProtoAttachment>();
+        RegisterDictionaryType<string, ProtoBattleFormation>();
+        RegisterDictionaryType<string, ProtoBonus>();
+        RegisterDictionaryType<string, ProtoCommand>();
+        RegisterDictionaryType<string, ProtoControl.ProtoStyle>();
+        RegisterDictionaryType<string, ProtoControl>();
+        RegisterDictionaryType<string, ProtoDialog>();
+        RegisterDictionaryType<string, ProtoGemSubscription>();
+        RegisterDictionaryType<string, ProtoLight>();
+        RegisterDictionaryType<string, ProtoPanel>();
+        RegisterDictionaryType<string, ProtoPurchaseIncentive>();
+        RegisterDictionaryType<string, ProtoQuest>();
+        RegisterDictionaryType<string, ProtoServerError>();
+        RegisterDictionaryType<string, ProtoUX>();
+        RegisterDictionaryType<string, RandomItem>();
+        RegisterDictionaryType<string, RandomTable>();
+        RegisterDictionaryType<string, Requirement>();
+        RegisterDictionaryType<string, HeroRarity>();
+        RegisterDictionaryType<string, IProtoValue>();
+        RegisterDictionaryType<string, ProtoAbility>();
+        RegisterDictionaryType<string, ProtoActionHandler>();
+        RegisterDictionaryType<string, ProtoAdMapping>();
+        RegisterDictionaryType<string, ProtoCharacter>();
+        RegisterDictionaryType<string, ProtoCharacterClass>();
+        RegisterDictionaryType<string, ProtoCharacterFamily>();
+        RegisterDictionaryType<string, ProtoChatMessage>();
+        RegisterDictionaryType<string, ProtoDungeon>();
+        RegisterDictionaryType<string, ProtoDungeonRegion.Mode>();
+        RegisterDictionaryType<string, ProtoDungeonRegion>();
+        RegisterDictionaryType<string, ProtoDungeonRoom>();
+        RegisterDictionaryType<string, ProtoEffect>();
+        RegisterDictionaryType<string, ProtoEffectHandler>();
+        RegisterDictionaryType<string, ProtoElement>();
+        RegisterDictionaryType<string, ProtoEncounter>();
+        RegisterDictionaryType<string, ProtoExperiment>();
+        RegisterDictionaryType<string, ProtoFunc>();
+        RegisterDictionaryType<string, ProtoGuild>();
+        RegisterDictionaryType<string, ProtoGuildPositionReward>();
+        RegisterDictionaryType<string, ProtoGuildTournament>();
+        RegisterDictionaryType<string, ProtoLeaderboard>();
+        RegisterDictionaryType<string, ProtoLeaderboardCategory>();
+        RegisterDictionaryType<string, ProtoRPGCharacter>();
+        RegisterDictionaryType<string, ProtoRune>();
+        RegisterDictionaryType<string, ProtoScheduledEvent>();
+        RegisterDictionaryType<string, ProtoScoreboard>();
+        RegisterDictionaryType<string, ProtoShopItem>();
+        RegisterDictionaryType<string, ProtoSimObject.ProtoChildList>();
+        RegisterDictionaryType<string, ProtoSimObject>();
+        RegisterDictionaryType<string, ProtoSimObjectCollection>();
+        RegisterDictionaryType<string, ProtoTournament>();
+        RegisterDictionaryType<string, PurchaseIncentive>();
+        RegisterDictionaryType<string, RuneRarity>();
+        RegisterDictionaryType<string, RuneSlot>();
+        RegisterDictionaryType<string, SchedulerEntry>();
+        RegisterDictionaryType<string, ValueCollection>();
+        RegisterDictionaryType<string, byte>();
+        RegisterDictionaryType<string, int>();
+        RegisterDictionaryType<string, object>();
+        RegisterDictionaryType<string, string>();
+        // The value type here is the closed Dictionary<IEventScope, BFLinkedList<IEventHandler>>
+        // already registered at the top of this block.
+        RegisterDictionaryType<string, Dictionary<IEventScope, BFLinkedList<IEventHandler>>>();
+        RegisterDictionaryType<string, Dictionary<string, object>>();
+        // List<Effect>, List<Ability> and List<Character>, used as values here, each have their
+        // own RegisterListType entry below.
+        RegisterDictionaryType<string, List<Effect>>();
+        RegisterDictionaryType<string, List<Ability>>();
+        RegisterDictionaryType<string, List<Character>>();
+
+        RegisterListType<ICallbackOperation>();
+        RegisterListType<Dice.Die>();
+        RegisterListType<MailMessage>();
+        RegisterListType<Cost>();
+        RegisterListType<Effect>();
+        RegisterListType<ProtoAchievementsTree>();
+        RegisterListType<ProtoBenefitBulletPoint>();
+        RegisterListType<ProtoConsumableReminder>();
+        RegisterListType<ProtoControl>();
+        RegisterListType<ProtoFormation>();
+        RegisterListType<ProtoLanguage>();
+        RegisterListType<ProtoMailReward>();
+        RegisterListType<ProtoObject>();
+        RegisterListType<ProtoPlayerTip>();
+        RegisterListType<ProtoRank>();
+        RegisterListType<ProtoServerError>();
+        RegisterListType<ProtoVIPRank>();
+        RegisterListType<RandomItem>();
+        RegisterListType<Requirement>();
+        RegisterListType<Ability>();
+        RegisterListType<Character>();
+        RegisterListType<DailyReward>();
+        RegisterListType<IfEffect.Branch>();
+        RegisterListType<OptionsEffect.ProtoOption>();
+        RegisterListType<SwitchEffect.Case>();
+        RegisterListType<GeneratedCharacter>();
+        RegisterListType<GeneratedDungeonRoom>();
+        RegisterListType<GeneratedEncounter>();
+        RegisterListType<GeneratedSimObject>();
+        RegisterListType<Nationality>();
+        RegisterListType<ProtoAbility>();
+        RegisterListType<ProtoActionHandler>();
+        RegisterListType<ProtoDivision>();
+        RegisterListType<ProtoDungeon>();
+        RegisterListType<ProtoEffectHandler>();
+        RegisterListType<ProtoGuildRank>();
+        RegisterListType<ProtoPositionReward>();
+        RegisterListType<ProtoPromotionStage>();
+        RegisterListType<ProtoSimObject>();
+        RegisterListType<Quest>();
+        RegisterListType<RPGSim.BattleResult.RoomStats>();
+        RegisterListType<RPGSim.BattleResult>();
+        RegisterListType<RPGSim.PVPDungeonRoomInfo>();
+        RegisterListType<Rune>();
+        RegisterListType<ScheduledEvent>();
+        RegisterListType<QueuedActionCommand>();
+        RegisterListType<SimObject>();
+        RegisterListType<UserCommand>();
+        RegisterListType<int>();
+        RegisterListType<string>();
+        RegisterListType<Dictionary<string, object>>();
+        // These are nested lists. The inner List<Effect> and List<int> are registered earlier in
+        // this block.
+        RegisterListType<List<Effect>>();
+        RegisterListType<List<int>>();
+
+        RegisterArrayType<Expression>();
+        RegisterArrayType<FVector3>();
+        RegisterArrayType<ProtoAchievement>();
+        RegisterArrayType<ProtoCharacterClass>();
+        RegisterArrayType<ProtoCharacterFamily>();
+        RegisterArrayType<ProtoDungeon>();
+        RegisterArrayType<ProtoDungeonRegion>();
+        RegisterArrayType<ProtoElement>();
+        RegisterArrayType<ProtoValue>();
+        RegisterArrayType<RuneSlot>();
+        RegisterArrayType<int>();
+        RegisterArrayType<string>();
+        RegisterArrayType<TimeSpan>();
+
+        RegisterDictionaryType<object, object>();
+
+        // These helpers run while the constructor is still executing, before Instance is assigned.
+        // Each must register through the registry passed in, because reading
+        // SerializableTypes.Instance from inside them on this thread yields null.
+        EventDispatcher.RegisterEventDispatcherTypes(this);
+        BFLinkedList<IEventHandler>.RegisterTypes(this);
+        ModifierList.RegisterTypes(this);
+        TagCollection.RegisterTypes(this);
+        RPGSim.BattleResult.RegisterTypes(this);
+        DungeonSim.RegisterTypes(this);
+        UserCommand.RegisterTypes(this);
+        Player.RegisterTypes(this);
+        ProtoBitfieldSet.RegisterTypes(this);
+        ProtoValueCollectionsByID.RegisterTypes(this);
+        RPGData.RegisterSerializableTypes(this);
+        RPGSim.RegisterRPGSimTypes(this);
+        BFLinkedList<ScheduledEvent>.RegisterTypes(this);
+        BFLinkedList<RPGSim.BattleResult>.RegisterTypes(this);
+        Simulation.CreateSimObjectCommand.RegisterTypes(this);
+        BFLinkedList<SimObject>.RegisterTypes(this);
+        ValueCollection.RegisterTypes(this);
+        BFLinkedList<SimCommand>.RegisterTypes(this);
+    }
+
+    /// <summary>
+    /// Built once, when the type is initialized. The constructor, including the helper calls at its
+    /// end, finishes before any other code can read a non-null value here.
+    /// </summary>
+    public static SerializableTypes Instance = new SerializableTypes();
+}

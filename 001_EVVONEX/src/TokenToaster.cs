@@ -1,0 +1,24 @@
+using UnityEngine;
+using EVVONEX.Core;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.Core;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.Core.Local;
+
+public class TokenToaster : MonoBehaviour, IInitFromProtoControl
+{
+    public CharacterIconBox CharacterIcon;
+
+    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, BFScript.IScriptInspectable context_)
+    {
+        var proto = proto_ as ProtoWidget;
+        if (proto != null)
+        {
+            var initer = proto.GetInitializer(context_);
+
+            var rpgChar = initer.Param<RPGCharacter>("rpg_char");
+            // Shows the portrait of the character's current proto, passed in under "rpg_char".
+            CharacterIcon.InitLight( rpgChar.CurrentProto );
+        }
+    }
+}
