@@ -1,5 +1,4 @@
 using System;
-using EVVONEX.Core.BFObjects;
 using EVVONEX.Core.Events;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;

@@ -125,7 +125,7 @@ namespace EVVONEX.Core
 					// SerializableTypes.Instance.
 					string base64EncodedObjectData = PlayerPrefs.GetString (name_);
 					if (!base64EncodedObjectData.IsNullOrEmpty ()) {
-						return EVVONEX.Core.Serialization.BFDeserializer.Base64DecodeAndDeserialize<T> (EVVONEX.Core.SerializableTypes.Instance, base64EncodedObjectData);
+						return EVVONEX.Core.Serialization.BFDeserializer.Base64DecodeAndDeserialize<T> (global::SerializableTypes.Instance, base64EncodedObjectData);
 					}
 				}
 			} catch (Exception ex) {
@@ -149,7 +149,7 @@ namespace EVVONEX.Core
 				} else if (type.IsEnum) {
 					PlayerPrefs.SetString (name_, value_.ToString ());
 				} else {
-					PlayerPrefs.SetString (name_, EVVONEX.Core.Serialization.BFSerializer.SerializeAndBase64Encode (EVVONEX.Core.SerializableTypes.Instance, value_));
+					PlayerPrefs.SetString (name_, EVVONEX.Core.Serialization.BFSerializer.SerializeAndBase64Encode (global::SerializableTypes.Instance, value_));
 				}
 			} catch (Exception ex) {
 				Debug.LogError ("BFPlayerPrefs.Set({0}) ERROR:\n{1}".Fmt (name_, ex.GetMessages()));

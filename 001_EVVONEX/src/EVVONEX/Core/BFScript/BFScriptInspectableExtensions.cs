@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Json;
 using EVVONEX.Core;
-using EVVONEX.Core.Match;
-using EVVONEX.Core.Random;
 using EVVONEX.Core.Values;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Time;
-using EVVONEX.Core.Processes;
-using EVVONEX.Core.Log;
 using EVVONEX.Core.BFScript;
 namespace EVVONEX.Core.BFScript
 {

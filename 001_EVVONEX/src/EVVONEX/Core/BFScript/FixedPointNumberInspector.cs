@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using EVVONEX.Utils;
 using EVVONEX.Core.Math;
 
 namespace EVVONEX.Core.BFScript

@@ -253,20 +253,20 @@ namespace EVVONEX.Core.BFScript
 			{
 				if (to_ < 0 || from_ >= _list.Count) return EMPTY;
 
-				to_ = Math.Min(_list.Count - 1, to_);
-				from_ = Math.Max(0, from_);
+				to_ = System.Math.Min(_list.Count - 1, to_);
+				from_ = System.Math.Max(0, from_);
 			}
 			else
 			{
 				if (from_ < 0 || to_ >= _list.Count) return EMPTY;
 
-				from_ = Math.Min(_list.Count - 1, from_);
-				to_ = Math.Max(0, to_);
+				from_ = System.Math.Min(_list.Count - 1, from_);
+				to_ = System.Math.Max(0, to_);
 			}
 
 			// Both bounds have been clamped into the list, so Slice(2, 99) on five items has size
 			// 3.
-			int	size = Math.Abs(to_ - from_) + 1;
+			int	size = System.Math.Abs(to_ - from_) + 1;
 			
 			if (size == _list.Count) return _list;
 			
@@ -320,7 +320,7 @@ namespace EVVONEX.Core.BFScript
 		{
 			// Negative counts are raised to zero so they never wrap from the end. A count at or
 			// past Count yields an empty array.
-			return Slice(Math.Max(0, count_), int.MaxValue);
+			return Slice(System.Math.Max(0, count_), int.MaxValue);
 		}
 
 		private static MethodInfo	_ScriptMethod_Take_info_;

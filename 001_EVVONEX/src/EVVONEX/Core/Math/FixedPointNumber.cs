@@ -227,7 +227,7 @@ namespace EVVONEX.Core.Math {
       return ToString();
     }
 
-    Object IConvertible.ToType(Type conversionType, IFormatProvider provider) {
+    object IConvertible.ToType(Type conversionType, IFormatProvider provider) {
       if (conversionType == typeof(FixedPointNumber)) {
         return this;
       }
@@ -341,7 +341,7 @@ namespace EVVONEX.Core.Math {
 
     #region Casting
 
-    public override bool Equals(Object obj) {
+    public override bool Equals(object obj) {
       return (obj is FixedPointNumber) && ((FixedPointNumber) obj).m_rawValue == m_rawValue;
     }
     
@@ -725,7 +725,7 @@ namespace EVVONEX.Core.Math {
 
     #region Comparable<FD> Members
 
-    public Int32 CompareTo(Object obj) {
+    public Int32 CompareTo(object obj) {
       if (obj.IsNumericValue())
       {
         var number = obj.ToFixedPointNumber();

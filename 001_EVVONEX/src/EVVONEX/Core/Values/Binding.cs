@@ -46,7 +46,7 @@ namespace EVVONEX.Core.Values
 
         #region Fields
         private bool _defer = false;
-        private WeakReference<IBindable> _bindable = null;
+        private EVVONEX.Core.Weak.WeakReference<IBindable> _bindable = null;
         private System.Action _onChange = null;
         private bool _dirty = false;
         #endregion // Fields
@@ -70,7 +70,7 @@ namespace EVVONEX.Core.Values
                 throw new System.ArgumentNullException(nameof(onChange_));
             }
             // Held weakly so a binding does not keep its target alive.
-            _bindable = WeakReference<IBindable>.Create(bindable_);
+            _bindable = EVVONEX.Core.Weak.WeakReference<IBindable>.Create(bindable_);
             _onChange = onChange_;
             // The immediate call runs before subscribing, so it never goes through the deferred
             // queue.

@@ -23,6 +23,7 @@ namespace EVVONEX.Core.Values
 		public override T Get() {
 			if (_dirty) {
 				_value = base.Get();
+				_dirty = false;
 			}
 
 			return _value;

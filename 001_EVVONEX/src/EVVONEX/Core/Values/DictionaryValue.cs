@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Weak;
 using EVVONEX.PELMEVEL.RPG;

@@ -92,7 +92,7 @@ namespace EVVONEX.Core.Values
                     ScriptFunctions.Context, _context);
                 // Extra positional arguments beyond the declared names are kept, so the array
                 // length is the larger of the two counts.
-                args = new object[Math.Max(args_.Length, _args.Count)];
+                args = new object[System.Math.Max(args_.Length, _args.Count)];
                 int i = 0;
                 foreach (var pair in _args)
                 {

@@ -8,17 +8,7 @@ namespace EVVONEX.Core.Values
 	/// <summary>
 	/// Value read through a delegate on every call.
 	/// </summary>
-	public class Getter<T> : IGettable<T> {
-		private Func<T> _get;
-
-		public Getter(Func<T> get_) {
-			_get = get_;
-		}
-
-		#region IScoped
-		public virtual string Scope { get; set; }
-		#endregion IScoped
-
+	public partial class Getter<T> : IGettable<T> {
 		#region IGettable
 		public virtual T Get() {
 			return _get();
@@ -33,10 +23,6 @@ namespace EVVONEX.Core.Values
 			var value = Get();
 			// A null result prints the runtime type name instead.
 			return value!=null?value.ToString():base.GetType().Name;
-		}
-
-		object IGettable.Get() {
-			return Get();
 		}
 		#endregion IGettable
 

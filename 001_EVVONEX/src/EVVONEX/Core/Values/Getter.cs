@@ -6,7 +6,6 @@ namespace EVVONEX.Core.Values
     /// <summary>
     /// A generic interface for objects that produce values of some type
     /// </summary>
-    [System.ComponentModel.TypeConverter(typeof(EVVONEX.Core.Converters.GettableConverter))]
     public interface IGettable
     {
         /// <summary>
@@ -20,7 +19,7 @@ namespace EVVONEX.Core.Values
     /// A <see cref="Nullable{T}"/>-typed interface for objects that produce values of type <typeparamref name="T "/>
     /// </summary>
     /// <typeparam name="T">The primitive, struct type reached when unpacking</typeparam>
-    public interface IGettable<T> : IGettable where T : struct
+    public interface IGettable<T> : IGettable
     {
         /// <summary>
         /// Retrieve a value without any side-effects. 
@@ -74,7 +73,7 @@ namespace EVVONEX.Core.Values
     /// A <see cref="Nullable{T}"/>-typed <see cref="IGettable{T}"/> implementation that merely invokes an abstract <see cref="Func{T}"/>
     /// </summary>
     /// <typeparam name="T">The primitive, struct type reached when unpacking</typeparam>
-    public class Getter<T> : IGettable<T> where T : struct
+    public partial class Getter<T> : IGettable<T>
     {
         private Func<T> _get = null;
 
@@ -92,23 +91,10 @@ namespace EVVONEX.Core.Values
             _get = get_;
         }
 
-        /// <see cref="IGettable{T}.Get"/>
-        public T Get()
-        {
-            // Returns the struct directly; only the non-generic Get boxes it.
-            return _get();
-        }
-
         /// <see cref="IGettable.Get"/>
         object IGettable.Get()
         {
             return Get();
-        }
-
-        public override string ToString()
-        {
-            // Prints the getter object itself rather than the value it produces.
-            return BFScript.LiteralExpression.Print(this);
         }
     }
 }

@@ -1,0 +1,41 @@
+namespace EVVONEX.Core.BFScript
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Concurrent;
+    using Localization;
+    using Math;
+
+    /// <summary>
+    /// The inspectors for types that do not inspect themselves. The first row whose type the
+    /// object is an instance of wins, so specific types come before the interfaces.
+    /// </summary>
+    public static class ScriptInspectors
+    {
+        static readonly (Type type, Func<object, IScriptInspectable> create)[] INSPECTORS =
+        {
+            (typeof(FixedPointNumber), o => new FixedPointNumberInspector(o)),
+            (typeof(FVector2), o => new FVector2Inspector(o)),
+            (typeof(BFColor), o => new BFColorInspector(o)),
+            (typeof(DictionaryEntry), o => new DictionaryEntryInspector(o)),
+            (typeof(IVector3), o => new IVector3Inspector(o)),
+            (typeof(ITransform), o => new ITransformInspector(o)),
+            (typeof(DelegateInspector.GetDelegate), o => new DelegateInspector((DelegateInspector.GetDelegate)o)),
+            (typeof(IDictionary), o => new IDictionaryInspector(o)),
+            (typeof(IList), o => new IListInspector(o)),
+            (typeof(IFormattable), o => new IFormattableInspector(o)),
+        };
+
+        static readonly ConcurrentDictionary<Type, Func<object, IScriptInspectable>> _byType = new ConcurrentDictionary<Type, Func<object, IScriptInspectable>>();
+
+        /// <summary>
+        /// Null when no inspector fits (or for null).
+        /// </summary>
+        public static IScriptInspectable Get(object object_)
+        {
+            if (object_ == null) return null;
+            var create = _byType.GetOrAdd(object_.GetType(), type => Array.Find(INSPECTORS, row => row.type.IsAssignableFrom(type)).create);
+            return create == null ? null : create(object_);
+        }
+    }
+}

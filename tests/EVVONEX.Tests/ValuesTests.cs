@@ -1,0 +1,74 @@
+using System;
+using System.Runtime.CompilerServices;
+using EVVONEX.Core.Values;
+using EVVONEX.Core.Weak;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  public class ValuesTests
+  {
+    [Fact]
+    public void ChangeReachesDependantAndDeferredBinding()
+    {
+      int stored = 1, applied = 0;
+      var source = new GetterSetter<int>(() => stored, v => stored = v, null, false);
+      var doubled = new BindableGetter<int>(() => stored * 2);
+      doubled.AddDependency(source);
+      var binding = new Binding(doubled, () => applied = doubled.Get(), false, true);
+
+      source.Set(3);
+      source.Set(4);
+      Assert.Equal(0, applied);
+      Binding.Apply();
+      Assert.Equal(8, applied);
+
+      doubled.RemoveDependency(source);
+      source.Set(5);
+      Binding.Apply();
+      Assert.Equal(8, applied);
+      GC.KeepAlive(binding);
+    }
+
+    [Fact]
+    public void ThrowingCallbackUnbindsTheBinding()
+    {
+      var value = new GetterSetter<int>(() => 0, v => { }, null, false);
+      var binding = new Binding(value, () => { throw new InvalidOperationException(); }, false);
+      Assert.True(binding.IsBound);
+      value.Set(1);
+      Assert.False(binding.IsBound);
+    }
+
+    private class Counter { public int Count; public void Hit() { Count++; } }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference Subscribe(WeakEvent event_)
+    {
+      var counter = new Counter();
+      event_.Add(counter.Hit);
+      return new WeakReference(counter);
+    }
+
+    [Fact]
+    public void WeakEventLetsSubscribersGoAndBatchesWhileDisabled()
+    {
+      var ev = new WeakEvent();
+      var dead = Subscribe(ev);
+      GC.Collect();
+      GC.WaitForPendingFinalizers();
+      Assert.False(dead.IsAlive);
+      ev.Invoke();
+
+      var live = new Counter();
+      ev += live.Hit;
+      using (ev.Disable())
+      {
+        ev.Invoke();
+        ev.Invoke();
+        Assert.Equal(0, live.Count);
+      }
+      Assert.Equal(1, live.Count);
+    }
+  }
+}
