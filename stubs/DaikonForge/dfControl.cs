@@ -57,10 +57,10 @@ public abstract class dfControl : MonoBehaviour, IComparable<dfControl>, IDFCont
 	readonly List<dfControl> childList = new List<dfControl>();
 
 	/// <summary>The script inspector cached on the control (the game's addition).</summary>
-	public object BFInspector;
+	[NonSerialized] public object BFInspector;
 
 	/// <summary>Runs before a click is delivered here; returning false swallows the click (the game's addition).</summary>
-	public Func<dfMouseEventArgs, bool> ClickOverride;
+	[NonSerialized] public Func<dfMouseEventArgs, bool> ClickOverride;
 
 	public event MouseEventHandler Click;
 	public event PropertyChangedEventHandler<Vector2> SizeChanged, PositionChanged;

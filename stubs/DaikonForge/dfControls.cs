@@ -110,7 +110,7 @@ public class dfTextureSprite : dfControl
 	public Material Material;
 
 	/// <summary>The dialog the texture was loaded for (the game's addition).</summary>
-	public object BFDialog;
+	[NonSerialized] public object BFDialog;
 
 	protected internal override string Describe() { return " [" + (Texture != null ? Texture.name : "") + "]"; }
 }

@@ -106,7 +106,7 @@ namespace UnityEngine
         // Copies the fields the engine would serialize (public or [SerializeField]), remapping objects and fresh-copying lists.
         static void CopyFields(Object src, Object dst, Dictionary<Object, Object> map)
         {
-            for (var type = src.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+            for (var type = src.GetType(); type != null && type.Namespace != "UnityEngine"; type = type.BaseType)
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if ((f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute), false)) || f.IsDefined(typeof(SerializeField), true))
                         f.SetValue(dst, CopyValue(f.GetValue(src), map));
