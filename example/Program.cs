@@ -42,6 +42,9 @@ namespace EVVONEX.Example
                     int frames;
                     PlayerLoop.Run(words.Length > 1 && int.TryParse(words[1], out frames) ? frames : 1);
                     return true;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    return true;
                 case "click":
                     if (words.Length < 2)
                     {

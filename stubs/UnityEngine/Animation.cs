@@ -22,12 +22,30 @@ namespace UnityEngine
         public bool empty { get { return length <= 0f; } }
     }
 
-    public class AnimationState
+    /// <summary>A handle on engine-owned data: false (and == null) once that data is gone.</summary>
+    public class TrackedReference
+    {
+        internal virtual bool Gone { get { return false; } }
+        public static implicit operator bool(TrackedReference r) { return (object)r != null && !r.Gone; }
+        public static bool operator ==(TrackedReference a, TrackedReference b)
+        {
+            bool an = !a, bn = !b;
+            return an || bn ? an && bn : ReferenceEquals(a, b);
+        }
+        public static bool operator !=(TrackedReference a, TrackedReference b) { return !(a == b); }
+        public override bool Equals(object o) { return o is TrackedReference r && this == r; }
+        public override int GetHashCode() { return base.GetHashCode(); }
+    }
+
+    /// <summary>Gone once its clip is removed or its Animation destroyed.</summary>
+    public class AnimationState : TrackedReference
     {
         internal float _target, _fadeSpeed;
-        internal bool _stopWhenFaded;
+        internal bool _stopWhenFaded, _removed;
+        readonly Animation _owner;
 
-        internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; }
+        internal AnimationState(Animation owner, AnimationClip clip, string name) { _owner = owner; this.clip = clip; this.name = name; }
+        internal override bool Gone { get { return _removed || _owner == null; } }
 
         public AnimationClip clip { get; }
         public string name { get; set; }
@@ -74,9 +92,9 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
-            _states.Add(new AnimationState(clip, newName) { wrapMode = clip.wrapMode != WrapMode.Default ? clip.wrapMode : wrapMode });
+            _states.Add(new AnimationState(this, clip, newName) { wrapMode = clip.wrapMode != WrapMode.Default ? clip.wrapMode : wrapMode });
         }
-        public void RemoveClip(string clipName) { _states.RemoveAll(s => s.name == clipName); }
+        public void RemoveClip(string clipName) { foreach (var s in _states.Where(s => s.name == clipName).ToArray()) { s._removed = true; _states.Remove(s); } }
 
         public bool Play(PlayMode mode = PlayMode.StopSameLayer) { return clip != null && Play(clip.name, mode); }
         public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)

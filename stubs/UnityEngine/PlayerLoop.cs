@@ -16,11 +16,21 @@ namespace UnityEngine
 
         internal static void ScheduleDestroy(Object obj, float delay) { PendingDestroy.Add((obj, Time.time + delay)); }
 
-        /// <summary>One frame: time, Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then destruction.</summary>
+        // Work handed to the main thread from elsewhere (device stand-ins' callbacks): run at the start of the next frame.
+        static readonly List<System.Action> Posted = new List<System.Action>();
+        internal static void Post(System.Action action) { lock (Posted) Posted.Add(action); }
+
+        /// <summary>One frame: time, posted callbacks, Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then destruction.</summary>
         public static bool RunFrame()
         {
             if (!Running) return false;
             Time.Advance(FrameTime);
+            System.Action[] posted;
+            lock (Posted) { posted = Posted.ToArray(); Posted.Clear(); }
+            foreach (var a in posted)
+            {
+                try { a(); } catch (System.Exception e) { Debug.LogException(e); }
+            }
             Behaviours.RemoveAll(b => b._destroyed);
             foreach (var b in Behaviours.ToArray()) if (b._live && !b._started && !b._destroyed) b.RunStart();
             foreach (var b in Behaviours.ToArray()) if (b._live && b._started && !b._destroyed) b.Send("Update");

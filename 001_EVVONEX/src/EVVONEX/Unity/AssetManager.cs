@@ -664,7 +664,7 @@ namespace EVVONEX.Unity
 		
 		public static void OnUnpackRequestComplete( BundleComp.UnpackRequest unpackRequest )
 		{
-			if( unpackRequest.status == BundleComp.UnpackResult.Success )
+			if( unpackRequest.status == BundleComp.UnpackResult.Succeeded )
 			{
 				string dir = GetCachePath( "meta/unpacked/" );
 				foreach( var filename in unpackRequest.outputFilenames )

@@ -67,7 +67,7 @@ namespace EVVONEX.Ads
             {
                 // ActiveAd is cleared only after a callback has been given and called. Without a
                 // callback the ad stays active.
-                onAdViewed(AdViewStatus.Watched);
+                onAdViewed(AdViewStatus.WatchedComplete);
                 ActiveAd = null;
             }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EVVONEX;
 using EVVONEX.Config;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace EVVONEX.Purchase
 {

@@ -209,7 +209,8 @@ namespace EVVONEX.Core.BFScript
             var sequence = object_ as IEnumerable;
             if (sequence == null || object_ is string)
             {
-                var unwrapped = object_.UnwrapGettable();
+                // A holder that already is of the element type (e.g. a value wanted as IBindable) is kept, not read.
+                var unwrapped = elementType_.IsInstanceOfType(object_) ? object_ : object_.UnwrapGettable();
                 if (!ReferenceEquals(unwrapped, object_)) return TryCastAsArray(unwrapped, elementType_, out result_);
                 sequence = new[] { object_ };
             }

@@ -15,6 +15,10 @@ namespace EVVONEX.Core.BFScript
         static readonly (Type type, Func<object, IScriptInspectable> create)[] INSPECTORS =
         {
             (typeof(FixedPointNumber), o => new FixedPointNumberInspector(o)),
+            (typeof(UnityEngine.Vector2), o => new global::Vector2Inspector(o)),
+            (typeof(UnityEngine.Vector3), o => new global::Vector3Inspector(o)),
+            (typeof(UnityEngine.AnimationState), o => new global::AnimationStateInspector(o)),
+            (typeof(UnityEngine.BoxCollider), global::BoxColliderInspector.Create),
             (typeof(FVector2), o => new FVector2Inspector(o)),
             (typeof(BFColor), o => new BFColorInspector(o)),
             (typeof(DictionaryEntry), o => new DictionaryEntryInspector(o)),

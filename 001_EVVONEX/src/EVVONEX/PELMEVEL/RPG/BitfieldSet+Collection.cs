@@ -70,7 +70,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 if (_wrapper == null)
                 {
                     _wrapper = new WrapperClass() { _bitfieldSet = this };
-                    _wrapper.Init(_protoBitfield);
+                    _wrapper.Init(_protoBitfield, null);
                 }
                 return _wrapper;
             }

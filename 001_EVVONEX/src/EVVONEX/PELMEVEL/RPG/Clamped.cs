@@ -48,7 +48,7 @@ namespace EVVONEX.PELMEVEL.RPG
         /// Plain numbers are wrapped as bindables so both constructors end up on the same base
         /// path.
         /// </summary>
-        public Clamped(FixedPointNumber value_, FixedPointNumber min_, FixedPointNumber max_) : this(value_, Core.Values.Value.Create(min_), Core.Values.Value.Create(max_))
+        public Clamped(FixedPointNumber value_, FixedPointNumber min_, FixedPointNumber max_) : this(value_, (IBindable<FixedPointNumber>)Core.Values.Value.Create(min_), Core.Values.Value.Create(max_))
         {
         }
 

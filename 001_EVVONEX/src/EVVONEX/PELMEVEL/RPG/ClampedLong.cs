@@ -44,7 +44,7 @@ namespace EVVONEX.PELMEVEL.RPG
         /// <summary>
         /// Plain longs are wrapped as bindables so both constructors share the base path.
         /// </summary>
-        public ClampedLong(long value_, long min_, long max_) : this(value_, Core.Values.Value.Create(min_), Core.Values.Value.Create(max_))
+        public ClampedLong(long value_, long min_, long max_) : this(value_, (IBindable<long>)Core.Values.Value.Create(min_), Core.Values.Value.Create(max_))
         {
         }
 

@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 using EVVONEX;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Parsing;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Field;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.Script;
-using EVVONEX.PELMEVEL.UI;
-using EVVONEX.PELMEVEL.Utility;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace EVVONEX.PELMEVEL.RPG
 {

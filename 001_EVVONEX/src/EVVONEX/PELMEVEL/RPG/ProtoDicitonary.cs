@@ -2,7 +2,6 @@ using System.Collections;
 
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.CompilerProcessors;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;

@@ -9,7 +9,6 @@ using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core;
-using EVVONEX.Core.Debugging;
 
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using EVVONEX.Core;
-using EVVONEX.Core.IO;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
 using EVVONEX.Core.BFScript;
@@ -10,7 +9,6 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.ProtoData.Parse;
 using EVVONEX.PELMEVEL.Sim;
-using EVVONEX.PELMEVEL.RPG.Extensions;
 
 namespace EVVONEX.PELMEVEL.RPG
 {

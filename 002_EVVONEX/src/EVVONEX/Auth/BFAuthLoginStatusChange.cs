@@ -1,0 +1,9 @@
+namespace EVVONEX.Auth
+{
+    public enum BFAuthLoginStatusChange
+    {
+        Succeeded,
+        Failed,
+        Logout
+    }
+}

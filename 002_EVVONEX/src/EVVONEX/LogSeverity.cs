@@ -1,0 +1,12 @@
+namespace EVVONEX
+{
+    public enum LogSeverity
+    {
+        Verbose,
+        Debug,
+        Info,
+        Normal,
+        Warning,
+        Error
+    }
+}
