@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.Core.Weak;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
 using Xunit;
 
 namespace EVVONEX.Tests
@@ -41,6 +45,22 @@ namespace EVVONEX.Tests
     }
 
     private class Counter { public int Count; public void Hit() { Count++; } }
+
+    private class Recorder : Effect
+    {
+      public object[] Seen;
+      public override void Execute(IScriptInspectable context_) { base.Execute(context_); Seen = new[] { context_.ScriptGet("a"), context_.ScriptGet("b") }; }
+    }
+
+    [Fact]
+    public void ProtoEffectPassesArgumentsOverParamDefaults()
+    {
+      var recorder = new Recorder();
+      var effect = new ProtoEffect { Effects = new List<Effect> { recorder },
+        Params = new Dictionary<string, Expression> { { "a", new LiteralExpression(1) }, { "b", new LiteralExpression(2) } } };
+      effect.Execute(new Context(), "b", 5);
+      Assert.Equal(new object[] { 1, 5 }, recorder.Seen);
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static WeakReference Subscribe(WeakEvent event_)
