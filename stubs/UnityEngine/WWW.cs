@@ -34,7 +34,13 @@ namespace UnityEngine
             {
                 try
                 {
-                    using (var resp = await Client.SendAsync(req, _cancel.Token))
+                    // A file:// address (the cache, StreamingAssets) is read from the disk, as the engine does.
+                    if (req.RequestUri.IsFile)
+                    {
+                        bytes = await System.IO.File.ReadAllBytesAsync(req.RequestUri.LocalPath, _cancel.Token);
+                        responseCode = 200;
+                    }
+                    else using (var resp = await Client.SendAsync(req, _cancel.Token))
                     {
                         bytes = await resp.Content.ReadAsByteArrayAsync(_cancel.Token);
                         responseCode = (long)resp.StatusCode;

@@ -21,6 +21,7 @@ using Xunit;
 
 namespace EVVONEX.Tests
 {
+  [Collection("frame loop")]
   public class ServicesTests
   {
     // Plays a server on a free loopback port: each request is recorded as "path body" and answered by reply(path).

@@ -1,0 +1,7 @@
+namespace EVVONEX.Unity
+{
+	public interface IAssetRequest<T> : IAssetRequest
+	{
+		T asset { get; }
+	}
+}
