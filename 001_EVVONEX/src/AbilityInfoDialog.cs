@@ -1,7 +1,7 @@
 using System;
 using EVVONEX;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.Runtime;
+using Action = System.Action;
 using EVVONEX.Core;
 
 public class AbilityInfoDialog : DialogBase {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using EVVONEX.Core;
-using EVVONEX.PELMEVEL.Core;
+using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using UnityEngine;
@@ -15,7 +15,7 @@ public class AchievementToaster : MonoBehaviour, IInitFromProtoControl
     public dfTextureSprite Texture;
     string _sound;
 
-    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, BFScript.IScriptInspectable context_)
+    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, EVVONEX.Core.BFScript.IScriptInspectable context_)
     {
         var proto = proto_ as ProtoWidget;
         if (proto != null)
@@ -34,7 +34,7 @@ public class AchievementToaster : MonoBehaviour, IInitFromProtoControl
             _sound = initer.Param<string>("sound");
             var icon = initer.Param<string>("icon");
 
-            BFScript.Expression expr;
+            EVVONEX.Core.BFScript.Expression expr;
             if (icon == null && protoAchievement.Params.TryGetValue("display_image", out expr))
                 icon = expr.EvaluateAs<string>(context_, string.Empty);
 

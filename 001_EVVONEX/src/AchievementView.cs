@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.PELMEVEL.RPG.Util;
+using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.Hammer;
-using EVVONEX.PELMEVEL.RPG.Data.Profile;
 using EVVONEX.Unity;
 
 /// <summary>

@@ -132,7 +132,7 @@ public class AdPotionItem : MonoBehaviour, IEventHandler
 		{
 			// Requirements are checked again at click time because they may have changed since the
 			// limiter was last shown.
-			if (_shopItemProto.RequirementsMet() && _shopItemProto.PrePurchaseRequirementsMet())
+			if (_shopItemProto.RequirementsMet(null) && _shopItemProto.PrePurchaseRequirementsMet(null))
 			{
 				_shopItemProto.AttemptPurchase(Hammer.Sim.Context);
 			}

@@ -1,7 +1,6 @@
 using System;
 using EVVONEX;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.Runtime;
 using EVVONEX.Core;
 
 public class AetherConversionCard : DialogBase {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using EVVONEX;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Core;
-using EVVONEX.PELMEVEL.Network;
 using EVVONEX.Stats;
-using EVVONEX.UserLogin;
-using EVVONEX.AssetMemory;
 using UnityEngine;
 
 //------------------------------------------------------------------------------

@@ -1,5 +1,4 @@
 using System;
-using EVVONEX.Core.Logging;
 using EVVONEX.Unity;
 using UnityEngine;
 

@@ -38,7 +38,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 	private GetterSetter<float> TargetValue_GetterSetter
 	{
 		get { return _TargetValue_GetterSetter ?? (_TargetValue_GetterSetter = new GetterSetter<float>(() => TargetValue,
-			(v) => { TargetValue = v.CastToType<float>(); }, "UX", alwaysNotify: true)); }
+			(v) => { TargetValue = v.CastToType<float>(); }, "UX", strictSet_: false)); }
 	} // TargetValue_GetterSetter
 	private float _currentValue; // current value clamped by bounds
 	[HideInInspector]
@@ -48,7 +48,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 		set
 		{
 			_targetValue = _currentValue = Mathf.Clamp(value, MinValue, MaxValue);
-			if (_scriptCurrentValue != null) _scriptCurrentValue.OnChange();
+			if (_scriptCurrentValue != null) _scriptCurrentValue.OnChange.Invoke();
 			Animating = false;
 			GuiHelper.SetValue(FrontBar, CurrentValue);
 		} // set
@@ -56,7 +56,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 	private GetterSetter<float> _scriptCurrentValue;
 	protected GetterSetter<float> ScriptCurrentValue
 	{
-		get { return _scriptCurrentValue ?? (_scriptCurrentValue = new GetterSetter<float>(() => CurrentValue, (f) => CurrentValue = f, "UX", alwaysNotify: true)); }
+		get { return _scriptCurrentValue ?? (_scriptCurrentValue = new GetterSetter<float>(() => CurrentValue, (f) => CurrentValue = f, "UX", strictSet_: false)); }
 	} // ScriptCurrentValue
 	private float _animationTime; // animation progress
 	private BindableGetter<bool> _scriptAnimating;
@@ -67,12 +67,12 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 		{
 			if (value)
 			{
-				if ((_animationTime != 0.0f) && (_scriptAnimating != null)) _scriptAnimating.OnChange();
+				if ((_animationTime != 0.0f) && (_scriptAnimating != null)) _scriptAnimating.OnChange.Invoke();
 				_animationTime = Time.time;
 			} // if
 			else if (_animationTime != 0.0f)
 			{
-				if (_scriptAnimating != null) _scriptAnimating.OnChange();
+				if (_scriptAnimating != null) _scriptAnimating.OnChange.Invoke();
 				GuiHelper.SetVisible(BackBar, false);
 				_animationTime = 0.0f;
 				if (_flash != null) _flash.SetActive(false);
@@ -226,7 +226,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					() => FillColor,
 					(v) => { FillColor = v.CastToType<Color32>(); },
 					"UX",
-					alwaysNotify: true
+					strict_: false
 				);
 				_FillColor_GetterSetter.OnChange += UpdateColors;
 			} // if
@@ -244,7 +244,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					() => BarColor,
 					(v) => { BarColor = v.CastToType<Color32>(); },
 					"UX",
-					alwaysNotify: true
+					strict_: false
 				);
 				_BarColor_GetterSetter.OnChange += UpdateColors;
 			} // if
@@ -262,7 +262,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					() => UpColor,
 					(v) => { UpColor = v.CastToType<Color32>(); },
 					"UX",
-					alwaysNotify: true
+					strict_: false
 				);
 				_UpColor_GetterSetter.OnChange += UpdateColors;
 			} // if
@@ -280,7 +280,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					() => DownColor,
 					(v) => { DownColor = v.CastToType<Color32>(); },
 					"UX",
-					alwaysNotify: true
+					strict_: false
 				);
 				_DownColor_GetterSetter.OnChange += UpdateColors;
 			} // if
@@ -296,7 +296,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 				() => ValueSpeed,
 				(v) => { ValueSpeed = v.CastToType<float>(); },
 				"UX",
-				alwaysNotify: true
+				strictSet_: false
 			));
 		}
 	} // ValueSpeed_GetterSetter
@@ -309,7 +309,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 				() => TargetSpeed,
 				(v) => { TargetSpeed = v.CastToType<float>(); },
 				"UX",
-				alwaysNotify: true
+				strictSet_: false
 			));
 		}
 	} // TargetSpeed_GetterSetter
@@ -322,7 +322,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 				() => Delay,
 				(v) => { Delay = v.CastToType<float>(); },
 				"UX",
-				alwaysNotify: true
+				strictSet_: false
 			));
 		}
 	} // Delay_GetterSetter
@@ -337,7 +337,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					() => MaxValue,
 					(v) => { MaxValue = v.CastToType<float>(); },
 					"UX",
-					alwaysNotify: true
+					strictSet_: false
 				);
 				_MaxValue_GetterSetter.OnChange += UpdateBounds;
 			} // if
@@ -355,7 +355,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					() => MinValue,
 					(v) => { MinValue = v.CastToType<float>(); },
 					"UX",
-					alwaysNotify: true
+					strictSet_: false
 				);
 				_MinValue_GetterSetter.OnChange += UpdateBounds;
 			} // if
@@ -463,7 +463,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 					if (_barIdx == 1)
 					{
 						_currentValue = v; // do not clamp yet
-						if (_scriptCurrentValue != null) _scriptCurrentValue.OnChange();
+						if (_scriptCurrentValue != null) _scriptCurrentValue.OnChange.Invoke();
 					} // if
 					GuiHelper.SetValue(bar, v); // set bar value
 					GuiHelper.SetVisible(bar, (bar == BackBar) || bar.Value > MinValue);

@@ -3,6 +3,7 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL;
+using ProtoData = EVVONEX.PELMEVEL.ProtoData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Math;
 using EVVONEX.Hammer;
-using BF.Util;
 using System;
 using UnityEngine;
 

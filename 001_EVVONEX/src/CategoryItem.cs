@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX;
-using EVVONEX.Core.Assets;
-using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Hammer;
-using EVVONEX.Hammer.SimTree.Items;
 using UnityEngine;
 
 /// <summary>

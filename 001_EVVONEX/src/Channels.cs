@@ -1,8 +1,6 @@
 using EVVONEX;
 using EVVONEX.Core;
-using UnityEngine.EventSystems;
 using UnityEngine;
-using UnityEngine.UI;
 using EVVONEX.Core.BFScript;
 using System.Runtime.CompilerServices;
 

@@ -1,7 +1,7 @@
 using System;
 using EVVONEX;
-using EVVONEX.Core.Assets;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Hammer;
 using UnityEngine;
 

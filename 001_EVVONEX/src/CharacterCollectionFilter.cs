@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
@@ -100,7 +101,7 @@ public class CharacterCollectionFilter
         {
             List<string> expressions = new List<string>();
             object obj;
-            bool success = this.CurrentFilter.Func.TryInvoke(out obj, expressions, characterStates);
+            bool success = this.CurrentFilter.Func.TryInvoke(out obj, expressions, new object[] { characterStates });
             if (!success)
                 return characterStates;
             List<RPGCharacterUIState> result;
@@ -203,7 +204,7 @@ public class CharacterCollectionFilter
             if (this.Parent == null)
                 return;
             if (this.Parent.ResetToAllOnCategoryChange && this.Parent.CurrentCategory != this)
-                this.CurrentFilter = this.Filters.FirstOrDefault<CharacterCollectionFilter.Item>(null);
+                this.CurrentFilter = this.Filters.FirstOrDefault();
             this.Parent.SetCurrent(this);
         }
 

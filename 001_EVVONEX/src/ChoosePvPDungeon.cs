@@ -4,8 +4,9 @@ using System.Linq;
 using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.PELMEVEL.RPG.Generated;
-using EVVONEX.PELMEVEL.RPG.RPGSim;
+using static EVVONEX.PELMEVEL.RPG.RPGSim;
 using EVVONEX.Core;
 using EVVONEX.Core.Values;
 using EVVONEX.Hammer;
@@ -21,7 +22,7 @@ using Object = UnityEngine.Object;
 
 
 
-[ProtoData.ProtoName("choose_pvp_dungeon")]
+[EVVONEX.PELMEVEL.ProtoData.ProtoName("choose_pvp_dungeon")]
 public class ChoosePvPDungeon : DialogBase, IScriptInspectable
 {
     public class SetupState : IScriptInspectable
@@ -435,13 +436,13 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
         // Raids can't be refilled if there are tickets...
         var raidTicketCount = _raidTickets.ScriptGetAs<int>("value", 0);
         // Refreshing opponents needs at least one raid ticket and a non-empty opponent list.
-        GuiHelper.SetVisible(RefreshOpponents, raidTicketCount > 0 && _state.Opponents != null && _state.Opponents.Count > 0);
+        GuiHelper.SetVisible(RefreshOpponents.ButtonRoot, raidTicketCount > 0 && _state.Opponents != null && _state.Opponents.Count > 0);
         // Only visible buttons are refreshed, which keeps their cost text current.
         if (RefreshOpponents.IsVisible)
             RefreshOpponents.Refresh();
 
         // Raid ticket refresh is visible only if you don't have any tickets...
-        GuiHelper.SetVisible(RefreshRaidTickets, raidTicketCount == 0);
+        GuiHelper.SetVisible(RefreshRaidTickets.ButtonRoot, raidTicketCount == 0);
         if (RefreshRaidTickets.IsVisible)
             RefreshRaidTickets.Refresh();
     }

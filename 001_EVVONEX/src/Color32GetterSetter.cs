@@ -1,7 +1,5 @@
 using System;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Lexing;
-using EVVONEX.Core.BFScript.Runtime;
 using EVVONEX.Core.Values;
 using UnityEngine;
 
@@ -36,7 +34,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                         // values.
                         Set(Get().WithR(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     GetterSetter<float> _g;
@@ -48,7 +46,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     set_: (float f) => {
                         Set(Get().WithG(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     GetterSetter<float> _b;
@@ -60,7 +58,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     set_: (float f) => {
                         Set(Get().WithB(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     GetterSetter<float> _h;
@@ -74,7 +72,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     set_: (float f) => {
                         Set(Get().WithH(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     GetterSetter<float> _s;
@@ -86,7 +84,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     set_: (float f) => {
                         Set(Get().WithS(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     GetterSetter<float> _v;
@@ -98,7 +96,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     set_: (float f) => {
                         Set(Get().WithV(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     GetterSetter<float> _a;
@@ -110,7 +108,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     set_: (float f) => {
                         Set(Get().WithA(f));
 
-                    }, scope_: Scope, strict_: _strictSet));
+                    }, scope_: Scope, strictSet_: _strictSet));
         } }
 
     /// <summary>

@@ -1,8 +1,5 @@
 using System;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Lexing;
-using EVVONEX.Core.BFScript.Runtime;
-using EVVONEX.Core.Triggers;
 using UnityEngine;
 using EVVONEX.Core.Values;
 

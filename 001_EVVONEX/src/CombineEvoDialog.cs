@@ -3,11 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using EVVONEX;
+using Hammer = EVVONEX.Hammer;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Stats;
 using EVVONEX.Unity;
 using UnityEngine;
@@ -245,7 +247,7 @@ public class CombineEvoDialog : DialogBase
         });
     }
 
-    private void SetupCosts(ProtoAction action, ProtoCharacter evo)
+    private void SetupCosts(ProtoCommand action, ProtoCharacter evo)
     {
         EvoCostScrollPanel.DestroyAllChildren();
         ResourcesCostPanel.DestroyAllChildren();
@@ -288,12 +290,12 @@ public class CombineEvoDialog : DialogBase
         {
             ProtoAction = action,
             Context = Hammer.Hammer.Sim.Context,
-            OnClick = s =>
+            OnProcessed = s =>
             {
                 // After a successful combine, counts, costs and the button are rebuilt for the
                 // same evo. SetupCosts calls itself here to re-evaluate costs against the new
                 // inventory.
-                Hammer.Hammer.UX.ProcessCommandFromProtoAction(action, s.Params, () =>
+                new Action(() =>
                 {
                     SetupEvos(_type);
 
@@ -302,7 +304,7 @@ public class CombineEvoDialog : DialogBase
                     SetupCosts(action, evo);
 
                     AnimateEvo(evo);
-                });
+                }).Invoke();
             },
             LeaveText = true,
             StayEnabledIfCostsNotMet = true,
@@ -482,7 +484,7 @@ public class CombineEvoDialog : DialogBase
         if (evo == null)
             return;
 
-        ProtoAction action;
+        ProtoCommand action;
         // Evos with no combine command in RPGSimCommands show the larva hint panel instead of cost
         // and combine controls.
         RPGData.LoadedData.RPGSimCommands.TryGetValue(evo.Name, out action);

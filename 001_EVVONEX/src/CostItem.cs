@@ -3,6 +3,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using UnityEngine;
 
 /// <summary>

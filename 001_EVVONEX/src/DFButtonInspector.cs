@@ -1,6 +1,5 @@
 using EVVONEX.Core;
 using EVVONEX.Core.Values;
-using EVVONEX.GUI;
 using Object = UnityEngine.Object;
 using EVVONEX.Core.BFScript;
 using System;

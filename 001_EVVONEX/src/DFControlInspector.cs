@@ -2,7 +2,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
-using BF.Util;
 using UnityEngine;
 
 public partial class DFControlInspector : IScriptInspectable
@@ -25,6 +24,7 @@ public partial class DFControlInspector : IScriptInspectable
         }
     }
 
+    public DialogBase Dialog { get { return GuiHelper.GetDialog(_control); } }
     private dfControl _control;
     protected IScriptInspectable _default;
     private Getter<DialogBase> _dialog;
@@ -427,7 +427,7 @@ public partial class DFControlInspector : IScriptInspectable
         _changeHandlers = _changeHandlers ?? new System.Collections.Generic.Dictionary<EVVONEX.Core.Values.IBindable, System.Delegate>();
         System.Delegate d_ = null;
         if (!_changeHandlers.TryGetValue(bindable_, out d_))
-            _changeHandlers[bindable_] = d_ = new global::PropertyChangedEventHandler<T>((c, v) => bindable_.OnChange());
+            _changeHandlers[bindable_] = d_ = new global::PropertyChangedEventHandler<T>((c, v) => bindable_.OnChange.Invoke());
         return (global::PropertyChangedEventHandler<T>)d_;
     }
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.Core.Math;

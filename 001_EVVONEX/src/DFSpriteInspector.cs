@@ -3,15 +3,10 @@ using System.Reflection;
 using UnityEngine;
 using Newtonsoft.Json;
 using EVVONEX;
-using BF.Animation;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Components;
-using EVVONEX.Core.Interaction;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Properties;
 using EVVONEX.Core.Values;
-using BF.Generated;
 
 /** @class DFSpriteInspector
  *  @brief Provides scripting API access to dfSprite objects placed inside of dfGUIManager.  The underlying
@@ -266,5 +261,6 @@ public partial class DFSpriteInspector : DFControlInspector, IScriptInspectable
 		return DFControlInspector.CreateInspector<DFSpriteInspector>(object_, o => new DFSpriteInspector(o));
 	}
 	
+	public DFSpriteInspector(object obj_) : base(obj_) { _sprite = (dfSprite)obj_; }
 	private dfSprite _sprite = null;
 }

@@ -3,16 +3,10 @@ using System.Reflection;
 using UnityEngine;
 using Newtonsoft.Json;
 using EVVONEX;
-using BF.Animation;
 using EVVONEX.Core;
-using EVVONEX.Core.Assets;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Components;
-using EVVONEX.Core.Interaction;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Properties;
 using EVVONEX.Core.Values;
-using BF.Generated;
 
 /** @class DFTextboxInspector
  *  @brief Provides scripting API access to dfTextbox objects placed inside of dfGUIManager.  The underlying
@@ -270,5 +264,6 @@ public partial class DFTextboxInspector : DFControlInspector, IScriptInspectable
 		return DFControlInspector.CreateInspector<DFTextboxInspector>(object_, o => new DFTextboxInspector(o));
 	}
 
+	public DFTextboxInspector(object obj_) : base(obj_) { _textbox = (dfTextbox)obj_; }
 	private dfTextbox _textbox = null;
 }

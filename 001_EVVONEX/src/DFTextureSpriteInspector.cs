@@ -3,15 +3,10 @@ using System.Reflection;
 using UnityEngine;
 using Newtonsoft.Json;
 using EVVONEX;
-using BF.Animation;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Components;
-using EVVONEX.Core.Interaction;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Properties;
 using EVVONEX.Core.Values;
-using BF.Generated;
 
 /** @class DFTextureSpriteInspector
  *  @brief Provides scripting API access to dfTextureSprite objects placed inside of dfGUIManager.  The underlying

@@ -3,8 +3,6 @@ using EVVONEX.Chat;
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 /// <summary>
 /// ExclusivePopup is kept distinct from Popup so that dialog handling can tell the two apart.

@@ -1,4 +1,5 @@
 using EVVONEX;
+using EVVONEX.Core;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -11,7 +11,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Events;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Util;
 using System.Linq;
 
 public class DungeonRoomUX : ScriptableUXObject, IScriptInspectable

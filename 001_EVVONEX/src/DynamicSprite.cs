@@ -4,7 +4,6 @@ using UnityEngine;
 
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.PELMEVEL.UI;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 

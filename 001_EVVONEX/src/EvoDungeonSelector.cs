@@ -1,5 +1,6 @@
 using System;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 
 /// <summary>
 /// Dialog that slides in one dungeon list, either evolution or material, chosen by which list state

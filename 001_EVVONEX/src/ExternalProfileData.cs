@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using EVVONEX.Core;
-using EVVONEX.Core.Logging;
 using EVVONEX.PELMEVEL.RPG.Generated;
-using EVVONEX.PELMEVEL.RPG.Util;
+using EVVONEX.Core.BFScript;
 using EVVONEX.Hammer;
 
 /// <summary>

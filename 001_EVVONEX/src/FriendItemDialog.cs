@@ -1,9 +1,8 @@
 using UnityEngine;
 using System;
+using Action = System.Action;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.Sim;
-using MandragoraInternal;
-using EVVONEX.Country;
 
 public class FriendItemDialog : DialogBase
 {

@@ -91,7 +91,7 @@ public class GuildCreateDialog : DialogBase
     /// </summary>
     private void ResourcePurchaseCallback(ProtoShopItem.PurchaseStatus status)
     {
-        if (status == ProtoShopItem.PurchaseStatus.Purchased)
+        if (status == ProtoShopItem.PurchaseStatus.Succeeded)
         {
             SetCostLabel();
         }

@@ -580,7 +580,7 @@ public class GuildDialog : DialogBase, IScriptInspectable
                     // dialog.
                     GuildUXUtil.MessageBoxForError("guild_rename", error, RenameGuild, Close);
                 });
-        }, onDismiss_:Close);
+        }, onCancel:Close);
     }
 
     void SetupView()

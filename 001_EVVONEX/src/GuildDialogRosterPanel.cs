@@ -5,13 +5,12 @@ using EVVONEX.Guilds;
 using EVVONEX.Hammer;
 using EVVONEX.Hammer.UI;
 using EVVONEX.Session;
-using EVVONEX.Util;
 using LitJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspectable
+public class GuildDialogRosterPanel : GuildDialogPanel, EVVONEX.Core.BFScript.IScriptInspectable
 {
     private enum RosterSortOption
     {
@@ -207,7 +206,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
         // _boardData is stored before base.Setup, so it is already set if the base class calls
         // back into SetupView.
         base.Setup(sim_, guildData_, boardData_);
-        mRootDialog = base.gameObject.FindInAncestors<DialogBase>();
+        mRootDialog = this.FindInAncestors<DialogBase>();
         // OnClick reads InputEnabled on the root dialog, so the panel fails fast here if it is not
         // placed under a DialogBase.
         if ((mRootDialog == null))

@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using EVVONEX;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;
@@ -9,7 +10,6 @@ using EVVONEX.Hammer;
 using EVVONEX.Hammer.UI;
 using EVVONEX.Session;
 using EVVONEX.Stats;
-using EVVONEX.U3DHelpers;
 using UnityEngine;
 
 /// <summary>
@@ -18,7 +18,7 @@ using UnityEngine;
 /// </summary>
 public static class GuildUXUtil
 {
-    public static void InvitePlayer(string playerId_, Action onSuccess_)
+    public static void InvitePlayer(string playerId_, Action onSuccess_ = null)
     {
         GuildDialog.ShowGuildConnectingPopUp(RPGData.LocString("guild_request_invite"));
         GuildManager.Instance.InviteToGuild(playerId_, success: () =>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.Core.Tasks;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Hammer;
 using UnityEngine;
 

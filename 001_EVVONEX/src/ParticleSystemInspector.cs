@@ -19,10 +19,10 @@ public class ParticleSystemInspector : IScriptInspectable
 			// The checker runs before each get or set, so the value stays usable after the
 			// ParticleSystem is destroyed, where Unity's overloaded null check becomes true.
 			return _startColor ?? (_startColor = new CheckedValue<Color32>(
-				checker: ()=> _particleSystem != null,
-				getterSetter: new Color32GetterSetter(
-					getter: ()=> _particleSystem.main.startColor.color.ToColor32(),
-					setter:
+				check_: ()=> _particleSystem != null,
+				value_: new Color32GetterSetter(
+					get_: ()=> _particleSystem.main.startColor.color.ToColor32(),
+					set_:
 						c=> {
 							// main is a struct handle; it must be copied into a local before
 							// assigning, since a property's returned struct cannot be assigned
@@ -41,7 +41,7 @@ public class ParticleSystemInspector : IScriptInspectable
 		get
 		{
 			return _isAlive ?? (_isAlive = new Getter<bool>(
-				getter: ()=> _particleSystem != null && _particleSystem.IsAlive()
+				get_: ()=> _particleSystem != null && _particleSystem.IsAlive()
 			));
 		}
 	}
@@ -52,10 +52,10 @@ public class ParticleSystemInspector : IScriptInspectable
 		get
 		{
 			return _emit ?? (_emit = new CheckedValue<bool>(
-				checker: ()=> _particleSystem != null,
-				getterSetter: new GetterSetter<bool>(
-					getter: ()=> _particleSystem.emission.enabled,
-					setter:
+				check_: ()=> _particleSystem != null,
+				value_: new GetterSetter<bool>(
+					get_: ()=> _particleSystem.emission.enabled,
+					set_:
 						(b)=> {
 							var emission = _particleSystem.emission;
 							emission.enabled = b;
@@ -71,10 +71,10 @@ public class ParticleSystemInspector : IScriptInspectable
 		get
 		{
 			return _loop ?? (_loop = new CheckedValue<bool>(
-				checker: ()=> _particleSystem != null,
-				getterSetter: new GetterSetter<bool>(
-					getter: ()=> _particleSystem.main.loop,
-					setter:
+				check_: ()=> _particleSystem != null,
+				value_: new GetterSetter<bool>(
+					get_: ()=> _particleSystem.main.loop,
+					set_:
 						(b)=> {
 							var main = _particleSystem.main;
 							main.loop = b;

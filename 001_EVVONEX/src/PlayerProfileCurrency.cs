@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using EVVONEX.Hammer;
+using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 
 /// <summary>

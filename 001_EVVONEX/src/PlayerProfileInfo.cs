@@ -3,6 +3,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.Guilds;
 using EVVONEX.Hammer;
@@ -405,7 +406,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
                         // The dialog opens only from the name-entry callback.
                         if (!player.HasName)
                         {
-                            Hammer.ChangePlayerName(RPGData.LocString("profile_champion_click_no_name").Str, input => ShowSocialDialog());
+                            Hammer.ChangePlayerName(RPGData.LocString("profile_champion_click_no_name").Text, input => ShowSocialDialog());
                         }
                         else
                         {

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.HelperClasses;
 using EVVONEX.Core.Localization;
-using EVVONEX.Core.PlayerData;
-using EVVONEX.Core.Profiles;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Hammer;
 using UnityEngine;
 
@@ -272,9 +271,9 @@ public class ProtoActionButton : EVVONEX.PELMEVEL.ProtoData.BFWidget, IScriptIns
         private set
         {
             _evalResult = value;
-            _requirementsMet.OnChange();
-            _costsMet.OnChange();
-            _canExecute.OnChange();
+            _requirementsMet.OnChange.Invoke();
+            _costsMet.OnChange.Invoke();
+            _canExecute.OnChange.Invoke();
         }
     }
 
@@ -657,7 +656,7 @@ public class ProtoActionButton : EVVONEX.PELMEVEL.ProtoData.BFWidget, IScriptIns
         // button as it is.
         EVVONEX.Hammer.Hammer.AttemptCostPurchase(cost.Cost, _proxyContext, status =>
         {
-            if (this.gameObject != null && status == ProtoShopItem.PurchaseStatus.Completed)
+            if (this.gameObject != null && status == ProtoShopItem.PurchaseStatus.Succeeded)
             {
                 DoAction(false);
             }

@@ -101,7 +101,7 @@ public class PvPLeagueProgress : BFWidget, IScriptInspectable
     // itself in the context under the same name.
     if (!_initializedFromProto)
     {
-      SetupUX(EVVONEX.Hammer.Hammer.UX.Context, HelperExtensions.GetOrDefault<string, ProtoUX>((IDictionary<string, ProtoUX>) RPGData.LoadedData.UXWidgets, "pvp_league_progress", (ProtoUX) null), (IScriptInspectable) null);
+      SetupUX(EVVONEX.Hammer.Hammer.UX.Context, HelperExtensions.GetOrDefault<string, ProtoUX>((IDictionary<string, ProtoUX>) RPGData.LoadedData.UXWidgets, "pvp_league_progress", (ProtoUX) null), null);
       UX.Context.Set("pvp_league_progress", (object) this);
     }
     // Runs after the fallback setup so the base start sees a UX either way.

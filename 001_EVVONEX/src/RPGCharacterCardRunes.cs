@@ -4,6 +4,7 @@ using EVVONEX.Core;
 using EVVONEX.Core.Events;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Hammer;
 using UnityEngine;
@@ -348,9 +349,9 @@ public class RPGCharacterCardRunes : MonoBehaviour
 
             ClearSelectedRune();
             PopulateRunes(slot);
-            Hammer.UX.Manager.Publish(new NamedEvent("RPGCharacterCardRunes_RuneSlotSelected",
+            Hammer.UX.Manager.Publish(new NamedEvent("RPGCharacterCardRunes_RuneSlotSelected", NamedValues.Create(
                 "slot", RuneSlots.IndexOf(source),
-                "slot_type", slot.Name));
+                "slot_type", slot.Name)));
         }
     }
 
@@ -562,8 +563,7 @@ public class RPGCharacterCardRunes : MonoBehaviour
         // If the upgrade command is not loaded, the button keeps whatever enabled state it had.
         if (levelUpCmd != null)
         {
-            bool meetsLevelReqs = levelUpCmd.Evaluate(Hammer.Sim.Context, NamedValues.Create("rune_id", selectedRune.Id))
-                .RequirementsMet();
+            bool meetsLevelReqs = ProtoActionHelpers.RequirementsMet(levelUpCmd.Evaluate(Hammer.Sim.Context, NamedValues.Create("rune_id", selectedRune.Id)));
             GuiHelper.SetEnabled(UpgradeRuneButton, meetsLevelReqs);
         }
     }

@@ -1,20 +1,19 @@
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Collections;
-using EVVONEX.Core.Context;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Math.Colliders;
 using EVVONEX.Core.Math.Easing;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Hammer;
-using EVVONEX.Util;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 /// <summary>

@@ -94,7 +94,7 @@ public class RPGHeroTooltip : MonoBehaviour {
 				var ascensionStrings = new List<string>();
 
 				foreach (var ascension in ascensionList) {
-					ascensionStrings.Add(ascension.ProtoCharacter.FriendlyName);
+					ascensionStrings.Add(ascension.FirstStageCharacter.FriendlyName);
 				}
 
 				// With no ascensions, only the evo_description text remains.

@@ -6,14 +6,12 @@ using System.Text;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Time;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Generated;
-using EVVONEX.PELMEVEL.RPG.Implementation;
 using EVVONEX.Hammer;
 using UnityEngine;
 using Hammer = EVVONEX.Hammer;
@@ -845,13 +843,13 @@ public static class RPGUIHelpers
             heroItem,
             RPGData.LoadedData.GetHeroAscensionListByEvo(evo, Hammer.Hammer.Sim),
             (o, character) => {
-                o.AddTooltip(string.Empty, character.ProtoCharacter.GetFancyName());
+                o.AddTooltip(string.Empty, character.FirstStageCharacter.GetFancyName());
                 var heroInfoCard = o.GetComponent<RPGCharacterInfoCard>();
                 if (heroInfoCard != null)
                 {
-                    heroInfoCard.Init(character.ProtoCharacter, false);
+                    heroInfoCard.Init(character.FirstStageCharacter, false);
                     // Heroes not yet summoned are shown disabled.
-                    heroInfoCard.SetDisabled(!character.Summoned);
+                    heroInfoCard.SetDisabled(Hammer.Hammer.Sim.Player.GetCharacter(character)?.Summoned != true);
                 }
             });
         scrollPanel.ScrollToLeft();

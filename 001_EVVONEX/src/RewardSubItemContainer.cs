@@ -47,8 +47,8 @@ public class RewardSubItemContainer : MonoBehaviour, EVVONEX.Core.BFScript.IScri
 		}
 	}
 
-	private Values.GetterSetter<List<Dictionary<string, object>>> _ScriptLoot_GetterSetter;
-	private Values.GetterSetter<List<Dictionary<string, object>>> ScriptLoot_GetterSetter => _ScriptLoot_GetterSetter ?? (_ScriptLoot_GetterSetter = new Values.GetterSetter<List<Dictionary<string, object>>>(
+	private EVVONEX.Core.Values.GetterSetter<List<Dictionary<string, object>>> _ScriptLoot_GetterSetter;
+	private EVVONEX.Core.Values.GetterSetter<List<Dictionary<string, object>>> ScriptLoot_GetterSetter => _ScriptLoot_GetterSetter ?? (_ScriptLoot_GetterSetter = new EVVONEX.Core.Values.GetterSetter<List<Dictionary<string, object>>>(
 		() => ScriptLoot, v => ScriptLoot = v.CastToType<List<Dictionary<string, object>>>(), "UX", true));
 	public object ScriptGet(object key_) {
 		switch (key_?.ToString()) {

@@ -3,6 +3,7 @@ using System;
 using EVVONEX.Core;
 using EVVONEX.Core.Events;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Hammer;
 
 public class RuneIconBox : MonoBehaviour, IEventHandler

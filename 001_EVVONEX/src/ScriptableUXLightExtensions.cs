@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using EVVONEX.Character;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.Gui.Sprites;
-using EVVONEX.RPG;
 using EVVONEX.Unity;
 using UnityEngine;
 

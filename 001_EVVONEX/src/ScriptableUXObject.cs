@@ -9,8 +9,6 @@ using EVVONEX.Core.Tasks;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
-using EVVONEX.PELMEVEL.UX;
-using EVVONEX.Util;
 using EVVONEX.Core.Values;
 using EVVONEX.Unity;
 using System.Collections.Generic;
@@ -550,7 +548,7 @@ public class ScriptableUXObject : UXObject, IScriptInspectable, FXEffect.Handler
         }
 
         if (_tintedMaterial) {
-            DestroyImmediate (_tintedMaterial);
+            UnityEngine.Object.DestroyImmediate (_tintedMaterial);
             _tintedMaterial = null;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Values;
 using EVVONEX.Unity;
 using UnityEngine;

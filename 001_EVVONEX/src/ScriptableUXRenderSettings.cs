@@ -4,7 +4,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
-using BF.Util;
 
 /** BF Script-compliant renderer settings.
  */

@@ -4,7 +4,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.Unity;
-using EVVONEX.Unity.Scripting;
 using UnityEngine;
 
 public class ScriptedDialog : DialogBase, EVVONEX.Core.BFScript.IScriptInspectable {

@@ -1,5 +1,4 @@
 using EVVONEX.Core;
-using EVVONEX.PELMEVEL.Core.Local;
 using System;
 using System.Collections.Generic;
 using System.Linq;

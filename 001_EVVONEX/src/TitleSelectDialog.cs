@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX.Core;
-using EVVONEX.PELMEVEL.Core;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using UnityEngine;
-using App.Analytics.Data;
 
 public class TitleSelectDialog : DialogBase
 {

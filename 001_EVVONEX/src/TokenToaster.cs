@@ -1,15 +1,13 @@
 using UnityEngine;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.Core;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.PELMEVEL.Core.Local;
 
 public class TokenToaster : MonoBehaviour, IInitFromProtoControl
 {
     public CharacterIconBox CharacterIcon;
 
-    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, BFScript.IScriptInspectable context_)
+    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, EVVONEX.Core.BFScript.IScriptInspectable context_)
     {
         var proto = proto_ as ProtoWidget;
         if (proto != null)

@@ -49,7 +49,7 @@ public static class ToolTipExtensions {
 	/// Add tooltip to the game object, but with string as the title and message
 	/// </summary>
 	/// <returns>Tooltip when available or null when there is no valid tooltip</returns>
-	public static ToolTip AddTooltip (this MonoBehaviour monoBehaviour_, string title_, string message_, ToolTip.Align alignment_) {
+	public static ToolTip AddTooltip (this MonoBehaviour monoBehaviour_, string title_, string message_, ToolTip.Align alignment_ = ToolTip.Align.Left) {
 		return monoBehaviour_ != null ? monoBehaviour_.gameObject.AddTooltip(title_, message_, alignment_) : null;
 	}
 
@@ -57,7 +57,7 @@ public static class ToolTipExtensions {
 	/// Add tooltip to the game object, but with string as the title and message
 	/// </summary>
 	/// <returns>Tooltip when available or null when there is no valid tooltip</returns>
-	public static ToolTip AddTooltip (this GameObject gameObject_, string title_, string message_, ToolTip.Align alignment_) {
+	public static ToolTip AddTooltip (this GameObject gameObject_, string title_, string message_, ToolTip.Align alignment_ = ToolTip.Align.Left) {
 		ToolTip tooltip_ = null;
 
 		if (gameObject_ != null) {

@@ -1,7 +1,5 @@
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
-using EVVONEX.PELMEVEL.Experimental;
-using EVVONEX.PELMEVEL.FXSystem;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using System;

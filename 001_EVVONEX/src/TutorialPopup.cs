@@ -6,8 +6,8 @@ using EVVONEX.Core.Collections;
 using EVVONEX.Core.Events;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 using EVVONEX.Hammer;
-using EVVONEX.Assets.Images;
 using EVVONEX.Stats;
 
 public class TutorialPopUp : DialogBase, IEventHandler
@@ -320,7 +320,7 @@ public class TutorialPopUp : DialogBase, IEventHandler
         // Defaults are a slide from the top over 0.25 s with quadratic ease-out.
         var transition = _state.TransitionIn ?? Transition.Top;
         var duration = _state.DurationIn ?? TimeSpan.FromSeconds(0.25);
-        var ease = _state.EaseIn ?? (Func<double, double>)Easing.Ease.Quadratic.Out;
+        var ease = _state.EaseIn ?? (Func<double, double>)EVVONEX.Core.Math.Easing.Ease.Quadratic.Out;
 
         iTween.Stop(Box.gameObject);
         
@@ -536,7 +536,7 @@ public class TutorialPopUp : DialogBase, IEventHandler
     {
         var transition = _state.TransitionOut ?? Transition.Top;
         var duration = _state.DurationOut ?? TimeSpan.FromSeconds(0.25);
-        var ease = _state.EaseOut ?? (Func<double, double>)Easing.Ease.Quadratic.Out;
+        var ease = _state.EaseOut ?? (Func<double, double>)EVVONEX.Core.Math.Easing.Ease.Quadratic.Out;
 
         iTween.Stop(Box.gameObject);
 

@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using EVVONEX;
 using EVVONEX.Core;

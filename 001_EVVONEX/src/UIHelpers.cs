@@ -1,6 +1,5 @@
 using UnityEngine;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.StaticData;
 
 public class UIHelpers : MonoBehaviour
 {

@@ -7,6 +7,7 @@ using EVVONEX.Unity;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
 
 /// <summary>
 /// Dialog wrapper driven by its proto: builds controls, runs scripted setup, show, hide, focus and
@@ -29,6 +30,29 @@ public class UXDialog : UXObject, IScriptInspectable
     private CallbackToken.Registry _bindRegistry;
     private bool _initComplete;
     private CallbackToken _token;
+
+    /// <summary>
+    /// The UX side of a dialog built from its proto: scripts see the dialog's input and focus, its setup
+    /// state, serial and parallel task managers, and a bind token and registry released on Destroy.
+    /// </summary>
+    public UXDialog(DialogBase dialog_, ProtoDialog proto_, object setupState_)
+        : base(UXManager.Current, proto_, (setupState_ as ScriptSetupState)?.Params) {
+        _dialog = dialog_;
+        _protoDialog = proto_;
+        _setupState = setupState_;
+        _scenes = new Dictionary<string, GameObject>();
+        ScriptInputEnabled = dialog_.ScriptGetAs<IValue<bool>>("input_enabled");
+        ScriptFocused = new BindableGetter<bool>(() => _focused);
+        Context.Set("task_manager", _taskManager = new SerialTaskScheduler(Manager));
+        Context.Set("async_task_manager", _asyncTaskManager = new ParallelTaskScheduler(Manager));
+        Context.Set("bind_token", _bindToken = new CallbackToken());
+        var held = new List<CallbackToken>();
+        Context.Set("bind_registry", _bindRegistry = token_ => {
+            if (token_ != null) { held.Add(token_); return; }
+            foreach (var t in held) t.Invoke();
+            held.Clear();
+        });
+    }
 
     /// <summary>
     /// Known keys return members of this dialog; any other key falls through to the script values.
@@ -131,7 +155,7 @@ public class UXDialog : UXObject, IScriptInspectable
     /// Runs the action at once only when nothing is pending and no delay is given. Otherwise it is
     /// queued behind existing tasks, so actions keep their order.
     /// </summary>
-    protected void Queue(Action action_, TimeSpan? delay_ = null) {
+    protected void Queue(System.Action action_, TimeSpan? delay_ = null) {
         if (_taskManager.Count > 0 || delay_ != null) {
             var task_ = WaitTask.Get(this);
             if (delay_ != null) {
@@ -157,7 +181,7 @@ public class UXDialog : UXObject, IScriptInspectable
         }
     }
 
-    public void Setup(Action callback_) {
+    public void Setup(System.Action callback_) {
         // The callback runs only after the controls are built, and before the scripted setup,
         // which also waits for pending asset requests.
         _protoDialog.Controls.Instantiate(_dialog.GetComponent<dfControl>(), Context, () => {
@@ -190,7 +214,7 @@ public class UXDialog : UXObject, IScriptInspectable
         }
     }
 
-    public void Hide(Action callback_, Dictionary<string, object> params_ = null) {
+    public void Hide(System.Action callback_, Dictionary<string, object> params_ = null) {
         // Without a hide script or a task manager (for example after Destroy), the callback runs
         // at once.
         if (_protoDialog.Hide != null && _taskManager != null) {
@@ -248,7 +272,7 @@ public class UXDialog : UXObject, IScriptInspectable
 	/// </summary>
 	public override void Destroy() {
         if (_bindToken != null) {
-            _bindToken();
+            _bindToken.Invoke();
             _bindToken = null;
             Context.Clear("bind_token");
         }
@@ -274,7 +298,7 @@ public class UXDialog : UXObject, IScriptInspectable
             Context.Clear("task_index");
         }
         if (_token != null) {
-            _token();
+            _token.Invoke();
             _token = null;
         }
         base.Destroy();

@@ -13,7 +13,6 @@ using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
-using EVVONEX.PELMEVEL.UX;
 
 public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEffect.Handler, SoundEffect.Handler
 {
@@ -26,7 +25,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	protected EVVONEX.PELMEVEL.RPG.EventHandler _eventHandler;
 	private Dictionary<Ability, UXObject> _pendingAbilities;
 	private Dictionary<Ability, EventAction> _abilityEvents;
-	private Action _onDestroy;
+	private System.Action _onDestroy;
 	protected ITaskManager _asyncTasks;
 	protected ITaskManager _serialTasks;
 	protected ITimeProvider _time;
@@ -252,7 +251,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	/// Adding a handler after destruction invokes it at once instead of storing it, so late
 	/// subscribers still see the destroy.
 	/// </summary>
-	public event Action OnDestroy
+	public event System.Action OnDestroy
 	{
 		add
 		{
@@ -792,7 +791,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 		}
 	}
 
-	public virtual void PlaySound(string id_, string name_, FixedPointNumber volume_, FixedPointNumber pitch_, CallbackToken token_, Action callback_)
+	public virtual void PlaySound(string id_, string name_, FixedPointNumber volume_, FixedPointNumber pitch_, CallbackToken token_, System.Action callback_)
 	{
 		// A sound name without an entry in the proto's map is used as given. The pitch is scaled
 		// by AudioPitch, e.g. 1.5 × 0.5 = 0.75.
@@ -836,12 +835,12 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	private class MirroredValue : IScriptInspectable, IBindable, IGettable
 	{
 		public const string Scope = "Mirrored";
-		private Action<Action> _queue;
+		private System.Action<System.Action> _queue;
 		private IBindableValue _simValue;
 		private IBindableValue _uxValue;
-		private List<Action> _binds;
+		private List<System.Action> _binds;
 
-		public MirroredValue(Action<Action> queue_, IBindableValue simValue_, IBindableValue uxValue_, CallbackToken token_)
+		public MirroredValue(System.Action<System.Action> queue_, IBindableValue simValue_, IBindableValue uxValue_, CallbackToken token_)
 		{
 			_queue = queue_;
 			_simValue = simValue_;
@@ -926,13 +925,13 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 			{
 				// The sim value is read when it changes, but it is written to the UX value only
 				// when the queued action runs.
-				Action handler = delegate
+				System.Action handler = delegate
 				{
 					var value = fromGettable.Get();
 					_queue(delegate { toSettable.Set(value); });
 				};
 
-				_binds = _binds ?? new List<Action>();
+				_binds = _binds ?? new List<System.Action>();
 				_binds.Add(handler);
 
 				fromBindable.OnChange += handler;
@@ -964,10 +963,10 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	/// </summary>
 	private class ProtoMirroredValue : IProtoValue
 	{
-		private Action<Action> _queue;
+		private System.Action<System.Action> _queue;
 		private BaseValue _simValue;
 
-		public ProtoMirroredValue(Action<Action> queue_, BaseValue simValue_)
+		public ProtoMirroredValue(System.Action<System.Action> queue_, BaseValue simValue_)
 		{
 			_queue = queue_;
 			_simValue = simValue_;

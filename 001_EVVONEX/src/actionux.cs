@@ -1,6 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
 using EVVONEX.Core;
-using EVVONEX.Core.Async;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Events;
 using EVVONEX.PELMEVEL.RPG;

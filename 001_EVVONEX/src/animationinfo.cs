@@ -2,7 +2,6 @@ using UnityEngine;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Events;
-using EVVONEX.PELMEVEL.Timeline;
 using EVVONEX.PELMEVEL.ProtoData;
 
 /// <summary>

@@ -7,6 +7,7 @@ using UnityEngine;
 
 public delegate void MouseEventHandler(dfControl control, dfMouseEventArgs mouseEvent);
 public delegate void PropertyChangedEventHandler<T>(dfControl control, T value);
+public delegate void FocusEventHandler(dfControl control, dfControlEventArgs args);
 
 [Flags]
 public enum dfAnchorStyle { None = 0, Top = 1, Bottom = 2, Left = 4, Right = 8, All = 15, CenterHorizontal = 64, CenterVertical = 128, Proportional = 256 }
@@ -126,6 +127,17 @@ public abstract class dfControl : MonoBehaviour, IComparable<dfControl>, IDFCont
 		if (child == null || child.transform.parent != transform) return;
 		child.transform.SetParent(null, false);
 		OnControlRemoved(child);
+	}
+
+	/// <summary>Removes and destroys the child controls after the first keep of them (the game's addition).</summary>
+	public void DestroyAllChildren(int keep = 0)
+	{
+		var children = controls.ToArray();
+		for (int i = keep; i < children.Length; i++)
+		{
+			RemoveControl(children[i]);
+			Destroy(children[i].gameObject);
+		}
 	}
 
 	protected virtual void OnControlAdded(dfControl child) { ArrangeChildren(); }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
 using EVVONEX.Core.Weak;
 using EVVONEX.PELMEVEL.ProtoData;
@@ -89,6 +90,16 @@ namespace EVVONEX.Tests
         Assert.Equal(0, live.Count);
       }
       Assert.Equal(1, live.Count);
+    }
+
+    [Fact]
+    public void PlayerPrefsStoreAndReadBackAComplexValue()
+    {
+      var scores = new Dictionary<string, FixedPointNumber> { { "gold", (FixedPointNumber)12L }, { "gems", (FixedPointNumber)3L } };
+      EVVONEX.Core.BFPlayerPrefs.Set("test_scores", scores);
+      var read = EVVONEX.Core.BFPlayerPrefs.Get<Dictionary<string, FixedPointNumber>>("test_scores");
+      Assert.Equal(scores, read);
+      Assert.Null(EVVONEX.Core.BFPlayerPrefs.Get<Dictionary<string, FixedPointNumber>>("test_missing"));
     }
   }
 }

@@ -252,6 +252,10 @@ namespace EVVONEX.Core {
       if (value_ is IConvertible && typeof(IConvertible).IsAssignableFrom(type)) {
         return (T) Convert.ChangeType(value_, type, CultureInfo.InvariantCulture);
       }
+      T cast;
+      if (EVVONEX.Core.BFScript.Extensions.TryCastToType(value_, out cast)) {
+        return cast;
+      }
       throw new InvalidCastException("Unable to cast " + value_.GetType().DeclarationName() + " to " + typeof(T).DeclarationName());
     }
     #endregion

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.Serialization;
 
 namespace EVVONEX.Core
 {
@@ -6,5 +8,15 @@ namespace EVVONEX.Core
 	/// A set of tag names.
 	/// </summary>
 	public class TagCollection : HashSet<string>
-	{}
+	{
+		public static void RegisterTypes(BFSerializableTypeRegistry reg_)
+		{
+			reg_.Register(typeof(TagCollection), () => new TagCollection());
+		}
+
+		public List<string> GetTags()
+		{
+			return this.ToList();
+		}
+	}
 }

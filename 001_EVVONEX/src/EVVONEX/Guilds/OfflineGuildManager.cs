@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using EVVONEX.Character;
 using EVVONEX.Core.BFScript;
 
 namespace EVVONEX.Guilds

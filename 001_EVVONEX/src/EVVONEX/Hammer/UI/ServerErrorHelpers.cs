@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;

@@ -1,8 +1,6 @@
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Data;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.Userspace;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.ProtoData

@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
-using EVVONEX.Gui;
-using EVVONEX.Gui.UX;
 
 namespace EVVONEX.PELMEVEL.ProtoData
 {

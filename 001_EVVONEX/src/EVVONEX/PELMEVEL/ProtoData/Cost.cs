@@ -28,9 +28,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
       base.Serialize(serializer_);
 
       if (Resource != null)
-        serializer_.SerializeMember("Resource", Resource, default(Expression));
+        serializer_.SerializeMember("Resource", Resource);
       if (Amount != null)
-        serializer_.SerializeMember("Amount", Amount, default(Expression));
+        serializer_.SerializeMember("Amount", Amount);
       if (InAppPurchaseProductID != null)
         serializer_.SerializeMember("InAppPurchaseProductID", InAppPurchaseProductID, default(string));
       if (InAppPurchaseProductIDAndroid != null)
@@ -44,15 +44,15 @@ namespace EVVONEX.PELMEVEL.ProtoData
       if (Message != null)
         serializer_.SerializeMember("Message", Message, default(LocalizedString));
       if (Ref != null)
-        serializer_.SerializeMember("Ref", Ref, default(Expression));
+        serializer_.SerializeMember("Ref", Ref);
       if (RefContext != null)
-        serializer_.SerializeMember("RefContext", RefContext, default(Expression));
+        serializer_.SerializeMember("RefContext", RefContext);
       if (Optional != null)
-        serializer_.SerializeMember("Optional", Optional, default(Expression));
+        serializer_.SerializeMember("Optional", Optional);
       if (Params != null)
-        serializer_.SerializeMember("Params", Params, default(Dictionary<string, Expression>));
+        serializer_.SerializeMember("Params", Params);
       if (Costs != null)
-        serializer_.SerializeMember("Costs", Costs, default(List<Cost>));
+        serializer_.SerializeMember("Costs", Costs);
     }
 
     public void Deserialize(byte version_, string member_, object value_)

@@ -12,7 +12,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 		{}
 	}
 
-	public static class EffectHelperExtensions
+	public static partial class EffectHelperExtensions
 	{
 		/// <summary>
 		/// Runs the effects in order, now, in one context. A missing list runs nothing.

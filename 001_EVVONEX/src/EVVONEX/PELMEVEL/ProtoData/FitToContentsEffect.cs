@@ -4,7 +4,6 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 
 using UnityEngine;
-using Parse = EVVONEX.Core.BFScript.Parse;
 
 namespace EVVONEX.PELMEVEL.ProtoData
 {
@@ -13,14 +12,14 @@ namespace EVVONEX.PELMEVEL.ProtoData
     /// axes.
     /// </summary>
     [ProtoName( "fit_to_contents" )]
-    public class FitToContentsEffect : Effect, IBFSerializable
+    public class FitToContentsEffect : Effect, IBFSerializable, IBFSerializablePackageID
     {
         #region From Script
 
-        [ProtoSchema( "@control", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@control", Parse.As.Type )]
         public Expression Control;
 
-        [ProtoSchema( "@pad", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@pad", Parse.As.Type )]
         public Expression Pad;
 
         #endregion 

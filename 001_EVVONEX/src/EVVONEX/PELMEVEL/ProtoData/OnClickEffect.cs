@@ -11,23 +11,23 @@ namespace EVVONEX.PELMEVEL.ProtoData
     /// and queued effects.
     /// </summary>
     [ProtoName( "on_click" )]
-    public class OnClickEffect : Effect, IBFSerializable
+    public class OnClickEffect : Effect, IBFSerializable, IBFSerializablePackageID
     {
         #region From Script
 
-        [ProtoSchema( "@control", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@control", Parse.As.Type )]
         public Expression Control;
 
-        [ProtoSchema( "@publish", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@publish", Parse.As.Type )]
         public Expression Publish;
 
-        [ProtoSchema( "@suppress", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@suppress", Parse.As.Type )]
         public Expression Suppress;
 
-        [ProtoSchema( "@consume", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@consume", Parse.As.Type )]
         public Expression Consume;
 
-        [ProtoSchema( ".*", BFScript.Parse.As.Type )]
+        [ProtoSchema( ".*", Parse.As.Type )]
         public List<Effect> Effects;
 
         #endregion

@@ -13,14 +13,14 @@ namespace EVVONEX.PELMEVEL.ProtoData
     /// Script effect that runs its child effects each time a scroll panel initialises an item.
     /// </summary>
     [ProtoName( "on_init_item" )]
-    public class OnInitItemEffect : Effect, IBFSerializable
+    public class OnInitItemEffect : Effect, IBFSerializable, IBFSerializablePackageID
     {
         #region From Script
 
-        [ProtoSchema( "@bf_scroll_panel", BFScript.Parse.As.Type )]
+        [ProtoSchema( "@bf_scroll_panel", Parse.As.Type )]
         public Expression BFScrollPanel;
 
-        [ProtoSchema( ".*", BFScript.Parse.As.Type )]
+        [ProtoSchema( ".*", Parse.As.Type )]
         public List<Effect> Effects;
 
         #endregion

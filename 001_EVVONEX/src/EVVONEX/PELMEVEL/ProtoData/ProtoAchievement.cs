@@ -13,7 +13,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
     /// </summary>
     [ProtoName( "achievement" )]
     [RecursiveImport( true )]
-    public class ProtoAchievement : ProtoSimObject, IBFSerializable, IScriptInspectable
+    public class ProtoAchievement : ProtoSimObject, IBFSerializable, IBFSerializablePackageID, IScriptInspectable
     {
         #region Serialization
 

@@ -2,21 +2,8 @@ using System;
 using System.Runtime.CompilerServices;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.KeyComparers;
-using EVVONEX.Core.Data;
-using EVVONEX.Core.Parse;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Harness;
-using EVVONEX.UI;
 using UnityEngine;
-using EVVONEX.UI.Components;
-using EVVONEX.UI.Effects;
-using EVVONEX.UI.Graphics;
-using EVVONEX.UI.Styles;
-using EVVONEX.Core.UI;
-using EVVONEX.PELMEVEL;
-using EVVONEX.UI.TerminologyManager;
-using SmartLocalization;
 namespace EVVONEX.PELMEVEL.ProtoData
 {
     /// <summary>

@@ -3,18 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.KeyComparers;
-using EVVONEX.Core.Data;
-using EVVONEX.Core.Parse;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Harness;
-using EVVONEX.Settings;
-using EVVONEX.PELMEVEL;
-using EVVONEX.PELMEVEL.Audio;
-using EVVONEX.PELMEVEL.Enums;
-using kernel.TableData;
-using EVVONEX.UI.TerminologyManager;
-using SmartLocalization;
 namespace EVVONEX.PELMEVEL.ProtoData
 {
     /// <summary>

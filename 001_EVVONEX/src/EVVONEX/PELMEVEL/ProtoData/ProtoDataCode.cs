@@ -2,12 +2,10 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX;
-using EVVONEX.BFScript;
+using EVVONEX.Core.BFScript;
 using EVVONEX.Core;
-using EVVONEX.Core.AssetLoader;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.PELMEVEL.UX.API;
 using UnityEngine;
 using EVVONEX.Core.Math;
 
@@ -40,6 +38,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		[ProtoSchema("@version", Parse.As.Type)]
 		public int QuestVersion;
+
+		[ProtoSchema("@score", Parse.As.Type)]
+		public int Score;
 
 		#region SERIALIZATION
 		

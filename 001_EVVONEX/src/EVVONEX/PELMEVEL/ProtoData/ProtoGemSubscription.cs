@@ -4,7 +4,6 @@ using EVVONEX.Core.Serialization;
 using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.RPG;
 using UnityEngine;
-using Parse = EVVONEX.Core.Extensions.Parse;
 
 namespace EVVONEX.PELMEVEL.ProtoData
 {

@@ -14,10 +14,6 @@ using EVVONEX.Core;
 
 using EVVONEX.Core.BFScript;
 
-using EVVONEX.Core.DataColumns;
-
-using EVVONEX.Core.IO;
-
 using EVVONEX.Core.Serialization;
 
 using Expression = EVVONEX.Core.BFScript.Expression;
@@ -43,28 +39,28 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
     #region Public Properties
 
-    [global::EVVONEX.Core.DataColumns.ProtoSchema("@name", global::Parse.As.Type, Import=false)]
-    [global::EVVONEX.Core.DataColumns.ProtoName]
+    [ProtoSchema("@name", Parse.As.Type, Import=false)]
+    [ProtoName]
     public string Name;
 
     /// <summary>
     /// ProtoColumn definition: @category_tags
     /// </summary>
-    [global::EVVONEX.Core.DataColumns.ProtoSchema("@category_tags", global::Parse.As.String)]
+    [ProtoSchema("@category_tags", Parse.As.String)]
     public global::EVVONEX.Core.TagCollection CategoryTags;
 
     /// <summary>
     /// The number of matching daily missions required.
     /// ProtoColumn definition: @required_count
     /// </summary>
-    [global::EVVONEX.Core.DataColumns.ProtoSchema("@required_count", global::Parse.As.Type)]
+    [ProtoSchema("@required_count", Parse.As.Type)]
     public int RequiredCount;
 
     /// <summary>
     /// The "@*" schema collects every column not matched by another field, keyed by column name,
     /// into this dictionary.
     /// </summary>
-    [global::EVVONEX.Core.DataColumns.ProtoSchema("@*", global::Parse.As.Type)]
+    [ProtoSchema("@*", Parse.As.Type)]
     public global::System.Collections.Generic.Dictionary<string, global::EVVONEX.Core.BFScript.Expression> Params;
 
     #endregion
@@ -100,21 +96,21 @@ namespace EVVONEX.PELMEVEL.ProtoData
       // left, which is null for reference fields.
       if (this.Name != null)
       {
-        serializer_.SerializeMember("Name", this.Name, default(global::System.Predicate<string>), false);
+        serializer_.SerializeMember("Name", this.Name);
       }
       if (this.CategoryTags != null)
       {
-        serializer_.SerializeMember("CategoryTags", this.CategoryTags, default(global::System.Predicate<global::EVVONEX.Core.TagCollection>), false);
+        serializer_.SerializeMember("CategoryTags", this.CategoryTags);
       }
       // Zero is the int default and is never written, so a record saved with RequiredCount 0 reads
       // back as 0 and is then rejected by ProtoFinalize.
       if (this.RequiredCount != 0)
       {
-        serializer_.SerializeMember("RequiredCount", this.RequiredCount, default(global::System.Predicate<int>), false);
+        serializer_.SerializeMember("RequiredCount", this.RequiredCount);
       }
       if (this.Params != null)
       {
-        serializer_.SerializeMember("Params", this.Params, default(global::System.Predicate<global::System.Collections.Generic.Dictionary<string, global::EVVONEX.Core.BFScript.Expression>>), false);
+        serializer_.SerializeMember("Params", this.Params);
       }
       return;
     }
@@ -275,7 +271,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
     /// Finalize function that is called at the end of the PostProcess step
     /// This is done after all references have been set in the Column
     /// </summary>
-    [global::EVVONEX.Core.DataColumns.ProtoFinalize]
+    [ProtoFinalize]
     public void ProtoFinalize(global::EVVONEX.Core.BFScript.Context context_, global::System.Action<object> remove_)
     {
       // Runs only after all references in the column are set, so a record reaching here with no

@@ -12,6 +12,14 @@ namespace EVVONEX.PELMEVEL.ProtoData
 	{
 		public readonly string Path;
 		public As ParseAs;
+		/// <summary>
+		/// The types a child may be read as; empty for the member's own type.
+		/// </summary>
+		public readonly Type[] Types;
+		/// <summary>
+		/// False keeps the member out of a recursive import from a base proto.
+		/// </summary>
+		public bool Import = true;
 
 		public ProtoSchemaAttribute(string path_) : this(path_, As.Type)
 		{}
@@ -20,6 +28,12 @@ namespace EVVONEX.PELMEVEL.ProtoData
 		{
 			Path = path_;
 			ParseAs = parseAs_;
+			Types = new Type[0];
+		}
+
+		public ProtoSchemaAttribute(string path_, params Type[] types_) : this(path_, As.Type)
+		{
+			Types = types_;
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using EVVONEX.Core;
-using EVVONEX.Core.Bundling;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.BFScript;

@@ -407,7 +407,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 return _widget.Effects != null && _widget.Effects.ContainsKey(name_);
             }
 
-            public Action Effect(string name_)
+            public System.Action Effect(string name_)
             {
                 // The context is copied to a local because a lambda inside a struct cannot capture
                 // the struct's own fields.

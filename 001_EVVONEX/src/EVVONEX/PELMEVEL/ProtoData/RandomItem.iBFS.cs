@@ -8,7 +8,6 @@ namespace EVVONEX.PELMEVEL.ProtoData
     using EVVONEX.Core.Math;
     using EVVONEX.Core.Serialization;
     using EVVONEX.Core.BFScript;
-    using EVVONEX.Core.BFScript.Statements;
     using EVVONEX.PELMEVEL.RPG;
 
     public partial class RandomTable : RandomItem, IBFSerializable, IBFSerializablePackageID, IScriptInspectable

@@ -5,7 +5,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 	/// <summary>
 	/// Tells the data loader whether members inherited from base protos are imported too.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Class)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property)]
 	public class RecursiveImportAttribute : Attribute
 	{
 		public readonly bool Recursive;

@@ -131,7 +131,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
             {
                 get
                 {
-                    return Messages.Join("\n");
+                    return new LocalizedString(Messages.Join("\n"));
                 }
             }
 
@@ -183,6 +183,8 @@ namespace EVVONEX.PELMEVEL.ProtoData
             {
                 return Result;
             }
+
+            object IGettable.Get() { return Result; }
 
             /// <summary>
             /// A null ReqEval converts to false.

@@ -1,5 +1,4 @@
 using System;
-using EVVONEX.Core.Attributes;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Math;
 

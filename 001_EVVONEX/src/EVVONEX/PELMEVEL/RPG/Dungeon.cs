@@ -7,13 +7,10 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.Time;
-using EVVONEX.Core.Time.Consumers;
 using EVVONEX.Core.Events;
 using EVVONEX.Core.Values;
-using EVVONEX.Core.Utility;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.PELMEVEL.RPG.Items;
 
 namespace EVVONEX.PELMEVEL.RPG
 {
@@ -473,7 +470,7 @@ namespace EVVONEX.PELMEVEL.RPG
                     throw new System.InvalidOperationException("Unable to find ability " + cmd.AbilityID);
                 }
 
-                var targets = cmd.TargetIDs.BFSelect((int id) => Sim.GetSimObjectByID(id));
+                var targets = cmd.TargetIDs.Select((int id) => Sim.GetSimObjectByID(id)).ToList();
                 Dictionary<string, object> ctx = new Dictionary<string, object>() { { "targets", targets } };
                 // Throws instead of skipping when the ability refuses the resolved targets, so a
                 // rejected command is never partly run.

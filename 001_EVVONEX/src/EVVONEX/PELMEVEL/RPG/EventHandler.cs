@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVVONEX.Core.Attributes;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Events;
 using EVVONEX.Core.Localization;

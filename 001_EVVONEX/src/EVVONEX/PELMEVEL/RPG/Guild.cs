@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
-using EVVONEX.PELMEVEL.Proto;
 using EVVONEX.PELMEVEL.Sim;
 
 namespace EVVONEX.PELMEVEL.RPG

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Parsing;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.Utility;
 using UnityEngine;
-using EVVONEX.Field;
 
 namespace EVVONEX.PELMEVEL.RPG
 {

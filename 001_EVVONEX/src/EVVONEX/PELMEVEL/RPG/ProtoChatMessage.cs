@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Parsing;
 
 namespace EVVONEX.PELMEVEL.RPG
 {

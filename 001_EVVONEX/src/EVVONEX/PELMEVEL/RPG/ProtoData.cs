@@ -186,7 +186,7 @@ namespace EVVONEX.PELMEVEL.RPG
 					ObjectiveProgress = maxProgress;
 				}
 
-				ScriptObjectiveProgress.OnChange();
+				ScriptObjectiveProgress.OnChange.Invoke();
 				// Runs on every positive increment that ends at the cap, including when the quest
 				// is already complete.
 				if (ObjectiveProgress == maxProgress)

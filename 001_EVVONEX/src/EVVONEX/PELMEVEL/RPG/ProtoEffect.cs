@@ -47,7 +47,15 @@ namespace EVVONEX.PELMEVEL.RPG
 		/// </summary>
 		public void Execute(IScriptInspectable context_, params object[] args_)
 		{
-			var args = args_.ToNamedValues();
+			Execute(context_, args_.ToNamedValues());
+		}
+
+		/// <summary>
+		/// Runs the effects with the named values args_ in front of context_.
+		/// </summary>
+		public void Execute(IScriptInspectable context_, Dictionary<string, object> args_)
+		{
+			var args = args_ != null ? new Dictionary<string, object>(args_) : new Dictionary<string, object>();
 			if (Params != null)
 			{
 				foreach (var param in Params)

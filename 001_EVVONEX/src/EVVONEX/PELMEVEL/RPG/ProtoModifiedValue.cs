@@ -274,9 +274,9 @@ namespace EVVONEX.PELMEVEL.RPG
             // A child minimum gets the same simulation and dependency token, so it is tracked like
             // any other value. An @min attribute is evaluated only once, here, and is then fixed
             // in a VarValue with no simulation. When neither is given, the minimum is null.
-            var minimum = MinChild != null ? (IBindable<FixedPointNumber>)MinChild.CreateValueInstance<FixedPointNumber>(context_, simulation_, dependencyToken_) : (MinAttrib != null ? new VarValue<FixedPointNumber>(MinAttrib.EvaluateAs<FixedPointNumber>(context_), sim_: (Sim.Simulation)null) : null);
+            var minimum = MinChild != null ? (IBindable<FixedPointNumber>)MinChild.CreateValueInstance<FixedPointNumber>(context_, simulation_, dependencyToken_) : (MinAttrib != null ? new VarValue<FixedPointNumber>(MinAttrib.EvaluateAs<FixedPointNumber>(context_)) : null);
             // The maximum follows the same rules as the minimum.
-            var maximum = MaxChild != null ? (IBindable<FixedPointNumber>)MaxChild.CreateValueInstance<FixedPointNumber>(context_, simulation_, dependencyToken_) : (MaxAttrib != null ? new VarValue<FixedPointNumber>(MaxAttrib.EvaluateAs<FixedPointNumber>(context_), sim_: (Sim.Simulation)null) : null);
+            var maximum = MaxChild != null ? (IBindable<FixedPointNumber>)MaxChild.CreateValueInstance<FixedPointNumber>(context_, simulation_, dependencyToken_) : (MaxAttrib != null ? new VarValue<FixedPointNumber>(MaxAttrib.EvaluateAs<FixedPointNumber>(context_)) : null);
             var modifiedValue = new ModifiedValue<FixedPointNumber>(baseValue, minimum, maximum);
             modifiedValue.Init(this, context_);
             return modifiedValue;

@@ -2,7 +2,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.RPG.Meta;
 using EVVONEX.PELMEVEL.Sim;
 using System.Collections.Generic;
 
@@ -16,13 +15,13 @@ namespace EVVONEX.PELMEVEL.RPG
 	{
 		[ProtoIndex]
 		public int Index;
-		[ProtoSchema("@min_pos", Type)]
+		[ProtoSchema("@min_pos", Parse.As.Type)]
 		public int MinPosition;
-		[ProtoSchema("@max_pos", Type)]
+		[ProtoSchema("@max_pos", Parse.As.Type)]
 		public int MaxPosition;
-		[ProtoSchema("@friendly_name", Type)]
+		[ProtoSchema("@friendly_name", Parse.As.Type)]
 		public LocalizedString FriendlyName;
-		[ProtoSchema("rewards.*", Type)]
+		[ProtoSchema("rewards.*", Parse.As.Type)]
 		public List<RandomItem> RewardItems;
 
 		/// <summary>

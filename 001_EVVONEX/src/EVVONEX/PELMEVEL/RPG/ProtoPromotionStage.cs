@@ -13,13 +13,13 @@ namespace EVVONEX.PELMEVEL.RPG
 		[ProtoIndex]
 		public int Index;
 
-		[ProtoSchema("@required_tier", Type)]
+		[ProtoSchema("@required_tier", Parse.As.Type)]
 		public int RequiredTier;
 
-        [ProtoSchema(".skins.*", Type)]
+        [ProtoSchema(".skins.*", Parse.As.Type)]
 		public Dictionary<string, ProtoCharacter> Skins;
 
-		[ProtoSchema("recipe", Type)]
+		[ProtoSchema("recipe", Parse.As.Type)]
 		public List<Cost> RecipeCosts;
 
 		[ScriptFunction]

@@ -4,7 +4,6 @@ namespace EVVONEX.PELMEVEL.RPG
     using EVVONEX.Core.BFScript;
     using EVVONEX.Core.Localization;
     using EVVONEX.Core.Serialization;
-    using EVVONEX.PELMEVEL.BFScript;
     using EVVONEX.PELMEVEL.ProtoData;
     using System;
     using System.Collections;

@@ -13,29 +13,29 @@ namespace EVVONEX.PELMEVEL.RPG
 	[ProtoName("regen")]
 	public class ProtoRegen : ProtoClamped
 	{
-		[ProtoSchema("@rate", Type)]
+		[ProtoSchema("@rate", Parse.As.Type)]
 		public Expression RateAttrib;
-		[ProtoSchema("@per", Type)]
+		[ProtoSchema("@per", Parse.As.Type)]
 		public Expression PerAttrib;
-		[ProtoSchema("@interval", Type)]
+		[ProtoSchema("@interval", Parse.As.Type)]
 		public Expression IntervalAttrib;
-		[ProtoSchema("@times", Type)]
+		[ProtoSchema("@times", Parse.As.Type)]
 		public Expression TimesAttrib;
-		[ProtoSchema("@step", Type)]
+		[ProtoSchema("@step", Parse.As.Type)]
 		public Expression StepAttrib;
-		[ProtoSchema("@regen_max", Type)]
+		[ProtoSchema("@regen_max", Parse.As.Type)]
 		public Expression RegenMaxAttrib;
 
-		[ProtoSchema(".regen_max", Type)]
+		[ProtoSchema(".regen_max", Parse.As.Type)]
 		public ProtoValue RegenMaxChild;
-		[ProtoSchema(".rate", Type)]
+		[ProtoSchema(".rate", Parse.As.Type)]
 		public ProtoValue RateChild;
-		[ProtoSchema(".interval", Type)]
+		[ProtoSchema(".interval", Parse.As.Type)]
 		public ProtoValue IntervalChild;
-		[ProtoSchema(".step", Type)]
+		[ProtoSchema(".step", Parse.As.Type)]
 		public ProtoValue StepChild;
 
-		[ProtoSchema("@restart_on_change", Type)]
+		[ProtoSchema("@restart_on_change", Parse.As.Type)]
 		public Expression RestartOnChange;
 
 		public override bool Lazy { get { return false; } }
@@ -58,7 +58,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			else if (MinAttrib != null)
 			{
 				result.Min = new VarValue<FixedPointNumber>(MinAttrib.EvaluateAs<FixedPointNumber>(context_));
-				SetupSkipIf(context_, result.Min, MinAttrib);
+				SetupSkipIf<FixedPointNumber>(context_, result.Min, MinAttrib);
 			}
 
 			// Setup max
@@ -69,7 +69,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			else if (MaxAttrib != null)
 			{
 				result.Max = new VarValue<FixedPointNumber>(MaxAttrib.EvaluateAs<FixedPointNumber>(context_));
-				SetupSkipIf(context_, result.Max, MaxAttrib);
+				SetupSkipIf<FixedPointNumber>(context_, result.Max, MaxAttrib);
 			}
 
 			// Setup regen max
@@ -80,7 +80,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			else if (RegenMaxAttrib != null)
 			{
 				result.RegenMax = new VarValue<FixedPointNumber>(RegenMaxAttrib.EvaluateAs<FixedPointNumber>(context_));
-				SetupSkipIf(context_, result.RegenMax, RegenMaxAttrib);
+				SetupSkipIf<FixedPointNumber>(context_, result.RegenMax, RegenMaxAttrib);
 			}
 
 			// Setup rate
@@ -91,7 +91,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			else if (RateAttrib != null)
 			{
 				result.Rate = new VarValue<FixedPointNumber>(RateAttrib.EvaluateAs<FixedPointNumber>(context_));
-				SetupSkipIf(context_, result.Rate, RateAttrib);
+				SetupSkipIf<FixedPointNumber>(context_, result.Rate, RateAttrib);
 			}
 
 			// Setup per
@@ -108,7 +108,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			else if (IntervalAttrib != null)
 			{
 				result.Interval = new VarValue<TimeSpan>(IntervalAttrib.EvaluateAs<TimeSpan>(context_));
-				SetupSkipIf(context_, result.Interval, IntervalAttrib);
+				SetupSkipIf<TimeSpan>(context_, result.Interval, IntervalAttrib);
 			}
 
 			// Times
@@ -137,7 +137,7 @@ namespace EVVONEX.PELMEVEL.RPG
 				dependencyToken_.OnInvoke(() =>
 				{
 					result.Value = Initial.EvaluateAs<FixedPointNumber>(context_);
-					SetupSkipIf(context_, result, Initial);
+					SetupSkipIf<FixedPointNumber>(context_, result, Initial);
 				});
 			}
 

@@ -1,19 +1,9 @@
 using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
-using EVVONEX.PELMEVEL.Events;
-using EVVONEX.PELMEVEL.Framework;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.ProtoData.Parse;
-using EVVONEX.PELMEVEL.RPG.Cards;
-using EVVONEX.PELMEVEL.RPG.Content;
-using EVVONEX.PELMEVEL.RPG.Content.Behaviours;
-using EVVONEX.PELMEVEL.RPG.Simulation.Behaviours;
-using ActionPriority = EVVONEX.PELMEVEL.RPG.Simulation.ActionPriority;
-using SimTrigger = EVVONEX.PELMEVEL.RPG.Simulation.SimTrigger;
-using VariableType = EVVONEX.PELMEVEL.ProtoData.VariableType;
 
 namespace EVVONEX.PELMEVEL.RPG
 {

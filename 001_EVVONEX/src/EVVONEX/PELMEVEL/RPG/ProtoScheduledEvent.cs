@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Config;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL;
-using EVVONEX.PELMEVEL.Aries;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.ProtoData.Parse;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.Sim;
-using EVVONEX.PELMEVEL.Sim.Components;
 namespace EVVONEX.PELMEVEL.RPG {
     public class ProtoScheduledEvent : ProtoSimObject, IBFSerializable, IBFSerializablePackageID, IScriptInspectable
     {

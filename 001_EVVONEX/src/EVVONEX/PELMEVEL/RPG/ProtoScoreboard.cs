@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using EVVONEX.AccountService.ClientApi;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Data;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.ProtoData.Parse;
 using EVVONEX.PELMEVEL.RPG;
-using EVVONEX.PELMEVEL.RPG.Params;
-using Cysharp.Threading.Tasks;
-using ActionFactory = EVVONEX.PELMEVEL.RPG.Content.Behaviours.ActionFactory;
-using SimTrigger = EVVONEX.PELMEVEL.RPG.Simulation.SimTrigger;
 
 namespace EVVONEX.PELMEVEL.RPG
 {

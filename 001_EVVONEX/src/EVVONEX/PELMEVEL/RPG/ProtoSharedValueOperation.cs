@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Core;
-using EVVONEX.Core.Debugging;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Serialization;
@@ -322,7 +320,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
 			if (fetchExpressions != null && fetchExpressions.ContainsKey("shared_values"))
 			{
-				fetchExpressions = fetchExpressions.CopyOrNew();
+				fetchExpressions = new Dictionary<string, Expression>(fetchExpressions);
 				fetchExpressions.Remove("shared_values");
 			}
 
@@ -386,11 +384,11 @@ namespace EVVONEX.PELMEVEL.RPG
 						// read-only.
 						string scopeName = (isLocked) ? SHARED_VALUE_SCOPE : READ_ONLY_VALUE_SCOPE;
 
-						ValueCollection values = new ValueCollection(root, scopeName, null);
+						ValueCollection values = new ValueCollection(root, scopeName);
 						// Serialized values are loaded before Initialize, so Initialize runs on
 						// top of the stored state rather than replacing it.
 						values.LoadSerializedValues(serializedValues);
-						values.Initialize(sharedValueCollection.Values, root, null, null, scopeName);
+						values.Initialize(sharedValueCollection, root, null, null, scopeName);
 						context.Set(sharedValueCollectionName, values);
 
 						// Only locked collections report changes, so changes to read-only
@@ -444,7 +442,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
 			if (modified != null) { result["modified"] = modified; }
 			// On failure the operation name and the error texts go under SHARED_VALUE_ERROR_KEY.
-			if (failed) { result["results"] = NamedValues.Create(SHARED_VALUE_ERROR_KEY, NamedValues.Create("op", Name, "errors", errors.ToStrings())); }
+			if (failed) { result["results"] = NamedValues.Create(SHARED_VALUE_ERROR_KEY, NamedValues.Create("op", Name, "errors", errors.ConvertAll(e => (string)e))); }
 
 			return result;
 		}

@@ -7,15 +7,12 @@ namespace EVVONEX.PELMEVEL.RPG
 
     using EVVONEX.Core;
     using EVVONEX.Core.BFScript;
-    using EVVONEX.Core.Exceptions;
     using EVVONEX.Core.Serialization;
     using EVVONEX.Core.Values;
     using EVVONEX.PELMEVEL.ProtoData;
     using EVVONEX.Core.Localization;
     using EVVONEX.PELMEVEL.Sim;
     using EVVONEX.Server;
-    using EVVONEX.Addressable;
-    using EVVONEX.Core.BFSaveSystem;
 
     /// <summary>
     /// Shop item definition. It is read from proto data, saved through IBFSerializable and readable
@@ -511,12 +508,12 @@ namespace EVVONEX.PELMEVEL.RPG
         {
             get
             {
-                // The context carries shop_item so the name expression can refer to this item.
+                // The context carries shop_item so the ItemProto expression can refer to this item.
                 var ctx = Hammer.Hammer.Sim.Context.With("shop_item", this);
 
                 if (FriendlyNameDirect != null)
                 {
-                    return FriendlyNameDirect.Evaluate(ctx);
+                    return FriendlyNameDirect;
                 }
 
                 // Without a direct name, the UX name of the item's sim object proto is used. The
@@ -789,7 +786,7 @@ namespace EVVONEX.PELMEVEL.RPG
             // Costs are joined with two spaces. A cost whose resource is not a BaseValue gives
             // null, which String.Join writes as empty text. This uses the plain sim context
             // without shop_item, unlike GetCostString.
-            return String.Join("  ", costInfo.BFSelect(DetermineCostResource).ToArray());
+            return String.Join("  ", costInfo.Select(DetermineCostResource).ToArray());
         }
 
         private static string DetermineCostResource(Cost.Data costDatum)
@@ -824,11 +821,11 @@ namespace EVVONEX.PELMEVEL.RPG
             
             if (includeIcon)
             {
-                return String.Join("  ", costInfo.BFSelect(DetermineCostStringWithResourceIcon).ToArray());
+                return String.Join("  ", costInfo.Select(DetermineCostStringWithResourceIcon).ToArray());
             }
             else
             {
-                return String.Join("  ", costInfo.BFSelect(DetermineCostStringNoResourceIcon).ToArray());
+                return String.Join("  ", costInfo.Select(DetermineCostStringNoResourceIcon).ToArray());
             }
         }
 

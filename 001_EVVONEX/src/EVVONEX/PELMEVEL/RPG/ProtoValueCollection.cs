@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 
@@ -12,6 +14,46 @@ namespace EVVONEX.PELMEVEL.RPG
 		[ProtoSchema(".*", Parse.As.Type)]
 		public Dictionary<string, IProtoValue> Values;
 
+		/// <summary>
+		/// What scripts read as the collection's "value".
+		/// </summary>
+		[ProtoSchema("@value", Parse.As.Type)]
+		public Expression Value;
+
+		/// <summary>
+		/// A shared collection is stored on the server under the key SharedKey gives for the
+		/// evaluated SharedKeyParams ("params"), in the schema SharedSchemaID.
+		/// </summary>
+		[ProtoSchema("@shared_key", Parse.As.Type)]
+		public Expression SharedKey;
+
+		[ProtoSchema(".shared_params@*", Parse.As.Type)]
+		public Dictionary<string, Expression> SharedKeyParams;
+
+		[ProtoSchema("@shared_fetch", Parse.As.Type)]
+		public Expression SharedKeyFetch;
+
+		[ProtoSchema("@shared_lifetime", Parse.As.Type)]
+		public Expression SharedLifetime;
+
+		[ProtoSchema("@shared_schema_id", Parse.As.Type)]
+		public int SharedSchemaID;
+
+		/// <summary>
+		/// The admin settings of the values that have them, by value name.
+		/// </summary>
+		public Dictionary<string, object> GetAdmins(IScriptInspectable context_)
+		{
+			var result = new Dictionary<string, object>();
+			if (Values == null) return result;
+			foreach (var pair in Values)
+			{
+				var value = pair.Value as ProtoValue;
+				if (value != null && value.Admin != null) result[pair.Key] = value.Admin.Evaluate(pair.Key, context_);
+			}
+			return result;
+		}
+
 		public byte VERSION { get { return 0; } }
 
 		string IBFSerializablePackageID.PackageID { get { return null; } }
@@ -20,6 +62,12 @@ namespace EVVONEX.PELMEVEL.RPG
 		{
 			base.Serialize(serializer_);
 			if (Values != null) serializer_.SerializeMember("Values", Values);
+			if (Value != null) serializer_.SerializeMember("Value", Value);
+			if (SharedKey != null) serializer_.SerializeMember("SharedKey", SharedKey);
+			if (SharedKeyParams != null) serializer_.SerializeMember("SharedKeyParams", SharedKeyParams);
+			if (SharedKeyFetch != null) serializer_.SerializeMember("SharedKeyFetch", SharedKeyFetch);
+			if (SharedLifetime != null) serializer_.SerializeMember("SharedLifetime", SharedLifetime);
+			if (SharedSchemaID != 0) serializer_.SerializeMember("SharedSchemaID", SharedSchemaID);
 		}
 
 		public void Deserialize(byte version_, string member_, object value_)
@@ -27,6 +75,12 @@ namespace EVVONEX.PELMEVEL.RPG
 			switch (member_)
 			{
 				case "Values": Values = (Dictionary<string, IProtoValue>)value_; break;
+				case "Value": Value = (Expression)value_; break;
+				case "SharedKey": SharedKey = (Expression)value_; break;
+				case "SharedKeyParams": SharedKeyParams = (Dictionary<string, Expression>)value_; break;
+				case "SharedKeyFetch": SharedKeyFetch = (Expression)value_; break;
+				case "SharedLifetime": SharedLifetime = (Expression)value_; break;
+				case "SharedSchemaID": SharedSchemaID = Convert.ToInt32(value_); break;
 				default: base.Deserialize(version_, member_, value_); break;
 			}
 		}

@@ -1,8 +1,5 @@
-using EVVONEX.Binary.Serialization;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Attributes;
-using EVVONEX.Core.Extensions;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.RPG.Generated;

@@ -4,7 +4,6 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.ProtoData.Materials;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Hammer;

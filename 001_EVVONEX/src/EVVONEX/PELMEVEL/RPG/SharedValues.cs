@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 
-using EVVONEX.PELMEVEL.RPG.Extensions;
 
 
 namespace EVVONEX.PELMEVEL.RPG

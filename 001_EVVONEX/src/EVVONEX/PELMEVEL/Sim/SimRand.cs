@@ -4,7 +4,7 @@ using EVVONEX.Core.Serialization;
 
 namespace EVVONEX.PELMEVEL.Sim
 {
-	public class SimRand : Random, IBFSerializable, IBFSerializablePackageID
+	public class SimRand : EVVONEX.Core.Random, IBFSerializable, IBFSerializablePackageID
 	{
 		#region Fields
 

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.RPG.Parsers;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Hammer;
-using EVVONEX.Hammer.UX;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {

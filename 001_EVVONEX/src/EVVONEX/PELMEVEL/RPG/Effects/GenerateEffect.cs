@@ -4,7 +4,6 @@ using EVVONEX.Core;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Tunables;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {

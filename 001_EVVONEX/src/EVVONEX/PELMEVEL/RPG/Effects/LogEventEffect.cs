@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.BFScript.Tunables;
 using System;
 using com.adjust.sdk;
 

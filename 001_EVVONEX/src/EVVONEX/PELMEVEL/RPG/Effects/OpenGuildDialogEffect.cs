@@ -2,7 +2,6 @@ using System;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
-using EVVONEX.PELMEVEL.RPG.Data;
 using EVVONEX.PELMEVEL.ProtoData;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects {

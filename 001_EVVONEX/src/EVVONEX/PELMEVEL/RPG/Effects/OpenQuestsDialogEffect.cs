@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Debug;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.Tasks;
-using EVVONEX.PELMEVEL.RPG.Quests;
 using EVVONEX.PELMEVEL.ProtoData;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects {

@@ -2,10 +2,8 @@ using System;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.Core.Serialization;
 using EVVONEX.Core.BFScript;
-using EVVONEX.PELMEVEL.RPG.Parsers;
 using EVVONEX.Core;
 using EVVONEX.Core.Events;
-using EVVONEX.PELMEVEL.ProtoData.OTF.Values;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {

@@ -149,18 +149,18 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
             // "sim_type" is always present, even as Auto, so the handler can tell RPG from dungeon
             // actions.
-            var @params = HelperExtensions
+            var @params = (Dictionary<string, object>)HelperExtensions
                 .Merge(
                     NamedValues
                         .Create(
                             "sim_type", _simType),
                     Params
                         .Evaluate(context_)
-                        .Merge(ParamsExp, context_));
+                        .Merge(ParamsExp, context_), out _);
 
             // onProcessed_ is passed as null here, so no effects are queued after the action is
             // processed.
-            Action onResponse = null;
+            System.Action onResponse = null;
             Action<object> onResponse_ = null;
 
             // The response callback is built only when at least one branch exists. With neither
@@ -178,7 +178,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
         public interface Handler
         {
-            void ProcessAction(int id_, Dictionary<string, object> params_, Action onProcessed_, Action<object> onResponse_);
+            void ProcessAction(int id_, Dictionary<string, object> params_, System.Action onProcessed_, Action<object> onResponse_);
         }
     }
 }

@@ -109,7 +109,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
             var @params = Params.Evaluate(context_)
                 .Merge(ParamsExp, context_);
 
-            Action onResponse = null;
+            System.Action onResponse = null;
             Action<object> onResponse_ = null;
 
             // The effects are queued against the original context_ only when the handler calls
@@ -136,7 +136,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
         public interface Handler
         {
-            void ProcessCommand(string name_, Dictionary<string, object> params_, Action onProcessed_, Action<object> onResponse_);
+            void ProcessCommand(string name_, Dictionary<string, object> params_, System.Action onProcessed_, Action<object> onResponse_);
         }
     }
 }

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using EVVONEX.Core;
-using EVVONEX.Core.IO;
 using EVVONEX.Core.Values;
 using EVVONEX.Core.BFScript;
 
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.ProtoData.Parse;
-using EVVONEX.PELMEVEL.RPG.Extensions;
 using EVVONEX.Server;
 
 

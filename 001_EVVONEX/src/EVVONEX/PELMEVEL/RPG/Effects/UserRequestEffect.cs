@@ -5,7 +5,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.ProtoData.Parse;
-using EVVONEX.Session.RPGSession;
+using static EVVONEX.Session.RPGSession;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {

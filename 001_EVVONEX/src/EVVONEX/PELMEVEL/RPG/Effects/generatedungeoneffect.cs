@@ -3,7 +3,6 @@
 using EVVONEX;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.Types;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Generated;

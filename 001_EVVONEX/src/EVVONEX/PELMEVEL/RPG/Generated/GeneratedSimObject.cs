@@ -1,16 +1,12 @@
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.InteropTypes;
-using EVVONEX.Core.Migration;
-using EVVONEX.Core.Randomness;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG.Effects;
-using EVVONEX.PELMEVEL.Serialization;
 using EVVONEX.PELMEVEL.Sim;
-using EVVONEX.PELMEVEL.Sim.Compiler;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace EVVONEX.PELMEVEL.RPG.Generated
 {
@@ -399,7 +395,7 @@ namespace EVVONEX.PELMEVEL.RPG.Generated
 			Params.Remove("loot");
 			if (customLoot != null)
 			{
-                customLoot = customLoot.BFSelect(HelperExtensions.CopyOrNull);
+                customLoot = customLoot.Select(HelperExtensions.CopyOrNull).ToList();
                 if (Loot != null)
 				{
                     Loot.AddRange(customLoot);

@@ -1,0 +1,188 @@
+using System;
+using Action = System.Action;
+using System.Collections.Generic;
+using EVVONEX.Ads;
+using EVVONEX.Core;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.Mail;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
+using EVVONEX.PELMEVEL.Sim;
+using EVVONEX.Server;
+using EVVONEX.Session;
+
+namespace EVVONEX.Hammer
+{
+    /// <summary>
+    /// The player's side of the game: the RPG simulation, the UX objects showing it and the server
+    /// session. User commands run on the simulation and are sent to the server as queued requests
+    /// ("/game/command", the command BF-serialized in base64); a ServerFirst command runs only once
+    /// the server has accepted it. Scripts reach it as "ux", and its context answers the
+    /// sim_command_handler and sim_action_handler keys.
+    /// </summary>
+    public class RPGUX : IScriptInspectable, ITimeProvider, SimCommandEffect.Handler, SimActionEffect.Handler
+    {
+        public RPGSim RPGSim { get; private set; }
+        public RPGSession Session { get; private set; }
+        public UXManager Manager { get; private set; }
+        public Context Context { get; private set; }
+        public UXObject PlayerUX { get; private set; }
+        public DungeonSim DungeonSim { get; set; }
+        public DungeonUX Dungeon { get; set; }
+
+        public bool AreAdsEnabled { get { return BFAds.AreAdsEnabled; } }
+
+        public DateTime Now { get { return Session != null ? Session.Now() : DateTime.UtcNow; } }
+        public DateTime RealTime { get { return DateTime.UtcNow; } }
+
+        public RPGUX(RPGSim sim_, RPGSession session_)
+        {
+            RPGSim = sim_;
+            Session = session_;
+            Context = new Context(sim_.Context);
+            Context.Set("ux", this);
+            Context.Set(SimCommandEffect.HandlerKey, this);
+            Context.Set(SimActionEffect.HandlerKey, this);
+            Manager = new UXManager(this, Context);
+            if (sim_.Player != null)
+            {
+                PlayerUX = new UXObject(Manager, sim_.Player);
+            }
+        }
+
+        /// <summary>One frame: the simulation catches up with the clock, then the UX runs its queued work.</summary>
+        public void Update()
+        {
+            RPGSim.Update(Now);
+            Manager.Update();
+        }
+
+        /// <summary>Runs the command on the next UX frame; see ProcessUserCommand.</summary>
+        public void QueueUserCommand(SimCommand command_, Action onProcessed_ = null, Action<Response> onResponse_ = null)
+        {
+            Manager.QueueAction(() => ProcessUserCommand(command_, onProcessed_, onResponse_));
+        }
+
+        public void QueueUserCommand(ProtoCommand proto_, Dictionary<string, object> params_, Action onProcessed_ = null)
+        {
+            QueueUserCommand(CommandFor(proto_, params_), onProcessed_);
+        }
+
+        /// <summary>
+        /// Runs the command now, then sends a user command to the server; a ServerFirst command
+        /// runs once the server has accepted it. onResponse_ and a NamedCommand's OnResponse get
+        /// the reply, or a ClientError response when the simulation refuses the command (which is
+        /// then not sent).
+        /// </summary>
+        public void ProcessUserCommand(SimCommand command_, Action onProcessed_ = null, Action<Response> onResponse_ = null)
+        {
+            var user = command_ as UserCommand;
+            var named = command_ as NamedCommand;
+            bool serverFirst = user != null && user.ServerFirst && Session != null;
+            Action<Response> respond = res =>
+            {
+                onResponse_.SafeInvoke(res);
+                if (named != null) named.OnResponse.SafeInvoke(res);
+            };
+            Func<bool> run = () =>
+            {
+                try
+                {
+                    RPGSim.ProcessCommand(command_);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogWarning("RPGUX: " + command_ + " refused: " + e.Message);
+                    respond(new Response(Response.ErrorType.ClientError, e.Message));
+                    return false;
+                }
+                onProcessed_.SafeInvoke();
+                return true;
+            };
+            command_.Time = RPGSim.Now;
+            if (!serverFirst && !run())
+            {
+                return;
+            }
+            if (user == null || Session == null)
+            {
+                return;
+            }
+            Session.UserRequest(RPGSession.UserRequestType.Queued, "/game/command", res =>
+            {
+                if (!serverFirst || res.IsError || run())
+                {
+                    respond(res);
+                }
+            }, "command", BFSerializer.SerializeAndBase64Encode(SerializableTypes.Instance, command_));
+        }
+
+        public void ProcessCommandFromProtoAction(ProtoCommand proto_, Dictionary<string, object> params_, Action onProcessed_ = null)
+        {
+            ProcessUserCommand(CommandFor(proto_, params_), onProcessed_);
+        }
+
+        /// <summary>A data command is found by its name when it is one of the RPG sim's named commands, otherwise by ID.</summary>
+        private SimCommand CommandFor(ProtoCommand proto_, Dictionary<string, object> params_)
+        {
+            var named = RPGSim.ProtoData.RPGSimCommands;
+            if (named != null && proto_.Name != null && named.GetOrDefault(proto_.Name) == proto_)
+            {
+                return new NamedCommand(proto_.Name, params_);
+            }
+            return new AnonymousActionCommand(proto_.ProtoID, params_);
+        }
+
+        /// <summary>Claims a mail message through the "process_mail" command, which applies its gifts and tells the server.</summary>
+        public void ProcessMail(MailMessage message_)
+        {
+            message_.Read = true;
+            QueueUserCommand(new NamedCommand("process_mail", "message", message_));
+        }
+
+        void SimCommandEffect.Handler.ProcessCommand(string name_, Dictionary<string, object> params_, Action onProcessed_, Action<object> onResponse_)
+        {
+            QueueUserCommand(new NamedCommand(name_, params_), onProcessed_, onResponse_ == null ? null : new Action<Response>(r => onResponse_(r)));
+        }
+
+        void SimActionEffect.Handler.ProcessAction(int id_, Dictionary<string, object> params_, Action onProcessed_, Action<object> onResponse_)
+        {
+            QueueUserCommand(new AnonymousActionCommand(id_, params_), onProcessed_, onResponse_ == null ? null : new Action<Response>(r => onResponse_(r)));
+        }
+
+        #region IScriptInspectable
+
+        public object ScriptGet(object key_)
+        {
+            object result;
+            if (!ScriptTryGet(key_, out result))
+            {
+                throw new ArgumentException(key_ != null ? key_.ToString() : "<null>");
+            }
+            return result;
+        }
+
+        public bool ScriptIsSet(object key_)
+        {
+            object result;
+            return ScriptTryGet(key_, out result);
+        }
+
+        /// <summary>"player_ux", "manager", "session" and "dungeon_sim", then anything the UX context holds (the sim's globals).</summary>
+        public bool ScriptTryGet(object key_, out object result_)
+        {
+            switch (key_ != null ? key_.ToString() : null)
+            {
+                case "player_ux": result_ = PlayerUX; return true;
+                case "manager": result_ = Manager; return true;
+                case "session": result_ = Session; return true;
+                case "dungeon_sim": result_ = DungeonSim; return true;
+                default: return Context.ScriptTryGet(key_, out result_);
+            }
+        }
+
+        #endregion
+    }
+}

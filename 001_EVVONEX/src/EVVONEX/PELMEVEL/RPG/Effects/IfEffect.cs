@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.ProtoData;
+
+namespace EVVONEX.PELMEVEL.RPG.Effects
+{
+    /// <summary>
+    /// Script effect "if". Runs the effects of the first branch whose test holds, else the "else"
+    /// effects. A branch without a test always holds.
+    /// </summary>
+    [ProtoName("if")]
+    public class IfEffect : Effect, IBFSerializable, IBFSerializablePackageID
+    {
+        [ProtoSchema("branch", Parse.As.Type)]
+        public List<Branch> Branches;
+
+        [ProtoSchema("else.*", Parse.As.Type)]
+        public List<Effect> Else;
+
+        public byte VERSION { get { return 0; } }
+        string IBFSerializablePackageID.PackageID { get { return null; } }
+
+        public void Serialize(IBFMemberSerializer serializer_)
+        {
+            base.Serialize(serializer_);
+            if (Branches != null)
+                serializer_.SerializeMember("Branches", Branches);
+            if (Else != null)
+                serializer_.SerializeMember("Else", Else);
+        }
+
+        public void Deserialize(byte version_, string member_, object value_)
+        {
+            switch (member_)
+            {
+                case "Branches":
+                    Branches = (List<Branch>)value_;
+                    break;
+                case "Else":
+                    Else = (List<Effect>)value_;
+                    break;
+                default:
+                    base.Deserialize(version_, member_, value_);
+                    break;
+            }
+        }
+
+        public override void Execute(IScriptInspectable context_)
+        {
+            base.Execute(context_);
+
+            for (int i = 0; Branches != null && i < Branches.Count; ++i)
+            {
+                if (Branches[i].Test.EvaluateAs(context_, true))
+                {
+                    Branches[i].Effects.ExecuteAll(context_);
+                    return;
+                }
+            }
+            Else.ExecuteAll(context_);
+        }
+
+        /// <summary>
+        /// One test with the effects it guards.
+        /// </summary>
+        public class Branch : ProtoObject, IBFSerializable, IBFSerializablePackageID
+        {
+            [ProtoSchema("@test", Parse.As.Type)]
+            public Expression Test;
+
+            [ProtoSchema(".*", Parse.As.Type)]
+            public List<Effect> Effects;
+
+            public byte VERSION { get { return 0; } }
+            string IBFSerializablePackageID.PackageID { get { return null; } }
+
+            public void Serialize(IBFMemberSerializer serializer_)
+            {
+                base.Serialize(serializer_);
+                if (Test != null)
+                    serializer_.SerializeMember("Test", Test);
+                if (Effects != null)
+                    serializer_.SerializeMember("Effects", Effects);
+            }
+
+            public void Deserialize(byte version_, string member_, object value_)
+            {
+                switch (member_)
+                {
+                    case "Test":
+                        Test = (Expression)value_;
+                        break;
+                    case "Effects":
+                        Effects = (List<Effect>)value_;
+                        break;
+                    default:
+                        base.Deserialize(version_, member_, value_);
+                        break;
+                }
+            }
+        }
+    }
+}

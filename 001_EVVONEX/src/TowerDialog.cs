@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// The tower screen; its sections (TowerSection) draw the tower art it holds.
+/// </summary>
+public class TowerDialog : ListDialog
+{
+    public Texture TowerTexture;
+
+    protected override void Fill(object state_)
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.ProtoData;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  public class ProtoTests
+  {
+    static Expression L(object v) => new LiteralExpression(v);
+
+    // A weighted table never rolls an excluded item; listing what could drop shows every item with its share of the weight.
+    [Fact]
+    public void RandomTableRollsIncludedItemsAndListsChances()
+    {
+      var table = new RandomTable { Items = new List<RandomItem> {
+        new RandomItem { Name = "a", Weight = L((FixedPointNumber)1L) },
+        new RandomItem { Name = "b", Weight = L((FixedPointNumber)3L) },
+        new RandomItem { Name = "c", IncludeIf = L(false) } } };
+      var random = new EVVONEX.Core.Random(7);
+      var rolled = Enumerable.Range(0, 40).Select(i => table.Roll(random, new Context()).Single()["name"]).ToList();
+      Assert.DoesNotContain("c", rolled);
+      Assert.Contains("a", rolled);
+      Assert.Contains("b", rolled);
+
+      var chances = table.Roll(null, new Context()).ToDictionary(r => (string)r["name"], r => (double)r[RandomItem.CHANCE]);
+      Assert.Equal(new Dictionary<string, double> { { "a", 20.0 }, { "b", 60.0 }, { "c", 20.0 } }, chances);
+    }
+  
+    // A panel builds its children under the host with the list's default width, is named in the caller's context, runs its init effects after its children and wires clicks.
+    [Fact]
+    public void PanelInstantiatesItsControls()
+    {
+      var seen = new List<object>();
+      var panel = new ProtoPanel { Name = "box", Children = new ProtoControl.ProtoControlList {
+        Defaults = new Dictionary<string, Expression> { { "width", L(50f) } },
+        Controls = new List<ProtoControl> {
+          new ProtoLabel { Name = "title", Text = L("Hi") },
+          new ProtoButton { Name = "ok", Width = L(80f), ClickEffects = new List<Effect> { new DelegateEffect(c => seen.Add("clicked")) } } } },
+        InitEffects = new List<Effect> { new DelegateEffect(c => seen.Add(c.ScriptGet("title"))) } };
+      var context = new Context();
+      dfControl built = null;
+      panel.Instantiate(new GameObject("dialog").AddComponent<dfPanel>(), context, c => built = c);
+
+      var label = (dfLabel)built.Controls[0];
+      var button = (dfButton)built.Controls[1];
+      Assert.Equal(new[] { "Hi", "50", "80" }, new[] { label.Text, label.Width.ToString(), button.Width.ToString() });
+      Assert.Same(built, context.ScriptGet("box"));
+      Assert.True(button.DoClick());
+      Assert.Equal(new object[] { label, "clicked" }, seen);
+    }
+  }
+}
