@@ -25,7 +25,7 @@ namespace EVVONEX.Tests
       public override void Execute(IScriptInspectable context_) => Seen.Add(What.Evaluate(context_));
     }
 
-    class Clock : ITimeProvider
+    internal class Clock : ITimeProvider
     {
       public DateTime Now { get; set; }
       public DateTime RealTime => Now;

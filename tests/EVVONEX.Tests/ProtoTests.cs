@@ -1,8 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
+using EVVONEX.Core.Values;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
 using UnityEngine;
 using Xunit;
 
@@ -51,6 +55,44 @@ namespace EVVONEX.Tests
       Assert.Same(built, context.ScriptGet("box"));
       Assert.True(button.DoClick());
       Assert.Equal(new object[] { label, "clicked" }, seen);
+    }
+
+    // An action is refused while a requirement fails or a cost is short; run, it pays its cost and runs its effects with its owner.
+    [Fact]
+    public void ActionChecksRequirementsAndPaysCosts()
+    {
+      int gold = 5;
+      var ran = new List<object>();
+      var action = new ProtoAction {
+        Requirements = new List<Requirement> { new Requirement { Expression = new PropertyExpression("ready") } },
+        Costs = new List<Cost> { new Cost { Resource = L(new GetterSetter<int>(() => gold, v => gold = v)), Amount = L(3) } },
+        Effects = new List<Effect> { new DelegateEffect(c => ran.Add(c.ScriptGet("owner"))) } };
+      var context = new Context(new Dictionary<string, object> { { "ready", false } });
+      Assert.Equal(ProtoAction.EvalResult.RequirementsFailed, action.Evaluate(context, null));
+
+      context.Set("ready", true);
+      Assert.True(action.CanExecute(context));
+      action.Execute("hero", context);
+      Assert.Equal(2, gold);
+      Assert.Equal(new object[] { "hero" }, ran);
+      Assert.Equal(ProtoAction.EvalResult.CostsFailed, action.Evaluate(context, null));
+    }
+
+    // Proto data survives the binary round trip: a set of tags, a number the writer packs small, the look's nested protos, shared schemas by ID.
+    [Fact]
+    public void ProtoDataRoundTrips()
+    {
+      var data = new RPGData {
+        ProtoSimObjects = new Dictionary<int, ProtoSimObject> { { 3, new ProtoAction { Name = "act", ProtoID = 3, Tags = new TagCollection { "a" } } } },
+        UXWidgets = new Dictionary<string, ProtoUX> { { "w", new ProtoUX { Model = new ProtoModel { DefaultBlendTime = 0.5f, Attachments = new Dictionary<string, ProtoAttachment> { { "a", new ProtoAttachment() } } } } } },
+        SharedValueCollections = new ProtoValueCollectionsByID { { 1, new ProtoValueCollection() } } };
+      var back = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, BFSerializer.Serialize(SerializableTypes.Instance, data));
+      var act = (ProtoAction)back.ProtoSimObjects[3];
+      Assert.Equal(3, act.ProtoID);
+      Assert.Contains("a", act.Tags);
+      Assert.Equal(0.5f, back.UXWidgets["w"].Model.DefaultBlendTime);
+      Assert.True(back.UXWidgets["w"].Model.Attachments["a"].Visible);
+      Assert.Single(back.SharedValueCollections);
     }
   }
 }

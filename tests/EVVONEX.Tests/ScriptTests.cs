@@ -34,6 +34,7 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 5, 8 }, Call(P("player.items.slice"), L(1)).EvaluateAsArray<int>(ctx));
       var map = new MapExpression(new Dictionary<Expression, Expression> { { L("n"), new ArrayExpression(P("player.name"), L(1)) } });
       Assert.Equal(new object[] { "Ann", 1 }, map.EvaluateAs<Dictionary<string, object[]>>(ctx)["n"]);
+      Assert.Equal("{\"n\": [1, \"a\"]}", L(new Dictionary<string, object> { { "n", new List<object> { 1, "a" } } }).ToString());
 
       var format = new StringExpression();
       format.Deserialize(0, "_format", new LiteralExpression("{0} has {1}"));

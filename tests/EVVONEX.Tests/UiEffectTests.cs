@@ -15,12 +15,6 @@ namespace EVVONEX.Tests
   {
     static Expression L(object v) => new LiteralExpression(v);
 
-    class Clock : ITimeProvider
-    {
-      public DateTime Now => new DateTime(2020, 1, 1);
-      public DateTime RealTime => Now;
-    }
-
     class Mark : Effect
     {
       public List<string> Seen;
@@ -46,7 +40,7 @@ namespace EVVONEX.Tests
     public void MessageBoxHoldsTheScriptUntilOk()
     {
       var seen = new List<string>();
-      var tasks = new SerialTaskScheduler(new Clock());
+      var tasks = new SerialTaskScheduler(new EffectTests.Clock());
       var context = new Context(new Dictionary<string, object> { { "task_manager", tasks } });
       new MessageBoxEffect
       {

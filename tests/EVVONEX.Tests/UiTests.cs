@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
+using EVVONEX.PELMEVEL.ProtoData;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +41,22 @@ namespace EVVONEX.Tests
       box.EnterText("abc");
       Assert.Equal("abc", got);
       Assert.Null(dfGUIManager.Find("GenericInputDialog"));
+    }
+
+    // A data-driven dialog: ScriptedDialog builds its proto's controls (a proto with no values); back closes it.
+    [Fact]
+    public void ProtoDialogBuildsItsControls()
+    {
+      var ctx = new Context(ScriptFunctions.Context);
+      new UXManager(new EffectTests.Clock(), ctx);
+      var proto = new ProtoDialog { Name = "greeting", Controls = new ProtoControl.ProtoControlList {
+        Controls = new List<ProtoControl> { new ProtoLabel { Name = "Greeting", Text = new LiteralExpression("Hi there") } } } };
+      UIManager.Instance.PushDialog<ScriptedDialog>(new ScriptSetupState { Proto = proto, Context = ctx, Params = new Dictionary<string, object>() });
+      Frames(1);
+      Assert.NotNull(dfGUIManager.Find("greeting/Greeting"));
+      Input.PressKey(KeyCode.Escape);
+      Frames(2);
+      Assert.Null(dfGUIManager.Find("greeting"));
     }
 
     // Inspectors registered in ScriptInspectors: a colour's hue, a GameObject's children and position, a control's dialog.

@@ -42,7 +42,7 @@ namespace EVVONEX.Core.BFScript
             if (value_ == null) return "null";
             if (value_ is string) return "\"" + ((string)value_).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
             if (value_ is bool) return (bool)value_ ? "true" : "false";
-            if (value_ is IDictionary) return "{" + ((IDictionary)value_).Cast<DictionaryEntry>().Select(e => Print(e.Key) + ": " + Print(e.Value)).Join(", ") + "}";
+            if (value_ is IDictionary) return "{" + ((IDictionary)value_).Keys.Cast<object>().Select(k => Print(k) + ": " + Print(((IDictionary)value_)[k])).Join(", ") + "}";
             if (value_ is IList) return "[" + ((IList)value_).Cast<object>().Select(Print).Join(", ") + "]";
             if (value_ is IFormattable) return ((IFormattable)value_).ToString(null, CultureInfo.InvariantCulture);
             return value_.ToString();

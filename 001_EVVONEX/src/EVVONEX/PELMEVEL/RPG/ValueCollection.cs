@@ -63,6 +63,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		public void Initialize(ProtoValueCollection proto_, IScriptInspectable context_, Simulation simulation_ = null, CallbackToken dependencyToken_ = null, string scope_ = null)
 		{
 			Proto = proto_;
+			if (proto_ == null) return;
 			var context = new Context(this, context_ ?? _context);
 			if (proto_.SharedKey != null)
 			{
