@@ -10,6 +10,11 @@ namespace EVVONEX.Example
     {
         public static int Main()
         {
+            // The game server is not rebuilt: unless EVVONEX_SERVER_URL names one, its stand-in runs on loopback.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("EVVONEX_SERVER_URL")))
+            {
+                Environment.SetEnvironmentVariable("EVVONEX_SERVER_URL", new GameServer.LocalGameServer().Url);
+            }
             var root = new GameObject("Hammer");
             root.AddComponent<EVVONEX.Hammer.Hammer>();
             PlayerLoop.RunFrame();
@@ -39,8 +44,13 @@ namespace EVVONEX.Example
             switch (words[0])
             {
                 case "wait":
+                    // Frames at the engine's pace, so that network replies arrive between them as on a device.
                     int frames;
-                    PlayerLoop.Run(words.Length > 1 && int.TryParse(words[1], out frames) ? frames : 1);
+                    frames = words.Length > 1 && int.TryParse(words[1], out frames) ? frames : 1;
+                    for (int i = 0; i < frames && PlayerLoop.RunFrame(); i++)
+                    {
+                        System.Threading.Thread.Sleep((int)(PlayerLoop.FrameTime * 1000));
+                    }
                     return true;
                 case "back":
                     Input.PressKey(KeyCode.Escape);

@@ -333,6 +333,16 @@ public class BFScrollPanel : dfScrollPanel, IScriptInspectable
         CreateControls();
     }
 
+    /// <summary>
+    /// Fills the view: items are added at the end while data remains and the last one is inside the panel.
+    /// </summary>
+    protected override void CreateControls()
+    {
+        _clipRect = new Rect(Vector2.zero, Size);
+        while (_data != null && _dataIndex + Controls.Count < _data.Count && (Controls.Count == 0 || InView(Controls.Last())))
+            AddItemToEnd();
+    }
+
     private dfControl AddItemToEnd(int count_ = 1)
     {
         var dialog = GuiHelper.GetDialog(this);

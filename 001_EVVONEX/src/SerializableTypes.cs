@@ -559,6 +559,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         RegisterListType<UserCommand>();
         RegisterListType<int>();
         RegisterListType<string>();
+        RegisterListType<object>();
         RegisterListType<Dictionary<string, object>>();
         // These are nested lists. The inner List<Effect> and List<int> are registered earlier in
         // this block.

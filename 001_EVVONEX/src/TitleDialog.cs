@@ -14,6 +14,7 @@ public class TitleDialog : DialogBase
 
 	public override void Setup(object state, Action callback = null)
 	{
+		TapToPlayLabel.Text = EVVONEX.PELMEVEL.RPG.BuiltInStrings.Instance.TAP_TO_PLAY;
 		SetTapToPlay(state is bool && (bool)state);
 		base.Setup(state, callback);
 	}

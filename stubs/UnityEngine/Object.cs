@@ -78,6 +78,7 @@ namespace UnityEngine
             try { clone = CloneTree(go, map); } finally { GameObject.Suspend--; }
             clone.name = go.name + "(Clone)";
             foreach (var pair in map) if (pair.Value is Component c && !(c is Transform)) CopyFields(pair.Key, c, map);
+            foreach (var pair in map) if (pair.Key is Animation a) { var b = (Animation)pair.Value; b.clip = a.clip; b.wrapMode = a.wrapMode; foreach (AnimationState s in a) b.AddClip(s.clip, s.name); }
             clone.transform.SetParent(parent, worldPositionStays);
             clone.Refresh();
             return map[original];

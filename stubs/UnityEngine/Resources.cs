@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine's Resources.Load and AssetBundle (the engine is not rebuilt): the game's art is missing, so loading gives blank placeholders.
+// Stand-in for UnityEngine's Resources.Load, TextAsset and AssetBundle (the engine is not rebuilt): files of the Resources folder next to the program; the missing art gives blank placeholders.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -11,20 +12,35 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 
+    /// <summary>A file of a Resources folder (.bytes or .txt), as raw bytes or UTF-8 text.</summary>
+    public class TextAsset : Object
+    {
+        public byte[] bytes { get; internal set; }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+    }
+
     public static partial class Resources
     {
+        /// <summary>The Resources folder on disk: "Resources" next to the program.</summary>
+        static readonly string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path) { return Load(path, typeof(GameObject)); }
 
-        /// <summary>A blank 1x1 texture for a texture; else a prefab placeholder (one per path): a GameObject named after the path's last part,
-        /// holding the component of that name if there is one, whose serialized component fields each get a child holding an empty component of their type.
+        /// <summary>A TextAsset from the Resources folder (null when there is no file); a blank 1x1 texture for a texture; else a prefab placeholder (one per path): a GameObject named after the path's last part,
+        /// holding the component of that name if there is one (else the component asked for), whose serialized component fields each get a child holding an empty component of their type, and whose serialized arrays are empty.
         /// Placeholders sit under an inactive root, as prefabs sit outside the scene: their copies made by Instantiate come alive.</summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
             var name = path.Substring(path.LastIndexOf('/') + 1);
+            if (systemTypeInstance == typeof(TextAsset))
+            {
+                var file = new[] { ".bytes", ".txt" }.Select(e => Path.Combine(Folder, path + e)).FirstOrDefault(File.Exists);
+                return file != null ? new TextAsset { name = name, bytes = File.ReadAllBytes(file) } : null;
+            }
             if (typeof(Texture).IsAssignableFrom(systemTypeInstance)) return new Texture2D(1, 1) { name = name };
             if (systemTypeInstance != typeof(GameObject) && !typeof(Component).IsAssignableFrom(systemTypeInstance)) return null;
-            if (!Loaded.TryGetValue(path, out var go) || go == null) Loaded[path] = go = Placeholder(name);
+            if (!Loaded.TryGetValue(path, out var go) || go == null) Loaded[path] = go = Layout(path, Placeholder(name, systemTypeInstance));
             return systemTypeInstance == typeof(GameObject) ? go : go.GetComponent(systemTypeInstance);
         }
 
@@ -32,27 +48,64 @@ namespace UnityEngine
         static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>();
         static GameObject _holder; // inactive root keeping placeholders out of the running scene
 
-        static GameObject Placeholder(string name)
+        static Type ComponentType(string name)
         {
-            if (_holder == null) { _holder = new GameObject("Resources (loaded)"); _holder.SetActive(false); }
-            var go = new GameObject(name);
-            go.transform.SetParent(_holder.transform, false);
             if (!Types.TryGetValue(name, out var type))
                 Types[name] = type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                     .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                     .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType);
-            if (type == null) return go;
-            var c = go.AddComponent(type);
-            for (var t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), false)
-                        && typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType != typeof(Transform) && f.GetValue(c) == null)
-                    {
-                        var child = new GameObject(f.Name);
-                        child.transform.SetParent(go.transform, false);
-                        f.SetValue(c, child.AddComponent(f.FieldType));
-                    }
+            return type;
+        }
+
+        // The prefab's layout from Resources/PATH.layout if there is one: per line a path of children below the prefab
+        // (a missing child is made, or moved there from the prefab's top level) and the names of the components it gets.
+        static GameObject Layout(string path, GameObject go)
+        {
+            var layout = Path.Combine(Folder, path + ".layout");
+            if (!File.Exists(layout)) return go;
+            foreach (var words in File.ReadAllLines(layout).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0))
+            {
+                var at = go.transform;
+                foreach (var part in words[0].Split('/'))
+                {
+                    var next = at.Find(part) ?? go.transform.Find(part) ?? new GameObject(part).transform;
+                    next.SetParent(at, false);
+                    at = next;
+                }
+                foreach (var type in words.Skip(1).Select(ComponentType))
+                    if (at.GetComponent(type) == null) at.gameObject.AddComponent(type);
+            }
             return go;
+        }
+
+        static GameObject Placeholder(string name, Type asked)
+        {
+            if (_holder == null) { _holder = new GameObject("Resources (loaded)"); _holder.SetActive(false); }
+            var go = new GameObject(name);
+            go.transform.SetParent(_holder.transform, false);
+            var type = ComponentType(name);
+            if (type == null && !asked.IsAbstract && asked != typeof(GameObject)) type = asked;
+            if (type == null) return go;
+            Fill(go.AddComponent(type), go);
+            return go;
+        }
+
+        // Serialized fields as a loaded prefab has them: arrays empty, never null; components (on the top one only, go set) on children.
+        static void Fill(Component c, GameObject go)
+        {
+            for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
+                    {
+                        if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                        else if (go != null && typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType != typeof(Transform))
+                        {
+                            var child = new GameObject(f.Name);
+                            child.transform.SetParent(go.transform, false);
+                            f.SetValue(c, child.AddComponent(f.FieldType));
+                            Fill((Component)f.GetValue(c), null);
+                        }
+                    }
         }
     }
 }

@@ -77,6 +77,29 @@ namespace EVVONEX.Tests
       }
     }
 
+    // Start as run: Hammer on the game server's stand-in makes this device's guest, opens the session and is answered for that account.
+    [Fact]
+    public void HammerOpensTheSessionOnTheServerStandIn()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
+        Hammer.Hammer.Session = null;
+        var root = new GameObject("Hammer");
+        root.AddComponent<Hammer.Hammer>().ServerUrl = server.Url;
+        RunFramesUntil(() => Hammer.Hammer.Session != null && Hammer.Hammer.Session.SessionID != null);
+        bool counted = false;
+        Hammer.Hammer.Session.GetInboxUnreadSize(() => counted = true);
+        RunFramesUntil(() => counted);
+        UnityEngine.Object.Destroy(root);
+        PlayerLoop.RunFrame();
+
+        Assert.Equal(1, Hammer.Hammer.Session.CachedUnreadMailCount);
+        Assert.Equal("bfguest", EVVONEX.Auth.BFAuth.GetCachedAuthData("bfguest").provider);
+        Hammer.Hammer.Session = null;
+      }
+    }
+
     // Queued requests wait for the flush and go out one after another with the session id; an {"error"} reply is an error.
     [Fact]
     public void OpenedSessionSendsQueuedRequestsInOrderOnFlushAndReportsServerErrors()

@@ -100,6 +100,8 @@ namespace EVVONEX.Tests
       var read = EVVONEX.Core.BFPlayerPrefs.Get<Dictionary<string, FixedPointNumber>>("test_scores");
       Assert.Equal(scores, read);
       Assert.Null(EVVONEX.Core.BFPlayerPrefs.Get<Dictionary<string, FixedPointNumber>>("test_missing"));
+      EVVONEX.Core.BFPlayerPrefs.Set("test_tags", new EVVONEX.Core.TagCollection { "fire", "boss" });
+      Assert.True(EVVONEX.Core.BFPlayerPrefs.Get<EVVONEX.Core.TagCollection>("test_tags").SetEquals(new[] { "boss", "fire" }));
     }
   }
 }

@@ -5,9 +5,11 @@ using System.Linq;
 using EVVONEX.Ads;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
 using EVVONEX.Guilds;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Purchase;
 using EVVONEX.Session;
 using EVVONEX.Unity;
@@ -33,6 +35,30 @@ namespace EVVONEX.Hammer
                 GuildManager.Instance.SyncGuild(null, e => UnityEngine.Debug.LogWarning("Hammer: guild sync failed: " + (string)e));
                 Session.RequestFriendList(sim_.PlayerFriendList.SetFriends, e => UnityEngine.Debug.LogWarning("Hammer: friend list not loaded: " + (string)e));
             }
+        }
+
+        /// <summary>Loads the data shipped in Resources, BF binary as the game ships it: the proto data in use and the built-in strings.</summary>
+        private static void LoadProtoData()
+        {
+            RPGData.LoadedData = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, UnityEngine.Resources.Load<UnityEngine.TextAsset>("ProtoData").bytes);
+            BuiltInStrings.Instance = BFDeserializer.Deserialize<BuiltInStrings>(SerializableTypes.Instance, UnityEngine.Resources.Load<UnityEngine.TextAsset>("BuiltInStrings").bytes);
+        }
+
+        /// <summary>A new game on the loaded data, whose global functions the sim's scripts call; then the title, where a tap opens the town.</summary>
+        private static void StartPlay()
+        {
+            var data = RPGData.LoadedData;
+            var sim = RPGSim.Create(data, Session != null ? Session.Now() : DateTime.UtcNow);
+            var functions = new ValueCollection();
+            functions.Initialize(data.GlobalFunctions, sim.Context, sim);
+            sim.Context.Import(functions);
+            StartGame(sim);
+            new EventAction(UX.Manager, (scopes_, event_) =>
+            {
+                UIManager.Instance.HideAndUnloadTitleDialog();
+                UIManager.Instance.PushDialog<TownDialogAlt>();
+            }).Subscribe("title_tapped");
+            UIManager.Instance.ShowTitleDialog(true);
         }
 
         partial void UpdateGame()

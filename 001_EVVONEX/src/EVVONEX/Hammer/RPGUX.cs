@@ -102,6 +102,12 @@ namespace EVVONEX.Hammer
                 return true;
             };
             command_.Time = RPGSim.Now;
+            // An action's proto sets ServerFirst (and Fetch) in PreProcess, so that runs before the choice; a refusal is reported by run.
+            if (user != null && Session != null)
+            {
+                try { command_.PreProcess(RPGSim); } catch (Exception) { }
+                serverFirst = user.ServerFirst;
+            }
             if (!serverFirst && !run())
             {
                 return;

@@ -54,7 +54,7 @@ namespace EVVONEX.Networking
 			// themselves.
 			foreach (var pair in _callbacks)
 			{
-				if (pair.Key.isDone)
+				if (pair.Key.isDone && !_completed.Contains(pair.Key))
 				{
 					_completed.Add(pair.Key);
 				}

@@ -40,6 +40,17 @@ namespace EVVONEX.PELMEVEL.RPG
 		public int SharedSchemaID;
 
 		/// <summary>
+		/// Scripts read the definitions by name, e.g. a proto's function values invoked with (context, args...).
+		/// </summary>
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			IProtoValue value = null;
+			bool found = Values != null && key_ != null && Values.TryGetValue(key_.ToString(), out value);
+			result_ = value;
+			return found;
+		}
+
+		/// <summary>
 		/// The admin settings of the values that have them, by value name.
 		/// </summary>
 		public Dictionary<string, object> GetAdmins(IScriptInspectable context_)

@@ -1,0 +1,52 @@
+// The minimal proto data for the start: the player (with the values and functions the town reads), the commands the town runs,
+// the strings the town shows and the built-in strings (the title's among them), written as the BF binary the game loads.
+// Usage: dotnet run --project tools/ProtoDataGen [Resources folder, default 001_EVVONEX/src/Resources]
+using System.Collections.Generic;
+using System.IO;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Localization;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+
+namespace EVVONEX.Tools
+{
+    public static class ProtoDataGen
+    {
+        // A value collection of the values, each under its name.
+        static ProtoValueCollection Values(params ProtoValue[] values)
+        {
+            var all = new Dictionary<string, IProtoValue>();
+            foreach (var value in values) all[value.Name] = value;
+            return new ProtoValueCollection { Values = all };
+        }
+
+        public static void Main(string[] args)
+        {
+            var folder = args.Length > 0 ? args[0] : "001_EVVONEX/src/Resources";
+            var data = new RPGData
+            {
+                Strings = new Dictionary<string, LocalizedString> {
+                    { "quit_confirmation_title", new LocalizedString("Quit") },
+                    { "quit_confirmation_body", new LocalizedString("Leave the game?") },
+                    { "yes", new LocalizedString("Yes") } },
+                PlayerRanks = new List<ProtoRank> { new ProtoRank() },
+                // Commands the town runs when it shows; nothing to do in this data.
+                RPGSimCommands = new Dictionary<string, ProtoCommand> {
+                    { "update_player_rewards", new ProtoCommand { Name = "update_player_rewards" } },
+                    { "check_daily_rewards", new ProtoCommand { Name = "check_daily_rewards" } } },
+                GlobalFunctions = Values(new ProtoFunc { Name = "show_aether_store_button", Exp = new LiteralExpression(false) }),
+                ProtoSimObjects = new Dictionary<int, ProtoSimObject> { { 1, new ProtoPlayer {
+                    Name = "player", ProtoID = 1,
+                    Values = Values(new ProtoBoolValue { Name = "rpg_dungeon_enabled", Value = new LiteralExpression(true) },
+                        new ProtoIntValue { Name = "active_offers", Value = new LiteralExpression(0L) }),
+                    UX = new ProtoUX { Name = "player", Values = Values(new ProtoFunc { Name = "determine_town_visible_offers", Exp = new ArrayExpression() }) } } } },
+            };
+            var strings = new BuiltInStrings { TAP_TO_PLAY = new LocalizedString("Tap to play"), EMPTY_STRING = new LocalizedString(""),
+                BUTTON_OK = new LocalizedString("OK"), CONNECTING = new LocalizedString("Connecting...") };
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "ProtoData.bytes"), BFSerializer.Serialize(SerializableTypes.Instance, data));
+            File.WriteAllBytes(Path.Combine(folder, "BuiltInStrings.bytes"), BFSerializer.Serialize(SerializableTypes.Instance, strings));
+        }
+    }
+}
