@@ -176,6 +176,7 @@ public class DungeonModifiers : MonoBehaviour, EVVONEX.Core.BFScript.IScriptInsp
                 if (value > 1.0f && _label == null)
                 {
                     dfControl obj = _mods.ModifierPanel.AddPrefab(_mods.ModifierTemplate);
+                    _modifierObject = obj.gameObject;
                     _icon = obj.GetComponent<DynamicSprite>();
                     _label = obj.GetComponentInChildren<dfLabel>();
 

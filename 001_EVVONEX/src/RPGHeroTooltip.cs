@@ -6,7 +6,7 @@ using EVVONEX.PELMEVEL.RPG;
 
 public static class TooltipTypeExt{
 	public static bool ShowTokenIcon (this RPGHeroTooltip.TooltipType type_) {
-		return (type_ & RPGHeroTooltip.TooltipType.Token) != 0;
+		return type_ == RPGHeroTooltip.TooltipType.Token;
 	}
 }
 

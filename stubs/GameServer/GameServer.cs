@@ -1,5 +1,6 @@
-// Stand-in for the game server (not rebuilt): a loopback HTTP server for the account sign-in (/account/...) and the game session (/game/...), over accounts, sessions, friends and mail kept in memory.
+// Stand-in for the game server (not rebuilt): a loopback HTTP server for the account sign-in (/account/...), the game session (/game/...) and the stats (/auth/create_session, /stat), over accounts, sessions, friends, mail and stats kept in memory.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -29,7 +30,11 @@ namespace GameServer
         readonly Dictionary<string, long> _bindings = new Dictionary<string, long>();
         readonly Dictionary<string, long> _sessions = new Dictionary<string, long>();
         readonly HashSet<string> _tickets = new HashSet<string>();
+        readonly Dictionary<string, string> _statsSessions = new Dictionary<string, string>();
         long _nextBfid = 1000;
+
+        /// <summary>The stats received, as the client sends each one (n, v, st1..., server_sid).</summary>
+        public readonly ConcurrentQueue<Dictionary<string, object>> Stats = new ConcurrentQueue<Dictionary<string, object>>();
 
         public string Url { get; private set; }
 
@@ -57,7 +62,8 @@ namespace GameServer
                 HttpListenerContext c;
                 try { c = await _listener.GetContextAsync(); } catch { return; }
                 var form = new Dictionary<string, string>();
-                foreach (var pair in new StreamReader(c.Request.InputStream).ReadToEnd().Split('&', StringSplitOptions.RemoveEmptyEntries))
+                var body = new StreamReader(c.Request.InputStream).ReadToEnd();
+                foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
                 {
                     int eq = pair.IndexOf('=');
                     form[Uri.UnescapeDataString(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1));
@@ -65,7 +71,7 @@ namespace GameServer
                 object reply;
                 lock (_accounts)
                 {
-                    try { reply = Answer(c.Request.Url.AbsolutePath, form); }
+                    try { reply = c.Request.Url.AbsolutePath == "/stat" ? Stat(body) : Answer(c.Request.Url.AbsolutePath, form); }
                     catch (Exception e) { reply = Error("bad_request: " + e.Message); }
                 }
                 var bytes = Encoding.UTF8.GetBytes(Json.Serialize(reply));
@@ -106,8 +112,26 @@ namespace GameServer
             };
         }
 
+        /// <summary>A batch of stats (JSON) on a stats session: kept, or refused when the session is unknown.</summary>
+        object Stat(string body)
+        {
+            var batch = (Dictionary<string, object>)Json.Deserialize(body);
+            string token;
+            if (!_statsSessions.TryGetValue(Json.GetValue<string>(batch, "sid") ?? "", out token) || token != Json.GetValue<string>(batch, "token"))
+                return Error("Unauthorized");
+            foreach (Dictionary<string, object> stat in (List<object>)batch["stats"])
+                Stats.Enqueue(stat);
+            return new Dictionary<string, object>();
+        }
+
         object Answer(string path, Dictionary<string, string> form)
         {
+            if (path == "/auth/create_session")
+            {
+                string sid = Guid.NewGuid().ToString("N");
+                _statsSessions[sid] = Guid.NewGuid().ToString("N");
+                return new Dictionary<string, object> { { "sid", sid }, { "token", _statsSessions[sid] } };
+            }
             if (path.StartsWith("/account/"))
             {
                 var auth = (Dictionary<string, object>)Json.Deserialize(form.GetValueOrDefault("auth") ?? "{}");

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +27,27 @@ namespace EVVONEX.Tests
       Assert.Contains("TapToPlayLabel (dfLabel) \"Tap to play\"", title);
       Assert.Contains("  ShopButton (dfButton)", screen);
       Assert.DoesNotContain("TitleDialog", screen);
+    }
+
+    // Online: the town's "main menu shown" stat goes out on the stats session, under the game session, to the server's stand-in.
+    [Fact]
+    public void TownShownStatReachesTheServer()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        EVVONEX.Hammer.Hammer.Session = null;
+        var root = new GameObject("Hammer");
+        root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+        Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
+        SessionTests.RunFramesUntil(() => server.Stats.Any(s => (string)s["n"] == "main_menu"));
+        UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<TownDialogAlt>());
+        Object.Destroy(root);
+        PlayerLoop.RunFrame();
+
+        Assert.Equal(EVVONEX.Hammer.Hammer.Session.SessionID, server.Stats.First(s => (string)s["n"] == "main_menu")["server_sid"]);
+        EVVONEX.Hammer.Hammer.Session = null;
+      }
     }
   }
 }

@@ -35,7 +35,8 @@ namespace EVVONEX.Tools
                 RPGSimCommands = new Dictionary<string, ProtoCommand> {
                     { "update_player_rewards", new ProtoCommand { Name = "update_player_rewards" } },
                     { "check_daily_rewards", new ProtoCommand { Name = "check_daily_rewards" } } },
-                GlobalFunctions = Values(new ProtoFunc { Name = "show_aether_store_button", Exp = new LiteralExpression(false) }),
+                GlobalFunctions = Values(new ProtoFunc { Name = "show_aether_store_button", Exp = new LiteralExpression(false) },
+                    new ProtoFunc { Name = "get_town_ad_offer_item", Exp = new LiteralExpression(null) }), // no ad offer in this data
                 ProtoSimObjects = new Dictionary<int, ProtoSimObject> { { 1, new ProtoPlayer {
                     Name = "player", ProtoID = 1,
                     Values = Values(new ProtoBoolValue { Name = "rpg_dungeon_enabled", Value = new LiteralExpression(true) },

@@ -148,7 +148,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		/// </summary>
 		public RPGCharacter GetRpgCharacterFromRune(GeneratedRune rune_)
 		{
-			return Children.OfType<RPGCharacter>().FirstOrDefault(c => c.Runes != null && c.Runes.Any(r => r.Id == rune_.Id));
+			return Children.OfType<RPGCharacter>().FirstOrDefault(c => c.Runes != null && c.Runes.Any(r => r != null && r.Id == rune_.Id));
 		}
 
 		public bool IsRuneEquipped(GeneratedRune rune_)

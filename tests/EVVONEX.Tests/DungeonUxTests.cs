@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Events;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.Sim;
+using Xunit;
+using UnityEngine;
+
+namespace EVVONEX.Tests
+{
+  [Collection("frame loop")]
+  public class DungeonUxTests
+  {
+    static Expression L(object v) => new LiteralExpression(v);
+    static ProtoUX Ux(string name) => new ProtoUX { Name = name, Values = new ProtoValueCollection(), Model = new ProtoModel { Prefab = "Models/" + name } };
+
+    // A started game running a one-goblin dungeon (health 5) under its HUD.
+    static Character StartDungeon()
+    {
+      new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
+      PlayerLoop.RunFrame();
+      UIManager.Instance.HideAndUnloadTitleDialog();
+      RPGData.LoadedData = new RPGData { RPGSimCommands = new Dictionary<string, ProtoCommand>(), ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), PlayerRanks = new List<ProtoRank> { new ProtoRank() } };
+      var sim = new RPGSim();
+      new Player(new ProtoPlayer { Name = "player", Values = new ProtoValueCollection(), UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
+      EVVONEX.Hammer.Hammer.StartGame(sim);
+      var goblin = new ProtoCharacter { Name = "goblin", UX = Ux("goblin"), Values = new ProtoValueCollection { Values = new Dictionary<string, IProtoValue> { { "health", new ProtoFixValue { Name = "health", Value = L(5) } } } } };
+      var fight = new ProtoEncounter { Name = "fight", Tables = new Dictionary<string, RandomItem> { { "enemies", new RandomTable { Items = new List<RandomItem> { new RandomItem { Proto = goblin } } } } } };
+      var cave = new ProtoDungeon { Name = "cave", UX = Ux("cave"), Encounters = new List<ProtoEncounter> { fight }, Rooms = new List<ProtoDungeonRoom> { new ProtoDungeonRoom { Name = "hall" }, new ProtoDungeonRoom { Name = "exit", Encounters = new List<ProtoObject>() } } };
+      var dsim = new DungeonSim { ProtoData = sim.ProtoData };
+      dsim.Update(new DateTime(2020, 1, 1));
+      dsim.Dungeon = new Dungeon(sim.GenerateDungeon(cave, null, new Dictionary<string, object> { { "rand", new EVVONEX.Core.Random(1) } }), dsim);
+      dsim.Dungeon.Advance();
+      UIManager.Instance.PushDialog<DungeonHUD>();
+      PlayerLoop.RunFrame();
+      EVVONEX.Hammer.Hammer.UX.Dungeon = new DungeonUX(EVVONEX.Hammer.Hammer.UX.Manager, dsim.Dungeon);
+      return (Character)dsim.Dungeon.CurrentRoom.CurrentEncounter.Children.First.Value;
+    }
+
+    // Job 21: a character's twin gets its status bar in the HUD, follows its health, and unlinks the bar when destroyed.
+    [Fact]
+    public void CharacterTwinFollowsHealthAndLinksItsStatusBar()
+    {
+      var goblin = StartDungeon();
+      Resources.Load<GameObject>("UI/DFDialogs/HUD/CharacterStatusEnemyPanel").AddComponent<CharacterStatusDF>();
+      Resources.Load<GameObject>("UI/DFDialogs/HUD/CharacterStatusPanel").AddComponent<CharacterStatusDF>();
+      var ux = new CharacterUX(goblin, EVVONEX.Hammer.Hammer.UX.Manager);
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      goblin.ApplyDamage(new Damage((FixedPointNumber)3L), FixedPointNumber.Zero, FixedPointNumber.MaxValue, null, null, Damage.Modifiers.None, null, null);
+      PlayerLoop.RunFrame();
+      var health = Convert.ToDouble(ux.ScriptGet("health").UnwrapGettable());
+      var bar = ux.StatusUI;
+      var linked = bar.Character;
+      var twin = EVVONEX.Hammer.Hammer.UX.Manager.GetUXForSim(goblin);
+      ux.Destroy();
+      PlayerLoop.RunFrame();
+      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+
+      Assert.Same(ux, twin);
+      Assert.Same(ux, linked);
+      Assert.Null(bar.Character);
+      Assert.Equal(2.0, health);
+    }
+
+    // Job 21: an ability's action plays on its caster's twin: "begin" at once, "end" on the UX frame after the
+    // action ends, named by the action and by the ability.
+    [Fact]
+    public void ActionTwinAnnouncesBeginAndEnd()
+    {
+      var goblin = StartDungeon();
+      var manager = EVVONEX.Hammer.Hammer.UX.Manager;
+      var caster = new CharacterUX(goblin, manager, new Dictionary<string, object> { { "status_ui", false } });
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      var ability = new Ability(new ProtoAbility { Name = "slash" }, goblin, null);
+      ability.Add(null);
+      var action = new EVVONEX.PELMEVEL.RPG.Action(new ProtoAction { Name = "hit", Effects = new List<Effect>() }, ability);
+      var heard = new List<string>();
+      new EventAction(manager, (scopes, e) => heard.Add(e.Names.Last())).Subscribe(goblin);
+      var ux = new ActionUX(caster, action);
+      ux.Begin(new NamedEvent("begin_action"), new IEventScope[] { action });
+      action.Perform();
+      manager.Publish(new NamedEvent("end_action"), action);
+      var before = heard.ToList();
+      PlayerLoop.RunFrame();
+      caster.Destroy();
+      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+
+      Assert.Equal(new[] { "begin_slash_hit_ux" }, before);
+      Assert.Equal(new[] { "begin_slash_hit_ux", "end_slash_hit_ux" }, heard);
+    }
+
+    // Job 21: a room's twin measures its entrance and exit from its model's anchors, shows the room's encounter, and
+    // drops it on the UX frame after the encounter finishes.
+    [Fact]
+    public void RoomTwinMeasuresAnchorsAndDropsFinishedEncounter()
+    {
+      var goblin = StartDungeon();
+      var anchors = new GameObject("Anchors").transform;
+      anchors.SetParent(Resources.Load<GameObject>("Models/hall").transform, false);
+      new GameObject("Entrance").transform.SetParent(anchors, false);
+      new GameObject("Exit").transform.SetParent(anchors, false);
+      anchors.Find("Entrance").localPosition = new Vector3(-4, 0, 0);
+      anchors.Find("Exit").localPosition = new Vector3(6, 0, 0);
+      var room = (DungeonRoom)goblin.Parent.Parent;
+      var ux = new DungeonRoomUX(EVVONEX.Hammer.Hammer.UX.Dungeon, Ux("hall"), null);
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      ux.SetDungeonRoom(room, true);
+      var shown = ux.Encounter?.SimObject;
+      EVVONEX.Hammer.Hammer.UX.Manager.Publish(new NamedEvent("encounter_finish"), room);
+      PlayerLoop.RunFrame();
+      var left = ux.Encounter;
+      ux.Destroy();
+      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+
+      Assert.Equal(new Vector3(4, 0, 0), ux.EntranceOffset);
+      Assert.Equal(new Vector3(6, 0, 0), ux.ExitOffset);
+      Assert.NotNull(shown);
+      Assert.Same(room.CurrentEncounter, shown);
+      Assert.Null(left);
+    }
+
+    // Job 19: a power card set up before it starts shows its ability's name and description in its tooltip once started.
+    [Fact]
+    public void PowerCardFillsItsTooltipWhenStarted()
+    {
+      StartDungeon();
+      var card = UnityEngine.Object.Instantiate(Resources.Load<CharacterCardPower>("UI/Prefabs/CharacterCardPower"));
+      var ux = Ux("slash");
+      ux.FriendlyName = new EVVONEX.Core.Localization.LocalizedString("Slash");
+      card.Init(new ProtoAbility { Name = "slash", UX = ux });
+      var before = card.ToolTip.Title;
+      PlayerLoop.RunFrame();
+      var title = card.ToolTip.Title;
+      var text = card.ToolTip.Text;
+      UnityEngine.Object.Destroy(card.gameObject);
+      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+
+      Assert.Null(before);
+      Assert.Equal("Slash", title);
+      Assert.Equal("", text);
+    }
+
+    // Job 19: a town-square hero shows once sent on its path, walks it at the square's speed, then hides back home.
+    [Fact]
+    public void TownSquareHeroWalksItsPathThenHides()
+    {
+      StartDungeon();
+      var skin = new ProtoCharacter { Name = "knight", UX = Ux("knight"), Values = new ProtoValueCollection() };
+      var hero = new RPGCharacter(new ProtoRPGCharacter { Name = "knight", ProtoID = 7, Values = new ProtoValueCollection(), PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> { { "base", skin } } } } }, EVVONEX.Hammer.Hammer.UX.RPGSim.Player);
+      var path = new[] { 0f, 0.5f }.Select(x => new GameObject("p").AddComponent<WaypointPathPoint>()).ToList();
+      path[1].transform.localPosition = new Vector3(0.5f, 0, 0);
+      var walker = new TownSquareCharacter();
+      int finished = 0;
+      walker.Setup(hero, new GameObject("Square"), new[] { "idle" }, new[] { "walk" }, path, c => finished++, new GameObject("View").AddComponent<TownSquareView>());
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      var ux = EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(GameObject.Find("Square").transform.GetChild(0).gameObject);
+      var hidden = ux.Visible.Get();
+      walker.ResetPath(path);
+      walker.Update(0.25f);
+      var x = (float)ux.Position.Get().x;
+      var shown = ux.Visible.Get();
+      walker.Update(1f);
+      var after = ux.Visible.Get();
+      walker.Cleanup();
+      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+
+      Assert.Equal("knight", walker.CharacterName);
+      Assert.False(hidden);
+      Assert.True(shown);
+      Assert.Equal(0.25f, x, 3);
+      Assert.Equal(1, finished);
+      Assert.False(after);
+      Assert.True(ux.Destroyed);
+    }
+
+    // Job 19: an enemy's hero tooltip shows its name, its hint as the description and its portrait (not its token).
+    [Fact]
+    public void EnemyTooltipShowsNameHintAndPortrait()
+    {
+      StartDungeon();
+      var ux = Ux("orc");
+      ux.FriendlyName = new EVVONEX.Core.Localization.LocalizedString("Orc");
+      var orc = new ProtoCharacter { Name = "orc", UX = ux, EnemyHint = new EVVONEX.Core.Localization.LocalizedString("Hits hard"), Tags = new EVVONEX.Core.TagCollection(), Values = new ProtoValueCollection() };
+      Func<object, string> element = c => "fire"; // the data's script function
+      EVVONEX.Hammer.Hammer.UX.Context.Set("element_name", ScriptFunction.Create(element.Target, element.Method));
+      var tip = UnityEngine.Object.Instantiate(Resources.Load<RPGHeroTooltip>("UI/Prefabs/RPGHeroTooltip"));
+      tip.Init(new RPGHeroTooltipData { ProtoChar = orc, TooltipType = RPGHeroTooltip.TooltipType.CharacterEnemy });
+      PlayerLoop.RunFrame();
+      var shown = new[] { tip.Name.Text, tip.Description.Text };
+      var portrait = tip.CharacterIcon.GetComponent<dfControl>().IsVisible && !tip.CharacterToken.GetComponent<dfControl>().IsVisible;
+      UnityEngine.Object.Destroy(tip.gameObject);
+      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+
+      Assert.Equal(new[] { "Orc", "Hits hard" }, shown);
+      Assert.True(portrait);
+    }
+  }
+}
