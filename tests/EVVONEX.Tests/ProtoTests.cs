@@ -78,7 +78,7 @@ namespace EVVONEX.Tests
       Assert.Equal(ProtoAction.EvalResult.CostsFailed, action.Evaluate(context, null));
     }
 
-    // Proto data survives the binary round trip: a set of tags, a number the writer packs small, the look's nested protos, shared schemas by ID.
+    // Proto data survives the binary round trip: a set of tags, a typed value's expressions, a number the writer packs small, the look's nested protos, shared schemas by ID.
     [Fact]
     public void ProtoDataRoundTrips()
     {
@@ -93,6 +93,9 @@ namespace EVVONEX.Tests
       Assert.Equal(0.5f, back.UXWidgets["w"].Model.DefaultBlendTime);
       Assert.True(back.UXWidgets["w"].Model.Attachments["a"].Visible);
       Assert.Single(back.SharedValueCollections);
+      var value = new ProtoIntValue { Name = "gold", Value = new LiteralExpression(5L), MaxAttrib = new LiteralExpression(9L) };
+      var valueBack = BFDeserializer.Deserialize<ProtoIntValue>(SerializableTypes.Instance, BFSerializer.Serialize(SerializableTypes.Instance, value));
+      Assert.Equal(new object[] { "gold", 5L, 9L }, new object[] { valueBack.Name, valueBack.Value.EvaluateAs<long>(null), valueBack.MaxAttrib.EvaluateAs<long>(null) });
     }
   }
 }

@@ -36,10 +36,14 @@ namespace EVVONEX.Tools
                     { "update_player_rewards", new ProtoCommand { Name = "update_player_rewards" } },
                     { "check_daily_rewards", new ProtoCommand { Name = "check_daily_rewards" } } },
                 GlobalFunctions = Values(new ProtoFunc { Name = "show_aether_store_button", Exp = new LiteralExpression(false) },
-                    new ProtoFunc { Name = "get_town_ad_offer_item", Exp = new LiteralExpression(null) }), // no ad offer in this data
+                    new ProtoFunc { Name = "get_town_ad_offer_item", Exp = new LiteralExpression(null) }, // no ad offer in this data
+                    // The quests screen from the town: opens on the campaign quests, all categories shown.
+                    new ProtoFunc { Name = "get_quest_start_category_for_entry", Exp = new LiteralExpression("campaign") },
+                    new ProtoFunc { Name = "get_quest_categories_for_entry", Exp = new LiteralExpression(null) }),
                 ProtoSimObjects = new Dictionary<int, ProtoSimObject> { { 1, new ProtoPlayer {
                     Name = "player", ProtoID = 1,
                     Values = Values(new ProtoBoolValue { Name = "rpg_dungeon_enabled", Value = new LiteralExpression(true) },
+                        new ProtoBoolValue { Name = "can_join_guild", Value = new LiteralExpression(true) },
                         new ProtoIntValue { Name = "active_offers", Value = new LiteralExpression(0L) }),
                     UX = new ProtoUX { Name = "player", Values = Values(new ProtoFunc { Name = "determine_town_visible_offers", Exp = new ArrayExpression() }) } } } },
             };

@@ -16,7 +16,7 @@ namespace EVVONEX.PELMEVEL.RPG
 	/// Typed configured value whose current value comes from the Value expression, optionally
 	/// bounded by a minimum and maximum.
 	/// </summary>
-	public abstract class ProtoValue<T> : ProtoValue where T : struct
+	public abstract class ProtoValue<T> : ProtoValue, EVVONEX.Core.Serialization.IBFSerializable where T : struct
 	{
 		[ProtoSchema("value", As.Type)]
 		public Expression Value;
@@ -34,6 +34,29 @@ namespace EVVONEX.PELMEVEL.RPG
 		public ProtoValue MaxChild;
 
 		protected ProtoValue() {}
+
+		public new void Serialize(EVVONEX.Core.Serialization.IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			if (Value != null) serializer_.SerializeMember("Value", Value);
+			if (MinAttrib != null) serializer_.SerializeMember("MinAttrib", MinAttrib);
+			if (MaxAttrib != null) serializer_.SerializeMember("MaxAttrib", MaxAttrib);
+			if (MinChild != null) serializer_.SerializeMember("MinChild", MinChild);
+			if (MaxChild != null) serializer_.SerializeMember("MaxChild", MaxChild);
+		}
+
+		public new void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+			case "Value": Value = (Expression)value_; break;
+			case "MinAttrib": MinAttrib = (Expression)value_; break;
+			case "MaxAttrib": MaxAttrib = (Expression)value_; break;
+			case "MinChild": MinChild = (ProtoValue)value_; break;
+			case "MaxChild": MaxChild = (ProtoValue)value_; break;
+			default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
 
 		public override bool Serializable
 		{
