@@ -49,7 +49,8 @@ namespace EVVONEX.Tests
     class Grant : Effect
     {
       public List<object> Seen;
-      public override void Execute(IScriptInspectable context_) => Seen.Add(context_.ScriptGet("item_id"));
+      public string Key = "item_id";
+      public override void Execute(IScriptInspectable context_) => Seen.Add(context_.ScriptGet(Key));
     }
 
     // Ad potion: shows its quantity, "watch an ad" and its icon; a tap on Buy watches the ad (stand-in) and
@@ -81,21 +82,31 @@ namespace EVVONEX.Tests
     class Equip : Effect
     {
       public List<Rune> Worn;
-      public override void Execute(IScriptInspectable context_) => Worn[0] = EVVONEX.Hammer.Hammer.Sim.Player.Runes[System.Convert.ToInt32(context_.ScriptGet("rune_id"))];
+      public bool Off;
+      public override void Execute(IScriptInspectable context_) => Worn[0] = Off ? null : EVVONEX.Hammer.Hammer.Sim.Player.Runes[System.Convert.ToInt32(context_.ScriptGet("rune_id"))];
     }
 
     // Rune card: a tap on the empty slot lists the runes that fit it; picking one and Equip, then OK on the
-    // box runs "equip_rune": the slot then holds the rune, and the button offers to remove it.
+    // box runs "equip_rune": the slot then holds the rune, and the button offers to remove it. Upgrade opens the
+    // upgrade dialog, whose button runs "upgrade_rune_level"; Remove then OK runs "unequip_rune"; equipped
+    // again, Remove then the box's cancel (break) and OK on the warning runs "break_rune".
     [Fact]
-    public void RuneCardEquipsTheChosenRune()
+    public void RuneCardEquipsUnequipsUpgradesAndBreaksTheChosenRune()
     {
       var worn = new List<Rune> { null };
-      var sim = StartGame(new ProtoCommand { Name = "equip_rune", Effects = new List<Effect> { new Equip { Worn = worn } } });
+      var seen = new List<object>();
+      var sim = StartGame(new ProtoCommand { Name = "equip_rune", Effects = new List<Effect> { new Equip { Worn = worn } } },
+        new ProtoCommand { Name = "unequip_rune", Effects = new List<Effect> { new Equip { Worn = worn, Off = true } } },
+        new ProtoCommand { Name = "break_rune", Effects = new List<Effect> { new Grant { Seen = seen, Key = "rune_ids" } } },
+        new ProtoCommand { Name = "upgrade_rune_level", Effects = new List<Effect> { new Grant { Seen = seen, Key = "rune_id" } } });
+      System.Func<object, string> element = c => "fire"; // the data's script function
+      EVVONEX.Hammer.Hammer.UX.Context.Set("element_name", ScriptFunction.Create(element.Target, element.Method));
       var slot = new RuneSlot { Name = "fire", SlotIcon = "fire_slot" };
       var ember = RPGData.LoadedData.ProtoSimObjects[3] = new ProtoRune { Name = "ember", ProtoID = 3, Slot = slot, UX = new ProtoUX { Name = "ember", FriendlyName = new LocalizedString("Ember") } };
       var rune = new Rune(sim, new GeneratedRune { Id = 4, Proto = (ProtoRune)ember });
       sim.Player.Runes[4] = rune;
-      var hero = new RPGCharacter(new ProtoRPGCharacter { Name = "knight", ProtoID = 5, RuneSlots = new[] { slot } }, sim.Player);
+      var hero = new RPGCharacter(new ProtoRPGCharacter { Name = "knight", ProtoID = 5, RuneSlots = new[] { slot },
+        PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> { { "base", new ProtoCharacter { Name = "knight" } } } } } }, sim.Player);
       hero.Values.Add("runes", new Getter(() => worn));
       var card = Object.Instantiate(Resources.Load<RPGCharacterCardRunes>("UI/Prefabs/RPGCharacterCardRunes"));
       card.gameObject.AddComponent<dfPanel>(); // the prefab's layout, which the placeholder lacks: root, two slots
@@ -127,8 +138,9 @@ namespace EVVONEX.Tests
         row.Button.transform.SetParent(buttons, false);
       }
       card.RuneAnchor = card.RuneInfoPanel;
-      var ok = Resources.Load<MessageBox>("UI/DFDialogs/MessageBox").OkButton; // the box's OK is an action button
-      if (ok.GetComponent<ProtoActionButton>() == null)
+      var mb = Resources.Load<MessageBox>("UI/DFDialogs/MessageBox");
+      foreach (var ok in new[] { mb.OkButton, mb.CancelButton })
+      if (ok.GetComponent<ProtoActionButton>() == null) // the box's OK and cancel are action buttons
       {
         var action = ok.gameObject.AddComponent<ProtoActionButton>();
         action.Button = ok;
@@ -136,16 +148,27 @@ namespace EVVONEX.Tests
       }
       var dialog = UIManager.Instance.PushDialog<MessageBox>(new MessageBox.SetupState(true));
       PlayerLoop.RunFrame();
-      card.Setup(new RPGCharacterCardRunes.State { Dialog = dialog, RpgCharacterUiState = new RPGCharacterUIState(hero, null), RuneSelectedAction = () => { }, EquipRuneAction = () => { } });
+      card.Setup(new RPGCharacterCardRunes.State { Dialog = dialog, RpgCharacterUiState = new RPGCharacterUIState(hero, null), RuneSelectedAction = () => { },
+        EquipRuneAction = () => dialog.InputEnabled = true, RuneUpgradedAction = d => { UIManager.Instance.PopDialog(d); dialog.InputEnabled = true; } });
       card.RuneSlotSelected(card.RuneSlots[0]);
       PlayerLoop.RunFrame();
       Assert.True(card.RuneScrollPanel.Controls[0].DoClick());
-      Assert.True(card.EquipRuneButton.DoClick());
-      PlayerLoop.RunFrame();
-      Assert.True(((MessageBox)UIManager.Instance.TopDialog).OkButton.DoClick());
-      PlayerLoop.RunFrame();
+      void Tap(dfControl c) { Assert.True(c.DoClick()); PlayerLoop.RunFrame(); }
+      MessageBox Top() => (MessageBox)UIManager.Instance.TopDialog;
+      Tap(card.EquipRuneButton);
+      Tap(Top().OkButton);
       var shown = card.RuneSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
       var label = card.EquipRuneLabel.Text;
+      Tap(card.UpgradeRuneButton);
+      Tap(UIManager.Instance.TopDialog.GetComponentsInChildren<dfButton>().Single(b => b.name == "UpgradeButton"));
+      Tap(card.EquipRuneButton);
+      Tap(Top().OkButton);
+      var unequipped = new object[] { worn[0], card.EquipRuneLabel.Text };
+      Tap(card.EquipRuneButton);
+      Tap(Top().OkButton);
+      Tap(card.EquipRuneButton);
+      Tap(Top().CancelButton);
+      Tap(Top().OkButton);
       UIManager.Instance.PopDialog(dialog);
       Object.Destroy(card.gameObject);
       StopGame();
@@ -153,6 +176,8 @@ namespace EVVONEX.Tests
       Assert.Same(rune, worn[0]);
       Assert.Equal(4, shown.Id);
       Assert.Equal("remove", label);
+      Assert.Equal(new object[] { null, "equip_rune_title" }, unequipped);
+      Assert.Equal(new object[] { 4, new List<int> { 4 } }, seen);
     }
 
     // Rune icon: shows the rune's level and whether a hero wears it; it follows "rune_changed" for its rune,
