@@ -84,7 +84,7 @@ namespace EVVONEX.Tests
       var ux = new ActionUX(caster, action);
       ux.Begin(new NamedEvent("begin_action"), new IEventScope[] { action });
       action.Perform();
-      manager.Publish(new NamedEvent("end_action"), action);
+      EVVONEX.Hammer.Hammer.UX.RPGSim.Publish(new NamedEvent("end_action"), action);
       var before = heard.ToList();
       PlayerLoop.RunFrame();
       caster.Destroy();

@@ -46,6 +46,7 @@ namespace EVVONEX.Hammer
             Context.Set(SimCommandEffect.HandlerKey, this);
             Context.Set(SimActionEffect.HandlerKey, this);
             Manager = new UXManager(this, Context);
+            new EventAction(sim_, (scopes_, event_) => Manager.Queue(event_, scopes_)).Subscribe();
             if (sim_.Player != null)
             {
                 PlayerUX = new UXObject(Manager, sim_.Player);
