@@ -262,5 +262,53 @@ namespace EVVONEX.Tests
       Assert.Equal("7", shown);
       Assert.Equal(new object[] { "gold", 1 }, seen);
     }
+
+    // League progress placed with no proto: on start it takes the "pvp_league_progress" UX, under which
+    // name its scripts know it; a tap runs the UX's on_click.
+    [Fact]
+    public void LeagueProgressTakesItsUXAndRunsItsClick()
+    {
+      var seen = new List<object>();
+      StartGame();
+      ProtoEffect Run(string key) => new ProtoEffect { Effects = new List<Effect> { new Grant { Seen = seen, Key = key } } };
+      RPGData.LoadedData.UXWidgets = new Dictionary<string, ProtoUX> { { "pvp_league_progress", new ProtoUX { Name = "pvp_league_progress", Values = new ProtoValueCollection(),
+        Effects = new Dictionary<string, ProtoEffect> { { "start", Run("pvp_league_progress") }, { "on_click", Run("widget") } } } } };
+      var league = new GameObject("League", typeof(dfPanel)).AddComponent<PvPLeagueProgress>();
+      PlayerLoop.RunFrame();
+      Assert.True(league.GetComponent<dfPanel>().DoClick());
+      Object.Destroy(league.gameObject);
+      StopGame();
+
+      Assert.Equal(new object[] { league, league }, seen);
+    }
+
+    // Tower floor set up by its tower screen: a tap on the chest of its level panel opens the floor's loot.
+    [Fact]
+    public void TowerFloorTapOpensItsLoot()
+    {
+      StartGame();
+      RPGData.LoadedData.Strings = new Dictionary<string, LocalizedString> { { "tower_floor", new LocalizedString("Floor {0}") } };
+      var tower = UIManager.Instance.PushDialog<TowerDialog>();
+      PlayerLoop.RunFrame();
+      var floor = Object.Instantiate(Resources.Load<TowerSection>("UI/Prefabs/TowerSection"));
+      floor.gameObject.AddComponent<dfPanel>(); // the prefab's root, effects and enemy template, which the placeholder lacks
+      floor.Torch1 = floor.Torch2 = floor.Smolder1 = floor.Smolder2 = floor.Brazier1 = floor.Brazier2 = new GameObject("FX");
+      floor.EnemyGameObject = new GameObject("Enemy", typeof(dfPanel));
+      floor.EnemiesPanel.gameObject.AddComponent<dfPanelFlowLayout>();
+      floor.ChestSprite.transform.SetParent(floor.LevelPanel.transform, false);
+      var loot = new List<Dictionary<string, object>> { new Dictionary<string, object> { { "name", "gold" }, { "value", 50 } } };
+      floor.Init(tower, 3, new List<EVVONEX.PELMEVEL.RPG.Generated.GeneratedCharacter>(), false, true, true, null, "Gold", loot, null);
+      PlayerLoop.RunFrame();
+      Assert.True(floor.ChestSprite.DoClick());
+      PlayerLoop.RunFrame();
+      var list = (TowerFloorLootDialog)UIManager.Instance.TopDialog;
+      var shown = new[] { list.TitleLabel.Text, list.ItemsPanel.Controls.Single().GetComponent<dfButton>().Text, floor.ChestSprite.SpriteName };
+      UIManager.Instance.PopDialog(list);
+      UIManager.Instance.PopDialog(tower);
+      Object.Destroy(floor.gameObject);
+      StopGame();
+
+      Assert.Equal(new[] { "Floor 3", "(x) gold 50", "chestGoldIcon_Open" }, shown);
+    }
   }
 }
