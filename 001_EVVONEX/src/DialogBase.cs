@@ -141,6 +141,7 @@ public class DialogBase : MonoBehaviour, IScriptInspectable
 	public virtual void OnFocused()
 	{
 		_focused = true;
+		InputEnabled = true;
 		_scriptFocused.OnChange.Invoke();
 		Focused?.Invoke();
 		if (_uxDialog != null) _uxDialog.OnFocused();

@@ -12,7 +12,7 @@ using MiniJSON;
 
 namespace GameServer
 {
-    public sealed class LocalGameServer : IDisposable
+    public sealed partial class LocalGameServer : IDisposable
     {
         sealed class Account
         {

@@ -58,24 +58,74 @@ namespace UnityEngine
         }
 
         // The prefab's layout from Resources/PATH.layout if there is one: per line a path of children below the prefab
-        // (a missing child is made, or moved there from the prefab's top level) and the names of the components it gets.
+        // (a missing child is made, or moved there from the prefab's top level; "." is the prefab) and the names of the components it gets;
+        // or "PATH MEMBER = VALUE...": a field or property of a component at PATH set, as the editor sets it, to a child's path,
+        // a prefab's Resources path after "@", or a literal (a number, text, or numbers for a vector); several values make an array or list.
         static GameObject Layout(string path, GameObject go)
         {
             var layout = Path.Combine(Folder, path + ".layout");
             if (!File.Exists(layout)) return go;
-            foreach (var words in File.ReadAllLines(layout).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0))
+            foreach (var words in File.ReadAllLines(layout).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0 && !w[0].StartsWith("#")))
             {
                 var at = go.transform;
-                foreach (var part in words[0].Split('/'))
+                foreach (var part in words[0].Split('/').Where(p => p != "."))
                 {
                     var next = at.Find(part) ?? go.transform.Find(part) ?? new GameObject(part).transform;
                     next.SetParent(at, false);
                     at = next;
                 }
+                if (words.Length > 2 && words[2] == "=") { Assign(go, at, words[1], words.Skip(3).ToArray()); continue; }
                 foreach (var type in words.Skip(1).Select(ComponentType))
                     if (at.GetComponent(type) == null) at.gameObject.AddComponent(type);
             }
             return go;
+        }
+
+        static void Assign(GameObject root, Transform at, string member, string[] values)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var c in at.GetComponents<Component>())
+            {
+                var field = c.GetType().GetField(member, all);
+                var property = field == null ? c.GetType().GetProperty(member, all) : null;
+                var type = field?.FieldType ?? property?.PropertyType;
+                if (type == null || (property != null && !property.CanWrite)) continue;
+                object value;
+                if (type == typeof(Vector2) || type == typeof(Vector3))
+                {
+                    var n = values.Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    value = type == typeof(Vector2) ? (object)new Vector2(n[0], n[1]) : new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0f);
+                }
+                else if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+                {
+                    var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                    var items = values.Select(v => Value(root, v, element)).ToArray();
+                    var array = Array.CreateInstance(element, items.Length);
+                    Array.Copy(items, array, items.Length);
+                    value = type.IsArray ? array : Activator.CreateInstance(type, array);
+                }
+                else value = Value(root, string.Join(" ", values), type);
+                if (field != null) field.SetValue(c, value); else property.SetValue(c, value);
+                return;
+            }
+            throw new ArgumentException("layout: no member " + member + " at " + at.name);
+        }
+
+        static object Value(GameObject root, string text, Type type)
+        {
+            Object found = null;
+            if (text.StartsWith("@")) found = Load(text.Substring(1), typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) ? type : typeof(GameObject));
+            else if (typeof(Object).IsAssignableFrom(type))
+            {
+                var child = text == "." ? root.transform : root.transform.Find(text);
+                if (child == null) throw new ArgumentException("layout: no child " + text);
+                found = child.gameObject;
+            }
+            else return type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+            if (type == typeof(GameObject)) return (found as Component)?.gameObject ?? found;
+            if (type == typeof(Transform)) return ((found as GameObject)?.transform ?? (found as Component)?.transform);
+            var go = (found as GameObject) ?? (found as Component)?.gameObject;
+            return go.GetComponent(type);
         }
 
         static GameObject Placeholder(string name, Type asked)

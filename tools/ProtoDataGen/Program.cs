@@ -11,7 +11,7 @@ using EVVONEX.PELMEVEL.RPG;
 
 namespace EVVONEX.Tools
 {
-    public static class ProtoDataGen
+    public static partial class ProtoDataGen
     {
         // A value collection of the values, each under its name.
         static ProtoValueCollection Values(params ProtoValue[] values)
@@ -20,6 +20,13 @@ namespace EVVONEX.Tools
             foreach (var value in values) all[value.Name] = value;
             return new ProtoValueCollection { Values = all };
         }
+
+        // Each area's content, in a file of its own (Program.AREA.cs).
+        static partial void Screens(RPGData data);
+        static partial void Guilds(RPGData data);
+        static partial void Heroes(RPGData data);
+        static partial void Dungeons(RPGData data);
+        static partial void Shop(RPGData data);
 
         public static void Main(string[] args)
         {
@@ -47,6 +54,11 @@ namespace EVVONEX.Tools
                         new ProtoIntValue { Name = "active_offers", Value = new LiteralExpression(0L) }),
                     UX = new ProtoUX { Name = "player", Values = Values(new ProtoFunc { Name = "determine_town_visible_offers", Exp = new ArrayExpression() }) } } } },
             };
+            Screens(data);
+            Guilds(data);
+            Heroes(data);
+            Dungeons(data);
+            Shop(data);
             var strings = new BuiltInStrings { TAP_TO_PLAY = new LocalizedString("Tap to play"), EMPTY_STRING = new LocalizedString(""),
                 BUTTON_OK = new LocalizedString("OK"), CONNECTING = new LocalizedString("Connecting...") };
             Directory.CreateDirectory(folder);
