@@ -261,6 +261,12 @@ public partial class DFSpriteInspector : DFControlInspector, IScriptInspectable
 		return DFControlInspector.CreateInspector<DFSpriteInspector>(object_, o => new DFSpriteInspector(o));
 	}
 	
-	public DFSpriteInspector(object obj_) : base(obj_) { _sprite = (dfSprite)obj_; }
+	public DFSpriteInspector(object obj_) : base(obj_)
+	{
+		_sprite = (dfSprite)obj_;
+		Color = ExposeColor(GetColorValue, SetColorValue);
+		Sprite = Expose(GetSpriteName, n => GuiHelper.SetSprite(_sprite, n));
+		Atlas = Expose<string>(GetAtlasPath, null);
+	}
 	private dfSprite _sprite = null;
 }

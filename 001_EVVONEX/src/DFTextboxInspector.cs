@@ -264,6 +264,12 @@ public partial class DFTextboxInspector : DFControlInspector, IScriptInspectable
 		return DFControlInspector.CreateInspector<DFTextboxInspector>(object_, o => new DFTextboxInspector(o));
 	}
 
-	public DFTextboxInspector(object obj_) : base(obj_) { _textbox = (dfTextbox)obj_; }
+	public DFTextboxInspector(object obj_) : base(obj_)
+	{
+		_textbox = (dfTextbox)obj_;
+		Text = Expose<string>(GetText, SetText);
+		Font = Expose<string>(GetFontPath, null);
+		FontSize = Expose<int>(GetFontSize, SetFontSize);
+	}
 	private dfTextbox _textbox = null;
 }

@@ -8,6 +8,8 @@ using Action = System.Action;
 /// </summary>
 public class DailyRewardDialog : ListDialog
 {
+    protected override string TitleKey { get { return "daily_rewards"; } }
+
     public class SetupState
     {
         public Player Player;

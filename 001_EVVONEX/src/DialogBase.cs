@@ -142,6 +142,7 @@ public class DialogBase : MonoBehaviour, IScriptInspectable
 	{
 		_focused = true;
 		InputEnabled = true;
+		if (checkForNewSessionRequested) EVVONEX.Hammer.Hammer.StartNewSession();
 		_scriptFocused.OnChange.Invoke();
 		Focused?.Invoke();
 		if (_uxDialog != null) _uxDialog.OnFocused();

@@ -13,8 +13,13 @@ public abstract class ListDialog : DialogBase
 
     protected Action OnClosed;
 
+    /// <summary>The key of the title's string, shown before the list is filled; null leaves the title to Fill.</summary>
+    protected virtual string TitleKey { get { return null; } }
+
     public override void Setup(object state_, Action callback_ = null)
     {
+        if (TitleKey != null)
+            GuiHelper.SetText(TitleLabel, EVVONEX.PELMEVEL.RPG.RPGData.LocString(TitleKey));
         Fill(state_);
         base.Setup(state_, callback_);
     }

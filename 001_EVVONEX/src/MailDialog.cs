@@ -3,6 +3,8 @@
 /// </summary>
 public class MailDialog : ListDialog
 {
+    protected override string TitleKey { get { return "mail"; } }
+
     protected override void Fill(object state_)
     {
         var session = EVVONEX.Hammer.Hammer.Session;

@@ -22,8 +22,11 @@ public partial class MessageBox : DialogBase
 		public Action okCb;
 		public Action cancelCb;
 
-		/// <param name="defaults_">Kept for the callers' form; every field starts at its default.</param>
-		public SetupState(bool defaults_) { }
+		/// <param name="defaults_">The box takes the game's name as its title until the caller sets one.</param>
+		public SetupState(bool defaults_)
+		{
+			if (defaults_) title = EVVONEX.PELMEVEL.RPG.BuiltInStrings.Instance.APP_NAME;
+		}
 	}
 
 	public dfLabel TitleLabel;

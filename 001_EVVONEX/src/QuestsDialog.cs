@@ -11,6 +11,8 @@ using Action = System.Action;
 /// </summary>
 public class QuestsDialog : ListDialog
 {
+    protected override string TitleKey { get { return "quests"; } }
+
     public class SetupState
     {
         public string startingCategory;

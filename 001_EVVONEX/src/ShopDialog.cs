@@ -23,7 +23,7 @@ public class ShopDialog : ListDialog
     protected override void Fill(object state_)
     {
         State = state_ as SetupState ?? new SetupState();
-        GuiHelper.SetText(TitleLabel, State.shopTag);
+        GuiHelper.SetText(TitleLabel, RPGData.LocString(State.shopTag));
         var context = EVVONEX.Hammer.Hammer.Sim.Context;
         foreach (var proto in RPGData.LoadedData.ProtoSimObjects.Values)
         {

@@ -3,6 +3,8 @@
 /// </summary>
 public class SlotsDialog : ListDialog
 {
+    protected override string TitleKey { get { return "slots"; } }
+
     protected override void Fill(object state_)
     {
     }

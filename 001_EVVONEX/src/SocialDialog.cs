@@ -8,6 +8,8 @@ using EVVONEX.Core;
 /// </summary>
 public class SocialDialog : ListDialog
 {
+    protected override string TitleKey { get { return "social"; } }
+
     public class SetupState
     {
         public RPGSim Sim;

@@ -5,6 +5,8 @@ using UnityEngine;
 /// </summary>
 public class TowerDialog : ListDialog
 {
+    protected override string TitleKey { get { return "tower"; } }
+
     public Texture TowerTexture;
 
     protected override void Fill(object state_)

@@ -8,6 +8,8 @@ using EVVONEX.PELMEVEL.RPG;
 /// </summary>
 public class WorldMapDialog : ListDialog
 {
+    protected override string TitleKey { get { return "world_map"; } }
+
     public class SetupState
     {
         public Dictionary<string, object> Params;

@@ -22,45 +22,6 @@ namespace EVVONEX.Tests
       EVVONEX.Hammer.Hammer.StartGame(sim);
     }
 
-    // Town hub: pushed over a started game it shows its buttons; a tap reaches its handler, which opens that
-    // feature's screen (the mailbox here).
-    [Fact]
-    public void TownShowsItsButtonsAndOpensTheMailbox()
-    {
-      StartGame(new Dictionary<int, ProtoSimObject>());
-      var sim = EVVONEX.Hammer.Hammer.Sim;
-      sim.Player.Values.Add("rpg_dungeon_enabled", new VarValue<bool>(true));
-      sim.Player.Values.Add("active_offers", new VarValue<int>(0));
-      EVVONEX.Hammer.Hammer.UX.PlayerUX.Values.Add("determine_town_visible_offers", new FuncValue(new LiteralExpression(new List<object>()), null, null, null, sim.Context));
-      sim.Context.Set("show_aether_store_button", new FuncValue(new LiteralExpression(false), null, null, null, sim.Context));
-      // The town's prefab: the accordion slides and fades; these controls sit in containers the town hides.
-      var town = Resources.Load<TownDialogAlt>("UI/DFDialogs/TownDialogAlt");
-      if (town.LeftAccordionPanel.GetComponent<SlideIn>() == null)
-      {
-        town.LeftAccordionPanel.gameObject.AddComponent<SlideIn>();
-        town.LeftAccordionPanel.gameObject.AddComponent<Fader>();
-        foreach (dfControl c in new dfControl[] { town.MyDungeonRaidsLabel, town.LeadersButton, town.EventsButton, town.AetherStoreButton, town.AdOfferIcon })
-        {
-          var box = new GameObject(c.name + "Box", typeof(dfPanel)).transform;
-          box.SetParent(c.transform.parent, false);
-          c.transform.SetParent(box, false);
-        }
-      }
-      var pushed = UIManager.Instance.PushDialog<TownDialogAlt>();
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
-      var screen = dfGUIManager.RenderText();
-      Assert.True(dfGUIManager.Find("TownDialogAlt/MailButton").DoClick());
-      PlayerLoop.RunFrame();
-      var top = UIManager.Instance.TopDialog;
-      UIManager.Instance.PopDialog(top);
-      UIManager.Instance.PopDialog(pushed);
-      PlayerLoop.RunFrame();
-
-      Assert.Contains("  ShopButton (dfButton)", screen);
-      Assert.Contains("  FriendsButton (dfButton)", screen);
-      Assert.IsType<MailDialog>(top);
-    }
-
     // Loot on a reward panel: members of a display group fold into the group's item (listed in its tip),
     // the items stand in a centred grid row.
     [Fact]

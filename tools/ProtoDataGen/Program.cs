@@ -59,7 +59,7 @@ namespace EVVONEX.Tools
             Heroes(data);
             Dungeons(data);
             Shop(data);
-            var strings = new BuiltInStrings { TAP_TO_PLAY = new LocalizedString("Tap to play"), EMPTY_STRING = new LocalizedString(""),
+            var strings = new BuiltInStrings { APP_NAME = new LocalizedString("EVVONEX"), TAP_TO_PLAY = new LocalizedString("Tap to play"), EMPTY_STRING = new LocalizedString(""),
                 BUTTON_OK = new LocalizedString("OK"), CONNECTING = new LocalizedString("Connecting...") };
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "ProtoData.bytes"), BFSerializer.Serialize(SerializableTypes.Instance, data));

@@ -103,10 +103,16 @@ namespace EVVONEX.Hammer
                 return true;
             };
             command_.Time = RPGSim.Now;
-            // An action's proto sets ServerFirst (and Fetch) in PreProcess, so that runs before the choice; a refusal is reported by run.
+            // An action's proto sets ServerFirst (and Fetch) in PreProcess, so that runs before the choice; a refusal is answered as run answers it.
             if (user != null && Session != null)
             {
-                try { command_.PreProcess(RPGSim); } catch (Exception) { }
+                try { command_.PreProcess(RPGSim); }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogWarning("RPGUX: " + command_ + " refused: " + e.Message);
+                    respond(new Response(Response.ErrorType.ClientError, e.Message));
+                    return;
+                }
                 serverFirst = user.ServerFirst;
             }
             if (!serverFirst && !run())

@@ -35,6 +35,8 @@ namespace EVVONEX.Session
 		public string SessionID { get; private set; }
 		public long CachedUnreadMailCount { get; private set; }
 		public DateTime LastTimeCachedUnreadMailCount { get; private set; }
+		/// <summary>The server no longer knows this session: a new one must be opened.</summary>
+		public bool NewSessionRequested { get; set; }
 
 		public RPGSession(string serverUrl_, IBFHttpClient http_ = null)
 		{
@@ -111,6 +113,10 @@ namespace EVVONEX.Session
 			_http.StartRequest(http, (rq, rs) =>
 			{
 				var res = Response.FromHttp(rs);
+				if (res.IsError && res.ErrorMessage == "invalid_session")
+				{
+					NewSessionRequested = true;
+				}
 				long serverTime = Core.HelperExtensions.GetOrDefaultAs<long>(res.JSONObject, "server_time");
 				if (serverTime > 0)
 				{

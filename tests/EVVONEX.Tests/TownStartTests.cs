@@ -1,0 +1,146 @@
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.Server;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // The town as a user reaches it: the start on the game server's stand-in, the shipped data and the shipped views.
+  [Collection("frame loop")]
+  public class TownStartTests
+  {
+    static GameObject StartOn(string url)
+    {
+      EVVONEX.Hammer.Hammer.Session = null;
+      var root = new GameObject("Hammer");
+      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = url;
+      return root;
+    }
+
+    static GameObject StartTown(GameServer.LocalGameServer server)
+    {
+      var root = StartOn(server.Url);
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
+      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
+      return root;
+    }
+
+    static void End(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      Object.Destroy(root);
+      PlayerLoop.RunFrame();
+      EVVONEX.Hammer.Hammer.Session = null;
+    }
+
+    // Town hub: each button opens its screen under its title, and back leaves the town taking taps again; locked
+    // crafting gives the game's message with its title; the ad offer and the events button hide with nothing to show.
+    [Fact]
+    public void EachTownButtonOpensItsScreenAndTheTownTakesTheNext()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = StartTown(server);
+        var town = dfGUIManager.RenderText();
+        var seen = new System.Collections.Generic.List<string>();
+        foreach (var button in new[] { "ShopButton", "MailButton", "DailyRewardsButton", "FriendsButton", "PVEButton", "CraftButton" })
+        {
+          Assert.True(dfGUIManager.Find("TownDialogAlt/" + button).DoClick());
+          SessionTests.RunFramesUntil(() => !(UIManager.Instance.TopDialog is TownDialogAlt) && UIManager.Instance.TopDialog.IsShowing);
+          seen.Add(dfGUIManager.RenderText().Split('\n').First(l => l.StartsWith("  TitleLabel")).Trim());
+          UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
+          SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt);
+        }
+        End(root);
+
+        Assert.Contains("  PlayerPanel (dfPanel)", town);
+        Assert.DoesNotContain("AdOfferButton", town);
+        Assert.DoesNotContain("EventsButton", town);
+        Assert.Equal(new[] { "Shop", "Mail", "Daily rewards", "Friends", "Campaign", "EVVONEX" }.Select(t => "TitleLabel (dfLabel) \"" + t + "\""), seen);
+      }
+    }
+
+    // A dead game server: the sign-in failure shows the game's error message instead of a blank screen.
+    [Fact]
+    public void AFailedSignInShowsTheErrorMessage()
+    {
+      string url;
+      using (var server = new GameServer.LocalGameServer()) url = server.Url;
+      EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
+      var root = StartOn(url);
+      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is MessageBox && UIManager.Instance.TopDialog.IsShowing);
+      var screen = dfGUIManager.RenderText();
+      End(root);
+
+      Assert.Contains("TitleLabel (dfLabel) \"Error\"", screen);
+      Assert.Contains("MessageLabel (dfLabel) \"Could not reach the game server.", screen);
+    }
+
+    // The server dropped the session: the town, back on top, signs in again and opens a new one; the reply that
+    // tells of it is what raises the request.
+    [Fact]
+    public void TheTownOpensANewSessionWhenTheServerDroppedIt()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = StartTown(server);
+        var session = EVVONEX.Hammer.Hammer.Session;
+        var old = session.SessionID;
+        var stranger = new EVVONEX.Session.RPGSession(server.Url);
+        bool answered = false;
+        stranger.UserRequest(EVVONEX.Session.RPGSession.UserRequestType.Send, "/game/mail/unread_count", r => answered = true);
+        SessionTests.RunFramesUntil(() => answered);
+        session.NewSessionRequested = true;
+        Assert.True(dfGUIManager.Find("TownDialogAlt/MailButton").DoClick());
+        SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is MailDialog);
+        UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
+        SessionTests.RunFramesUntil(() => session.SessionID != old);
+        End(root);
+
+        Assert.True(stranger.NewSessionRequested);
+        Assert.False(session.NewSessionRequested);
+      }
+    }
+
+    // A server-first command that the simulation refuses before it is sent is answered with the client error at once.
+    [Fact]
+    public void AServerFirstCommandRefusedBeforeSendingIsAnsweredAtOnce()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = StartTown(server);
+        Response answer = null;
+        EVVONEX.Hammer.Hammer.UX.ProcessUserCommand(new NamedCommand("no_such_command") { ServerFirst = true }, null, r => answer = r);
+        End(root);
+
+        Assert.Equal(Response.ErrorType.ClientError, answer.Error);
+      }
+    }
+
+    // Scripts reach a sprite's colour, sprite and atlas and a text box's text and font size.
+    [Fact]
+    public void SpriteAndTextboxInspectorsExposeTheirKeys()
+    {
+      var go = new GameObject("Controls");
+      var sprite = go.AddComponent<dfSprite>();
+      sprite.SpriteName = "gem";
+      sprite.Atlas = new GameObject("Hud").AddComponent<dfAtlas>();
+      var box = new GameObject("Box").AddComponent<dfTextbox>();
+      box.Font = go.AddComponent<dfFontBase>();
+      box.Text = "Al";
+      var spriteKeys = ScriptInspectors.Get(sprite);
+      var boxKeys = ScriptInspectors.Get(box);
+      boxKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<string>>("text").Set("Bo");
+      boxKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<int>>("font_size").Set(24);
+
+      Assert.Equal("gem", spriteKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<string>>("sprite").Get());
+      Assert.Equal("UI/Atlases/Hud", spriteKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<string>>("atlas").Get());
+      Assert.NotNull(spriteKeys.ScriptGet("color"));
+      Assert.Equal("Bo", box.Text);
+      Assert.Equal(1.5f, box.TextScale);
+    }
+  }
+}

@@ -1,0 +1,31 @@
+// The town's own content beyond the start: the player values its buttons read, and the strings of the screens and messages it opens.
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Localization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+
+namespace EVVONEX.Tools
+{
+    public static partial class ProtoDataGen
+    {
+        static partial void Screens(RPGData data)
+        {
+            var player = (ProtoPlayer)data.ProtoSimObjects[1];
+            // No event messages of the day in this data: the town hides its events button.
+            player.Values.Values["event_motds_available"] = new ProtoValueCollection { Name = "event_motds_available",
+                Values = Values(new ProtoBoolValue { Name = "active", Value = new LiteralExpression(false) }).Values };
+            foreach (var pair in new[] {
+                new[] { "town", "Shop" }, new[] { "guilds", "Guilds" }, new[] { "guild_not_in", "No guild" },
+                new[] { "guild_not_in_message", "You are not in a guild yet. Search for one to join, or create your own." },
+                new[] { "guild_search", "Search" }, new[] { "guild_create", "Create" },
+                new[] { "guild_create_message", "Found a guild of your own and invite your friends." },
+                new[] { "crafting_locked", "Crafting opens later in the campaign." },
+                new[] { "world_map", "Campaign" }, new[] { "slots", "Slots" }, new[] { "daily_rewards", "Daily rewards" }, new[] { "claim", "Claim" },
+                new[] { "mail", "Mail" }, new[] { "social", "Friends" }, new[] { "quests", "Quests" }, new[] { "tower", "Tower" },
+                new[] { "town_aether", "Aether store" },
+                new[] { "dialog_profile_request_title", "Profile" }, new[] { "dialog_profile_request_updating", "Updating..." },
+                new[] { "error", "Error" }, new[] { "generic_error_login", "Could not reach the game server. Check the connection and start again." } })
+                data.Strings[pair[0]] = new LocalizedString(pair[1]);
+        }
+    }
+}
