@@ -93,7 +93,8 @@ namespace EVVONEX.Core.BFScript
 
         /// <summary>
         /// Null casts to any reference or Nullable type. Enums also parse from their names, in any
-        /// case and with or without underscores ("in_app" gives InApp).
+        /// case and with or without underscores ("in_app" gives InApp). A value without keys of its
+        /// own becomes IScriptInspectable through its inspector (a dictionary, a list...).
         /// </summary>
         public static bool TryCastToType(this object object_, Type type_, out object result_)
         {
@@ -137,6 +138,8 @@ namespace EVVONEX.Core.BFScript
                     if (!TryCastAsArray(object_, type_.GetElementType(), out array)) return false;
                     result_ = array;
                 }
+                else if (type_ == typeof(IScriptInspectable))
+                    return (result_ = object_.AsScriptInspectable()) != null;
                 else if (type_.IsGenericType && object_ is IEnumerable && !(object_ is string))
                     return TryCastToCollection(object_, type_, out result_);
                 else

@@ -4,9 +4,10 @@ using EVVONEX.Core.Serialization;
 
 namespace EVVONEX.Core.Localization {
     /// <summary>
-    /// Text in the player's language, as loaded from the localization data; reads as a string.
+    /// Text in the player's language, as loaded from the localization data; reads as a string
+    /// (formatted, its text), and scripts inspect it as a formattable.
     /// </summary>
-    public class LocalizedString : IBFSerializable {
+    public class LocalizedString : IBFSerializable, IFormattable {
         /// <summary>
         /// The shared empty text; callers compare against it by reference.
         /// </summary>
@@ -58,6 +59,10 @@ namespace EVVONEX.Core.Localization {
         }
 
         public override string ToString() {
+            return Text;
+        }
+
+        public string ToString(string format_, IFormatProvider provider_) {
             return Text;
         }
 

@@ -339,11 +339,14 @@ namespace EVVONEX.Core.Serialization
 
 						if (reference is PackageReference)
 						{
-							//Keep following the references until it's resolved
+							//Keep following the references until it's resolved; a redirected target slot gives its redirect
 							while (package.References[i] is PackageReference)
 							{
 								var packageReference = (package.References[i] as PackageReference);
-								package.References[i] = _packages[packageReference.packageID].References[packageReference.refID];
+								var refPackage = _packages[packageReference.packageID];
+								object redirect;
+								package.References[i] = null != refPackage.Redirects && refPackage.Redirects.TryGetValue(packageReference.refID, out redirect) ?
+									redirect : refPackage.References[packageReference.refID];
 							}
 						}
 						//IBFSerializables deserialized from raw reflection data
