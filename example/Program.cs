@@ -36,6 +36,8 @@ namespace EVVONEX.Example
                 Console.Write(dfGUIManager.RenderText());
             }
             Console.WriteLine("input ended after frame " + Time.frameCount);
+            // The engine ends the process on quit, with the threads the game started (BundleComp's unpack thread runs until stopped).
+            Environment.Exit(0);
             return 0;
         }
 

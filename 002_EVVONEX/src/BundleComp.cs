@@ -51,7 +51,7 @@ public class BundleComp
 			if( status == UnpackResult.Created )
 			{
 				status = UnpackResult.Unpacking;
-				var context = bcunity_create_unpack_bundle_archive_context( HandleUnpackArchiveCallback );
+				var context = bcunity_create_unpack_bundle_archive_context( _handleUnpackArchiveCallback );
 				// The request must be registered before unpacking starts, so the static callback
 				// can find it by its context. The entry is removed before the context is freed, so
 				// a freed pointer is never left as a key.
@@ -64,6 +64,9 @@ public class BundleComp
 		}
 
 		static Dictionary<IntPtr, UnpackRequest> _unpackRequestsByContext = new Dictionary<IntPtr, UnpackRequest>();
+
+		// The native context keeps the callback's pointer past the call that hands it over, so its delegate is kept alive here.
+		static readonly UnpackArchiveCallbackDelegate _handleUnpackArchiveCallback = HandleUnpackArchiveCallback;
 
 		// AOT compilation only supports static functions, due to the way it prepares the delegates ahead of time, so that's why this is static.
 		// If you need to be able to make this function work for non-static functions too, you can write your own proxy function that dereferences the user_data pointer handed back to the function to call your non-static function.

@@ -12,7 +12,7 @@ using MiniJSON;
 
 namespace GameServer
 {
-    public sealed class LocalGameServer : IDisposable
+    public sealed partial class LocalGameServer : IDisposable
     {
         sealed class Account
         {
@@ -61,6 +61,7 @@ namespace GameServer
             {
                 HttpListenerContext c;
                 try { c = await _listener.GetContextAsync(); } catch { return; }
+                if (ServeContent(c)) continue;
                 var form = new Dictionary<string, string>();
                 var body = new StreamReader(c.Request.InputStream).ReadToEnd();
                 foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))

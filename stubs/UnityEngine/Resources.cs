@@ -9,6 +9,8 @@ namespace UnityEngine
 {
     public class AssetBundle : Object
     {
+        /// <summary>The names of the assets it holds: its file lists them, one a line.</summary>
+        internal string[] assetNames = new string[0];
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 

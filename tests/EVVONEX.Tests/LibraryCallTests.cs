@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Formats.Tar;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Serialization;
@@ -52,6 +56,40 @@ namespace EVVONEX.Tests
       Assert.Equal("Yes", ((LocalizedString)data.ScriptInspect("strings", "yes")).Text);
       Assert.Equal("Yes", ((IScriptInvokable)data.ScriptInspect("strings", "yes", "format")).Invoke());
       Assert.Equal("player", data.ScriptInspect<string>("proto_sim_objects", 1, "name"));
+    }
+
+    static BundleComp.UnpackRequest Unpack(string input, string output)
+    {
+      var request = BundleComp.UnpackArchiveAsync(input, output);
+      for (int i = 0; i < 100 && request.status < BundleComp.UnpackResult.Succeeded; i++) Thread.Sleep(50);
+      return request;
+    }
+
+    // BundleComp's native library unpacks a .tar.gz, naming each file it writes; a damaged archive fails and the process lives on.
+    [Fact]
+    public void ArchiveUnpacksThroughTheNativeLibrary()
+    {
+      var dir = Directory.CreateTempSubdirectory("bundlecomp").FullName;
+      var archive = Path.Combine(dir, "packed.tar.gz");
+      using (var file = File.Create(archive))
+      using (var gzip = new GZipStream(file, CompressionLevel.Optimal))
+      using (var tar = new TarWriter(gzip, TarEntryFormat.Ustar))
+      {
+        tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, "a1b2") { DataStream = new MemoryStream(new byte[1000]) });
+        tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, "sub/c3.txt") { DataStream = new MemoryStream(new byte[] { 65 }) });
+      }
+      File.WriteAllBytes(Path.Combine(dir, "broken.tar.gz"), new byte[] { 0x1f, 0x8b, 8, 0, 1, 2, 3 });
+
+      var unpacked = Unpack(archive, Path.Combine(dir, "out"));
+      var broken = Unpack(Path.Combine(dir, "broken.tar.gz"), Path.Combine(dir, "out2"));
+
+      Assert.Equal(7, BundleComp.HelloFromBundleComp(7));
+      Assert.Equal(BundleComp.UnpackResult.Succeeded, unpacked.status);
+      Assert.Equal(new[] { Path.Combine(dir, "out", "a1b2"), Path.Combine(dir, "out", "sub/c3.txt") }, unpacked.outputFilenames);
+      Assert.Equal(1000, new FileInfo(Path.Combine(dir, "out", "a1b2")).Length);
+      Assert.Equal("A", File.ReadAllText(Path.Combine(dir, "out", "sub", "c3.txt")));
+      Assert.Equal(BundleComp.UnpackResult.Failed, broken.status);
+      Directory.Delete(dir, true);
     }
   }
 }

@@ -193,7 +193,7 @@ namespace EVVONEX.Hammer
             var manifest = AssetManager.Manifest;
             if (manifest == null) return;
             var requests = manifest.bundles
-                .Where(b => b.packed ? !AssetManager.IsUnpacked(b) : !AssetManager.IsCached(AssetManager.GetCacheKey(b, false), true))
+                .Where(b => b.packed ? !AssetManager.IsUnpacked(b) : !AssetManager.IsCached(AssetManager.GetCacheKey(b, true), true))
                 .Select(b => (IAssetRequest)AssetManager.LoadAssetBundle(b.name))
                 .ToArray();
             if (requests.Length == 0) return;

@@ -10,11 +10,16 @@ namespace EVVONEX.Unity
 	public class WWWAssetRequest<T> : AssetRequest<T> where T : class
 	{
 		private string _url;
+		private string _cacheKey;
 		private WWW _www;
 
-		public WWWAssetRequest( string assetName, string url, Action<IAssetRequest<T>> callback ) : base( assetName, callback )
+		/// <summary>
+		/// cacheKey: where the download is kept for the next request; null for an asset named by its URL (kept under that name).
+		/// </summary>
+		public WWWAssetRequest( string assetName, string url, string cacheKey, Action<IAssetRequest<T>> callback ) : base( assetName, callback )
 		{
 			_url = url;
+			_cacheKey = cacheKey;
 		}
 
 		public override bool isRemoteRequest { get { return !_url.StartsWith( "file://" ); } }
@@ -36,9 +41,9 @@ namespace EVVONEX.Unity
 				return;
 			}
 			byte[] bytes = _www.bytes;
-			// Assets named by their URL are kept under that name, where the next request looks.
-			if( isRemoteRequest && assetName.Contains( "://" ) )
-				AssetManager.CacheDownloadedAsset( this, bytes );
+			// Downloads are kept where the next request looks: under the cache key, or an asset named by its URL under that name.
+			if( isRemoteRequest && ( _cacheKey != null || assetName.Contains( "://" ) ) )
+				AssetManager.CacheDownloadedAsset( this, bytes, _cacheKey );
 			object made =
 				typeof(T) == typeof(byte[]) ? bytes :
 				typeof(T) == typeof(string) ? _www.text :
