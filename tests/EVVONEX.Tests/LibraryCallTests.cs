@@ -3,15 +3,19 @@ using System.Collections.Generic;
 using System.Formats.Tar;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.Unity;
+using UnityEngine;
 using Xunit;
 
 namespace EVVONEX.Tests
 {
+  [Collection("frame loop")]
   public class LibraryCallTests
   {
     class Part : IBFSerializable, IBFSerializablePackageID
@@ -90,6 +94,74 @@ namespace EVVONEX.Tests
       Assert.Equal("A", File.ReadAllText(Path.Combine(dir, "out", "sub", "c3.txt")));
       Assert.Equal(BundleComp.UnpackResult.Failed, broken.status);
       Directory.Delete(dir, true);
+    }
+
+    // Starts the game on the server's stand-in and taps the title: the town's content check runs on the manifest read at the start.
+    static GameObject StartToTown(GameServer.LocalGameServer server, System.Action beforeTown)
+    {
+      EVVONEX.Hammer.Hammer.Session = null;
+      var ux = EVVONEX.Hammer.Hammer.UX;
+      var root = new GameObject("Hammer");
+      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
+      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.UX != ux && dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null && AssetManager.Manifest != null);
+      beforeTown();
+      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
+      return root;
+    }
+
+    static Texture2D LoadAsset(string name)
+    {
+      Texture2D texture = null;
+      AssetManager.RequestAsset<Texture2D>(name, r => texture = r.asset);
+      SessionTests.RunFramesUntil(() => texture != null);
+      return texture;
+    }
+
+    static void Leave(GameObject root)
+    {
+      UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<TownDialogAlt>());
+      UnityEngine.Object.Destroy(root);
+      PlayerLoop.RunFrame();
+      AssetManager.Cleanup(); // as a new run of the program
+    }
+
+    // From the start, the town downloads the manifest's bundles once (the packed one unpacked by BundleComp), an asset loads
+    // from one, and a second run takes them from the cache; a bundle the server does not have fails its download.
+    [Fact]
+    public void TownDownloadsContentOnceAndLaterTakesItFromTheCache()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        AssetManager.Manifest = null;
+        AssetManager.Cleanup();
+        AssetManifest.BundleEntry town = null, icons = null;
+        var root = StartToTown(server, () =>
+        {
+          town = AssetManager.Manifest.GetBundleByName("town");
+          icons = AssetManager.Manifest.GetBundleByName("icons");
+          foreach (var key in new[] { AssetManager.GetCacheKey(town, true), AssetManager.GetCacheKey(town, false), "meta/unpacked/" + town.hash, AssetManager.GetCacheKey(icons, true) })
+            File.Delete(AssetManager.GetCachePath(key));
+        });
+        SessionTests.RunFramesUntil(() => AssetManager.IsUnpacked(town) && AssetManager.IsCached(AssetManager.GetCacheKey(icons, true), true));
+        Assert.Equal("TownBackground", LoadAsset("UI/Textures/Town/TownBackground.png").name);
+        AssetManager.Manifest.bundles.Add(new AssetManifest.BundleEntry { name = "missing", hash = "0123", packed = true });
+        IAssetRequest<AssetBundle> missing = null;
+        AssetManager.LoadAssetBundle("missing", r => missing = r);
+        SessionTests.RunFramesUntil(() => missing != null);
+        Leave(root);
+
+        Assert.Equal(new[] { icons.hash, town.hash }.OrderBy(h => h), server.ContentServed.OrderBy(h => h));
+        Assert.False(AssetManager.IsCached(AssetManager.GetCacheKey(town, false), true));
+        Assert.Equal("Bundle missing not downloaded: 404 Not Found", missing.error);
+
+        root = StartToTown(server, () => { });
+        Assert.Equal("QuestIcon", LoadAsset("UI/Textures/Icons/QuestIcon.png").name);
+        Assert.Equal("TownBanner", LoadAsset("UI/Textures/Town/TownBanner.png").name);
+        Leave(root);
+        Assert.Equal(2, server.ContentServed.Count);
+        EVVONEX.Hammer.Hammer.Session = null;
+        AssetManager.Manifest = null;
+      }
     }
   }
 }
