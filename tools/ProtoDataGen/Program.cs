@@ -29,7 +29,8 @@ namespace EVVONEX.Tools
                 Strings = new Dictionary<string, LocalizedString> {
                     { "quit_confirmation_title", new LocalizedString("Quit") },
                     { "quit_confirmation_body", new LocalizedString("Leave the game?") },
-                    { "yes", new LocalizedString("Yes") } },
+                    { "yes", new LocalizedString("Yes") },
+                    { "downloading_content", new LocalizedString("Downloading content...") } }, // the town's content check
                 PlayerRanks = new List<ProtoRank> { new ProtoRank() },
                 // Commands the town runs when it shows; nothing to do in this data.
                 RPGSimCommands = new Dictionary<string, ProtoCommand> {
