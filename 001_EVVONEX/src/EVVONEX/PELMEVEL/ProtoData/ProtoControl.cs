@@ -39,9 +39,35 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 			public byte VERSION { get { return 0; } }
 			string IBFSerializablePackageID.PackageID { get { return null; } }
-			public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoControlList), serializer_); }
-			public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoControlList), member_, value_); }
-			public override bool ScriptTryGet(object key_, out object result_) { return ProtoMembers.TryGet(this, key_, out result_); }
+			public override void Serialize(IBFMemberSerializer serializer_)
+			{
+				if (Controls != null) serializer_.SerializeMember("Controls", Controls);
+				if (Defaults != null) serializer_.SerializeMember("Defaults", Defaults);
+				if (Styles != null) serializer_.SerializeMember("Styles", Styles);
+			}
+
+			public override void Deserialize(byte version_, string member_, object value_)
+			{
+				switch (member_)
+				{
+					case "Controls": Controls = (List<ProtoControl>)value_; break;
+					case "Defaults": Defaults = (Dictionary<string, Expression>)value_; break;
+					case "Styles": Styles = (Dictionary<string, ProtoStyle>)value_; break;
+					default: base.Deserialize(version_, member_, value_); break;
+				}
+			}
+
+			public override bool ScriptTryGet(object key_, out object result_)
+			{
+				switch (key_ != null ? key_.ToString() : null)
+				{
+					case "controls": result_ = Controls; return true;
+					case "defaults": result_ = Defaults; return true;
+					case "styles": result_ = Styles; return true;
+					default: return base.ScriptTryGet(key_, out result_);
+				}
+			}
+
 			public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
 			public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 		}
@@ -247,17 +273,130 @@ namespace EVVONEX.PELMEVEL.ProtoData
 		public override void Serialize(IBFMemberSerializer serializer_)
 		{
 			base.Serialize(serializer_);
-			ProtoMembers.Serialize(this, typeof(ProtoControl), serializer_);
+			if (Name != null) serializer_.SerializeMember("Name", Name);
+			if (ControlName != null) serializer_.SerializeMember("ControlName", ControlName);
+			if (Prefab != null) serializer_.SerializeMember("Prefab", Prefab);
+			if (Style != null) serializer_.SerializeMember("Style", Style);
+			if (IncludeIf != null) serializer_.SerializeMember("IncludeIf", IncludeIf);
+			if (ExcludeIf != null) serializer_.SerializeMember("ExcludeIf", ExcludeIf);
+			if (Left != null) serializer_.SerializeMember("Left", Left);
+			if (Top != null) serializer_.SerializeMember("Top", Top);
+			if (Position != null) serializer_.SerializeMember("Position", Position);
+			if (Width != null) serializer_.SerializeMember("Width", Width);
+			if (Height != null) serializer_.SerializeMember("Height", Height);
+			if (Size != null) serializer_.SerializeMember("Size", Size);
+			if (MinWidth != null) serializer_.SerializeMember("MinWidth", MinWidth);
+			if (MinHeight != null) serializer_.SerializeMember("MinHeight", MinHeight);
+			if (MinSize != null) serializer_.SerializeMember("MinSize", MinSize);
+			if (MaxWidth != null) serializer_.SerializeMember("MaxWidth", MaxWidth);
+			if (MaxHeight != null) serializer_.SerializeMember("MaxHeight", MaxHeight);
+			if (MaxSize != null) serializer_.SerializeMember("MaxSize", MaxSize);
+			if (AspectRatio != null) serializer_.SerializeMember("AspectRatio", AspectRatio);
+			if (Anchor != null) serializer_.SerializeMember("Anchor", Anchor);
+			if (Pivot != null) serializer_.SerializeMember("Pivot", Pivot);
+			if (Rotation != null) serializer_.SerializeMember("Rotation", Rotation);
+			if (Scale != null) serializer_.SerializeMember("Scale", Scale);
+			if (Visible != null) serializer_.SerializeMember("Visible", Visible);
+			if (Enabled != null) serializer_.SerializeMember("Enabled", Enabled);
+			if (Interactive != null) serializer_.SerializeMember("Interactive", Interactive);
+			if (Opacity != null) serializer_.SerializeMember("Opacity", Opacity);
+			if (ZOrder != null) serializer_.SerializeMember("ZOrder", ZOrder);
+			if (ClipChildren != null) serializer_.SerializeMember("ClipChildren", ClipChildren);
+			if (ClickSound != null) serializer_.SerializeMember("ClickSound", ClickSound);
+			if (HotZoneScale != null) serializer_.SerializeMember("HotZoneScale", HotZoneScale);
+			if (ToolTip != null) serializer_.SerializeMember("ToolTip", ToolTip);
+			if (Children != null) serializer_.SerializeMember("Children", Children);
+			if (NamedEffects != null) serializer_.SerializeMember("NamedEffects", NamedEffects);
+			if (InitEffects != null) serializer_.SerializeMember("InitEffects", InitEffects);
+			if (ClickEffects != null) serializer_.SerializeMember("ClickEffects", ClickEffects);
 		}
 
 		public override void Deserialize(byte version_, string member_, object value_)
 		{
-			if (!ProtoMembers.Deserialize(this, typeof(ProtoControl), member_, value_)) base.Deserialize(version_, member_, value_);
+			switch (member_)
+			{
+				case "Name": Name = (string)value_; break;
+				case "ControlName": ControlName = (Expression)value_; break;
+				case "Prefab": Prefab = (Expression)value_; break;
+				case "Style": Style = (Expression)value_; break;
+				case "IncludeIf": IncludeIf = (Expression)value_; break;
+				case "ExcludeIf": ExcludeIf = (Expression)value_; break;
+				case "Left": Left = (Expression)value_; break;
+				case "Top": Top = (Expression)value_; break;
+				case "Position": Position = (Expression)value_; break;
+				case "Width": Width = (Expression)value_; break;
+				case "Height": Height = (Expression)value_; break;
+				case "Size": Size = (Expression)value_; break;
+				case "MinWidth": MinWidth = (Expression)value_; break;
+				case "MinHeight": MinHeight = (Expression)value_; break;
+				case "MinSize": MinSize = (Expression)value_; break;
+				case "MaxWidth": MaxWidth = (Expression)value_; break;
+				case "MaxHeight": MaxHeight = (Expression)value_; break;
+				case "MaxSize": MaxSize = (Expression)value_; break;
+				case "AspectRatio": AspectRatio = (Expression)value_; break;
+				case "Anchor": Anchor = (Expression)value_; break;
+				case "Pivot": Pivot = (Expression)value_; break;
+				case "Rotation": Rotation = (Expression)value_; break;
+				case "Scale": Scale = (Expression)value_; break;
+				case "Visible": Visible = (Expression)value_; break;
+				case "Enabled": Enabled = (Expression)value_; break;
+				case "Interactive": Interactive = (Expression)value_; break;
+				case "Opacity": Opacity = (Expression)value_; break;
+				case "ZOrder": ZOrder = (Expression)value_; break;
+				case "ClipChildren": ClipChildren = (Expression)value_; break;
+				case "ClickSound": ClickSound = (Expression)value_; break;
+				case "HotZoneScale": HotZoneScale = (Expression)value_; break;
+				case "ToolTip": ToolTip = (Expression)value_; break;
+				case "Children": Children = (ProtoControlList)value_; break;
+				case "NamedEffects": NamedEffects = (Dictionary<string, ProtoEffect>)value_; break;
+				case "InitEffects": InitEffects = (List<Effect>)value_; break;
+				case "ClickEffects": ClickEffects = (List<Effect>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
 		}
 
 		public override bool ScriptTryGet(object key_, out object result_)
 		{
-			return ProtoMembers.TryGet(this, key_, out result_);
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "name": result_ = Name; return true;
+				case "control_name": result_ = ControlName; return true;
+				case "prefab": result_ = Prefab; return true;
+				case "style": result_ = Style; return true;
+				case "include_if": result_ = IncludeIf; return true;
+				case "exclude_if": result_ = ExcludeIf; return true;
+				case "left": result_ = Left; return true;
+				case "top": result_ = Top; return true;
+				case "position": result_ = Position; return true;
+				case "width": result_ = Width; return true;
+				case "height": result_ = Height; return true;
+				case "size": result_ = Size; return true;
+				case "min_width": result_ = MinWidth; return true;
+				case "min_height": result_ = MinHeight; return true;
+				case "min_size": result_ = MinSize; return true;
+				case "max_width": result_ = MaxWidth; return true;
+				case "max_height": result_ = MaxHeight; return true;
+				case "max_size": result_ = MaxSize; return true;
+				case "aspect_ratio": result_ = AspectRatio; return true;
+				case "anchor": result_ = Anchor; return true;
+				case "pivot": result_ = Pivot; return true;
+				case "rotation": result_ = Rotation; return true;
+				case "scale": result_ = Scale; return true;
+				case "visible": result_ = Visible; return true;
+				case "enabled": result_ = Enabled; return true;
+				case "interactive": result_ = Interactive; return true;
+				case "opacity": result_ = Opacity; return true;
+				case "z_order": result_ = ZOrder; return true;
+				case "clip_children": result_ = ClipChildren; return true;
+				case "click_sound": result_ = ClickSound; return true;
+				case "hot_zone_scale": result_ = HotZoneScale; return true;
+				case "tooltip": result_ = ToolTip; return true;
+				case "controls": result_ = Children; return true;
+				case "effects": result_ = NamedEffects; return true;
+				case "init": result_ = InitEffects; return true;
+				case "on_click": result_ = ClickEffects; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
 		}
 
 		public override bool ScriptIsSet(object key_)

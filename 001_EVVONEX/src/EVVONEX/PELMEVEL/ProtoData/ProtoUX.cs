@@ -15,7 +15,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 	/// </summary>
 	[ProtoName("ux")]
 	[RecursiveImport(true)]
-	public class ProtoUX : ProtoFields, IBFSerializable, IBFSerializablePackageID, IScriptInspectable
+	public class ProtoUX : ProtoObject, IBFSerializable, IBFSerializablePackageID, IScriptInspectable
 	{
 		[ProtoSchema("@name", Parse.As.String)]
 		public string Name;
@@ -60,8 +60,79 @@ namespace EVVONEX.PELMEVEL.ProtoData
 		/// </summary>
 		public ProtoUX Copy() { return (ProtoUX)MemberwiseClone(); }
 
-		public override void Serialize(IBFMemberSerializer serializer_) { base.Serialize(serializer_); ProtoMembers.Serialize(this, typeof(ProtoUX), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { if (!ProtoMembers.Deserialize(this, typeof(ProtoUX), member_, value_)) base.Deserialize(version_, member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Name != null) serializer_.SerializeMember("Name", Name);
+			if (Icon != null) serializer_.SerializeMember("Icon", Icon);
+			if (FriendlyName != null) serializer_.SerializeMember("FriendlyName", FriendlyName);
+			if (Description != null) serializer_.SerializeMember("Description", Description);
+			if (Layer != null) serializer_.SerializeMember("Layer", Layer);
+			if (Params != null) serializer_.SerializeMember("Params", Params);
+			if (Values != null) serializer_.SerializeMember("Values", Values);
+			if (Effects != null) serializer_.SerializeMember("Effects", Effects);
+			if (EventHandlers != null) serializer_.SerializeMember("EventHandlers", EventHandlers);
+			if (CreateEffect != null) serializer_.SerializeMember("CreateEffect", CreateEffect);
+			if (DestroyEffect != null) serializer_.SerializeMember("DestroyEffect", DestroyEffect);
+			if (Strings != null) serializer_.SerializeMember("Strings", Strings);
+			if (Sounds != null) serializer_.SerializeMember("Sounds", Sounds);
+			if (FX != null) serializer_.SerializeMember("FX", FX);
+			if (Model != null) serializer_.SerializeMember("Model", Model);
+			if (Lights != null) serializer_.SerializeMember("Lights", Lights);
+			if (Camera != null) serializer_.SerializeMember("Camera", Camera);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Name": Name = (string)value_; break;
+				case "Icon": Icon = (string)value_; break;
+				case "FriendlyName": FriendlyName = (LocalizedString)value_; break;
+				case "Description": Description = (LocalizedString)value_; break;
+				case "Layer": Layer = (string)value_; break;
+				case "Params": Params = (Dictionary<string, Expression>)value_; break;
+				case "Values": Values = (ProtoValueCollection)value_; break;
+				case "Effects": Effects = (Dictionary<string, ProtoEffect>)value_; break;
+				case "EventHandlers": EventHandlers = (ProtoEffectHandlers)value_; break;
+				case "CreateEffect": CreateEffect = (ProtoEffect)value_; break;
+				case "DestroyEffect": DestroyEffect = (ProtoEffect)value_; break;
+				case "Strings": Strings = (Dictionary<string, LocalizedString>)value_; break;
+				case "Sounds": Sounds = (Dictionary<string, string>)value_; break;
+				case "FX": FX = (Dictionary<string, string>)value_; break;
+				case "Model": Model = (ProtoModel)value_; break;
+				case "Lights": Lights = (Dictionary<string, ProtoLight>)value_; break;
+				case "Camera": Camera = (ProtoCameraTransform)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "name": result_ = Name; return true;
+				case "icon": result_ = Icon; return true;
+				case "friendly_name": result_ = FriendlyName; return true;
+				case "description": result_ = Description; return true;
+				case "layer": result_ = Layer; return true;
+				case "params": result_ = Params; return true;
+				case "values": result_ = Values; return true;
+				case "effects": result_ = Effects; return true;
+				case "events": result_ = EventHandlers; return true;
+				case "create_effect": result_ = CreateEffect; return true;
+				case "destroy_effect": result_ = DestroyEffect; return true;
+				case "strings": result_ = Strings; return true;
+				case "sounds": result_ = Sounds; return true;
+				case "fx": result_ = FX; return true;
+				case "model": result_ = Model; return true;
+				case "lights": result_ = Lights; return true;
+				case "camera": result_ = Camera; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
@@ -89,8 +160,47 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { base.Serialize(serializer_); ProtoMembers.Serialize(this, typeof(ProtoDialog), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { if (!ProtoMembers.Deserialize(this, typeof(ProtoDialog), member_, value_)) base.Deserialize(version_, member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			if (Controls != null) serializer_.SerializeMember("Controls", Controls);
+			if (Setup != null) serializer_.SerializeMember("Setup", Setup);
+			if (Show != null) serializer_.SerializeMember("Show", Show);
+			if (Hide != null) serializer_.SerializeMember("Hide", Hide);
+			if (Focus != null) serializer_.SerializeMember("Focus", Focus);
+			if (Unfocus != null) serializer_.SerializeMember("Unfocus", Unfocus);
+			if (Back != null) serializer_.SerializeMember("Back", Back);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Controls": Controls = (ProtoControl.ProtoControlList)value_; break;
+				case "Setup": Setup = (ProtoEffect)value_; break;
+				case "Show": Show = (ProtoEffect)value_; break;
+				case "Hide": Hide = (ProtoEffect)value_; break;
+				case "Focus": Focus = (ProtoEffect)value_; break;
+				case "Unfocus": Unfocus = (ProtoEffect)value_; break;
+				case "Back": Back = (ProtoEffect)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "controls": result_ = Controls; return true;
+				case "setup": result_ = Setup; return true;
+				case "show": result_ = Show; return true;
+				case "hide": result_ = Hide; return true;
+				case "focus": result_ = Focus; return true;
+				case "unfocus": result_ = Unfocus; return true;
+				case "back": result_ = Back; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
 	}
 
 	/// <summary>
@@ -103,7 +213,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 	/// <summary>
 	/// The 3D model: prefab, scale, radius, attachments and animations.
 	/// </summary>
-	public class ProtoModel : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoModel : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@prefab", Parse.As.String)]
 		public string Prefab;
@@ -131,14 +241,64 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoModel), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoModel), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Prefab != null) serializer_.SerializeMember("Prefab", Prefab);
+			serializer_.SerializeMember("Pool", Pool);
+			if (Scale != null) serializer_.SerializeMember("Scale", Scale);
+			serializer_.SerializeMember("Radius", Radius);
+			if (LightingMode != null) serializer_.SerializeMember("LightingMode", LightingMode);
+			serializer_.SerializeMember("DefaultBlendTime", DefaultBlendTime);
+			if (Attachments != null) serializer_.SerializeMember("Attachments", Attachments);
+			if (Animations != null) serializer_.SerializeMember("Animations", Animations);
+			if (AnimationPrefabs != null) serializer_.SerializeMember("AnimationPrefabs", AnimationPrefabs);
+			if (Bones != null) serializer_.SerializeMember("Bones", Bones);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Prefab": Prefab = (string)value_; break;
+				case "Pool": Pool = (bool)value_; break;
+				case "Scale": Scale = value_; break;
+				case "Radius": Radius = (FixedPointNumber)value_; break;
+				case "LightingMode": LightingMode = (string)value_; break;
+				case "DefaultBlendTime": DefaultBlendTime = (float)value_; break;
+				case "Attachments": Attachments = (Dictionary<string, ProtoAttachment>)value_; break;
+				case "Animations": Animations = (Dictionary<string, ProtoAnimInfo>)value_; break;
+				case "AnimationPrefabs": AnimationPrefabs = (List<string>)value_; break;
+				case "Bones": Bones = (Dictionary<string, string>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "prefab": result_ = Prefab; return true;
+				case "pool": result_ = Pool; return true;
+				case "scale": result_ = Scale; return true;
+				case "radius": result_ = Radius; return true;
+				case "lighting_mode": result_ = LightingMode; return true;
+				case "default_blend_time": result_ = DefaultBlendTime; return true;
+				case "attachments": result_ = Attachments; return true;
+				case "animations": result_ = Animations; return true;
+				case "animation_prefabs": result_ = AnimationPrefabs; return true;
+				case "bones": result_ = Bones; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// An object hung on a bone of a model.
 	/// </summary>
-	public class ProtoAttachment : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoAttachment : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@name", Parse.As.String)]
 		public string Name;
@@ -159,15 +319,59 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoAttachment), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoAttachment), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Name != null) serializer_.SerializeMember("Name", Name);
+			if (Prefab != null) serializer_.SerializeMember("Prefab", Prefab);
+			if (Bone != null) serializer_.SerializeMember("Bone", Bone);
+			serializer_.SerializeMember("Position", Position);
+			serializer_.SerializeMember("Rotation", Rotation);
+			serializer_.SerializeMember("Scale", Scale);
+			serializer_.SerializeMember("Visible", Visible);
+			if (Lighting != null) serializer_.SerializeMember("Lighting", Lighting);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Name": Name = (string)value_; break;
+				case "Prefab": Prefab = (string)value_; break;
+				case "Bone": Bone = (string)value_; break;
+				case "Position": Position = (FVector3)value_; break;
+				case "Rotation": Rotation = (FVector3)value_; break;
+				case "Scale": Scale = (FVector3)value_; break;
+				case "Visible": Visible = (bool)value_; break;
+				case "Lighting": Lighting = (string)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "name": result_ = Name; return true;
+				case "prefab": result_ = Prefab; return true;
+				case "bone": result_ = Bone; return true;
+				case "position": result_ = Position; return true;
+				case "rotation": result_ = Rotation; return true;
+				case "scale": result_ = Scale; return true;
+				case "visible": result_ = Visible; return true;
+				case "lighting": result_ = Lighting; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// An animation clip of a model: its clip name, blend time (below zero: the model's) and
 	/// timed events.
 	/// </summary>
-	public class ProtoAnimInfo : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoAnimInfo : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@name", Parse.As.String)]
 		public string Name;
@@ -178,28 +382,80 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoAnimInfo), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoAnimInfo), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Name != null) serializer_.SerializeMember("Name", Name);
+			serializer_.SerializeMember("Blend", Blend);
+			if (Events != null) serializer_.SerializeMember("Events", Events);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Name": Name = (string)value_; break;
+				case "Blend": Blend = (float)value_; break;
+				case "Events": Events = (Dictionary<string, FixedPointNumber>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "name": result_ = Name; return true;
+				case "blend": result_ = Blend; return true;
+				case "events": result_ = Events; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// A named set of animations.
 	/// </summary>
-	public class ProtoAnimSet : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoAnimSet : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema(".*", Parse.As.Type)]
 		public Dictionary<string, ProtoAnimInfo> Animations;
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoAnimSet), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoAnimSet), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Animations != null) serializer_.SerializeMember("Animations", Animations);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Animations": Animations = (Dictionary<string, ProtoAnimInfo>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "animations": result_ = Animations; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// A light placed with a model or room.
 	/// </summary>
-	public class ProtoLight : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoLight : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@name", Parse.As.String)]
 		public string Name;
@@ -220,14 +476,58 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoLight), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoLight), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Name != null) serializer_.SerializeMember("Name", Name);
+			if (Parent != null) serializer_.SerializeMember("Parent", Parent);
+			serializer_.SerializeMember("Color", Color);
+			serializer_.SerializeMember("Range", Range);
+			serializer_.SerializeMember("Intensity", Intensity);
+			serializer_.SerializeMember("Enabled", Enabled);
+			if (Culling != null) serializer_.SerializeMember("Culling", Culling);
+			if (Position != null) serializer_.SerializeMember("Position", Position);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Name": Name = (string)value_; break;
+				case "Parent": Parent = (string)value_; break;
+				case "Color": Color = (BFColor)value_; break;
+				case "Range": Range = (float)value_; break;
+				case "Intensity": Intensity = (float)value_; break;
+				case "Enabled": Enabled = (bool)value_; break;
+				case "Culling": Culling = (string)value_; break;
+				case "Position": Position = (Expression)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "name": result_ = Name; return true;
+				case "parent": result_ = Parent; return true;
+				case "color": result_ = Color; return true;
+				case "range": result_ = Range; return true;
+				case "intensity": result_ = Intensity; return true;
+				case "enabled": result_ = Enabled; return true;
+				case "culling": result_ = Culling; return true;
+				case "position": result_ = Position; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// A camera placement: position, rotation and field of view.
 	/// </summary>
-	public class ProtoCameraTransform : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoCameraTransform : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@position", Parse.As.Type)]
 		public FVector3 Position;
@@ -238,8 +538,37 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoCameraTransform), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoCameraTransform), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			serializer_.SerializeMember("Position", Position);
+			serializer_.SerializeMember("Rotation", Rotation);
+			serializer_.SerializeMember("FOV", FOV);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Position": Position = (FVector3)value_; break;
+				case "Rotation": Rotation = (FVector3)value_; break;
+				case "FOV": FOV = (FixedPointNumber)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "position": result_ = Position; return true;
+				case "rotation": result_ = Rotation; return true;
+				case "fov": result_ = FOV; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
@@ -251,7 +580,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 	/// <summary>
 	/// A language the player can pick.
 	/// </summary>
-	public class ProtoLanguage : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoLanguage : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@code", Parse.As.String)]
 		public string Code;
@@ -260,14 +589,40 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoLanguage), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoLanguage), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Code != null) serializer_.SerializeMember("Code", Code);
+			if (Name != null) serializer_.SerializeMember("Name", Name);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Code": Code = (string)value_; break;
+				case "Name": Name = (LocalizedString)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "code": result_ = Code; return true;
+				case "name": result_ = Name; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// A tip shown to the player while its requirement holds.
 	/// </summary>
-	public class ProtoPlayerTip : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoPlayerTip : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("text", Parse.As.Type)]
 		public LocalizedString Text;
@@ -276,14 +631,40 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoPlayerTip), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoPlayerTip), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Text != null) serializer_.SerializeMember("Text", Text);
+			if (Requirement != null) serializer_.SerializeMember("Requirement", Requirement);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Text": Text = (LocalizedString)value_; break;
+				case "Requirement": Requirement = (Requirement)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "text": result_ = Text; return true;
+				case "requirement": result_ = Requirement; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	/// <summary>
 	/// One line of an offer's list of benefits.
 	/// </summary>
-	public class ProtoBenefitBulletPoint : ProtoFields, IBFSerializable, IBFSerializablePackageID
+	public class ProtoBenefitBulletPoint : ProtoObject, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("text", Parse.As.Type)]
 		public LocalizedString Text;
@@ -292,7 +673,33 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoBenefitBulletPoint), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoBenefitBulletPoint), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (Text != null) serializer_.SerializeMember("Text", Text);
+			if (Icon != null) serializer_.SerializeMember("Icon", Icon);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Text": Text = (LocalizedString)value_; break;
+				case "Icon": Icon = (string)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "text": result_ = Text; return true;
+				case "icon": result_ = Icon; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 }

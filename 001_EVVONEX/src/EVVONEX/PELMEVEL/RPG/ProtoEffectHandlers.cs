@@ -23,9 +23,38 @@ namespace EVVONEX.PELMEVEL.RPG
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { base.Serialize(serializer_); ProtoMembers.Serialize(this, typeof(ProtoEffectHandler), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { if (!ProtoMembers.Deserialize(this, typeof(ProtoEffectHandler), member_, value_)) base.Deserialize(version_, member_, value_); }
-		public override bool ScriptTryGet(object key_, out object result_) { return ProtoMembers.TryGet(this, key_, out result_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			if (Event != null) serializer_.SerializeMember("Event", Event);
+			if (Scope != null) serializer_.SerializeMember("Scope", Scope);
+			if (SubscribeIf != null) serializer_.SerializeMember("SubscribeIf", SubscribeIf);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Event": Event = (Expression)value_; break;
+				case "Scope": Scope = (Expression)value_; break;
+				case "SubscribeIf": SubscribeIf = (Expression)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "event": result_ = Event; return true;
+				case "scope": result_ = Scope; return true;
+				case "subscribe_if": result_ = SubscribeIf; return true;
+				case "params": result_ = Params; return true;
+				case "effects": result_ = Effects; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
 		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
 		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
@@ -35,7 +64,7 @@ namespace EVVONEX.PELMEVEL.RPG
 	/// event name and handlers listed under "on".
 	/// </summary>
 	[RecursiveImport(true)]
-	public class ProtoEffectHandlers : ProtoFields, IBFSerializable, IBFSerializablePackageID, IScriptInspectable
+	public class ProtoEffectHandlers : ProtoObject, IBFSerializable, IBFSerializablePackageID, IScriptInspectable
 	{
 		[ProtoSchema("@scope", Parse.As.Type)]
 		public Expression DefaultScope;
@@ -49,8 +78,40 @@ namespace EVVONEX.PELMEVEL.RPG
 
 		public byte VERSION { get { return 0; } }
 		string IBFSerializablePackageID.PackageID { get { return null; } }
-		public override void Serialize(IBFMemberSerializer serializer_) { ProtoMembers.Serialize(this, typeof(ProtoEffectHandlers), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { ProtoMembers.Deserialize(this, typeof(ProtoEffectHandlers), member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			if (DefaultScope != null) serializer_.SerializeMember("DefaultScope", DefaultScope);
+			if (SubscriptionRequirement != null) serializer_.SerializeMember("SubscriptionRequirement", SubscriptionRequirement);
+			if (EventHandlers != null) serializer_.SerializeMember("EventHandlers", EventHandlers);
+			if (ExpressionHandlers != null) serializer_.SerializeMember("ExpressionHandlers", ExpressionHandlers);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "DefaultScope": DefaultScope = (Expression)value_; break;
+				case "SubscriptionRequirement": SubscriptionRequirement = (Requirement)value_; break;
+				case "EventHandlers": EventHandlers = (Dictionary<string, ProtoEffectHandler>)value_; break;
+				case "ExpressionHandlers": ExpressionHandlers = (List<ProtoEffectHandler>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "default_scope": result_ = DefaultScope; return true;
+				case "subscription_requirement": result_ = SubscriptionRequirement; return true;
+				case "events": result_ = EventHandlers; return true;
+				case "expression_handlers": result_ = ExpressionHandlers; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
+
+		public override bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+		public override object ScriptGet(object key_) { object result; return ScriptTryGet(key_, out result) ? result : base.ScriptGet(key_); }
 	}
 
 	public static class ProtoEffectExtensions

@@ -160,8 +160,101 @@ namespace EVVONEX.PELMEVEL.RPG
 			return Runes.Values.Where(r => r.Slot == slot_ && (category_ == null || r.Category == category_)).ToList();
 		}
 
-		public override void Serialize(IBFMemberSerializer serializer_) { base.Serialize(serializer_); ProtoMembers.Serialize(this, typeof(RPGData), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { if (!ProtoMembers.Deserialize(this, typeof(RPGData), member_, value_)) base.Deserialize(version_, member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			if (Strings != null) serializer_.SerializeMember("Strings", Strings);
+			if (GlobalExpressions != null) serializer_.SerializeMember("GlobalExpressions", GlobalExpressions);
+			if (GlobalFunctions != null) serializer_.SerializeMember("GlobalFunctions", GlobalFunctions);
+			if (ProtoSimObjects != null) serializer_.SerializeMember("ProtoSimObjects", ProtoSimObjects);
+			if (SharedValueCollections != null) serializer_.SerializeMember("SharedValueCollections", SharedValueCollections);
+			if (AnonymousSimActions != null) serializer_.SerializeMember("AnonymousSimActions", AnonymousSimActions);
+			if (RPGSimCommands != null) serializer_.SerializeMember("RPGSimCommands", RPGSimCommands);
+			if (Abilities != null) serializer_.SerializeMember("Abilities", Abilities);
+			if (Characters != null) serializer_.SerializeMember("Characters", Characters);
+			if (Runes != null) serializer_.SerializeMember("Runes", Runes);
+			if (BattleFormations != null) serializer_.SerializeMember("BattleFormations", BattleFormations);
+			if (Dungeons != null) serializer_.SerializeMember("Dungeons", Dungeons);
+			if (DungeonRooms != null) serializer_.SerializeMember("DungeonRooms", DungeonRooms);
+			if (Campaign != null) serializer_.SerializeMember("Campaign", Campaign);
+			if (Leaderboards != null) serializer_.SerializeMember("Leaderboards", Leaderboards);
+			if (PvpTournaments != null) serializer_.SerializeMember("PvpTournaments", PvpTournaments);
+			if (PvpGuildTournaments != null) serializer_.SerializeMember("PvpGuildTournaments", PvpGuildTournaments);
+			if (Guilds != null) serializer_.SerializeMember("Guilds", Guilds);
+			if (ScheduledEvents != null) serializer_.SerializeMember("ScheduledEvents", ScheduledEvents);
+			if (SimObjectCollections != null) serializer_.SerializeMember("SimObjectCollections", SimObjectCollections);
+			if (PlayerRanks != null) serializer_.SerializeMember("PlayerRanks", PlayerRanks);
+			if (Dialogs != null) serializer_.SerializeMember("Dialogs", Dialogs);
+			if (Controls != null) serializer_.SerializeMember("Controls", Controls);
+			if (UXWidgets != null) serializer_.SerializeMember("UXWidgets", UXWidgets);
+			serializer_.SerializeMember("GemSubscriptionRepurchaseRemainder", GemSubscriptionRepurchaseRemainder);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Strings": Strings = (Dictionary<string, LocalizedString>)value_; break;
+				case "GlobalExpressions": GlobalExpressions = (Dictionary<string, Expression>)value_; break;
+				case "GlobalFunctions": GlobalFunctions = (ProtoValueCollection)value_; break;
+				case "ProtoSimObjects": ProtoSimObjects = (Dictionary<int, ProtoSimObject>)value_; break;
+				case "SharedValueCollections": SharedValueCollections = (ProtoValueCollectionsByID)value_; break;
+				case "AnonymousSimActions": AnonymousSimActions = (Dictionary<int, ProtoCommand>)value_; break;
+				case "RPGSimCommands": RPGSimCommands = (Dictionary<string, ProtoCommand>)value_; break;
+				case "Abilities": Abilities = (Dictionary<string, ProtoAbility>)value_; break;
+				case "Characters": Characters = (Dictionary<string, ProtoCharacter>)value_; break;
+				case "Runes": Runes = (Dictionary<string, ProtoRune>)value_; break;
+				case "BattleFormations": BattleFormations = (Dictionary<string, ProtoBattleFormation>)value_; break;
+				case "Dungeons": Dungeons = (Dictionary<string, ProtoDungeon>)value_; break;
+				case "DungeonRooms": DungeonRooms = (Dictionary<string, ProtoDungeonRoom>)value_; break;
+				case "Campaign": Campaign = (ProtoDungeonRegion[])value_; break;
+				case "Leaderboards": Leaderboards = (Dictionary<string, ProtoLeaderboard>)value_; break;
+				case "PvpTournaments": PvpTournaments = (Dictionary<string, ProtoTournament>)value_; break;
+				case "PvpGuildTournaments": PvpGuildTournaments = (Dictionary<string, ProtoGuildTournament>)value_; break;
+				case "Guilds": Guilds = (Dictionary<string, ProtoGuild>)value_; break;
+				case "ScheduledEvents": ScheduledEvents = (Dictionary<string, ProtoScheduledEvent>)value_; break;
+				case "SimObjectCollections": SimObjectCollections = (Dictionary<string, ProtoSimObjectCollection>)value_; break;
+				case "PlayerRanks": PlayerRanks = (List<ProtoRank>)value_; break;
+				case "Dialogs": Dialogs = (Dictionary<string, ProtoDialog>)value_; break;
+				case "Controls": Controls = (Dictionary<string, ProtoControl>)value_; break;
+				case "UXWidgets": UXWidgets = (Dictionary<string, ProtoUX>)value_; break;
+				case "GemSubscriptionRepurchaseRemainder": GemSubscriptionRepurchaseRemainder = Convert.ToInt32(value_); break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_ != null ? key_.ToString() : null)
+			{
+				case "strings": result_ = Strings; return true;
+				case "global_expressions": result_ = GlobalExpressions; return true;
+				case "global_functions": result_ = GlobalFunctions; return true;
+				case "proto_sim_objects": result_ = ProtoSimObjects; return true;
+				case "shared_value_collections": result_ = SharedValueCollections; return true;
+				case "anonymous_sim_actions": result_ = AnonymousSimActions; return true;
+				case "rpg_sim_commands": result_ = RPGSimCommands; return true;
+				case "abilities": result_ = Abilities; return true;
+				case "characters": result_ = Characters; return true;
+				case "runes": result_ = Runes; return true;
+				case "battle_formations": result_ = BattleFormations; return true;
+				case "dungeons": result_ = Dungeons; return true;
+				case "dungeon_rooms": result_ = DungeonRooms; return true;
+				case "campaign": result_ = Campaign; return true;
+				case "leaderboards": result_ = Leaderboards; return true;
+				case "pvp_tournaments": result_ = PvpTournaments; return true;
+				case "pvp_guild_tournaments": result_ = PvpGuildTournaments; return true;
+				case "guilds": result_ = Guilds; return true;
+				case "scheduled_events": result_ = ScheduledEvents; return true;
+				case "sim_object_collections": result_ = SimObjectCollections; return true;
+				case "player_ranks": result_ = PlayerRanks; return true;
+				case "dialogs": result_ = Dialogs; return true;
+				case "controls": result_ = Controls; return true;
+				case "ux_widgets": result_ = UXWidgets; return true;
+				case "gem_subscription_repurchase_remainder": result_ = GemSubscriptionRepurchaseRemainder; return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
+		}
 	}
 
 	/// <summary>
