@@ -95,6 +95,10 @@ namespace EVVONEX.PELMEVEL.ProtoData
 			{
 				serializer_.SerializeMember( "QuestVersion", QuestVersion, default, false );
 			}
+			if( Score != 0 )
+			{
+				serializer_.SerializeMember( "Score", Score, default, false );
+			}
 		}
 
 		/// <summary>
@@ -139,6 +143,10 @@ namespace EVVONEX.PELMEVEL.ProtoData
 				
 				case "QuestVersion":
 					QuestVersion = Convert.ToInt32(value_);
+					break;
+				
+				case "Score":
+					Score = Convert.ToInt32(value_);
 					break;
 				
 				// Any name not declared on this class belongs to an inherited member and is handed
