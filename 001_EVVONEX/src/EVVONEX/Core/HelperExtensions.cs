@@ -217,12 +217,9 @@ namespace EVVONEX.Core {
     /// The value as T: as is when it is a T, converted when both are IConvertible (a JSON long as
     /// an int), otherwise default_.
     /// </summary>
-    public static T GetOrDefaultAs<T>(this Dictionary<string, object> dictionary_, string key_, T default_ = default(T)) {
-      return As(dictionary_.GetOrDefault(key_), default_);
-    }
-
-    public static T GetOrDefaultAs<T>(this Dictionary<long, object> dictionary_, long key_, T default_ = default(T)) {
-      return As(dictionary_.GetOrDefault(key_), default_);
+    public static T GetOrDefaultAs<T>(this IDictionary dictionary_, object key_, T default_ = default(T)) {
+      object value;
+      return dictionary_.TryGetValue(key_, out value) ? As(value, default_) : default_;
     }
 
     /// <summary>

@@ -89,12 +89,11 @@ namespace EVVONEX.Core.BFScript
         }
 
         /// <summary>
-        /// The value under key_ when it is a T, else default_.
+        /// A copy of values_ (empty when null) with name_ set to value_.
         /// </summary>
-        public static T GetOrDefaultAs<T>(this System.Collections.IDictionary values_, object key_, T default_ = default(T))
+        public static Dictionary<string, object> Merged(this Dictionary<string, object> values_, string name_, object value_)
         {
-            var value = values_ != null && key_ != null && values_.Contains(key_) ? values_[key_] : null;
-            return value is T ? (T)value : default_;
+            return new Dictionary<string, object> { { name_, value_ } }.Merged(values_);
         }
 
         public static T RemoveOrDefaultAs<T>(this Dictionary<string, object> values_, string key_, T default_ = default(T))
@@ -103,11 +102,6 @@ namespace EVVONEX.Core.BFScript
             var value = values_.GetOrDefaultAs(key_, default_);
             values_.Remove(key_);
             return value;
-        }
-
-        public static List<T> BFWhere<T>(this List<T> items_, Func<T, bool> predicate_)
-        {
-            return items_ == null ? null : items_.FindAll(item => predicate_(item));
         }
     }
 

@@ -114,18 +114,10 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 Max = item_.Max ?? default_.Max,
                 IncludeIf = item_.IncludeIf ?? default_.IncludeIf,
                 ExcludeIf = item_.ExcludeIf ?? default_.ExcludeIf,
-                Params = Merge(item_.Params, default_.Params),
+                Params = item_.Params.Merged(default_.Params),
                 ParamsExp = item_.ParamsExp ?? default_.ParamsExp,
                 Proto = item_.Proto ?? default_.Proto
             };
-        }
-
-        private static Dictionary<string, Expression> Merge(Dictionary<string, Expression> params_, Dictionary<string, Expression> defaults_)
-        {
-            if (params_ == null || defaults_ == null) return params_ ?? defaults_;
-            var merged = new Dictionary<string, Expression>(defaults_);
-            foreach (var pair in params_) merged[pair.Key] = pair.Value;
-            return merged;
         }
 
         /// <summary>

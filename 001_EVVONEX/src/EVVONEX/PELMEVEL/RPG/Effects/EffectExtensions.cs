@@ -9,16 +9,6 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     public static class EffectExtensions
     {
         /// <summary>
-        /// A copy of values_ (empty when null) with name_ set to value_.
-        /// </summary>
-        public static Dictionary<string, object> Merged(this Dictionary<string, object> values_, string name_, object value_)
-        {
-            var result = values_ != null ? new Dictionary<string, object>(values_) : new Dictionary<string, object>();
-            result[name_] = value_;
-            return result;
-        }
-
-        /// <summary>
         /// A callback that runs first_ and then action_; a null action_ gives first_ alone.
         /// </summary>
         public static Action<T> Prepend<T>(this Action<T> action_, Action<T> first_)
