@@ -27,6 +27,9 @@ public class RPGCharacterCollection : ListDialog
             return;
         }
         foreach (var character in EVVONEX.Hammer.Hammer.Sim.Player.RPGCharacters.Values)
-            AddItem("Hero", character.CurrentProto.FriendlyName).IsEnabled = character.Summoned;
+        {
+            var hero = character;
+            AddItem("Hero", character.CurrentProto.FriendlyName, () => UIManager.Instance.PushDialog<RPGCharacterCard>(hero)).IsEnabled = character.Summoned;
+        }
     }
 }

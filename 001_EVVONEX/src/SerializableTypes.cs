@@ -221,6 +221,8 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(LogEffect), () => { return new LogEffect(); });
         Register(typeof(MessageBoxEffect), () => { return new MessageBoxEffect(); });
         Register(typeof(ModifyEffect), () => { return new ModifyEffect(); });
+        Register(typeof(RuneEffect), () => { return new RuneEffect(); });
+        Register(typeof(AddEffect), () => { return new AddEffect(); });
         Register(typeof(ModifySharedValuesEffect), () => { return new ModifySharedValuesEffect(); });
         Register(typeof(ModifySimQuestEffect), () => { return new ModifySimQuestEffect(); });
         Register(typeof(NavigateEffect), () => { return new NavigateEffect(); });

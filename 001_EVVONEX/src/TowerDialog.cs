@@ -1,3 +1,8 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.RPG.Generated;
 using UnityEngine;
 
 /// <summary>
@@ -6,8 +11,23 @@ using UnityEngine;
 public class TowerDialog : ListDialog
 {
     public Texture TowerTexture;
+    public GameObject TowerSectionPrefab;
 
+    /// <summary>
+    /// One section per floor of the data's "tower_floors" (each its chest and its loot), top floor first;
+    /// the player's "tower_floor" (the first when unset) is lit, those below it are complete.
+    /// </summary>
     protected override void Fill(object state_)
     {
+        var floors = EVVONEX.Hammer.Hammer.Sim.ScriptInvoke<IList>("tower_floors");
+        var current = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetOrDefault("tower_floor", 1);
+        for (int level = floors.Count; level >= 1; level--)
+        {
+            var floor = (IDictionary)floors[level - 1];
+            var loot = ((IEnumerable)floor["loot"]).Cast<IDictionary>()
+                .Select(item => item.Keys.Cast<object>().ToDictionary(k => k.ToString(), k => item[k])).ToList();
+            var section = ItemsPanel.AddPrefab(TowerSectionPrefab).GetComponent<TowerSection>();
+            section.Init(this, level, new List<GeneratedCharacter>(), level == floors.Count, level == current, level < current, null, (string)floor["chest"], loot, null);
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace UnityEngine
 
         // The prefab's layout from Resources/PATH.layout if there is one: per line a path of children below the prefab
         // (a missing child is made, or moved there from the prefab's top level; "." is the prefab) and the names of the components it gets;
-        // or "PATH MEMBER = VALUE...": a field or property of a component at PATH set, as the editor sets it, to a child's path,
+        // or "PATH MEMBER = VALUE..." (or COMPONENT.MEMBER): a field or property of a component at PATH set, as the editor sets it, to a child's path,
         // a prefab's Resources path after "@", or a literal (a number, text, or numbers for a vector); several values make an array or list.
         static GameObject Layout(string path, GameObject go)
         {
@@ -84,7 +84,10 @@ namespace UnityEngine
         static void Assign(GameObject root, Transform at, string member, string[] values)
         {
             const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            foreach (var c in at.GetComponents<Component>())
+            var dot = member.IndexOf('.'); // "Component.Member": that component's member, where two have one of that name
+            var component = dot < 0 ? null : member.Substring(0, dot);
+            member = member.Substring(dot + 1);
+            foreach (var c in at.GetComponents<Component>().Where(c => component == null || c.GetType().Name == component))
             {
                 var field = c.GetType().GetField(member, all);
                 var property = field == null ? c.GetType().GetProperty(member, all) : null;

@@ -1,0 +1,41 @@
+using EVVONEX.PELMEVEL.RPG;
+
+/// <summary>
+/// A hero's card, opened from the collection: its name, its power (CharacterCardPower) and its runes
+/// (RPGCharacterCardRunes); a tap on a rune slot lists the runes that fit it.
+/// </summary>
+public class RPGCharacterCard : ListDialog
+{
+    public RPGCharacterCardRunes Runes;
+    public CharacterCardPower Power;
+
+    protected override void Fill(object state_)
+    {
+        var character = (RPGCharacter)state_;
+        GuiHelper.SetText(TitleLabel, character.CurrentProto.FriendlyName);
+        var abilities = character.CurrentProto.ActiveAbilities;
+        if (abilities != null && abilities.Count > 0)
+            Power.Init(abilities[0]);
+        Runes.Setup(new RPGCharacterCardRunes.State
+        {
+            Dialog = this,
+            RpgCharacterUiState = new RPGCharacterUIState(character, null),
+            RuneSelectedAction = () => { },
+            EquipRuneAction = () => InputEnabled = true,
+            RuneUpgradedAction = dialog_ => { },
+        });
+        foreach (var slot in Runes.RuneSlots)
+        {
+            var tapped = slot;
+            foreach (var control in new[] { slot, slot.GetNamedChild<dfButton>("AddRuneButton") })
+                control.Click += (control_, args_) => { if (InputEnabled) Runes.RuneSlotSelected(tapped); };
+        }
+    }
+
+    /// <summary>Back on top (after a rune box or the upgrade screen): the runes as they now are.</summary>
+    public override void OnFocused()
+    {
+        base.OnFocused();
+        Runes.BreakRune();
+    }
+}

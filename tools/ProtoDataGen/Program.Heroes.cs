@@ -1,0 +1,116 @@
+// The heroes' area: the player's heroes (with their power and rune slots), runes and their commands, the evos and their
+// combine commands, the tower's floors and the strings these screens show. ProtoIDs 2000-2999.
+using System.Collections.Generic;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Localization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
+
+namespace EVVONEX.Tools
+{
+    public static partial class ProtoDataGen
+    {
+        static Expression L(object value_) { return new LiteralExpression(value_); }
+        static Expression P(string path_) { return new PropertyExpression(path_); }
+        static ProtoUX UX(string name_, string friendlyName_, string description_ = null)
+        {
+            return new ProtoUX { Name = name_, FriendlyName = new LocalizedString(friendlyName_), Description = description_ != null ? new LocalizedString(description_) : null };
+        }
+        static Cost Cost(string resource_, long amount_) { return new Cost { Resource = P(resource_), Amount = L(amount_) }; }
+
+        static partial void Heroes(RPGData data)
+        {
+            var fire = new RuneSlot { Name = "fire", FriendlyName = new LocalizedString("Fire"), SlotIcon = "fire_slot", Icon = "fire_slot" };
+            var water = new RuneSlot { Name = "water", FriendlyName = new LocalizedString("Water"), SlotIcon = "water_slot", Icon = "water_slot" };
+            var runes = new[] {
+                new ProtoRune { Name = "ember", ProtoID = 2100, Slot = fire, Tier = 1, UX = UX("ember", "Ember Rune") },
+                new ProtoRune { Name = "blaze", ProtoID = 2101, Slot = fire, Tier = 2, UX = UX("blaze", "Blaze Rune") },
+                new ProtoRune { Name = "tide", ProtoID = 2102, Slot = water, Tier = 1, UX = UX("tide", "Tide Rune") } };
+            data.Runes = new Dictionary<string, ProtoRune>();
+            foreach (var rune in runes) { data.Runes[rune.Name] = rune; data.ProtoSimObjects[rune.ProtoID] = rune; }
+
+            // The evos: materials combined into greater evos, which the heroes' promotions cost.
+            data.Characters = new Dictionary<string, ProtoCharacter> {
+                { "fire_larva", new ProtoCharacter { Name = "fire_larva", UX = UX("fire_larva", "Fire Larva") } },
+                { "fire_evo", new ProtoCharacter { Name = "fire_evo", UX = UX("fire_evo", "Fire Evo") } },
+                { "water_evo", new ProtoCharacter { Name = "water_evo", UX = UX("water_evo", "Water Evo") } } };
+
+            // The heroes, each with its power (the skin's first active ability) and its rune slots.
+            ProtoRPGCharacter Hero(int id_, string name_, string friendlyName_, string power_, string powerText_, string evo_, params RuneSlot[] slots_)
+            {
+                var skin = new ProtoCharacter { Name = name_, UX = UX(name_, friendlyName_),
+                    ActiveAbilities = new List<ProtoAbility> { new ProtoAbility { Name = power_, UX = UX(power_, power_ == "flame_strike" ? "Flame Strike" : "Tidal Wave", powerText_) } } };
+                return new ProtoRPGCharacter { Name = name_, ProtoID = id_, RuneSlots = slots_, UX = UX(name_, friendlyName_),
+                    PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage {
+                        Skins = new Dictionary<string, ProtoCharacter> { { "base", skin } },
+                        RecipeCosts = new List<Cost> { Cost("player.evos." + evo_, 1L) } } },
+                    Values = Values(new ProtoBoolValue { Name = "summoned", Value = L(true) }),
+                    Create = new ProtoEffect { Effects = new List<Effect> { new RuneEffect { Op = "slots" } } } };
+            }
+            var heroes = new List<ProtoSimObject> {
+                Hero(2000, "knight", "Knight", "flame_strike", "Strikes one enemy with fire.", "fire_evo", fire, water),
+                Hero(2001, "mage", "Mage", "tidal_wave", "Washes over all enemies.", "water_evo", water) };
+            foreach (ProtoRPGCharacter hero in heroes) data.ProtoSimObjects[hero.ProtoID] = hero;
+
+            var player = (ProtoPlayer)data.ProtoSimObjects[1];
+            player.Children = player.Children ?? new Dictionary<string, ProtoSimObject.ProtoChildList>();
+            player.Children["heroes"] = new ProtoSimObject.ProtoChildList { Children = heroes };
+            // The runes the player starts with.
+            var common = new RuneRarity { Name = "common", ProtoID = 2200, Value = 1, LevelMax = 5, FriendlyName = new LocalizedString("Common") };
+            var rare = new RuneRarity { Name = "rare", ProtoID = 2201, Value = 2, LevelMax = 10, FriendlyName = new LocalizedString("Rare") };
+            data.ProtoSimObjects[common.ProtoID] = common;
+            data.ProtoSimObjects[rare.ProtoID] = rare;
+            player.Create = new ProtoEffect { Effects = new List<Effect> { new RuneEffect { Op = "grant", Proto = L(runes[0]), Rarity = L(common) },
+                new RuneEffect { Op = "grant", Proto = L(runes[1]), Rarity = L(rare) }, new RuneEffect { Op = "grant", Proto = L(runes[2]), Rarity = L(common) } } };
+            foreach (var value in new ProtoValue[] {
+                new ProtoBoolValue { Name = "can_combine_evos", Value = L(true) },
+                new ProtoBoolValue { Name = "can_equip_runes", Value = L(true) },
+                new ProtoBoolValue { Name = "can_start_tower", Value = L(true) },
+                new ProtoIntValue { Name = "gold", Value = L(200L) },
+                new ProtoValueCollection { Name = "evos", Values = Values(
+                    new ProtoIntValue { Name = "fire_larva", Value = L(6L) },
+                    new ProtoIntValue { Name = "fire_evo", Value = L(0L) },
+                    new ProtoIntValue { Name = "water_evo", Value = L(1L) }).Values } })
+                player.Values.Values[value.Name] = value;
+
+            // The rune commands the hero card runs, and the evos' combine commands, each named after the evo it makes.
+            ProtoCommand Command(string name_, List<Cost> costs_, params Effect[] effects_)
+            {
+                return new ProtoCommand { Name = name_, Costs = costs_, Effects = new List<Effect>(effects_) };
+            }
+            foreach (var command in new[] {
+                Command("equip_rune", null, new RuneEffect { Op = "equip" }),
+                Command("unequip_rune", null, new RuneEffect { Op = "unequip" }),
+                Command("break_rune", null, new RuneEffect { Op = "break" }),
+                Command("upgrade_rune_level", new List<Cost> { Cost("player.gold", 50L) }, new RuneEffect { Op = "upgrade" }),
+                Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L), Cost("player.gold", 100L) },
+                    new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }) })
+                data.RPGSimCommands[command.Name] = command;
+
+            // The tower's floors, bottom first: each one's chest and its loot.
+            ArrayExpression Loot(params (string name, long value)[] items_)
+            {
+                var items = new List<Expression>();
+                foreach (var item in items_)
+                    items.Add(new MapExpression(new Dictionary<Expression, Expression> { { L("name"), L(item.name) }, { L("value"), L(item.value) } }));
+                return new ArrayExpression(items.ToArray());
+            }
+            MapExpression Floor(string chest_, ArrayExpression loot_)
+            {
+                return new MapExpression(new Dictionary<Expression, Expression> { { L("chest"), L(chest_) }, { L("loot"), loot_ } });
+            }
+            data.GlobalFunctions.Values["tower_floors"] = new ProtoFunc { Name = "tower_floors", Exp = new ArrayExpression(
+                Floor("Wood", Loot(("Gold", 50L))), Floor("Silver", Loot(("Gold", 100L), ("Fire Larva", 1L))), Floor("Gold", Loot(("Gold", 250L), ("Ember Rune", 1L)))) };
+
+            foreach (var text in new Dictionary<string, string> {
+                { "tower_floor", "Floor {0}" }, { "tower_level", "{0}" },
+                { "equipped", "Equipped" }, { "remove", "Remove" }, { "equip", "Equip" }, { "unequip", "Unequip" }, { "lvl", "Lvl {0}" },
+                { "equip_rune_title", "Equip Rune" }, { "equip_rune_description", "Equip {0}?" },
+                { "unequip_salvage_rune_title", "Remove Rune" }, { "unequip_salvage_rune_description", "Remove {0} from {1}, or break it?" },
+                { "break_rune_title", "Break Rune" }, { "break_rune_description", "Break {0}? It is lost for good." },
+                { "upgrade", "Upgrade" }, { "craft_rune_slot", "Craft {0} rune" } })
+                data.Strings[text.Key] = new LocalizedString(text.Value);
+        }
+    }
+}
