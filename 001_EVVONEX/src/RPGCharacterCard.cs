@@ -9,8 +9,11 @@ public class RPGCharacterCard : ListDialog
     public RPGCharacterCardRunes Runes;
     public CharacterCardPower Power;
 
+    int _runeCount;
+
     protected override void Fill(object state_)
     {
+        _runeCount = EVVONEX.Hammer.Hammer.Sim.Player.Runes.Count;
         var character = (RPGCharacter)state_;
         GuiHelper.SetText(TitleLabel, character.CurrentProto.FriendlyName);
         var abilities = character.CurrentProto.ActiveAbilities;
@@ -32,10 +35,13 @@ public class RPGCharacterCard : ListDialog
         }
     }
 
-    /// <summary>Back on top (after a rune box or the upgrade screen): the runes as they now are.</summary>
+    /// <summary>Back on top after a rune was broken (the box's cancel): the runes as they now are.</summary>
     public override void OnFocused()
     {
         base.OnFocused();
-        Runes.BreakRune();
+        var runeCount = EVVONEX.Hammer.Hammer.Sim.Player.Runes.Count;
+        if (runeCount < _runeCount)
+            Runes.BreakRune();
+        _runeCount = runeCount;
     }
 }

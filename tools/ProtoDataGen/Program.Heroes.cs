@@ -17,6 +17,7 @@ namespace EVVONEX.Tools
         {
             return new ProtoUX { Name = name_, FriendlyName = new LocalizedString(friendlyName_), Description = description_ != null ? new LocalizedString(description_) : null };
         }
+        static Dictionary<string, Expression> Element(string element_) { return new Dictionary<string, Expression> { { "element", L(element_) } }; }
         static Cost Cost(string resource_, long amount_) { return new Cost { Resource = P(resource_), Amount = L(amount_) }; }
 
         static partial void Heroes(RPGData data)
@@ -32,14 +33,14 @@ namespace EVVONEX.Tools
 
             // The evos: materials combined into greater evos, which the heroes' promotions cost.
             data.Characters = new Dictionary<string, ProtoCharacter> {
-                { "fire_larva", new ProtoCharacter { Name = "fire_larva", UX = UX("fire_larva", "Fire Larva") } },
-                { "fire_evo", new ProtoCharacter { Name = "fire_evo", UX = UX("fire_evo", "Fire Evo") } },
-                { "water_evo", new ProtoCharacter { Name = "water_evo", UX = UX("water_evo", "Water Evo") } } };
+                { "fire_larva", new ProtoCharacter { Name = "fire_larva", UX = UX("fire_larva", "Fire Larva"), Params = Element("fire") } },
+                { "fire_evo", new ProtoCharacter { Name = "fire_evo", UX = UX("fire_evo", "Fire Evo"), Params = Element("fire") } },
+                { "water_evo", new ProtoCharacter { Name = "water_evo", UX = UX("water_evo", "Water Evo"), Params = Element("water") } } };
 
             // The heroes, each with its power (the skin's first active ability) and its rune slots.
             ProtoRPGCharacter Hero(int id_, string name_, string friendlyName_, string power_, string powerText_, string evo_, params RuneSlot[] slots_)
             {
-                var skin = new ProtoCharacter { Name = name_, UX = UX(name_, friendlyName_),
+                var skin = new ProtoCharacter { Name = name_, UX = UX(name_, friendlyName_), Params = Element(evo_.Substring(0, evo_.IndexOf('_'))),
                     ActiveAbilities = new List<ProtoAbility> { new ProtoAbility { Name = power_, UX = UX(power_, power_ == "flame_strike" ? "Flame Strike" : "Tidal Wave", powerText_) } } };
                 return new ProtoRPGCharacter { Name = name_, ProtoID = id_, RuneSlots = slots_, UX = UX(name_, friendlyName_),
                     PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage {
@@ -69,8 +70,8 @@ namespace EVVONEX.Tools
                 new ProtoBoolValue { Name = "can_start_tower", Value = L(true) },
                 new ProtoIntValue { Name = "gold", Value = L(200L) },
                 new ProtoValueCollection { Name = "evos", Values = Values(
-                    new ProtoIntValue { Name = "fire_larva", Value = L(6L) },
                     new ProtoIntValue { Name = "fire_evo", Value = L(0L) },
+                    new ProtoIntValue { Name = "fire_larva", Value = L(6L) },
                     new ProtoIntValue { Name = "water_evo", Value = L(1L) }).Values } })
                 player.Values.Values[value.Name] = value;
 
@@ -100,6 +101,8 @@ namespace EVVONEX.Tools
             {
                 return new MapExpression(new Dictionary<Expression, Expression> { { L("chest"), L(chest_) }, { L("loot"), loot_ } });
             }
+            // A character's element, by which its name is coloured: its "element" param.
+            data.GlobalFunctions.Values["element_name"] = new ProtoFunc { Name = "element_name", Args = new Dictionary<string, Expression> { { "character", null } }, Exp = P("character.element") };
             data.GlobalFunctions.Values["tower_floors"] = new ProtoFunc { Name = "tower_floors", Exp = new ArrayExpression(
                 Floor("Wood", Loot(("Gold", 50L))), Floor("Silver", Loot(("Gold", 100L), ("Fire Larva", 1L))), Floor("Gold", Loot(("Gold", 250L), ("Ember Rune", 1L)))) };
 

@@ -13,7 +13,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     /// heroes' "runes" values (one entry per rune slot, null when empty). Op "slots" gives the hero in
     /// context ("this") its empty slots; "grant" adds a rune of Proto and Rarity; "equip" puts "rune_id" in its
     /// slot on the hero "rpg_char_id"; "unequip" takes it off; "break" removes "rune_ids"; "upgrade"
-    /// raises "rune_id" a level.
+    /// raises "rune_id" a level ("rune_changed").
     /// </summary>
     [ProtoName("rune")]
     public class RuneEffect : Effect, IBFSerializable, IBFSerializablePackageID
@@ -81,7 +81,9 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
                     }
                     break;
                 case "upgrade":
-                    player.Runes[context_.ScriptGetAs<int>("rune_id")].Level++;
+                    var upgraded = player.Runes[context_.ScriptGetAs<int>("rune_id")];
+                    upgraded.Level++;
+                    player.Sim.Publish(new Core.Events.NamedEvent("rune_changed", "rune", new GeneratedRune(upgraded)));
                     break;
             }
         }

@@ -1,0 +1,127 @@
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.RPG;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // The heroes' screens from the start, offline, on the shipped data and views.
+  [Collection("frame loop")]
+  public class HeroStartTests
+  {
+    static GameObject Start()
+    {
+      EVVONEX.Hammer.Hammer.Session = null;
+      var root = new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
+      PlayerLoop.RunFrame();
+      PlayerLoop.RunFrame();
+      Tap("TitleDialog/TapToPlayLabel");
+      return root;
+    }
+
+    static void Tap(string path, int frames = 3)
+    {
+      Assert.True(dfGUIManager.Find(path)?.DoClick() == true, path + "\n" + dfGUIManager.RenderText());
+      for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
+    }
+
+    static void Stop(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      Object.Destroy(root);
+      PlayerLoop.RunFrame();
+    }
+
+    // Collection -> Knight: the card shows the hero and its power; the fire slot lists the fire runes; the first
+    // (Blaze) is equipped (OK on the box), upgraded for 50 gold, then removed; equipped again from the list, it is broken.
+    [Fact]
+    public void HeroCardEquipsUpgradesUnequipsAndBreaksARune()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      var heroes = dfGUIManager.RenderText();
+      Tap("RPGCharacterCollection/ItemsPanel/Hero");
+      var card = UIManager.Instance.GetTopDialog<RPGCharacterCard>();
+      var player = EVVONEX.Hammer.Hammer.Sim.Player;
+      var knight = player.RPGCharacters[2000];
+      void Equip() // the first rune of the list
+      {
+        Tap("RPGCharacterCard/Runes/RuneScrollPanel/CategoryItem(Clone)");
+        Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+        Tap("MessageBox/OkButton");
+      }
+      Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
+      Equip();
+      var worn = knight.Runes[0];
+      var shown = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/UpgradeRuneButton");
+      Tap("RuneUpgradeDialog/ItemsPanel/UpgradeButton");
+      var upgraded = new object[] { worn.Level, player.ScriptGetAs("gold", 0L) };
+      Tap("RuneUpgradeDialog/CloseButton");
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      Tap("MessageBox/OkButton");
+      var removed = new object[] { knight.Runes[0], card.Runes.EquipRuneLabel.Text };
+      Equip();
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      Tap("MessageBox/CancelButton");
+      Assert.True(((MessageBox)UIManager.Instance.TopDialog).OkButton.DoClick()); // the warning's OK
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      var left = player.Runes.Values.Select(r => r.Proto.Name).ToList();
+      var slot = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>();
+      Stop(root);
+
+      Assert.Contains("Hero (dfButton) \"Knight\"", heroes);
+      Assert.Contains("Hero (dfButton) \"Mage\"", heroes);
+      Assert.Equal("Knight", card.TitleLabel.Text);
+      Assert.Equal("Flame Strike", card.Power.ToolTip.Title);
+      Assert.Equal("blaze", worn.Proto.Name);
+      Assert.Same(worn, shown);
+      Assert.Equal(new object[] { 2, 150L }, upgraded);
+      Assert.Equal(new object[] { null, "Equip Rune" }, removed);
+      Assert.Equal(new[] { "ember", "tide" }, left);
+      Assert.Null(knight.Runes[0]);
+      Assert.False(slot != null && slot.Panel.IsVisible);
+    }
+
+    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 100 gold) and the hero it promotes; Combine pays them and the
+    // collection holds one more Fire Evo.
+    [Fact]
+    public void CraftingCombinesAnEvo()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CraftButton");
+      Tap("CraftingDialog/ItemsPanel/Evos", 5);
+      Tap("CombineEvoDialog/EvosScrollPanel/RPGCharacterInfoCard(Clone)");
+      var before = dfGUIManager.RenderText();
+      Tap("CombineEvoDialog/CombineActionButton");
+      var after = dfGUIManager.RenderText();
+      var evos = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<object>("evos", null);
+      var counts = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
+      Stop(root);
+
+      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
+      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]100[/color]\"", before);
+      Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
+      Assert.Equal(new[] { 1, 3 }, counts);
+      Assert.Contains("LevelLabel (dfLabel) \"3\"", after);
+    }
+
+    // Tower: a section per floor, top first, each with its chest; a tap on the top chest lists that floor's loot.
+    [Fact]
+    public void TowerListsItsFloorsAndTheirLoot()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/TowerButton");
+      var floors = UIManager.Instance.GetTopDialog<TowerDialog>().ItemsPanel.GetComponentsInChildren<TowerSection>().Select(s => s.ChestSprite.SpriteName).ToList();
+      Tap("TowerDialog/ItemsPanel/TowerSection(Clone)/LevelPanel/ChestSprite");
+      var loot = dfGUIManager.RenderText();
+      Stop(root);
+
+      Assert.Equal(new[] { "chestGoldIcon", "chestSilverIcon", "chestWoodIcon" }, floors);
+      Assert.Contains("TitleLabel (dfLabel) \"Floor 3\"", loot);
+      Assert.Contains("Loot (dfButton) \"Gold 250\"", loot);
+      Assert.Contains("Loot (dfButton) \"Ember Rune 1\"", loot);
+    }
+  }
+}
