@@ -18,6 +18,7 @@ public class CraftingDialog : ListDialog
 
     protected override void Fill(object state_)
     {
+        GuiHelper.SetText(TitleLabel, RPGData.LocString("crafting"));
         var state = state_ as SetupState ?? new SetupState();
         if (state.InitialCraftState == CraftState.Evos)
         {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using UnityEngine;
 
@@ -19,6 +20,7 @@ public class TowerDialog : ListDialog
     /// </summary>
     protected override void Fill(object state_)
     {
+        GuiHelper.SetText(TitleLabel, RPGData.LocString("tower"));
         var floors = EVVONEX.Hammer.Hammer.Sim.ScriptInvoke<IList>("tower_floors");
         var current = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetOrDefault("tower_floor", 1);
         for (int level = floors.Count; level >= 1; level--)

@@ -107,6 +107,26 @@ namespace EVVONEX.Tests
       Assert.Contains("LevelLabel (dfLabel) \"3\"", after);
     }
 
+    // Collection -> Aether Conversion: a card per hero with its excess tier points' aether and the total; OK converts
+    // them all (the player's aether grows, the points are spent) and closes the screen.
+    [Fact]
+    public void AetherConversionConvertsTheExcessTierPoints()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
+      var screen = dfGUIManager.RenderText();
+      Tap("AetherConversionDialog/ActionButton");
+      var player = EVVONEX.Hammer.Hammer.Sim.Player;
+      var after = new object[] { player.ScriptGetAs("aether", 0L), player.ScriptGetAs<object>("excess_tier_points", null).ScriptGetAs("knight", -1L), UIManager.Instance.TopDialog.GetType().Name };
+      Stop(root);
+
+      Assert.Contains("NameLabel (dfLabel) \"Knight\"", screen);
+      Assert.Contains("QuantityLabel (dfLabel) \"1,200 Aether\"", screen);
+      Assert.Contains("ConvertAllQuantityLabel (dfLabel) \"1,680 Aether\"", screen);
+      Assert.Equal(new object[] { 1680L, 0L, "RPGCharacterCollection" }, after);
+    }
+
     // Tower: a section per floor, top first, each with its chest; a tap on the top chest lists that floor's loot.
     [Fact]
     public void TowerListsItsFloorsAndTheirLoot()

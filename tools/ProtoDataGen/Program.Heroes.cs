@@ -69,6 +69,9 @@ namespace EVVONEX.Tools
                 new ProtoBoolValue { Name = "can_equip_runes", Value = L(true) },
                 new ProtoBoolValue { Name = "can_start_tower", Value = L(true) },
                 new ProtoIntValue { Name = "gold", Value = L(200L) },
+                new ProtoIntValue { Name = "aether", Value = L(0L) },
+                new ProtoValueCollection { Name = "excess_tier_points", Values = Values(
+                    new ProtoIntValue { Name = "knight", Value = L(30L) }, new ProtoIntValue { Name = "mage", Value = L(12L) }).Values },
                 new ProtoValueCollection { Name = "evos", Values = Values(
                     new ProtoIntValue { Name = "fire_evo", Value = L(0L) },
                     new ProtoIntValue { Name = "fire_larva", Value = L(6L) },
@@ -88,6 +91,21 @@ namespace EVVONEX.Tools
                 Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L), Cost("player.gold", 100L) },
                     new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
+
+            // Aether conversion: each hero's excess tier points, worth 40 aether each (by hero ProtoID: points, aether), and the
+            // command that converts them all.
+            Expression Points(string hero_) { return P("player.excess_tier_points." + hero_); }
+            Expression Aether(string hero_) { return new FunctionExpression(P("mul"), Points(hero_), L(40L)); }
+            var excess = new Dictionary<Expression, Expression>();
+            var convert = new List<Effect>();
+            foreach (ProtoRPGCharacter hero in heroes)
+            {
+                excess[L(hero.ProtoID)] = new ArrayExpression(Points(hero.Name), Aether(hero.Name));
+                convert.Add(new AddEffect { Value = P("player.aether"), Amount = Aether(hero.Name) });
+                convert.Add(new AddEffect { Value = Points(hero.Name), Amount = new FunctionExpression(P("neg"), Points(hero.Name)) });
+            }
+            data.GlobalFunctions.Values["excess_tier_points"] = new ProtoFunc { Name = "excess_tier_points", Exp = new MapExpression(excess) };
+            data.RPGSimCommands["aether_conversion"] = new ProtoCommand { Name = "aether_conversion", Effects = convert };
 
             // The tower's floors, bottom first: each one's chest and its loot.
             ArrayExpression Loot(params (string name, long value)[] items_)
@@ -112,7 +130,10 @@ namespace EVVONEX.Tools
                 { "equip_rune_title", "Equip Rune" }, { "equip_rune_description", "Equip {0}?" },
                 { "unequip_salvage_rune_title", "Remove Rune" }, { "unequip_salvage_rune_description", "Remove {0} from {1}, or break it?" },
                 { "break_rune_title", "Break Rune" }, { "break_rune_description", "Break {0}? It is lost for good." },
-                { "upgrade", "Upgrade" }, { "craft_rune_slot", "Craft {0} rune" } })
+                { "upgrade", "Upgrade" },
+                { "aether_conversion_title", "Aether Conversion" }, { "aether_conversion_blurb", "Your heroes' excess tier points can become Aether." },
+                { "aether_conversion_notokens", "No excess tier points to convert." }, { "aether_convert_ok", "Convert all" },
+                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" } })
                 data.Strings[text.Key] = new LocalizedString(text.Value);
         }
     }
