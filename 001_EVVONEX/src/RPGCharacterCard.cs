@@ -25,7 +25,7 @@ public class RPGCharacterCard : ListDialog
             RpgCharacterUiState = new RPGCharacterUIState(character, null),
             RuneSelectedAction = () => { },
             EquipRuneAction = () => InputEnabled = true,
-            RuneUpgradedAction = dialog_ => { },
+            RuneUpgradedAction = dialog_ => Runes.RuneStatsBox.Init(EVVONEX.Hammer.Hammer.Sim.Player.Runes[dialog_.Rune.Id]),
         });
         foreach (var slot in Runes.RuneSlots)
         {

@@ -4,7 +4,7 @@ using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 
 /// <summary>
-/// Upgrading a rune a level through the upgrade_rune_level command, while its requirements are met.
+/// Upgrading a rune a level through the upgrade_rune_level command, paying its cost.
 /// </summary>
 public class RuneUpgradeDialog : ListDialog
 {
@@ -15,28 +15,41 @@ public class RuneUpgradeDialog : ListDialog
     }
 
     public RuneStatsBox RuneStatsBox;
+    public ProtoActionButton UpgradeButton;
 
     State _state;
 
     public GeneratedRune Rune { get { return _state.Rune; } }
 
+    /// <summary>
+    /// The upgrade button runs the command (its cost shown on it, the cost's message when short; held, it repeats).
+    /// </summary>
     protected override void Fill(object state_)
     {
         _state = (State)state_;
-        ClearItems();
         if (RuneStatsBox != null)
             RuneStatsBox.Init(_state.Rune);
         var command = RPGData.LoadedData.RPGSimCommands.GetOrDefault("upgrade_rune_level");
         if (command == null)
             return;
-        var args = NamedValues.Create("rune_id", _state.Rune.Id);
-        var upgrade = AddItem("UpgradeButton", RPGData.LocString("upgrade"), () =>
-            EVVONEX.Hammer.Hammer.UX.QueueUserCommand(command, args, () =>
-            {
-                if (_state.UpgradeRuneAction != null)
-                    _state.UpgradeRuneAction(this);
-                Fill(_state);
-            }));
-        upgrade.IsEnabled = ProtoActionHelpers.RequirementsMet(command.Evaluate(EVVONEX.Hammer.Hammer.Sim.Context, args));
+        UpgradeButton.Setup(new ProtoActionButton.State
+        {
+            ProtoAction = command,
+            Context = EVVONEX.Hammer.Hammer.Sim.Context,
+            Params = NamedValues.Create("rune_id", _state.Rune.Id),
+            Prefix = RPGData.LocString("upgrade"),
+            AllowHoldPress = true,
+            StayEnabledIfCostsNotMet = true,
+            OnProcessed = s_ => Upgraded(),
+            OnHoldProcessed = s_ => Upgraded(),
+        }, this);
+    }
+
+    void Upgraded()
+    {
+        if (_state.UpgradeRuneAction != null)
+            _state.UpgradeRuneAction(this);
+        if (RuneStatsBox != null)
+            RuneStatsBox.Init(EVVONEX.Hammer.Hammer.Sim.Player.Runes.GetOrDefault(_state.Rune.Id) ?? _state.Rune);
     }
 }

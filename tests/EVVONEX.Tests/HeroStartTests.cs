@@ -34,7 +34,8 @@ namespace EVVONEX.Tests
     }
 
     // Collection -> Knight: the card shows the hero and its power; the fire slot lists the fire runes; the first
-    // (Blaze) is equipped (OK on the box), upgraded for 50 gold, then removed; equipped again from the list, it is broken.
+    // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused with
+    // the cost's message), then removed; equipped again from the list, it is broken.
     [Fact]
     public void HeroCardEquipsUpgradesUnequipsAndBreaksARune()
     {
@@ -56,8 +57,10 @@ namespace EVVONEX.Tests
       var worn = knight.Runes[0];
       var shown = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/UpgradeRuneButton");
-      Tap("RuneUpgradeDialog/ItemsPanel/UpgradeButton");
-      var upgraded = new object[] { worn.Level, player.ScriptGetAs("gold", 0L) };
+      for (int i = 0; i < 5; i++) Tap("RuneUpgradeDialog/UpgradeButton"); // the fifth is short of gold
+      var upgraded = new object[] { worn.Level, player.ScriptGetAs("gold", 0L), card.Runes.RuneStatsBox.LevelLabel.Text };
+      var refused = ((MessageBox)UIManager.Instance.TopDialog).MessageLabel.Text;
+      Tap("MessageBox/OkButton");
       Tap("RuneUpgradeDialog/CloseButton");
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
       Tap("MessageBox/OkButton");
@@ -77,7 +80,8 @@ namespace EVVONEX.Tests
       Assert.Equal("Flame Strike", card.Power.ToolTip.Title);
       Assert.Equal("blaze", worn.Proto.Name);
       Assert.Same(worn, shown);
-      Assert.Equal(new object[] { 2, 150L }, upgraded);
+      Assert.Equal(new object[] { 5, 0L, "Level 5" }, upgraded);
+      Assert.Equal("Not enough gold.", refused);
       Assert.Equal(new object[] { null, "Equip Rune" }, removed);
       Assert.Equal(new[] { "ember", "tide" }, left);
       Assert.Null(knight.Runes[0]);

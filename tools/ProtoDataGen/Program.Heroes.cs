@@ -18,7 +18,10 @@ namespace EVVONEX.Tools
             return new ProtoUX { Name = name_, FriendlyName = new LocalizedString(friendlyName_), Description = description_ != null ? new LocalizedString(description_) : null };
         }
         static Dictionary<string, Expression> Element(string element_) { return new Dictionary<string, Expression> { { "element", L(element_) } }; }
-        static Cost Cost(string resource_, long amount_) { return new Cost { Resource = P(resource_), Amount = L(amount_) }; }
+        static Cost Cost(string resource_, long amount_, string message_ = null)
+        {
+            return new Cost { Resource = P(resource_), Amount = L(amount_), Message = message_ != null ? new LocalizedString(message_) : null };
+        }
 
         static partial void Heroes(RPGData data)
         {
@@ -87,8 +90,8 @@ namespace EVVONEX.Tools
                 Command("equip_rune", null, new RuneEffect { Op = "equip" }),
                 Command("unequip_rune", null, new RuneEffect { Op = "unequip" }),
                 Command("break_rune", null, new RuneEffect { Op = "break" }),
-                Command("upgrade_rune_level", new List<Cost> { Cost("player.gold", 50L) }, new RuneEffect { Op = "upgrade" }),
-                Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L), Cost("player.gold", 100L) },
+                Command("upgrade_rune_level", new List<Cost> { Cost("player.gold", 50L, "Not enough gold.") }, new RuneEffect { Op = "upgrade" }),
+                Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L, "Not enough Fire Larvae."), Cost("player.gold", 100L, "Not enough gold.") },
                     new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
 
@@ -130,7 +133,7 @@ namespace EVVONEX.Tools
                 { "equip_rune_title", "Equip Rune" }, { "equip_rune_description", "Equip {0}?" },
                 { "unequip_salvage_rune_title", "Remove Rune" }, { "unequip_salvage_rune_description", "Remove {0} from {1}, or break it?" },
                 { "break_rune_title", "Break Rune" }, { "break_rune_description", "Break {0}? It is lost for good." },
-                { "upgrade", "Upgrade" },
+                { "upgrade", "Upgrade" }, { "ability_level", "Level {0}" },
                 { "aether_conversion_title", "Aether Conversion" }, { "aether_conversion_blurb", "Your heroes' excess tier points can become Aether." },
                 { "aether_conversion_notokens", "No excess tier points to convert." }, { "aether_convert_ok", "Convert all" },
                 { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" } })
