@@ -204,6 +204,14 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 		base.Start (  );
 		_specialOffers = new List<SpecialOfferIcon.AnySpecialOffer>();
 		_activeAccordionOffers = new Dictionary<dfControl, SpecialOfferIcon>();
+		// The town square behind the town, where the player's heroes stroll.
+		DialogAssetRequest<TownSquareView>( "UI/BackgroundScenes/TownSquare", square_ => _townSquare = Instantiate( square_.asset.gameObject ) );
+	}
+
+	GameObject _townSquare;
+
+	void OnDestroy (  ) {
+		if ( _townSquare != null ) Destroy ( _townSquare );
 	}
 
 	/// <summary>

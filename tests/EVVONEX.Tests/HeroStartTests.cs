@@ -131,6 +131,25 @@ namespace EVVONEX.Tests
       Assert.Equal(new object[] { 1680L, 0L, "RPGCharacterCollection" }, after);
     }
 
+    // The town square, made by the town: the player's two summoned heroes walk its paths.
+    [Fact]
+    public void TownSquareWalksThePlayersHeroes()
+    {
+      var root = Start();
+      var square = Object.FindObjectOfType<TownSquareView>();
+      var heroes = Enumerable.Range(0, square.transform.childCount)
+        .Select(i => EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(square.transform.GetChild(i).gameObject)).Where(ux => ux != null).ToList();
+      var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
+      for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
+      var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
+      Stop(root);
+      PlayerLoop.RunFrame(); // the square goes with the town
+
+      Assert.Equal(2, heroes.Count);
+      Assert.NotEqual(before, after);
+      Assert.Null(Object.FindObjectOfType<TownSquareView>());
+    }
+
     // Tower: a section per floor, top first, each with its chest; a tap on the top chest lists that floor's loot.
     [Fact]
     public void TowerListsItsFloorsAndTheirLoot()
@@ -146,6 +165,7 @@ namespace EVVONEX.Tests
       Assert.Contains("TitleLabel (dfLabel) \"Floor 3\"", loot);
       Assert.Contains("Loot (dfButton) \"Gold 250\"", loot);
       Assert.Contains("Loot (dfButton) \"Ember Rune 1\"", loot);
+      Assert.Contains("NameLabel (dfLabel) \"Ember Rune\"", loot); // its reward icon
     }
   }
 }

@@ -43,7 +43,10 @@ namespace EVVONEX.Tools
             // The heroes, each with its power (the skin's first active ability) and its rune slots.
             ProtoRPGCharacter Hero(int id_, string name_, string friendlyName_, string power_, string powerText_, string evo_, params RuneSlot[] slots_)
             {
-                var skin = new ProtoCharacter { Name = name_, UX = UX(name_, friendlyName_), Params = Element(evo_.Substring(0, evo_.IndexOf('_'))),
+                var look = UX(name_, friendlyName_);
+                look.Model = new ProtoModel { Prefab = "Models/" + name_ }; // its model in the town square and on screens
+                look.Values = new ProtoValueCollection();
+                var skin = new ProtoCharacter { Name = name_, UX = look, Params = Element(evo_.Substring(0, evo_.IndexOf('_'))),
                     ActiveAbilities = new List<ProtoAbility> { new ProtoAbility { Name = power_, UX = UX(power_, power_ == "flame_strike" ? "Flame Strike" : "Tidal Wave", powerText_) } } };
                 return new ProtoRPGCharacter { Name = name_, ProtoID = id_, RuneSlots = slots_, UX = UX(name_, friendlyName_),
                     PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage {
@@ -115,7 +118,7 @@ namespace EVVONEX.Tools
             {
                 var items = new List<Expression>();
                 foreach (var item in items_)
-                    items.Add(new MapExpression(new Dictionary<Expression, Expression> { { L("name"), L(item.name) }, { L("value"), L(item.value) } }));
+                    items.Add(new MapExpression(new Dictionary<Expression, Expression> { { L("type"), L("item") }, { L("name"), L(item.name) }, { L("value"), L(item.value) } }));
                 return new ArrayExpression(items.ToArray());
             }
             MapExpression Floor(string chest_, ArrayExpression loot_)
