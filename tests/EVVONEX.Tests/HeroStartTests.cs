@@ -89,7 +89,7 @@ namespace EVVONEX.Tests
     }
 
     // Craft -> Evos -> Fire Evo: its costs (3 larvae, 100 gold) and the hero it promotes; Combine pays them and the
-    // collection holds one more Fire Evo.
+    // collection holds one more Fire Evo; held down, the button combines again.
     [Fact]
     public void CraftingCombinesAnEvo()
     {
@@ -102,12 +102,18 @@ namespace EVVONEX.Tests
       var after = dfGUIManager.RenderText();
       var evos = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<object>("evos", null);
       var counts = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
+      var button = dfGUIManager.Find("CombineEvoDialog/CombineActionButton"); // held down: it combines again
+      button.SendMouseEvent("OnMouseDown");
+      for (int i = 0; i < 40 && evos.ScriptGetAs("fire_evo", 0) < 2; i++) { button.SendMouseEvent("OnMouseHover"); PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); } // the repeat runs on real time
+      button.SendMouseEvent("OnMouseUp");
+      var held = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
       Stop(root);
 
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]100[/color]\"", before);
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
       Assert.Equal(new[] { 1, 3 }, counts);
+      Assert.Equal(new[] { 2, 0 }, held);
       Assert.Contains("LevelLabel (dfLabel) \"3\"", after);
     }
 

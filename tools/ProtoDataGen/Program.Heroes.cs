@@ -97,6 +97,8 @@ namespace EVVONEX.Tools
                 Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L, "Not enough Fire Larvae."), Cost("player.gold", 100L, "Not enough gold.") },
                     new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
+            // Held, the combine button combines again and again.
+            data.RPGSimCommands["fire_evo"].UX = new ProtoUX { Name = "fire_evo", Params = new Dictionary<string, Expression> { { "repeat", L(true) } } };
 
             // Aether conversion: each hero's excess tier points, worth 40 aether each (by hero ProtoID: points, aether), and the
             // command that converts them all.
