@@ -1,9 +1,13 @@
+using EVVONEX.Core;
+using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 
 /// <summary>
-/// A hero's card, opened from the collection: its name, its power (CharacterCardPower) and its runes
-/// (RPGCharacterCardRunes); a tap on a rune slot lists the runes that fit it.
+/// A hero's card, opened from the collection (or by the data's "dialog" effect) with the hero as its "hero" param:
+/// its name, its power (CharacterCardPower) and its runes (RPGCharacterCardRunes); a tap on a rune slot lists the
+/// runes that fit it. The data's "rpg_character_card" dialog adds its controls.
 /// </summary>
+[ProtoName("rpg_character_card")]
 public class RPGCharacterCard : ListDialog
 {
     public RPGCharacterCardRunes Runes;
@@ -14,7 +18,7 @@ public class RPGCharacterCard : ListDialog
     protected override void Fill(object state_)
     {
         _runeCount = EVVONEX.Hammer.Hammer.Sim.Player.Runes.Count;
-        var character = (RPGCharacter)state_;
+        var character = ((ScriptSetupState)state_).Params.GetOrDefaultAs<RPGCharacter>("hero");
         GuiHelper.SetText(TitleLabel, character.CurrentProto.FriendlyName);
         var abilities = character.CurrentProto.ActiveAbilities;
         if (abilities != null && abilities.Count > 0)

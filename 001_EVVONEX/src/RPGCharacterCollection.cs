@@ -34,7 +34,7 @@ public class RPGCharacterCollection : ListDialog
         foreach (var character in EVVONEX.Hammer.Hammer.Sim.Player.RPGCharacters.Values)
         {
             var hero = character;
-            AddItem("Hero", character.CurrentProto.FriendlyName, () => UIManager.Instance.PushDialog<RPGCharacterCard>(hero)).IsEnabled = character.Summoned;
+            AddItem("Hero", character.CurrentProto.FriendlyName, () => UIManager.Instance.PushDialog<RPGCharacterCard>(new ScriptSetupState { Params = NamedValues.Create("hero", hero) })).IsEnabled = character.Summoned;
         }
         var convert = RPGData.LoadedData.RPGSimCommands.GetOrDefault("aether_conversion");
         if (convert != null)

@@ -33,7 +33,7 @@ namespace EVVONEX.Tests
       PlayerLoop.RunFrame();
     }
 
-    // Collection -> Knight: the card shows the hero and its power; the fire slot lists the fire runes; the first
+    // Collection -> Knight: the card shows the hero, its power, and the data's tier bar and element sprite; the fire slot lists the fire runes; the first
     // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused with
     // the cost's message), then removed; equipped again from the list, it is broken.
     [Fact]
@@ -44,6 +44,7 @@ namespace EVVONEX.Tests
       var heroes = dfGUIManager.RenderText();
       Tap("RPGCharacterCollection/ItemsPanel/Hero");
       var card = UIManager.Instance.GetTopDialog<RPGCharacterCard>();
+      var shownCard = dfGUIManager.RenderText();
       var player = EVVONEX.Hammer.Hammer.Sim.Player;
       var knight = player.RPGCharacters[2000];
       void Equip() // the first rune of the list
@@ -78,6 +79,8 @@ namespace EVVONEX.Tests
       Assert.Contains("Hero (dfButton) \"Mage\"", heroes);
       Assert.Equal("Knight", card.TitleLabel.Text);
       Assert.Equal("Flame Strike", card.Power.ToolTip.Title);
+      Assert.Contains("FrontBar (dfProgressBar) = 60/100", shownCard); // the data's controls: tier progress, element
+      Assert.Contains("AtlasSprite (dfSprite) [fire]", shownCard);
       Assert.Equal("blaze", worn.Proto.Name);
       Assert.Same(worn, shown);
       Assert.Equal(new object[] { 5, 0L, "Level 5" }, upgraded);

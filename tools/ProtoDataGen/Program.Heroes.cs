@@ -52,7 +52,8 @@ namespace EVVONEX.Tools
                     PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage {
                         Skins = new Dictionary<string, ProtoCharacter> { { "base", skin } },
                         RecipeCosts = new List<Cost> { Cost("player.evos." + evo_, 1L) } } },
-                    Values = Values(new ProtoBoolValue { Name = "summoned", Value = L(true) }),
+                    Params = Element(evo_.Substring(0, evo_.IndexOf('_'))),
+                    Values = Values(new ProtoBoolValue { Name = "summoned", Value = L(true) }, new ProtoIntValue { Name = "tier_points", Value = L(id_ == 2000 ? 60L : 25L) }),
                     Create = new ProtoEffect { Effects = new List<Effect> { new RuneEffect { Op = "slots" } } } };
             }
             var heroes = new List<ProtoSimObject> {
@@ -114,6 +115,16 @@ namespace EVVONEX.Tools
             }
             data.GlobalFunctions.Values["excess_tier_points"] = new ProtoFunc { Name = "excess_tier_points", Exp = new MapExpression(excess) };
             data.RPGSimCommands["aether_conversion"] = new ProtoCommand { Name = "aether_conversion", Effects = convert };
+
+            // The hero card's own controls: the hero's tier progress and its element.
+            ProtoWidget Widget(string name_, string prefab_, Dictionary<string, Expression> params_)
+            {
+                return new ProtoWidget { Name = name_, Prefab = L("UI/Prefabs/" + prefab_), Params = params_ };
+            }
+            data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
+            data.Dialogs["rpg_character_card"] = new ProtoDialog { Name = "rpg_character_card", Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
+                Widget("TierProgress", "BFProgressBar", new Dictionary<string, Expression> { { "min", L(0f) }, { "max", L(100f) }, { "value", P("this.params.hero.tier_points") } }),
+                Widget("Element", "DynamicSprite", new Dictionary<string, Expression> { { "sprite", P("this.params.hero.params.element") } }) } } };
 
             // The tower's floors, bottom first: each one's chest and its loot.
             ArrayExpression Loot(params (string name, long value)[] items_)
