@@ -36,8 +36,8 @@ namespace EVVONEX.Tests
       EVVONEX.Hammer.Hammer.Session = null;
     }
 
-    // Town hub: each button opens its screen under its title, and back leaves the town taking taps again; locked
-    // crafting gives the game's message with its title; the ad offer and the events button hide with nothing to show.
+    // Town hub: each button opens its screen under its title, and back leaves the town taking taps again; the ad
+    // offer and the events button hide with nothing to show.
     [Fact]
     public void EachTownButtonOpensItsScreenAndTheTownTakesTheNext()
     {
@@ -46,7 +46,7 @@ namespace EVVONEX.Tests
         var root = StartTown(server);
         var town = dfGUIManager.RenderText();
         var seen = new System.Collections.Generic.List<string>();
-        foreach (var button in new[] { "ShopButton", "MailButton", "DailyRewardsButton", "FriendsButton", "PVEButton", "CraftButton" })
+        foreach (var button in new[] { "ShopButton", "MailButton", "DailyRewardsButton", "FriendsButton", "PVEButton", "CraftButton", "CollectionButton", "TowerButton" })
         {
           Assert.True(dfGUIManager.Find("TownDialogAlt/" + button).DoClick());
           SessionTests.RunFramesUntil(() => !(UIManager.Instance.TopDialog is TownDialogAlt) && UIManager.Instance.TopDialog.IsShowing);
@@ -59,7 +59,7 @@ namespace EVVONEX.Tests
         Assert.Contains("  PlayerPanel (dfPanel)", town);
         Assert.DoesNotContain("AdOfferButton", town);
         Assert.DoesNotContain("EventsButton", town);
-        Assert.Equal(new[] { "Shop", "Mail", "Daily rewards", "Friends", "Campaign", "EVVONEX" }.Select(t => "TitleLabel (dfLabel) \"" + t + "\""), seen);
+        Assert.Equal(new[] { "Shop", "Mail", "Daily rewards", "Friends", "Campaign", "Crafting", "Collection", "Tower" }.Select(t => "TitleLabel (dfLabel) \"" + t + "\""), seen);
       }
     }
 

@@ -1,0 +1,180 @@
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.RPG;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // The heroes' screens from the start, offline, on the shipped data and views.
+  [Collection("frame loop")]
+  public class HeroStartTests
+  {
+    static GameObject Start()
+    {
+      EVVONEX.Hammer.Hammer.Session = null;
+      var root = new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
+      PlayerLoop.RunFrame();
+      PlayerLoop.RunFrame();
+      Tap("TitleDialog/TapToPlayLabel");
+      return root;
+    }
+
+    static void Tap(string path, int frames = 3)
+    {
+      Assert.True(dfGUIManager.Find(path)?.DoClick() == true, path + "\n" + dfGUIManager.RenderText());
+      for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
+    }
+
+    static void Stop(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      Object.Destroy(root);
+      PlayerLoop.RunFrame();
+    }
+
+    // Collection -> Knight: the card shows the hero, its power, and the data's tier bar and element sprite; the fire slot lists the fire runes; the first
+    // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused with
+    // the cost's message), then removed; equipped again from the list, it is broken.
+    [Fact]
+    public void HeroCardEquipsUpgradesUnequipsAndBreaksARune()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      var heroes = dfGUIManager.RenderText();
+      Tap("RPGCharacterCollection/ItemsPanel/Hero");
+      var card = UIManager.Instance.GetTopDialog<RPGCharacterCard>();
+      var shownCard = dfGUIManager.RenderText();
+      var player = EVVONEX.Hammer.Hammer.Sim.Player;
+      var knight = player.RPGCharacters[2000];
+      void Equip() // the first rune of the list
+      {
+        Tap("RPGCharacterCard/Runes/RuneScrollPanel/CategoryItem(Clone)");
+        Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+        Tap("MessageBox/OkButton");
+      }
+      Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
+      Equip();
+      var worn = knight.Runes[0];
+      var shown = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/UpgradeRuneButton");
+      for (int i = 0; i < 5; i++) Tap("RuneUpgradeDialog/UpgradeButton"); // the fifth is short of gold
+      var upgraded = new object[] { worn.Level, player.ScriptGetAs("gold", 0L), card.Runes.RuneStatsBox.LevelLabel.Text };
+      var refused = ((MessageBox)UIManager.Instance.TopDialog).MessageLabel.Text;
+      Tap("MessageBox/OkButton");
+      Tap("RuneUpgradeDialog/CloseButton");
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      Tap("MessageBox/OkButton");
+      var removed = new object[] { knight.Runes[0], card.Runes.EquipRuneLabel.Text };
+      Equip();
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      Tap("MessageBox/CancelButton");
+      Assert.True(((MessageBox)UIManager.Instance.TopDialog).OkButton.DoClick()); // the warning's OK
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      var left = player.Runes.Values.Select(r => r.Proto.Name).ToList();
+      var slot = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>();
+      Stop(root);
+
+      Assert.Contains("Hero (dfButton) \"Knight\"", heroes);
+      Assert.Contains("Hero (dfButton) \"Mage\"", heroes);
+      Assert.Equal("Knight", card.TitleLabel.Text);
+      Assert.Equal("Flame Strike", card.Power.ToolTip.Title);
+      Assert.Contains("FrontBar (dfProgressBar) = 60/100", shownCard); // the data's controls: tier progress, element
+      Assert.Contains("AtlasSprite (dfSprite) [fire]", shownCard);
+      Assert.Equal("blaze", worn.Proto.Name);
+      Assert.Same(worn, shown);
+      Assert.Equal(new object[] { 5, 0L, "Level 5" }, upgraded);
+      Assert.Equal("Not enough gold.", refused);
+      Assert.Equal(new object[] { null, "Equip Rune" }, removed);
+      Assert.Equal(new[] { "ember", "tide" }, left);
+      Assert.Null(knight.Runes[0]);
+      Assert.False(slot != null && slot.Panel.IsVisible);
+    }
+
+    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 100 gold) and the hero it promotes; Combine pays them and the
+    // collection holds one more Fire Evo; held down, the button combines again.
+    [Fact]
+    public void CraftingCombinesAnEvo()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CraftButton");
+      Tap("CraftingDialog/ItemsPanel/Evos", 5);
+      Tap("CombineEvoDialog/EvosScrollPanel/RPGCharacterInfoCard(Clone)");
+      var before = dfGUIManager.RenderText();
+      Tap("CombineEvoDialog/CombineActionButton");
+      var after = dfGUIManager.RenderText();
+      var evos = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<object>("evos", null);
+      var counts = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
+      var button = dfGUIManager.Find("CombineEvoDialog/CombineActionButton"); // held down: it combines again
+      button.SendMouseEvent("OnMouseDown");
+      for (int i = 0; i < 40 && evos.ScriptGetAs("fire_evo", 0) < 2; i++) { button.SendMouseEvent("OnMouseHover"); PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); } // the repeat runs on real time
+      button.SendMouseEvent("OnMouseUp");
+      var held = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
+      Stop(root);
+
+      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
+      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]100[/color]\"", before);
+      Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
+      Assert.Equal(new[] { 1, 3 }, counts);
+      Assert.Equal(new[] { 2, 0 }, held);
+      Assert.Contains("LevelLabel (dfLabel) \"3\"", after);
+    }
+
+    // Collection -> Aether Conversion: a card per hero with its excess tier points' aether and the total; OK converts
+    // them all (the player's aether grows, the points are spent) and closes the screen.
+    [Fact]
+    public void AetherConversionConvertsTheExcessTierPoints()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
+      var screen = dfGUIManager.RenderText();
+      Tap("AetherConversionDialog/ActionButton");
+      var player = EVVONEX.Hammer.Hammer.Sim.Player;
+      var after = new object[] { player.ScriptGetAs("aether", 0L), player.ScriptGetAs<object>("excess_tier_points", null).ScriptGetAs("knight", -1L), UIManager.Instance.TopDialog.GetType().Name };
+      Stop(root);
+
+      Assert.Contains("NameLabel (dfLabel) \"Knight\"", screen);
+      Assert.Contains("QuantityLabel (dfLabel) \"1,200 Aether\"", screen);
+      Assert.Contains("ConvertAllQuantityLabel (dfLabel) \"1,680 Aether\"", screen);
+      Assert.Equal(new object[] { 1680L, 0L, "RPGCharacterCollection" }, after);
+    }
+
+    // The town square, made by the town: the player's two summoned heroes walk its paths.
+    [Fact]
+    public void TownSquareWalksThePlayersHeroes()
+    {
+      var root = Start();
+      var square = Object.FindObjectOfType<TownSquareView>();
+      var heroes = Enumerable.Range(0, square.transform.childCount)
+        .Select(i => EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(square.transform.GetChild(i).gameObject)).Where(ux => ux != null).ToList();
+      var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
+      for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
+      var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
+      Stop(root);
+      PlayerLoop.RunFrame(); // the square goes with the town
+
+      Assert.Equal(2, heroes.Count);
+      Assert.NotEqual(before, after);
+      Assert.Null(Object.FindObjectOfType<TownSquareView>());
+    }
+
+    // Tower: a section per floor, top first, each with its chest; a tap on the top chest lists that floor's loot.
+    [Fact]
+    public void TowerListsItsFloorsAndTheirLoot()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/TowerButton");
+      var floors = UIManager.Instance.GetTopDialog<TowerDialog>().ItemsPanel.GetComponentsInChildren<TowerSection>().Select(s => s.ChestSprite.SpriteName).ToList();
+      Tap("TowerDialog/ItemsPanel/TowerSection(Clone)/LevelPanel/ChestSprite");
+      var loot = dfGUIManager.RenderText();
+      Stop(root);
+
+      Assert.Equal(new[] { "chestGoldIcon", "chestSilverIcon", "chestWoodIcon" }, floors);
+      Assert.Contains("TitleLabel (dfLabel) \"Floor 3\"", loot);
+      Assert.Contains("Loot (dfButton) \"Gold 250\"", loot);
+      Assert.Contains("Loot (dfButton) \"Ember Rune 1\"", loot);
+      Assert.Contains("NameLabel (dfLabel) \"Ember Rune\"", loot); // its reward icon
+    }
+  }
+}
