@@ -538,6 +538,10 @@ public class DungeonRoomUX : ScriptableUXObject, IScriptInspectable
       var old_encounter = _encounterUX;
       var enc = event_.ScriptGetAs<EVVONEX.PELMEVEL.RPG.Encounter>("encounter");
       var new_encounter = ((enc.Proto.UX != null)) ? new UXObject(this, enc) : null;
+      // Each of the encounter's characters gets its twin under the encounter's.
+      foreach(var character in enc.Children.OfType<Character>()) {
+        new CharacterUX(character, (UXObject)new_encounter ?? this);
+      }
 
       Manager.QueueAction(() => {
         if(old_encounter != null) { old_encounter.Destroy(); } _encounterUX = new_encounter;

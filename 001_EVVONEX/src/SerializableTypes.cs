@@ -262,6 +262,13 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(SpawnEffect), () => { return new SpawnEffect(); });
         Register(typeof(SpawnUXEffect), () => { return new SpawnUXEffect(); });
         Register(typeof(StartDungeonEffect), () => { return new StartDungeonEffect(); });
+        Register(typeof(CheckForReplaysEffect), () => { return new CheckForReplaysEffect(); });
+        Register(typeof(DailyRewardEffect), () => { return new DailyRewardEffect(); });
+        Register(typeof(GenerateDungeonEffect), () => { return new GenerateDungeonEffect(); });
+        Register(typeof(PVPChooseEffect), () => { return new PVPChooseEffect(); });
+        Register(typeof(PVPResultsEffect), () => { return new PVPResultsEffect(); });
+        Register(typeof(QueueSimActionEffect), () => { return new QueueSimActionEffect(); });
+        Register(typeof(ServerTransactionEffect), () => { return new ServerTransactionEffect(); });
         Register(typeof(StartFXEffect), () => { return new StartFXEffect(); });
         Register(typeof(StartQuestEffect), () => { return new StartQuestEffect(); });
         Register(typeof(StatEffect), () => { return new StatEffect(); });
@@ -543,6 +550,8 @@ public class SerializableTypes : BFSerializableTypeRegistry
         RegisterListType<ProtoActionHandler>();
         RegisterListType<ProtoDivision>();
         RegisterListType<ProtoDungeon>();
+        RegisterListType<ProtoDungeonRoom>();
+        RegisterListType<ProtoEncounter>();
         RegisterListType<ProtoEffectHandler>();
         RegisterListType<ProtoGuildRank>();
         RegisterListType<ProtoPositionReward>();

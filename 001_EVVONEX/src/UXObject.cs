@@ -509,6 +509,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 				_manager.AddSubscriber("ability_add_pending", this, SimObject);
 				_manager.AddSubscriber("ability_removed", this, SimObject);
 				_manager.AddSubscriber("ability_ux_removed", this, this);
+				_manager.AddSubscriber("begin_action", this, SimObject);
 
 				// Each ability UX object ends up both in _abilities and, through its constructor,
 				// in _children.
@@ -718,7 +719,13 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	public virtual void OnEvent(IEventScope[] scopes_, Event event_)
 	{
 		var abilityEvent = event_ as Ability.EventAbility;
-		if (event_.Names.Contains("ability_add_pending"))
+		if (event_.Names.Contains("begin_action"))
+		{
+			// An action this object's sim object performs plays on a twin of its own.
+			var action = event_.ScriptGetAs<EVVONEX.PELMEVEL.RPG.Action>("action");
+			if (action != null && action.Parent == SimObject) new ActionUX(this, action).Begin(event_, scopes_);
+		}
+		else if (event_.Names.Contains("ability_add_pending"))
 		{
 			var ability = event_.ScriptGetAs<Ability>("ability");
 			var uiComponent = Manager.GetUXForSim(ability);

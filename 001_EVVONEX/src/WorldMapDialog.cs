@@ -4,7 +4,7 @@ using EVVONEX.PELMEVEL.RPG;
 
 /// <summary>
 /// The campaign map: its dungeons that are not hidden, the unlocked ones open to tap; the last
-/// played one (Params "last_played_dungeon_id") is marked.
+/// played one (Params "last_played_dungeon_id") is marked. An entry starts a run of its dungeon.
 /// </summary>
 public class WorldMapDialog : ListDialog
 {
@@ -25,7 +25,7 @@ public class WorldMapDialog : ListDialog
             var dungeon = proto as ProtoDungeon;
             if (dungeon == null || dungeon.Hidden.EvaluateAs<bool>(context))
                 continue;
-            var item = AddItem(dungeon.Name, (last != null && last.Equals(dungeon.ProtoID) ? "> " : "") + dungeon.GetDisplayName(), () => { });
+            var item = AddItem(dungeon.Name, (last != null && last.Equals(dungeon.ProtoID) ? "> " : "") + dungeon.GetDisplayName(), () => EVVONEX.Hammer.Hammer.UX.StartDungeon(dungeon));
             item.IsEnabled = dungeon.Unlocked.EvaluateAs<bool>(context);
         }
     }

@@ -9,6 +9,7 @@ using EVVONEX.PELMEVEL.Mail;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Effects;
+using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Server;
 using EVVONEX.Session;
@@ -47,17 +48,50 @@ namespace EVVONEX.Hammer
             Context.Set(SimActionEffect.HandlerKey, this);
             Manager = new UXManager(this, Context);
             new EventAction(sim_, (scopes_, event_) => Manager.Queue(event_, scopes_)).Subscribe();
+            // A dungeon run's twin, with its HUD, is built when the run's sim says it started; it goes when the run says it is over.
+            new EventAction(Manager, (scopes_, event_) =>
+            {
+                Dungeon = new DungeonUX(Manager, event_.ScriptGetAs<PELMEVEL.RPG.Dungeon>("new_dungeon"));
+                UIManager.Instance.PushDialog<DungeonHUD>();
+            }).Subscribe("StartDungeon");
+            new EventAction(Manager, (scopes_, event_) => EndDungeon()).Subscribe("dungeon_complete");
             if (sim_.Player != null)
             {
                 PlayerUX = new UXObject(Manager, sim_.Player);
             }
         }
 
-        /// <summary>One frame: the simulation catches up with the clock, then the UX runs its queued work.</summary>
+        /// <summary>One frame: the simulations catch up with the clock, then the UX runs its queued work.</summary>
         public void Update()
         {
             RPGSim.Update(Now);
+            if (DungeonSim != null) DungeonSim.Update(Now);
             Manager.Update();
+        }
+
+        /// <summary>
+        /// Starts a run of the dungeon: generates it on the player's sim, starts it in a sim of its own whose events
+        /// reach the UX and whose sim commands run on the player's sim.
+        /// </summary>
+        public DungeonSim StartDungeon(ProtoDungeon proto_, GeneratedCharacter[] team_ = null)
+        {
+            var generated = RPGSim.GenerateDungeon(proto_, team_, new Dictionary<string, object> { { "rand", new Core.Random(Now.Ticks) } });
+            var sim = new DungeonSim { ProtoData = RPGSim.ProtoData };
+            sim.Update(Now);
+            sim.Context.Set(SimCommandEffect.HandlerKey, this);
+            new EventAction(sim, (scopes_, event_) => Manager.Queue(event_, scopes_)).Subscribe();
+            DungeonSim = sim;
+            sim.StartDungeon(generated);
+            return sim;
+        }
+
+        /// <summary>Leaves the running dungeon: its twin and HUD go and its sim stops.</summary>
+        public void EndDungeon()
+        {
+            UIManager.Instance.PopDialog<DungeonHUD>();
+            if (Dungeon != null) Dungeon.Destroy();
+            Dungeon = null;
+            DungeonSim = null;
         }
 
         /// <summary>Runs the command on the next UX frame; see ProcessUserCommand.</summary>

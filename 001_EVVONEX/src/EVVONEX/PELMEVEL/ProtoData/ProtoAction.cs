@@ -85,11 +85,23 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 		/// <summary>
 		/// Pays the costs and runs the effects, with owner_ as "owner" and event_ as "event". The
-		/// caller checks CanExecute first.
+		/// caller checks CanExecute first. For a sim object or a simulation it runs as an RPG.Action,
+		/// which publishes its begin and end.
 		/// </summary>
 		public void Execute(object owner_, IScriptInspectable context_, Dictionary<string, object> params_ = null, Core.Events.Event event_ = null)
 		{
-			if (Base != null) Base.Execute(owner_, context_, params_, event_);
+			var simObject = owner_ as SimObject;
+			var sim = owner_ as Simulation ?? (simObject != null ? simObject.Sim : null);
+			if (sim != null) new RPG.Action(this, simObject, params_, event_, sim).Perform(context_);
+			else Run(owner_, context_, params_, event_);
+		}
+
+		/// <summary>
+		/// Execute's work, run by the RPG.Action that performs it.
+		/// </summary>
+		public void Run(object owner_, IScriptInspectable context_, Dictionary<string, object> params_ = null, Core.Events.Event event_ = null)
+		{
+			if (Base != null) Base.Run(owner_, context_, params_, event_);
 			var context = BuildProxyContext(context_, params_);
 			context.Set("owner", owner_);
 			if (event_ != null) context.Set("event", event_);

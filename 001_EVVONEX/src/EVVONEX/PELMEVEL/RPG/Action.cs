@@ -18,8 +18,8 @@ namespace EVVONEX.PELMEVEL.RPG
 		{
 		}
 
-		public Action(ProtoAction proto_, SimObject owner_, Dictionary<string, object> params_ = null, Event trigger_ = null)
-			: base(null, proto_, owner_, null, params_)
+		public Action(ProtoAction proto_, SimObject owner_, Dictionary<string, object> params_ = null, Event trigger_ = null, Simulation sim_ = null)
+			: base(null, proto_, owner_, sim_, params_)
 		{
 			Trigger = trigger_;
 		}
@@ -37,9 +37,30 @@ namespace EVVONEX.PELMEVEL.RPG
 		public bool Perform()
 		{
 			bool ok = ProtoAction.CanExecute(Context, Params);
-			if (ok) ProtoAction.Execute(Parent, Context, Params, Trigger);
-			RemoveFromSim();
+			if (ok) Perform(Context);
+			else RemoveFromSim();
 			return ok;
+		}
+
+		/// <summary>
+		/// Runs the proto action in context_ between "begin_action" and "end_action", published
+		/// to the owner (the simulation when it has none) and to this action, then leaves the
+		/// simulation.
+		/// </summary>
+		public void Perform(IScriptInspectable context_)
+		{
+			var sim = Sim;
+			IEventScope owner = Parent;
+			sim.Publish(new NamedEvent("begin_action", "action", this), owner, this);
+			try
+			{
+				ProtoAction.Run((object)Parent ?? sim, context_, Params, Trigger);
+			}
+			finally
+			{
+				sim.Publish(new NamedEvent("end_action", "action", this), owner, this);
+				RemoveFromSim();
+			}
 		}
 
 		public new object ScriptGet(object key_)

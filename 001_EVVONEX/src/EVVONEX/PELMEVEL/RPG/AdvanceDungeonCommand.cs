@@ -15,6 +15,13 @@ namespace EVVONEX.PELMEVEL.RPG
 
         string EVVONEX.Core.Serialization.IBFSerializablePackageID.PackageID { get { return null; } }
 
+        /// <summary>Enters the first room of the dungeon sim's dungeon; later rooms follow as each room finishes.</summary>
+        public override void OnProcess(Simulation sim_)
+        {
+            base.OnProcess(sim_);
+            ((DungeonSim)sim_).Dungeon.Advance();
+        }
+
         /// <summary>
         /// A null or unknown key throws ArgumentException naming the key, or "&lt;null&gt;" for a
         /// null key. Use ScriptTryGet to probe without an exception.

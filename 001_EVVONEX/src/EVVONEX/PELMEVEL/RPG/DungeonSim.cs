@@ -30,7 +30,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		{
 			Dungeon = new Dungeon(generated_, this, params_);
 			Dungeon.Start();
-			Dungeon.Advance();
+			ProcessCommand(new AdvanceDungeonCommand());
 			return Dungeon;
 		}
 

@@ -43,7 +43,7 @@ namespace EVVONEX.PELMEVEL.Sim
 
             InstanceID = Sim.AddSimObject(this);
             Init(params_, true);
-            if (Parent != null && !(this is Ability)) Parent.AddChild(this);
+            if (Parent != null && !(this is Ability) && !(this is RPG.Action)) Parent.AddChild(this);
             if (Proto != null && Proto.Create != null) Proto.Create.Execute(Context);
         }
 

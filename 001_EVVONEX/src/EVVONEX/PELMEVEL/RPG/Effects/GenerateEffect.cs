@@ -4,6 +4,7 @@ using EVVONEX.Core;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {
@@ -12,7 +13,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 	/// template is an error unless Proto is optional.
 	/// </summary>
 	[ProtoName("generate")]
-	public class GenerateEffect : Effect
+	public class GenerateEffect : Effect, IBFSerializable, IBFSerializablePackageID
 	{
 		[ProtoSchema("@parent", Parse.As.Type)]
 		public Expression Parent;
@@ -28,6 +29,32 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
 		[ProtoSchema(".*", Parse.As.Type)]
 		public List<Effect> InnerEffects;
+
+		public byte VERSION { get { return 0; } }
+		string IBFSerializablePackageID.PackageID { get { return null; } }
+
+		public void Serialize(IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			if (Parent != null) serializer_.SerializeMember("Parent", Parent);
+			if (Proto != null) serializer_.SerializeMember("Proto", Proto);
+			if (ParamsExp != null) serializer_.SerializeMember("ParamsExp", ParamsExp);
+			if (Params != null) serializer_.SerializeMember("Params", Params);
+			if (InnerEffects != null) serializer_.SerializeMember("InnerEffects", InnerEffects);
+		}
+
+		public void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Parent": Parent = (Expression)value_; break;
+				case "Proto": Proto = (Expression)value_; break;
+				case "ParamsExp": ParamsExp = (Expression)value_; break;
+				case "Params": Params = (Dictionary<string, Expression>)value_; break;
+				case "InnerEffects": InnerEffects = (List<Effect>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
 
 		public override void Execute(IScriptInspectable context_)
 		{

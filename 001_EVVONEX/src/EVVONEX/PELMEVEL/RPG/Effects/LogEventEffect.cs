@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Serialization;
 using System;
 using com.adjust.sdk;
 
@@ -12,7 +13,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     /// otherwise from Message.
     /// </summary>
     [ProtoName("log_event")]
-    public class LogEventEffect : Effect
+    public class LogEventEffect : Effect, IBFSerializable, IBFSerializablePackageID
     {
         [ProtoSchema("message", Parse.As.Type)]
         public string Message;
@@ -22,6 +23,28 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
         [ProtoSchema("@*", Parse.As.Type)]
         public Dictionary<string, Expression> DumpObjects;
+
+        public byte VERSION { get { return 0; } }
+        string IBFSerializablePackageID.PackageID { get { return null; } }
+
+        public void Serialize(IBFMemberSerializer serializer_)
+        {
+            base.Serialize(serializer_);
+            if (Message != null) serializer_.SerializeMember("Message", Message);
+            if (Exp != null) serializer_.SerializeMember("Exp", Exp);
+            if (DumpObjects != null) serializer_.SerializeMember("DumpObjects", DumpObjects);
+        }
+
+        public void Deserialize(byte version_, string member_, object value_)
+        {
+            switch (member_)
+            {
+                case "Message": Message = (string)value_; break;
+                case "Exp": Exp = (Expression)value_; break;
+                case "DumpObjects": DumpObjects = (Dictionary<string, Expression>)value_; break;
+                default: base.Deserialize(version_, member_, value_); break;
+            }
+        }
 
         public override void Execute(IScriptInspectable context_)
         {
