@@ -1,5 +1,5 @@
-// Plays the engine's part and no more: a scene with one GameObject holding the game's root object, Hammer,
-// and the frame loop; typed lines become what a touch screen and the hardware back button give, and the
+// Plays the engine's part and no more: a scene with its main camera and one GameObject holding the game's root
+// object, Hammer, and the frame loop; typed lines become what a touch screen and the hardware back button give, and the
 // screen (the visible controls) is printed after each.
 using System;
 using UnityEngine;
@@ -15,6 +15,7 @@ namespace EVVONEX.Example
             {
                 Environment.SetEnvironmentVariable("EVVONEX_SERVER_URL", new GameServer.LocalGameServer().Url);
             }
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             var root = new GameObject("Hammer");
             root.AddComponent<EVVONEX.Hammer.Hammer>();
             PlayerLoop.RunFrame();

@@ -13,10 +13,14 @@ public static class BFAudioManager
 
 	public static bool IsAudioControllerLoaded(string name_) { return _controllers.ContainsKey(name_); }
 
-	/// <param name="delay_">Seconds to wait first (none is waited here: the toolkit plays at once).</param>
-	public static void PlaySound(string name_, float delay_ = 0f)
+	/// <param name="delay_">Seconds the toolkit waits before the sound starts.</param>
+	/// <returns>The sound started; null for no name.</returns>
+	public static AudioObject PlaySound(string name_, float delay_ = 0f, float volume_ = 1f, float pitch_ = 1f)
 	{
-		if (!string.IsNullOrEmpty(name_)) AudioController.Play(name_);
+		if (string.IsNullOrEmpty(name_)) return null;
+		var sound = AudioController.Play(name_, volume_, delay_);
+		if (sound != null) sound.pitch = pitch_;
+		return sound;
 	}
 
 	public static void LoadAudioController(string name_)

@@ -3,6 +3,7 @@
 // ProtoIDs 3000-3999.
 using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Math;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
@@ -12,89 +13,130 @@ namespace EVVONEX.Tools
 {
     public static partial class ProtoDataGen
     {
-        static Expression L(object value_) => new LiteralExpression(value_);
-        static Expression P(string path_) => new PropertyExpression(path_);
-        static Expression Text(string text_) => new LocalizedStringExpression(new LocalizedString(text_));
+        static partial void Dungeons(RPGData data) { DungeonArea.Build(data); }
 
-        // A twin's proto: its shown name and, for what is drawn, its model.
-        static ProtoUX Twin(string name_, string friendly_, string prefab_ = null) => new ProtoUX {
-            Name = name_, FriendlyName = new LocalizedString(friendly_), Values = Values(),
-            Model = prefab_ != null ? new ProtoModel { Prefab = prefab_ } : null };
-
-        // An ability whose action hits its "targets" for amount_, the character using it attacking.
-        static ProtoAbility Hit(int id_, string name_, string friendly_, int amount_) => new ProtoAbility {
-            Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
-            Execute = new ProtoAction { Name = name_, Effects = new List<Effect> { new DamageEffect { Attacker = P("char"), Amount = L(amount_) } } } };
-
-        // A fighter; its twin's "health", which its status bar shows, is the part of its health left.
-        static ProtoCharacter Fighter(int id_, string name_, string friendly_, int health_, ProtoAbility ability_)
+        // This area's helpers, apart from the other areas' of the same names.
+        static class DungeonArea
         {
-            var ux = Twin(name_, friendly_, "Models/Character");
-            ux.Values = Values(new ProtoFunc { Name = "health", Exp = new FunctionExpression(P("div"), P("this.sim_object.health"), P("this.sim_object.max_health")) });
-            return new ProtoCharacter { Name = name_, ProtoID = id_, UX = ux,
-                Values = Values(new ProtoFixValue { Name = "health", Value = L(health_) }, new ProtoFixValue { Name = "max_health", Value = L(health_) }),
-                Abilities = new List<ProtoAbility> { ability_ } };
-        }
+            static Expression L(object value_) => new LiteralExpression(value_);
+            static Expression P(string path_) => new PropertyExpression(path_);
+            static Expression Text(string text_) => new LocalizedStringExpression(new LocalizedString(text_));
 
-        // A fight: its enemy rolled from the table; each second the heroes (the dungeon's characters) strike the
-        // enemies through the dungeon's commands, the enemies strike back, until none is left standing.
-        static ProtoEncounter Fight(int id_, string name_, params ProtoCharacter[] enemies_)
-        {
-            var table = new RandomTable { Items = new List<RandomItem>() };
-            foreach (var enemy in enemies_) table.Items.Add(new RandomItem { Proto = enemy, Weight = L(1) });
-            var next = new PerformActionEffect { Target = P("encounter"), Action = L("turn"), In = L(1) };
-            return new ProtoEncounter {
-                Name = name_, ProtoID = id_, UX = Twin(name_, name_), Values = Values(),
-                Tables = new Dictionary<string, RandomItem> { { "enemies", table } },
+            // A twin's proto: its shown name and, for what is drawn, its model.
+            static ProtoUX Twin(string name_, string friendly_, string prefab_ = null) => new ProtoUX {
+                Name = name_, FriendlyName = new LocalizedString(friendly_), Values = Values(),
+                Model = prefab_ != null ? new ProtoModel { Prefab = prefab_ } : null };
+
+            // An ability whose action hits its "targets" for amount_, the character using it attacking.
+            static ProtoAbility Hit(int id_, string name_, string friendly_, int amount_) => new ProtoAbility {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
+                Execute = new ProtoAction { Name = name_, Effects = new List<Effect> { new DamageEffect { Attacker = P("char"), Amount = L(amount_) } } } };
+
+            // A fighter; its twin's "health", which its status bar shows, is the part of its health left.
+            static ProtoCharacter Fighter(int id_, string name_, string friendly_, int health_, ProtoAbility ability_)
+            {
+                var ux = Twin(name_, friendly_, "Models/Character");
+                ux.Values = Values(new ProtoFunc { Name = "health", Exp = new FunctionExpression(P("div"), P("this.sim_object.health"), P("this.sim_object.max_health")) });
+                return new ProtoCharacter { Name = name_, ProtoID = id_, UX = ux,
+                    Values = Values(new ProtoFixValue { Name = "health", Value = L(health_) }, new ProtoFixValue { Name = "max_health", Value = L(health_) }),
+                    Abilities = new List<ProtoAbility> { ability_ } };
+            }
+
+            // A fight: its enemy rolled from the table; each second the heroes (the dungeon's characters) strike the
+            // enemies through the dungeon's commands, the enemies strike back, until none is left standing.
+            static ProtoEncounter Fight(int id_, string name_, params ProtoCharacter[] enemies_)
+            {
+                var table = new RandomTable { Items = new List<RandomItem>() };
+                foreach (var enemy in enemies_) table.Items.Add(new RandomItem { Proto = enemy, Weight = L(1) });
+                var next = new PerformActionEffect { Target = P("encounter"), Action = L("turn"), In = L(1) };
+                return new ProtoEncounter {
+                    Name = name_, ProtoID = id_, UX = Twin(name_, name_), Values = Values(),
+                    Tables = new Dictionary<string, RandomItem> { { "enemies", table } },
+                    Actions = new Dictionary<string, ProtoAction> {
+                        { "encounter_start", new ProtoAction { Name = "encounter_start", Effects = new List<Effect> { next } } },
+                        { "turn", new ProtoAction { Name = "turn", Effects = new List<Effect> {
+                            new ForEachEffect { In = P("dungeon.children"), Var = "hero", Effects = new List<Effect> {
+                                new ExecuteAbilityEffect { Ability = P("hero.abilities"), Params = new Dictionary<string, Expression> { { "targets", P("encounter.children") } } } } },
+                            new ForEachEffect { In = P("encounter.children"), Var = "enemy", Effects = new List<Effect> {
+                                new ExecuteAbilityEffect { Ability = P("enemy.abilities"), Queued = L(false), Params = new Dictionary<string, Expression> { { "targets", P("dungeon.children") } } } } },
+                            next } } } } };
+            }
+
+            static ProtoDungeonRoom Room(int id_, string name_, string friendly_, params ProtoEncounter[] encounters_) => new ProtoDungeonRoom {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_, "Models/DungeonRoom"), Values = Values(),
+                Encounters = new List<ProtoObject>(encounters_) };
+
+            // A campaign dungeon: the knight spawns as its hero; at its end the player's sim pays the reward and the run is over.
+            static ProtoDungeon Campaign(int id_, string name_, string friendly_, int reward_, ProtoCharacter hero_, params ProtoDungeonRoom[] rooms_) => new ProtoDungeon {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_, "Models/Dungeon"), Hidden = L(false), Unlocked = L(true),
+                Rooms = new List<ProtoDungeonRoom>(rooms_),
+                Values = Values(new ProtoFunc { Name = "allies", Exp = L(new List<Character>()) },
+                    new ProtoFunc { Name = "characters", Exp = L(new List<Character>()) }),
                 Actions = new Dictionary<string, ProtoAction> {
-                    { "encounter_start", new ProtoAction { Name = "encounter_start", Effects = new List<Effect> { next } } },
-                    { "turn", new ProtoAction { Name = "turn", Effects = new List<Effect> {
-                        new ForEachEffect { In = P("dungeon.children"), Var = "hero", Effects = new List<Effect> {
-                            new ExecuteAbilityEffect { Ability = P("hero.abilities"), Params = new Dictionary<string, Expression> { { "targets", P("encounter.children") } } } } },
-                        new ForEachEffect { In = P("encounter.children"), Var = "enemy", Effects = new List<Effect> {
-                            new ExecuteAbilityEffect { Ability = P("enemy.abilities"), Queued = L(false), Params = new Dictionary<string, Expression> { { "targets", P("dungeon.children") } } } } },
-                        next } } } } };
-        }
+                    { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
+                        new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
+                    { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
+                        new SimCommandEffect { Name = L("complete_dungeon"), Params = new Dictionary<string, Expression> { { "reward", L((long)reward_) }, { "dungeon_name", L(friendly_) } } },
+                        new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
 
-        static ProtoDungeonRoom Room(int id_, string name_, string friendly_, params ProtoEncounter[] encounters_) => new ProtoDungeonRoom {
-            Name = name_, ProtoID = id_, UX = Twin(name_, friendly_, "Models/DungeonRoom"), Values = Values(),
-            Encounters = new List<ProtoObject>(encounters_) };
+            // A hero the player owns, drawn as its base skin.
+            static ProtoRPGCharacter Hero(int id_, string name_, string friendly_) => new ProtoRPGCharacter {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
+                PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> {
+                    { "base", new ProtoCharacter { Name = name_, UX = Twin(name_, friendly_, "Models/Character"), Values = Values() } } } } } };
 
-        // A campaign dungeon: the knight spawns as its hero; at its end the player's sim pays the reward and the run is over.
-        static ProtoDungeon Campaign(int id_, string name_, string friendly_, int reward_, ProtoCharacter hero_, params ProtoDungeonRoom[] rooms_) => new ProtoDungeon {
-            Name = name_, ProtoID = id_, UX = Twin(name_, friendly_, "Models/Dungeon"), Hidden = L(false), Unlocked = L(true),
-            Rooms = new List<ProtoDungeonRoom>(rooms_),
-            Values = Values(new ProtoFunc { Name = "allies", Exp = L(new List<Character>()) },
-                new ProtoFunc { Name = "characters", Exp = L(new List<Character>()) }),
-            Actions = new Dictionary<string, ProtoAction> {
-                { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
-                    new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
-                { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
-                    new SimCommandEffect { Name = L("complete_dungeon"), Params = new Dictionary<string, Expression> { { "reward", L((long)reward_) }, { "dungeon_name", L(friendly_) } } },
-                    new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
+            // The player's own dungeon: its guard room defended by the player's two defenders (their heroes, by ProtoID),
+            // drawn in its room prefab with the chest; the defenders stand on my_dungeon_formation.
+            static FVector3 Spot(long x_, long z_) => new FVector3((FixedPointNumber)x_, FixedPointNumber.Zero, (FixedPointNumber)z_);
 
-        static partial void Dungeons(RPGData data)
-        {
-            var strike = Hit(3101, "strike", "Strike", 4);
-            var knight = Fighter(3001, "knight", "Knight", 60, strike);
-            var goblin = Fighter(3002, "goblin", "Goblin", 8, Hit(3102, "claw", "Claw", 2));
-            var wolf = Fighter(3003, "wolf", "Wolf", 6, Hit(3103, "bite", "Bite", 3));
-            var orc = Fighter(3004, "orc", "Orc", 12, Hit(3104, "cleave", "Cleave", 3));
-            orc.EnemyHint = new LocalizedString("Hits hard");
-            var ambush = Fight(3201, "ambush", goblin, wolf);
-            var den = Fight(3202, "den", orc);
-            var forest = Campaign(3301, "forest", "Dark Forest", 50, knight,
-                Room(3401, "forest_path", "Forest Path", ambush), Room(3402, "forest_den", "Orc Den", den));
-            foreach (var proto in new ProtoSimObject[] { knight, goblin, wolf, orc, strike, ambush, den, forest })
-                data.ProtoSimObjects[proto.ProtoID] = proto;
+            static void OwnDungeon(RPGData data, ProtoPlayer player)
+            {
+                var defenders = new List<ProtoSimObject> { Hero(3501, "guard", "Guard"), Hero(3502, "archer", "Archer") };
+                player.Children = player.Children ?? new Dictionary<string, ProtoSimObject.ProtoChildList>();
+                player.Children["defenders"] = new ProtoSimObject.ProtoChildList { Children = defenders };
+                foreach (var hero in defenders) data.ProtoSimObjects[hero.ProtoID] = hero;
+                var chest = new ProtoCharacter { Name = "chest", ProtoID = 3503, UX = Twin("chest", "Treasure Chest", "Models/Chest"), Values = Values() };
+                data.ProtoSimObjects[chest.ProtoID] = chest;
+                var room = new ProtoSimObject { Name = "guard_room", ProtoID = 3602, Values = Values(
+                    new ProtoList { Name = "team", Value = new ArrayExpression(L(3501), L(3502)) },
+                    new ProtoFunc { Name = "prefab", Exp = L("Rooms/MyDungeonRoom") }) };
+                data.Dungeons = data.Dungeons ?? new Dictionary<string, ProtoDungeon>();
+                data.Dungeons["my_dungeon"] = new ProtoDungeon { Name = "my_dungeon", ProtoID = 3601, Hidden = L(true), Unlocked = L(false),
+                    Values = Values(new ProtoFunc { Name = "proto_chest", Exp = L(chest) }),
+                    Children = new Dictionary<string, ProtoSimObject.ProtoChildList> { { "rooms", new ProtoSimObject.ProtoChildList { Children = new List<ProtoSimObject> { room } } } } };
+                data.DungeonRooms = data.DungeonRooms ?? new Dictionary<string, ProtoDungeonRoom>();
+                foreach (var name in new[] { "DefaultRoom", "DefaultRoom_dungeon01" })
+                    data.DungeonRooms[name] = new ProtoDungeonRoom { Name = name, UX = new ProtoUX { Name = name, Values = Values(), Lights = new Dictionary<string, ProtoLight>() } };
+                data.BattleFormations = data.BattleFormations ?? new Dictionary<string, ProtoBattleFormation>();
+                data.BattleFormations["my_dungeon_formation"] = new ProtoBattleFormation { Name = "my_dungeon_formation", Formations = new List<ProtoFormation> {
+                    new ProtoFormation { Name = "defenders", Coordinates = new[] { Spot(-1, 0), Spot(1, 0), Spot(-1, 2), Spot(1, 2) } } } };
+            }
 
-            var player = data.ProtoSimObjects[1];
-            player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", Value = L(0L) };
-            // The reward of a finished run: a negative cost adds to the player's gold.
-            data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
-                Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },
-                Effects = new List<Effect> { new MessageBoxEffect { Title = Text("Victory!"),
-                    Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold"), P("dungeon_name"), P("reward")) } } };
+            public static void Build(RPGData data)
+            {
+                var strike = Hit(3101, "strike", "Strike", 4);
+                var knight = Fighter(3001, "knight", "Knight", 60, strike);
+                var goblin = Fighter(3002, "goblin", "Goblin", 8, Hit(3102, "claw", "Claw", 2));
+                var wolf = Fighter(3003, "wolf", "Wolf", 6, Hit(3103, "bite", "Bite", 3));
+                var orc = Fighter(3004, "orc", "Orc", 12, Hit(3104, "cleave", "Cleave", 3));
+                orc.EnemyHint = new LocalizedString("Hits hard");
+                var ambush = Fight(3201, "ambush", goblin, wolf);
+                var den = Fight(3202, "den", orc);
+                var forest = Campaign(3301, "forest", "Dark Forest", 50, knight,
+                    Room(3401, "forest_path", "Forest Path", ambush), Room(3402, "forest_den", "Orc Den", den));
+                foreach (var proto in new ProtoSimObject[] { knight, goblin, wolf, orc, strike, ambush, den, forest })
+                    data.ProtoSimObjects[proto.ProtoID] = proto;
+
+                var player = data.ProtoSimObjects[1];
+                player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", Value = L(0L) };
+                // The reward of a finished run: a negative cost adds to the player's gold.
+                OwnDungeon(data, (ProtoPlayer)player);
+
+                data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },
+                    Effects = new List<Effect> { new MessageBoxEffect { Title = Text("Victory!"),
+                        Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold"), P("dungeon_name"), P("reward")) } } };
+            }
         }
     }
 }

@@ -22,6 +22,9 @@ namespace EVVONEX.PELMEVEL.RPG
 		[ProtoSchema("recipe", Parse.As.Type)]
 		public List<Cost> RecipeCosts;
 
+		public override void Serialize(IBFMemberSerializer serializer_) { base.Serialize(serializer_); ProtoMembers.Serialize(this, typeof(ProtoPromotionStage), serializer_); }
+		public override void Deserialize(byte version_, string member_, object value_) { if (!ProtoMembers.Deserialize(this, typeof(ProtoPromotionStage), member_, value_)) base.Deserialize(version_, member_, value_); }
+
 		[ScriptFunction]
 		public ProtoCharacter BaseSkin { get { return Skins.GetOrDefault("base", null); } }
 

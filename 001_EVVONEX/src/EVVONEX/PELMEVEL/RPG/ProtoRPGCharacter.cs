@@ -67,6 +67,12 @@ namespace EVVONEX.PELMEVEL.RPG
         public List<ProtoDungeon> TokenDungeons;
         public string[] CharacterSkins;
         private static MethodInfo _ScriptMethod_GetProtoCharacter_info_;
+
+        /// <summary>The player's hero made from this proto.</summary>
+        public override EVVONEX.PELMEVEL.Sim.SimObject Instantiate(EVVONEX.PELMEVEL.Sim.SimObject parent_, EVVONEX.PELMEVEL.Sim.Simulation sim_, Dictionary<string, object> params_, TimeSpan? lifetime_ = null)
+        {
+            return new RPGCharacter(this, parent_);
+        }
         private ScriptFunction _ScriptMethod_GetProtoCharacter;
 
         /// <summary>

@@ -60,20 +60,39 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 	}
 
 	/// <summary>
-	/// Plays the sounds of one UX object through the audio manager. The audio toolkit neither
-	/// reports the end of a sound nor stops one, so a sound counts as done once started (its
-	/// callback runs then) and stopping has nothing to do.
+	/// Plays the sounds of one UX object through the audio manager, at their volume and pitch,
+	/// keeping each under its id until stopped (by id, by its stop token, or all without an id).
+	/// The audio toolkit does not report the end of a sound, so a sound counts as done once
+	/// started (its callback runs then).
 	/// </summary>
 	public class SoundEffectHandler : SoundEffect.Handler
 	{
+		readonly Dictionary<string, List<AudioObject>> _sounds = new Dictionary<string, List<AudioObject>>();
+
 		public void PlaySound(string id_, string name_, FixedPointNumber volume_, FixedPointNumber pitch_, CallbackToken token_, System.Action callback_)
 		{
-			if (volume_ > FixedPointNumber.Zero) BFAudioManager.PlaySound(name_);
+			if (volume_ > FixedPointNumber.Zero)
+			{
+				var sound = BFAudioManager.PlaySound(name_, 0f, (float)volume_.ToDouble(), (float)pitch_.ToDouble());
+				if (sound != null)
+				{
+					_sounds.GetOrCreate(id_ ?? string.Empty).Add(sound);
+					if (token_ != null) token_.OnInvoke(sound.Stop);
+				}
+			}
 			if (callback_ != null) callback_();
 		}
 
 		public void StopSound(string id_)
-		{}
+		{
+			foreach (var id in id_ != null ? new List<string> { id_ } : new List<string>(_sounds.Keys))
+			{
+				List<AudioObject> sounds;
+				if (!_sounds.TryGetValue(id, out sounds)) continue;
+				foreach (var sound in sounds) sound.Stop();
+				_sounds.Remove(id);
+			}
+		}
 	}
 
 	/// <summary>
