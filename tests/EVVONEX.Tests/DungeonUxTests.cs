@@ -16,6 +16,7 @@ namespace EVVONEX.Tests
   public class DungeonUxTests
   {
     static Expression L(object v) => new LiteralExpression(v);
+    static ProtoUX Room(string name) { var ux = Ux(name); ux.Model.Prefab = "Models/DungeonRoom"; return ux; } // the shipped room model
     static ProtoUX Ux(string name) => new ProtoUX { Name = name, Values = new ProtoValueCollection(), Model = new ProtoModel { Prefab = "Models/" + name } };
 
     // A started game running a one-goblin dungeon (health 5) under its HUD.
@@ -30,9 +31,10 @@ namespace EVVONEX.Tests
       EVVONEX.Hammer.Hammer.StartGame(sim);
       var goblin = new ProtoCharacter { Name = "goblin", UX = Ux("goblin"), Values = new ProtoValueCollection { Values = new Dictionary<string, IProtoValue> { { "health", new ProtoFixValue { Name = "health", Value = L(5) } } } } };
       var fight = new ProtoEncounter { Name = "fight", Tables = new Dictionary<string, RandomItem> { { "enemies", new RandomTable { Items = new List<RandomItem> { new RandomItem { Proto = goblin } } } } } };
-      var cave = new ProtoDungeon { Name = "cave", UX = Ux("cave"), Encounters = new List<ProtoEncounter> { fight }, Rooms = new List<ProtoDungeonRoom> { new ProtoDungeonRoom { Name = "hall" }, new ProtoDungeonRoom { Name = "exit", Encounters = new List<ProtoObject>() } } };
+      var cave = new ProtoDungeon { Name = "cave", UX = Ux("cave"), Encounters = new List<ProtoEncounter> { fight }, Rooms = new List<ProtoDungeonRoom> { new ProtoDungeonRoom { Name = "hall", UX = Room("hall") }, new ProtoDungeonRoom { Name = "exit", UX = Room("exit"), Encounters = new List<ProtoObject>() } } };
       var dsim = new DungeonSim { ProtoData = sim.ProtoData };
       dsim.Update(new DateTime(2020, 1, 1));
+      new EventAction(dsim, (scopes, e) => EVVONEX.Hammer.Hammer.UX.Manager.Queue(e, scopes)).Subscribe(); // heard by the UX as RPGUX hears the runs it starts
       dsim.Dungeon = new Dungeon(sim.GenerateDungeon(cave, null, new Dictionary<string, object> { { "rand", new EVVONEX.Core.Random(1) } }), dsim);
       dsim.Dungeon.Advance();
       UIManager.Instance.PushDialog<DungeonHUD>();
@@ -46,8 +48,6 @@ namespace EVVONEX.Tests
     public void CharacterTwinFollowsHealthAndLinksItsStatusBar()
     {
       var goblin = StartDungeon();
-      Resources.Load<GameObject>("UI/DFDialogs/HUD/CharacterStatusEnemyPanel").AddComponent<CharacterStatusDF>();
-      Resources.Load<GameObject>("UI/DFDialogs/HUD/CharacterStatusPanel").AddComponent<CharacterStatusDF>();
       var ux = new CharacterUX(goblin, EVVONEX.Hammer.Hammer.UX.Manager);
       for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
       goblin.ApplyDamage(new Damage((FixedPointNumber)3L), FixedPointNumber.Zero, FixedPointNumber.MaxValue, null, null, Damage.Modifiers.None, null, null);
@@ -67,52 +67,44 @@ namespace EVVONEX.Tests
       Assert.Equal(2.0, health);
     }
 
-    // Job 21: an ability's action plays on its caster's twin: "begin" at once, "end" on the UX frame after the
-    // action ends, named by the action and by the ability.
+    // Job 21: an ability's action, run by the sim, plays on its caster's ability twin: "begin" and then "end" once the
+    // sim's begin_action and end_action reach the UX, named by the action and by the ability.
     [Fact]
     public void ActionTwinAnnouncesBeginAndEnd()
     {
       var goblin = StartDungeon();
       var manager = EVVONEX.Hammer.Hammer.UX.Manager;
+      var ability = new Ability(new ProtoAbility { Name = "slash", UX = Ux("slash"), Execute = new ProtoAction { Name = "hit", Effects = new List<Effect>() } }, goblin, null);
+      ability.Add(null);
       var caster = new CharacterUX(goblin, manager, new Dictionary<string, object> { { "status_ui", false } });
       for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
-      var ability = new Ability(new ProtoAbility { Name = "slash" }, goblin, null);
-      ability.Add(null);
-      var action = new EVVONEX.PELMEVEL.RPG.Action(new ProtoAction { Name = "hit", Effects = new List<Effect>() }, ability);
       var heard = new List<string>();
       new EventAction(manager, (scopes, e) => heard.Add(e.Names.Last())).Subscribe(goblin);
-      var ux = new ActionUX(caster, action);
-      ux.Begin(new NamedEvent("begin_action"), new IEventScope[] { action });
-      action.Perform();
-      EVVONEX.Hammer.Hammer.UX.RPGSim.Publish(new NamedEvent("end_action"), action);
+      ability.Execute(null);
       var before = heard.ToList();
-      PlayerLoop.RunFrame();
+      manager.Update();
       caster.Destroy();
       UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
       PlayerLoop.RunFrame();
 
-      Assert.Equal(new[] { "begin_slash_hit_ux" }, before);
+      Assert.Empty(before);
       Assert.Equal(new[] { "begin_slash_hit_ux", "end_slash_hit_ux" }, heard);
     }
 
     // Job 21: a room's twin measures its entrance and exit from its model's anchors, shows the room's encounter, and
-    // drops it on the UX frame after the encounter finishes.
+    // drops it on the UX frame after the encounter finishes (its enemy killed).
     [Fact]
     public void RoomTwinMeasuresAnchorsAndDropsFinishedEncounter()
     {
       var goblin = StartDungeon();
-      var anchors = new GameObject("Anchors").transform;
-      anchors.SetParent(Resources.Load<GameObject>("Models/hall").transform, false);
-      new GameObject("Entrance").transform.SetParent(anchors, false);
-      new GameObject("Exit").transform.SetParent(anchors, false);
-      anchors.Find("Entrance").localPosition = new Vector3(-4, 0, 0);
-      anchors.Find("Exit").localPosition = new Vector3(6, 0, 0);
       var room = (DungeonRoom)goblin.Parent.Parent;
-      var ux = new DungeonRoomUX(EVVONEX.Hammer.Hammer.UX.Dungeon, Ux("hall"), null);
+      var ux = new DungeonRoomUX(EVVONEX.Hammer.Hammer.UX.Dungeon, Room("hall"), null);
       for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
       ux.SetDungeonRoom(room, true);
       var shown = ux.Encounter?.SimObject;
-      EVVONEX.Hammer.Hammer.UX.Manager.Publish(new NamedEvent("encounter_finish"), room);
+      var fight = room.CurrentEncounter;
+      goblin.ApplyDamage(new Damage((FixedPointNumber)5L), FixedPointNumber.Zero, FixedPointNumber.MaxValue, null, null, Damage.Modifiers.None, null, null);
+      EVVONEX.Hammer.Hammer.UX.Manager.Update();
       PlayerLoop.RunFrame();
       var left = ux.Encounter;
       ux.Destroy();
@@ -122,7 +114,7 @@ namespace EVVONEX.Tests
       Assert.Equal(new Vector3(4, 0, 0), ux.EntranceOffset);
       Assert.Equal(new Vector3(6, 0, 0), ux.ExitOffset);
       Assert.NotNull(shown);
-      Assert.Same(room.CurrentEncounter, shown);
+      Assert.Same(fight, shown);
       Assert.Null(left);
     }
 

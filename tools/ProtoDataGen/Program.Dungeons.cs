@@ -42,13 +42,13 @@ namespace EVVONEX.Tools
                     Abilities = new List<ProtoAbility> { ability_ } };
             }
 
-            // A fight: its enemy rolled from the table; each second the heroes (the dungeon's characters) strike the
+            // A fight: its enemy rolled from the table; every half second the heroes (the dungeon's characters) strike the
             // enemies through the dungeon's commands, the enemies strike back, until none is left standing.
             static ProtoEncounter Fight(int id_, string name_, params ProtoCharacter[] enemies_)
             {
                 var table = new RandomTable { Items = new List<RandomItem>() };
                 foreach (var enemy in enemies_) table.Items.Add(new RandomItem { Proto = enemy, Weight = L(1) });
-                var next = new PerformActionEffect { Target = P("encounter"), Action = L("turn"), In = L(1) };
+                var next = new PerformActionEffect { Target = P("encounter"), Action = L("turn"), In = L(0.5) };
                 return new ProtoEncounter {
                     Name = name_, ProtoID = id_, UX = Twin(name_, name_), Values = Values(),
                     Tables = new Dictionary<string, RandomItem> { { "enemies", table } },

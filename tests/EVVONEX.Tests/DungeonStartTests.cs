@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Events;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
+using EVVONEX.PELMEVEL.Sim;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // Dungeon runs, the own dungeon and their twins as a user reaches them: the start, offline, on the shipped data and views.
+  [Collection("frame loop")]
+  public class DungeonStartTests
+  {
+    static GameObject StartTown()
+    {
+      EVVONEX.Hammer.Hammer.Session = null;
+      var root = new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
+      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
+      return root;
+    }
+
+    static void End(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      Object.Destroy(root);
+      PlayerLoop.RunFrame();
+    }
+
+    // PVE, then the map's Dark Forest: its rooms run one after the other, each room's fight rolled from its table;
+    // the knight's strikes and the enemies' blows wear health down, the last enemy dies and the end pays the reward.
+    [Fact]
+    public void AMapEntryRunsItsDungeonRoomByRoomToItsReward()
+    {
+      var root = StartTown();
+      Assert.True(dfGUIManager.Find("TownDialogAlt/PVEButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
+      Assert.True(dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest").DoClick());
+      var rooms = new List<string>();
+      var screens = new List<string>();
+      SessionTests.RunFramesUntil(() =>
+      {
+        var room = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon.CurrentRoom;
+        if (room != null && !rooms.Contains(room.Proto.Name)) rooms.Add(room.Proto.Name);
+        screens.Add(dfGUIManager.RenderText());
+        return dfGUIManager.Find("MessageBox/MessageLabel") != null;
+      });
+      var result = dfGUIManager.RenderText();
+      var gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
+      var over = EVVONEX.Hammer.Hammer.UX.DungeonSim == null && EVVONEX.Hammer.Hammer.UX.Dungeon == null;
+      End(root);
+
+      Assert.Equal(new[] { "forest_path", "forest_den" }, rooms);
+      Assert.Contains(screens, s => s.Contains("NameLabel (dfLabel) \"Knight\"") && (s.Contains("\"Wolf\"") || s.Contains("\"Goblin\"")));
+      Assert.Contains(screens, s => s.Contains("NameLabel (dfLabel) \"Orc\"") && s.Contains("HealthBar (dfProgressBar) = 0.33"));
+      Assert.Contains("MessageLabel (dfLabel) \"Dark Forest cleared: +50 gold\"", result);
+      Assert.Equal(50L, gold);
+      Assert.True(over);
+    }
+
+    // The run's twins come from the sim's events: the dungeon's, each room's and each fighter's; an ability the sim
+    // performs plays on its twin as an ActionUX that the sim's begin_action and end_action start and end.
+    [Fact]
+    public void TheRunsTwinsAndActionsFollowTheSim()
+    {
+      var root = StartTown();
+      var manager = EVVONEX.Hammer.Hammer.UX.Manager;
+      var heard = new List<string>();
+      new EventAction(manager, (scopes, e) => heard.Add(e.Names[1])).Subscribe("begin_action_ux");
+      new EventAction(manager, (scopes, e) => heard.Add(e.Names[1])).Subscribe("end_action_ux");
+      EVVONEX.Hammer.Hammer.UX.StartDungeon((ProtoDungeon)RPGData.LoadedData.ProtoSimObjects[3301]);
+      var twins = new List<UXObject>();
+      SessionTests.RunFramesUntil(() =>
+      {
+        var run = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon;
+        if (run != null) twins.AddRange(new SimObject[] { run, run.CurrentRoom }.Concat(run.Children.OfType<Character>()).Concat(run.CurrentRoom?.CurrentEncounter?.Children.OfType<Character>() ?? new Character[0])
+          .Select(manager.GetUXForSim).Where(t => t != null && !twins.Contains(t)));
+        return UIManager.Instance.TopDialog is MessageBox;
+      });
+      End(root);
+
+      Assert.Single(twins.OfType<DungeonUX>());
+      Assert.Equal(2, twins.OfType<DungeonRoomUX>().Count());
+      Assert.Contains(twins.OfType<CharacterUX>(), t => t.Character.Proto.Name == "knight");
+      Assert.Contains(twins.OfType<CharacterUX>(), t => t.Character.Proto.Name == "orc");
+      Assert.Contains("begin_strike_ux", heard);
+      Assert.True(heard.IndexOf("end_strike_ux") > heard.IndexOf("begin_strike_ux"));
+    }
+
+    // My Dungeon: the new game's own dungeon shows its chest and the player's two defenders in its room.
+    [Fact]
+    public void MyDungeonShowsTheChestAndTheDefenders()
+    {
+      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
+      var root = StartTown();
+      Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
+      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGDungeonRoomView view && view.ScriptGetAs<ScriptableUXObject>("chest") != null);
+      var shown = (RPGDungeonRoomView)UIManager.Instance.TopDialog;
+      var chest = shown.ScriptGetAs<ScriptableUXObject>("chest");
+      var defenders = shown.ScriptGetAs<IEnumerable<ScriptableUXObject>>("characters").Select(c => c.Params.GetOrDefaultAs<int>("rpg_char_id")).ToList();
+      End(root);
+      Object.Destroy(camera);
+
+      Assert.Equal("chest", chest.Proto.Name);
+      Assert.Equal(new[] { 3501, 3502 }, defenders);
+    }
+
+    // A "generate" effect read back from the data keeps its proto and makes its object (job 32).
+    [Fact]
+    public void AGenerateEffectKeepsItsProtoThroughTheData()
+    {
+      var data = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, BFSerializer.Serialize(SerializableTypes.Instance,
+        new RPGData { ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), GlobalFunctions = null,
+          RPGSimCommands = new Dictionary<string, ProtoCommand> { { "roll", new ProtoCommand { Name = "roll", Effects = new List<Effect> {
+            new GenerateEffect { Proto = new LiteralExpression(new ProtoSimObject { Name = "loot", ProtoID = 3999 }), InnerEffects = new List<Effect> { new VarEffect { Name = "made", Value = new PropertyExpression("generated") } } } } } } } }));
+      var effect = (GenerateEffect)data.RPGSimCommands["roll"].Effects[0];
+      var context = new Context();
+      effect.Execute(context);
+
+      Assert.Equal("loot", ((ProtoSimObject)effect.Proto.Evaluate(context)).Name);
+      Assert.Single(effect.InnerEffects);
+    }
+
+    // A twin's sounds keep their volume and pitch, and stop by their id (job 21).
+    [Fact]
+    public void SoundsPlayAtTheirVolumeAndPitchAndStopByTheirId()
+    {
+      var sounds = new SoundEffectHandler();
+      sounds.PlaySound("hit", "sword_hit", (Core.Math.FixedPointNumber)0.5, (Core.Math.FixedPointNumber)2, null, null);
+      sounds.PlaySound("step", "footstep", Core.Math.FixedPointNumber.One, Core.Math.FixedPointNumber.One, null, null);
+      var hit = AudioController.Playing.Last(s => s.audioID == "sword_hit");
+      var step = AudioController.Playing.Last(s => s.audioID == "footstep");
+      sounds.StopSound("hit");
+      var left = new[] { hit.IsPlaying(), step.IsPlaying() };
+      sounds.StopSound(null);
+
+      Assert.Equal(new[] { 0.5f, 2f }, new[] { hit.volume, hit.pitch });
+      Assert.Equal(new[] { false, true }, left);
+      Assert.False(step.IsPlaying());
+    }
+  }
+}
