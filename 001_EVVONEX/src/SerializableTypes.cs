@@ -331,6 +331,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(ProtoClamped), () => { return new ProtoClamped(); });
         Register(typeof(ProtoDicitonary), () => { return new ProtoDicitonary(); });
         Register(typeof(ProtoDivision), () => { return new ProtoDivision(); });
+        Register(typeof(ProtoDivisionRank), () => { return new ProtoDivisionRank(); });
         Register(typeof(ProtoDungeon), () => { return new ProtoDungeon(); });
         Register(typeof(ProtoDungeonRegion), () => { return new ProtoDungeonRegion(); });
         Register(typeof(ProtoDungeonRegion.Mode), () => { return new ProtoDungeonRegion.Mode(); });
@@ -549,6 +550,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         RegisterListType<ProtoAbility>();
         RegisterListType<ProtoActionHandler>();
         RegisterListType<ProtoDivision>();
+        RegisterListType<ProtoDivisionRank>();
         RegisterListType<ProtoDungeon>();
         RegisterListType<ProtoDungeonRoom>();
         RegisterListType<ProtoEncounter>();
@@ -576,6 +578,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         RegisterListType<List<int>>();
 
         RegisterArrayType<Expression>();
+        RegisterArrayType<Dictionary<string, object>>();
         RegisterArrayType<FVector3>();
         RegisterArrayType<ProtoAchievement>();
         RegisterArrayType<ProtoCharacterClass>();

@@ -112,6 +112,92 @@ namespace EVVONEX.Tools
                     new ProtoFormation { Name = "defenders", Coordinates = new[] { Spot(-1, 0), Spot(1, 0), Spot(-1, 2), Spot(1, 2) } } } };
             }
 
+            static Expression Call(string function_, params Expression[] args_) => new FunctionExpression(P(function_), args_);
+            static ProtoFunc Function(string name_, Expression exp_, params string[] args_)
+            {
+                var args = new Dictionary<string, Expression>();
+                foreach (var arg in args_) args[arg] = L(null);
+                return new ProtoFunc { Name = name_, Args = args, Exp = exp_ };
+            }
+            // A cost that adds amount_ (an expression) to the resource: a negative cost.
+            static Cost Gain(string resource_, Expression amount_) => new Cost { Resource = P(resource_), Amount = Call("sub", L(0L), amount_) };
+            static RPGSim.PVPDungeonInfo Opponent(long bfid_, string name_, int rank_) => new RPGSim.PVPDungeonInfo {
+                BFID = bfid_, Name = name_, Rank = rank_, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { new RPGSim.PVPDungeonRoomInfo() } };
+
+            // PvP: from My Dungeon's Raid button, the opponents (two sets, swapped by a refresh) to scout; a raid costs a
+            // ticket and runs the arena against the opponent's guard; a win pays gold and trophies and shows the results,
+            // a rank-up (Silver at 10 trophies) with its reward. Out of tickets, a refill costs gold.
+            static void Pvp(RPGData data, ProtoPlayer player, ProtoCharacter guard_, ProtoCharacter hero_)
+            {
+                foreach (var value in new ProtoValue[] { new ProtoIntValue { Name = "trophies", Value = L(9L) },
+                    new ProtoIntValue { Name = "raid_tickets", Value = L(3L) }, new ProtoIntValue { Name = "pvp_round", Value = L(0L) },
+                    new ProtoIntValue { Name = "attack_gold", Value = L(30L) }, new ProtoIntValue { Name = "attack_honor", Value = L(1L) } })
+                    player.Values.Values[value.Name] = value;
+                var first = new List<RPGSim.PVPDungeonInfo> { Opponent(9001, "Rival", 4), Opponent(9002, "Brute", 6) };
+                var second = new List<RPGSim.PVPDungeonInfo> { Opponent(9003, "Shade", 5), Opponent(9004, "Warden", 7) };
+                player.Values.Values["pvp_season"] = new ProtoFunc { Name = "pvp_season", Exp = new MapExpression(new Dictionary<Expression, Expression> {
+                    { L("tournament"), L("league") }, { L("trophies"), P("player.trophies") }, { L("division"), L(0) }, { L("win_streak"), L(0) },
+                    { L("opponents"), Call("if", Call("equal_to", P("player.pvp_round"), L(0L)), L(first), L(second)) },
+                    { L("rewards"), P("player") }, // a raid's rewards: the player's attack_gold and attack_honor
+                    { L("get_attack_trophies"), P("get_attack_trophies") } }) };
+                foreach (var function in new[] {
+                    Function("format_timespan", Call("t.format", L(@"h\hmm\m")), "t"),
+                    Function("format_delta", Call("if", Call("less_than", P("n"), L(0)), Call("add", L(""), P("n")), Call("add", L("+"), P("n"))), "n"),
+                    Function("team_power", Call("mul", P("team.count"), L(100)), "team"),
+                    Function("generated_char_power", L(100L), "character"),
+                    Function("get_attack_trophies", Call("sub", L(3), P("index")), "index") })
+                    data.GlobalFunctions.Values[function.Name] = function;
+
+                data.RPGSimCommands["refresh_pvp_opponents"] = new ProtoCommand { Name = "refresh_pvp_opponents",
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(0L) }, // free; the button shows "Free"
+                        new Cost { Resource = P("player.pvp_round"), Amount = Call("sub", Call("mul", L(2L), P("player.pvp_round")), L(1L)) } } };
+                data.RPGSimCommands["refill_pvp_raids"] = new ProtoCommand { Name = "refill_pvp_raids",
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(20L) },
+                        new Cost { Resource = P("player.raid_tickets"), Amount = Call("sub", P("player.raid_tickets"), L(3L)) } } };
+                data.RPGSimCommands["pvp_attack"] = new ProtoCommand { Name = "pvp_attack", Costs = new List<Cost> { new Cost { Resource = P("player.raid_tickets"), Amount = L(1L) } } };
+                data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
+                    Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
+                        PVPLoot = L(new[] { new Dictionary<string, object> { { "type", "gold" }, { "name", "Gold" }, { "value", 30 } } }) } } };
+                data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")) } };
+
+                var arena = new ProtoDungeon { Name = "arena", ProtoID = 3303, UX = Twin("arena", "Arena", "Models/Dungeon"), Hidden = L(true), Unlocked = L(false),
+                    Params = new Dictionary<string, Expression> { { "is_pvp", L(true) } },
+                    Rooms = new List<ProtoDungeonRoom> { Room(3403, "arena_floor", "Arena", Fight(3203, "duel", guard_)) },
+                    Values = Values(new ProtoFunc { Name = "allies", Exp = L(new List<Character>()) }, new ProtoFunc { Name = "characters", Exp = L(new List<Character>()) }),
+                    Actions = new Dictionary<string, ProtoAction> {
+                        { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
+                            new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
+                        { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
+                            new SimCommandEffect { Name = L("pvp_win"), Params = new Dictionary<string, Expression> { { "trophies", L(2) }, { "gold", L(30L) } } },
+                            new SimCommandEffect { Name = L("pvp_trophies"), Params = new Dictionary<string, Expression> { { "trophies", L(2L) } } },
+                            new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
+                data.ProtoSimObjects[arena.ProtoID] = arena;
+                data.ProtoSimObjects[guard_.ProtoID] = guard_;
+
+                data.PvpTournaments = data.PvpTournaments ?? new Dictionary<string, ProtoTournament>();
+                data.PvpTournaments["league"] = new ProtoTournament { Name = "league", ProtoID = 3701, Divisions = new List<ProtoDivision> { new ProtoDivision { Name = "league_1", ProtoID = 3702,
+                    Ranks = new List<ProtoDivisionRank> { new ProtoDivisionRank { Name = "bronze", FriendlyName = new LocalizedString("Bronze") },
+                        new ProtoDivisionRank { Name = "silver", Index = 1, FriendlyName = new LocalizedString("Silver"), Trophies = (FixedPointNumber)10L },
+                        new ProtoDivisionRank { Name = "gold", Index = 2, FriendlyName = new LocalizedString("Gold"), Trophies = (FixedPointNumber)20L } } } } };
+
+                // My Dungeon's Raid button opens the opponents; the one scouted and attacked is raided.
+                data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
+                data.Dialogs["choose_pvp_dungeon"] = new ProtoDialog { Name = "choose_pvp_dungeon", Values = Values() };
+                data.Dialogs["rpg_dungeon_room_view"] = new ProtoDialog { Name = "rpg_dungeon_room_view", Values = Values(), Controls = new ProtoControl.ProtoControlList {
+                    Controls = new List<ProtoControl> { new ProtoButton { Name = "RaidButton", Text = Text("Raid"), ClickEffects = new List<Effect> {
+                        new DialogEffect { Dialog = L("choose_pvp_dungeon"), Params = new Dictionary<string, Expression> { { "opponents", P("player.pvp_season.opponents") } },
+                            Callbacks = new Dictionary<string, ProtoEffect> { { "select", new ProtoEffect { Effects = new List<Effect> {
+                                new SimCommandEffect { Name = L("pvp_attack"), Effects = new List<Effect> { new StartDungeonEffect { Dungeon = L(arena) } } } } } } } } } } } } };
+
+                foreach (var text in new Dictionary<string, string> {
+                    { "attack", "Attack" }, { "refresh", "Refresh" }, { "pvp_free_refresh", "Free" }, { "cost_reset", "Resets in {0}" },
+                    { "tooltip_my_dungeon_scout_level_title", "Rank" }, { "tooltip_my_dungeon_scout_level", "{0} is rank {1}" },
+                    { "tooltip_my_dungeon_scout_portrait", "{0}, defending {1}'s dungeon" }, { "entry_recommandation_title", "Refresh opponents?" },
+                    { "pvp_refresh_opponents_warning", "A refresh ends your win streak." }, { "dialog_pvp_results_header", "Raid Results" },
+                    { "rank_up", "Rank up!" }, { "trophies_earned", "Trophies earned" }, { "tap_to_continue", "Tap to continue" } })
+                    data.Strings[text.Key] = new LocalizedString(text.Value);
+            }
+
             public static void Build(RPGData data)
             {
                 var strike = Hit(3101, "strike", "Strike", 4);
@@ -131,6 +217,7 @@ namespace EVVONEX.Tools
                 player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", Value = L(0L) };
                 // The reward of a finished run: a negative cost adds to the player's gold.
                 OwnDungeon(data, (ProtoPlayer)player);
+                Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight);
 
                 data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
                     Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },

@@ -23,7 +23,7 @@ namespace EVVONEX.Hammer
     /// the server has accepted it. Scripts reach it as "ux", and its context answers the
     /// sim_command_handler and sim_action_handler keys.
     /// </summary>
-    public class RPGUX : IScriptInspectable, ITimeProvider, SimCommandEffect.Handler, SimActionEffect.Handler
+    public class RPGUX : IScriptInspectable, ITimeProvider, SimCommandEffect.Handler, SimActionEffect.Handler, StartDungeonEffect.Handler
     {
         public RPGSim RPGSim { get; private set; }
         public RPGSession Session { get; private set; }
@@ -46,6 +46,7 @@ namespace EVVONEX.Hammer
             Context.Set("ux", this);
             Context.Set(SimCommandEffect.HandlerKey, this);
             Context.Set(SimActionEffect.HandlerKey, this);
+            Context.Set(StartDungeonEffect.HandlerKey, this);
             Manager = new UXManager(this, Context);
             new EventAction(sim_, (scopes_, event_) => Manager.Queue(event_, scopes_)).Subscribe();
             // A dungeon run's twin, with its HUD, is built when the run's sim says it started; it goes when the run says it is over.
@@ -73,9 +74,9 @@ namespace EVVONEX.Hammer
         /// Starts a run of the dungeon: generates it on the player's sim, starts it in a sim of its own whose events
         /// reach the UX and whose sim commands run on the player's sim.
         /// </summary>
-        public DungeonSim StartDungeon(ProtoDungeon proto_, GeneratedCharacter[] team_ = null)
+        public DungeonSim StartDungeon(ProtoDungeon proto_, GeneratedCharacter[] team_ = null, Dictionary<string, object> params_ = null)
         {
-            var generated = RPGSim.GenerateDungeon(proto_, team_, new Dictionary<string, object> { { "rand", new Core.Random(Now.Ticks) } });
+            var generated = RPGSim.GenerateDungeon(proto_, team_, new Dictionary<string, object>(params_ ?? new Dictionary<string, object>()) { { "rand", new Core.Random(Now.Ticks) } });
             var sim = new DungeonSim { ProtoData = RPGSim.ProtoData };
             sim.Update(Now);
             sim.Context.Set(SimCommandEffect.HandlerKey, this);
@@ -83,6 +84,11 @@ namespace EVVONEX.Hammer
             DungeonSim = sim;
             sim.StartDungeon(generated);
             return sim;
+        }
+
+        void StartDungeonEffect.Handler.StartDungeon(ProtoDungeon proto_, Dictionary<string, object> params_)
+        {
+            StartDungeon(proto_, null, params_);
         }
 
         /// <summary>Leaves the running dungeon: its twin and HUD go and its sim stops.</summary>
