@@ -252,6 +252,8 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
             Context         = sim.Context,
             Prefix          = RPGData.LocString("refresh"),
             ZeroCostString  = RPGData.LocString("pvp_free_refresh"),
+            // The season holds the opponents the refresh drew (OnClick reads them there too).
+            OnProcessed     = (s) => Opponents = sim.Player.ScriptGet("pvp_season").ScriptGetOrDefault<List<PVPDungeonInfo>>("opponents"),
             PreProcess      = (process) => {
                 // Confirm...
                 var resetProcess = new Action(() => {

@@ -111,6 +111,40 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 3501, 3502 }, defenders);
     }
 
+    // PvP from My Dungeon's Raid button: the opponents listed, a refresh brings the other set, one is scouted and
+    // attacked; the arena's battle is won and the results count the trophies up to Silver with the reward.
+    [Fact]
+    public void ARaidFromMyDungeonScoutsBattlesAndShowsTheTrophies()
+    {
+      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
+      var root = StartTown();
+      Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
+      Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null);
+      var listed = dfGUIManager.RenderText();
+      Assert.True(dfGUIManager.Find("ChoosePvPDungeon/RefreshOpponents").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Shade\""));
+      Assert.True(dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton") != null);
+      var scouted = dfGUIManager.RenderText();
+      Assert.True(dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
+      for (int i = 0; i < 8; i++) { PlayerLoop.RunFrame(); dfGUIManager.Find("PVPResultsDialog").DoClick(); }
+      PlayerLoop.RunFrame();
+      var results = dfGUIManager.RenderText();
+      var tickets = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("raid_tickets");
+      End(root);
+      Object.Destroy(camera);
+
+      Assert.Contains("OpponentName (dfLabel) \"Rival\"", listed);
+      Assert.Contains("TitleLabel (dfLabel) \"Shade\"", scouted);
+      Assert.Contains("TrophiesValue (dfLabel) \"11\"", results);
+      Assert.Contains("PlayerRankTitle (dfLabel) \"Silver\"", results);
+      Assert.Contains("NameLabel (dfLabel) \"Gold\"", results);
+      Assert.Equal(2L, tickets);
+    }
+
     // A "generate" effect read back from the data keeps its proto and makes its object (job 32).
     [Fact]
     public void AGenerateEffectKeepsItsProtoThroughTheData()

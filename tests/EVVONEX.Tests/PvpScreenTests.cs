@@ -16,26 +16,19 @@ namespace EVVONEX.Tests
   {
     static RPGSim StartGame(params ProtoCommand[] commands)
     {
-      RPGData.LoadedData = new RPGData { ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), PlayerRanks = new List<ProtoRank> { new ProtoRank() },
-        RPGSimCommands = new Dictionary<string, ProtoCommand>(), Strings = new Dictionary<string, Core.Localization.LocalizedString>() };
+      // The shipped data (its strings and script functions among it), with the test's commands.
+      RPGData.LoadedData = Core.Serialization.BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, Resources.Load<TextAsset>("ProtoData").bytes);
       foreach (var c in commands) RPGData.LoadedData.RPGSimCommands[c.Name] = c;
       var sim = new RPGSim();
       new Player(new ProtoPlayer { Name = "player", UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
+      var functions = new ValueCollection(); // the data's functions, as the start gives them to its sim
+      functions.Initialize(RPGData.LoadedData.GlobalFunctions, sim.Context, sim);
+      sim.Context.Import(functions);
       Hammer.Hammer.StartGame(sim);
       return sim;
     }
 
     static ScriptFunction F(Delegate d) => ScriptFunction.Create(d.Target, d.Method);
-    static void Fn(RPGSim sim, string name, Delegate d) => sim.Context.Set(name, F(d));
-    // A command button's parts, which the placeholder prefab lacks: the button and its label.
-    static void Wire(ProtoActionButton b)
-    {
-      if (b.Button != null) return;
-      b.ButtonRoot = b.Button = b.GetComponent<dfButton>() ?? b.gameObject.AddComponent<dfButton>();
-      b.Label = new GameObject("Label", typeof(dfLabel)).GetComponent<dfLabel>();
-      b.Label.transform.SetParent(b.transform, false);
-    }
-
     static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
 
     class Count : Effect
@@ -56,20 +49,6 @@ namespace EVVONEX.Tests
       sim.Player.Values.Add("raid_tickets", tickets);
       sim.Player.Values.Add("pvp_season", new Getter(() => new Dictionary<string, object> {
         { "rewards", new Dictionary<string, object> { { "attack_gold", 50 }, { "attack_honor", 1 } } }, { "get_attack_trophies", F((Func<int, int>)(i => 10 - i)) } }));
-      Fn(sim, "format_timespan", (Func<object, string>)(t => "1h"));
-      Fn(sim, "format_delta", (Func<int, string>)(n => "+" + n));
-      Fn(sim, "team_power", (Func<object, int>)(d => 120));
-      var banner = new GameObject("OpponentBanner", typeof(dfPanel), typeof(PopIn));
-      banner.SetActive(false);
-      foreach (var n in new[] { "OpponentName", "RankValue", "PowerLabel", "GoldLabel", "TrophyLabel" })
-        new GameObject(n, typeof(dfLabel)).transform.SetParent(banner.transform, false);
-      new GameObject("DefenderAnchor", typeof(dfPanel)).transform.SetParent(banner.transform, false);
-      new GameObject("RankWidget", typeof(dfPanel)).transform.SetParent(banner.transform, false);
-      new GameObject("ScoutButton", typeof(dfButton)).transform.SetParent(banner.transform, false);
-      var prefab = Resources.Load<ChoosePvPDungeon>("UI/DFDialogs/ChoosePvPDungeon");
-      prefab.OpponentBannerPrefab = banner;
-      Wire(prefab.RefreshOpponents);
-      Wire(prefab.RefreshRaidTickets);
       var opponent = new RPGSim.PVPDungeonInfo { Name = "Rival", Rank = 4, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { new RPGSim.PVPDungeonRoomInfo() } };
       var dialog = UIManager.Instance.PushDialog<ChoosePvPDungeon>(new ChoosePvPDungeon.SetupState { Opponents = new List<RPGSim.PVPDungeonInfo> { opponent }, OnSelect = o => { } });
       Frames(2);
@@ -109,17 +88,6 @@ namespace EVVONEX.Tests
       RPGData.LoadedData.PvpTournaments = new Dictionary<string, ProtoTournament> { { "league", new ProtoTournament { Divisions = new List<ProtoDivision> { new ProtoDivision {
         Ranks = new List<ProtoDivisionRank> { new ProtoDivisionRank { FriendlyName = new Core.Localization.LocalizedString("Bronze") },
           new ProtoDivisionRank { FriendlyName = new Core.Localization.LocalizedString("Silver"), Trophies = (Core.Math.FixedPointNumber)10 } } } } } } };
-      var prefab = Resources.Load<PVPResultsDialog>("UI/DFDialogs/PVPResultsDialog");
-      if (prefab.PlayerRankTitle.GetComponent<dfTweenFloat>() == null)
-      {
-        var reward = UnityEngine.Object.Instantiate(Resources.Load<RewardSubItem>("UI/Prefabs/RewardSubItem"));
-        reward.transform.SetParent(prefab.RankUpRewardPanel.transform, false);
-        prefab.RankUpRewards = new[] { reward.GetComponent<dfPanel>() };
-        prefab.EarnedTrophies = new dfControl[2];
-        for (int i = 0; i < 2; i++)
-          (prefab.EarnedTrophies[i] = new GameObject("Trophy" + i, typeof(dfSprite), typeof(dfTweenVector2), typeof(dfTweenVector3)).GetComponent<dfSprite>()).transform.SetParent(prefab.transform, false);
-        prefab.PlayerRankTitle.gameObject.AddComponent<dfTweenFloat>();
-      }
       var tasks = new SerialTaskScheduler(new EffectTests.Clock());
       new PVPResultsEffect { PVPLoot = new LiteralExpression(new[] { new Dictionary<string, object> { { "type", "gold" }, { "name", "Gold" }, { "value", 100 } } }),
         Dungeon = new LiteralExpression(null), DeltaTrophies = new LiteralExpression(2) }.Execute(new Core.BFScript.Context(new Dictionary<string, object> { { "task_manager", tasks } }));
@@ -136,23 +104,17 @@ namespace EVVONEX.Tests
       Frames(1);
       Assert.Contains("TrophiesValue (dfLabel) \"11\"", screens[11]);
       Assert.Contains("PlayerRankTitle (dfLabel) \"Silver\"", screens[11]);
-      Assert.Contains("RankUpLabel (dfLabel) \"rank_up\"", screens[11]);
+      Assert.Contains("RankUpLabel (dfLabel) \"Rank up!\"", screens[11]);
       Assert.Contains("NameLabel (dfLabel) \"Gold\"", screens[11]);
       Assert.Equal(0, left);
     }
 
-    // A tip from the "popup" effect: its box (a frame the placeholder prefab lacks) shows the text; OK slides it out
+    // A tip from the "popup" effect: its box shows the text; OK slides it out
     // and closes it.
     [Fact]
     public void TutorialPopupShowsItsTipAndClosesOnOk()
     {
       StartGame();
-      var prefab = Resources.Load<TutorialPopUp>("UI/DFDialogs/TutorialPopUp");
-      if (prefab.Box == null)
-      {
-        prefab.Box = new GameObject("Box", typeof(dfPanel)).GetComponent<dfPanel>();
-        prefab.Box.transform.SetParent(prefab.transform, false);
-      }
       new PopupEffect { Title = new LiteralExpression("Tip"), Text = new LiteralExpression("Tap the chest") }.Execute(new Core.BFScript.Context());
       Frames(2);
       var screen = dfGUIManager.RenderText();
@@ -248,8 +210,6 @@ namespace EVVONEX.Tests
         post.SetParent(formation, false);
         post.localPosition = new Vector3(-1, 0, 4);
       }
-      var view = Resources.Load<RPGDungeonRoomView>("UI/DFDialogs/RPGDungeonRoomView");
-      if (view.transform.childCount == 0) new GameObject("Dim", typeof(dfPanel)).transform.SetParent(view.transform, false);
       var camera = new GameObject("Camera", typeof(Camera)); // the scene's camera
       camera.tag = "MainCamera";
       var dungeon = sim.RPGDungeon = new PELMEVEL.Sim.SimObject(null, new ProtoSimObject { Name = "my_dungeon" }, sim.Player, sim);
