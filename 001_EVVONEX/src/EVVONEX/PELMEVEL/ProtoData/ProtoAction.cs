@@ -92,7 +92,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 		{
 			var simObject = owner_ as SimObject;
 			var sim = owner_ as Simulation ?? (simObject != null ? simObject.Sim : null);
-			if (sim != null) new RPG.Action(this, simObject, params_, event_, sim).Perform(context_);
+			if (sim != null) new RPG.Action(this, simObject, params_, event_, sim).Perform(context_, params_);
 			else Run(owner_, context_, params_, event_);
 		}
 

@@ -37,24 +37,24 @@ namespace EVVONEX.PELMEVEL.RPG
 		public bool Perform()
 		{
 			bool ok = ProtoAction.CanExecute(Context, Params);
-			if (ok) Perform(Context);
+			if (ok) Perform(Context, Params);
 			else RemoveFromSim();
 			return ok;
 		}
 
 		/// <summary>
-		/// Runs the proto action in context_ between "begin_action" and "end_action", published
-		/// to the owner (the simulation when it has none) and to this action, then leaves the
-		/// simulation.
+		/// Runs the proto action in context_ with params_ between "begin_action" and "end_action",
+		/// published to the owner (the simulation when it has none) and to this action, then leaves
+		/// the simulation.
 		/// </summary>
-		public void Perform(IScriptInspectable context_)
+		public void Perform(IScriptInspectable context_, Dictionary<string, object> params_)
 		{
 			var sim = Sim;
 			IEventScope owner = Parent;
 			sim.Publish(new NamedEvent("begin_action", "action", this), owner, this);
 			try
 			{
-				ProtoAction.Run((object)Parent ?? sim, context_, Params, Trigger);
+				ProtoAction.Run((object)Parent ?? sim, context_, params_, Trigger);
 			}
 			finally
 			{
