@@ -21,7 +21,8 @@ namespace EVVONEX.Hammer
     /// session. User commands run on the simulation and are sent to the server as queued requests
     /// ("/game/command", the command BF-serialized in base64); a ServerFirst command runs only once
     /// the server has accepted it. Scripts reach it as "ux", and its context answers the
-    /// sim_command_handler and sim_action_handler keys.
+    /// sim_command_handler, sim_action_handler and dungeon_handler keys. A dungeon run goes in a
+    /// DungeonSim of its own (DungeonSim), shown by its twin (Dungeon).
     /// </summary>
     public class RPGUX : IScriptInspectable, ITimeProvider, SimCommandEffect.Handler, SimActionEffect.Handler, StartDungeonEffect.Handler
     {

@@ -44,8 +44,8 @@ namespace EVVONEX.PELMEVEL.RPG
 
 		/// <summary>
 		/// Runs the proto action in context_ with params_ between "begin_action" and "end_action",
-		/// published to the owner (the simulation when it has none) and to this action, then leaves
-		/// the simulation.
+		/// published in the scopes of the owner (none for the simulation's own actions) and of this
+		/// action, then leaves the simulation.
 		/// </summary>
 		public void Perform(IScriptInspectable context_, Dictionary<string, object> params_)
 		{
