@@ -22,8 +22,26 @@ namespace EVVONEX.PELMEVEL.RPG
 		[ProtoSchema("recipe", Parse.As.Type)]
 		public List<Cost> RecipeCosts;
 
-		public override void Serialize(IBFMemberSerializer serializer_) { base.Serialize(serializer_); ProtoMembers.Serialize(this, typeof(ProtoPromotionStage), serializer_); }
-		public override void Deserialize(byte version_, string member_, object value_) { if (!ProtoMembers.Deserialize(this, typeof(ProtoPromotionStage), member_, value_)) base.Deserialize(version_, member_, value_); }
+		public override void Serialize(IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			serializer_.SerializeMember("Index", Index);
+			serializer_.SerializeMember("RequiredTier", RequiredTier);
+			if (Skins != null) serializer_.SerializeMember("Skins", Skins);
+			if (RecipeCosts != null) serializer_.SerializeMember("RecipeCosts", RecipeCosts);
+		}
+
+		public override void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+				case "Index": Index = System.Convert.ToInt32(value_); break;
+				case "RequiredTier": RequiredTier = System.Convert.ToInt32(value_); break;
+				case "Skins": Skins = (Dictionary<string, ProtoCharacter>)value_; break;
+				case "RecipeCosts": RecipeCosts = (List<Cost>)value_; break;
+				default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
 
 		[ScriptFunction]
 		public ProtoCharacter BaseSkin { get { return Skins.GetOrDefault("base", null); } }
