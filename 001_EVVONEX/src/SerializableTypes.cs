@@ -264,6 +264,13 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(SpawnEffect), () => { return new SpawnEffect(); });
         Register(typeof(SpawnUXEffect), () => { return new SpawnUXEffect(); });
         Register(typeof(StartDungeonEffect), () => { return new StartDungeonEffect(); });
+        Register(typeof(CheckForReplaysEffect), () => { return new CheckForReplaysEffect(); });
+        Register(typeof(DailyRewardEffect), () => { return new DailyRewardEffect(); });
+        Register(typeof(GenerateDungeonEffect), () => { return new GenerateDungeonEffect(); });
+        Register(typeof(PVPChooseEffect), () => { return new PVPChooseEffect(); });
+        Register(typeof(PVPResultsEffect), () => { return new PVPResultsEffect(); });
+        Register(typeof(QueueSimActionEffect), () => { return new QueueSimActionEffect(); });
+        Register(typeof(ServerTransactionEffect), () => { return new ServerTransactionEffect(); });
         Register(typeof(StartFXEffect), () => { return new StartFXEffect(); });
         Register(typeof(StartQuestEffect), () => { return new StartQuestEffect(); });
         Register(typeof(StatEffect), () => { return new StatEffect(); });
@@ -326,6 +333,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(ProtoClamped), () => { return new ProtoClamped(); });
         Register(typeof(ProtoDicitonary), () => { return new ProtoDicitonary(); });
         Register(typeof(ProtoDivision), () => { return new ProtoDivision(); });
+        Register(typeof(ProtoDivisionRank), () => { return new ProtoDivisionRank(); });
         Register(typeof(ProtoDungeon), () => { return new ProtoDungeon(); });
         Register(typeof(ProtoDungeonRegion), () => { return new ProtoDungeonRegion(); });
         Register(typeof(ProtoDungeonRegion.Mode), () => { return new ProtoDungeonRegion.Mode(); });
@@ -544,7 +552,10 @@ public class SerializableTypes : BFSerializableTypeRegistry
         RegisterListType<ProtoAbility>();
         RegisterListType<ProtoActionHandler>();
         RegisterListType<ProtoDivision>();
+        RegisterListType<ProtoDivisionRank>();
         RegisterListType<ProtoDungeon>();
+        RegisterListType<ProtoDungeonRoom>();
+        RegisterListType<ProtoEncounter>();
         RegisterListType<ProtoEffectHandler>();
         RegisterListType<ProtoGuildRank>();
         RegisterListType<ProtoPositionReward>();
@@ -569,6 +580,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         RegisterListType<List<int>>();
 
         RegisterArrayType<Expression>();
+        RegisterArrayType<Dictionary<string, object>>();
         RegisterArrayType<FVector3>();
         RegisterArrayType<ProtoAchievement>();
         RegisterArrayType<ProtoCharacterClass>();

@@ -9,6 +9,7 @@ using EVVONEX.PELMEVEL.Mail;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Effects;
+using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Server;
 using EVVONEX.Session;
@@ -20,9 +21,10 @@ namespace EVVONEX.Hammer
     /// session. User commands run on the simulation and are sent to the server as queued requests
     /// ("/game/command", the command BF-serialized in base64); a ServerFirst command runs only once
     /// the server has accepted it. Scripts reach it as "ux", and its context answers the
-    /// sim_command_handler and sim_action_handler keys.
+    /// sim_command_handler, sim_action_handler and dungeon_handler keys. A dungeon run goes in a
+    /// DungeonSim of its own (DungeonSim), shown by its twin (Dungeon).
     /// </summary>
-    public class RPGUX : IScriptInspectable, ITimeProvider, SimCommandEffect.Handler, SimActionEffect.Handler
+    public class RPGUX : IScriptInspectable, ITimeProvider, SimCommandEffect.Handler, SimActionEffect.Handler, StartDungeonEffect.Handler
     {
         public RPGSim RPGSim { get; private set; }
         public RPGSession Session { get; private set; }
@@ -45,19 +47,58 @@ namespace EVVONEX.Hammer
             Context.Set("ux", this);
             Context.Set(SimCommandEffect.HandlerKey, this);
             Context.Set(SimActionEffect.HandlerKey, this);
+            Context.Set(StartDungeonEffect.HandlerKey, this);
             Manager = new UXManager(this, Context);
             new EventAction(sim_, (scopes_, event_) => Manager.Queue(event_, scopes_)).Subscribe();
+            // A dungeon run's twin, with its HUD, is built when the run's sim says it started; it goes when the run says it is over.
+            new EventAction(Manager, (scopes_, event_) =>
+            {
+                Dungeon = new DungeonUX(Manager, event_.ScriptGetAs<PELMEVEL.RPG.Dungeon>("new_dungeon"));
+                UIManager.Instance.PushDialog<DungeonHUD>();
+            }).Subscribe("StartDungeon");
+            new EventAction(Manager, (scopes_, event_) => EndDungeon()).Subscribe("dungeon_complete");
             if (sim_.Player != null)
             {
                 PlayerUX = new UXObject(Manager, sim_.Player);
             }
         }
 
-        /// <summary>One frame: the simulation catches up with the clock, then the UX runs its queued work.</summary>
+        /// <summary>One frame: the simulations catch up with the clock, then the UX runs its queued work.</summary>
         public void Update()
         {
             RPGSim.Update(Now);
+            if (DungeonSim != null) DungeonSim.Update(Now);
             Manager.Update();
+        }
+
+        /// <summary>
+        /// Starts a run of the dungeon: generates it on the player's sim, starts it in a sim of its own whose events
+        /// reach the UX and whose sim commands run on the player's sim.
+        /// </summary>
+        public DungeonSim StartDungeon(ProtoDungeon proto_, GeneratedCharacter[] team_ = null, Dictionary<string, object> params_ = null)
+        {
+            var generated = RPGSim.GenerateDungeon(proto_, team_, new Dictionary<string, object>(params_ ?? new Dictionary<string, object>()) { { "rand", new Core.Random(Now.Ticks) } });
+            var sim = new DungeonSim { ProtoData = RPGSim.ProtoData };
+            sim.Update(Now);
+            sim.Context.Set(SimCommandEffect.HandlerKey, this);
+            new EventAction(sim, (scopes_, event_) => Manager.Queue(event_, scopes_)).Subscribe();
+            DungeonSim = sim;
+            sim.StartDungeon(generated);
+            return sim;
+        }
+
+        void StartDungeonEffect.Handler.StartDungeon(ProtoDungeon proto_, Dictionary<string, object> params_)
+        {
+            StartDungeon(proto_, null, params_);
+        }
+
+        /// <summary>Leaves the running dungeon: its twin and HUD go and its sim stops.</summary>
+        public void EndDungeon()
+        {
+            UIManager.Instance.PopDialog<DungeonHUD>();
+            if (Dungeon != null) Dungeon.Destroy();
+            Dungeon = null;
+            DungeonSim = null;
         }
 
         /// <summary>Runs the command on the next UX frame; see ProcessUserCommand.</summary>

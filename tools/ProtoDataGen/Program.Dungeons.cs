@@ -1,0 +1,229 @@
+// Issue 11's area: the campaign's dungeons (rooms, random tables, encounters), the heroes and enemies a run needs with
+// their abilities, the player's own dungeon, the PvP opponents and leagues, and the strings these screens show.
+// ProtoIDs 3000-3999.
+using System.Collections.Generic;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Math;
+using EVVONEX.Core.Localization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
+
+namespace EVVONEX.Tools
+{
+    public static partial class ProtoDataGen
+    {
+        static partial void Dungeons(RPGData data) { DungeonArea.Build(data); }
+
+        // This area's helpers, apart from the other areas' of the same names.
+        static class DungeonArea
+        {
+            static Expression L(object value_) => new LiteralExpression(value_);
+            static Expression P(string path_) => new PropertyExpression(path_);
+            static Expression Text(string text_) => new LocalizedStringExpression(new LocalizedString(text_));
+
+            // A twin's proto: its shown name and, for what is drawn, its model.
+            static ProtoUX Twin(string name_, string friendly_, string prefab_ = null) => new ProtoUX {
+                Name = name_, FriendlyName = new LocalizedString(friendly_), Values = Values(),
+                Model = prefab_ != null ? new ProtoModel { Prefab = prefab_ } : null };
+
+            // An ability whose action hits its "targets" for amount_, the character using it attacking.
+            static ProtoAbility Hit(int id_, string name_, string friendly_, int amount_) => new ProtoAbility {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
+                Execute = new ProtoAction { Name = name_, Effects = new List<Effect> { new DamageEffect { Attacker = P("char"), Amount = L(amount_) } } } };
+
+            // A fighter; its twin's "health", which its status bar shows, is the part of its health left.
+            static ProtoCharacter Fighter(int id_, string name_, string friendly_, int health_, ProtoAbility ability_)
+            {
+                var ux = Twin(name_, friendly_, "Models/Character");
+                ux.Values = Values(new ProtoFunc { Name = "health", Exp = new FunctionExpression(P("div"), P("this.sim_object.health"), P("this.sim_object.max_health")) });
+                return new ProtoCharacter { Name = name_, ProtoID = id_, UX = ux,
+                    Values = Values(new ProtoFixValue { Name = "health", Value = L(health_) }, new ProtoFixValue { Name = "max_health", Value = L(health_) }),
+                    Abilities = new List<ProtoAbility> { ability_ } };
+            }
+
+            // A fight: its enemy rolled from the table; every half second the heroes (the dungeon's characters) strike the
+            // enemies through the dungeon's commands, the enemies strike back, until none is left standing.
+            static ProtoEncounter Fight(int id_, string name_, params ProtoCharacter[] enemies_)
+            {
+                var table = new RandomTable { Items = new List<RandomItem>() };
+                foreach (var enemy in enemies_) table.Items.Add(new RandomItem { Proto = enemy, Weight = L(1) });
+                var next = new PerformActionEffect { Target = P("encounter"), Action = L("turn"), In = L(0.5) };
+                return new ProtoEncounter {
+                    Name = name_, ProtoID = id_, UX = Twin(name_, name_), Values = Values(),
+                    Tables = new Dictionary<string, RandomItem> { { "enemies", table } },
+                    Actions = new Dictionary<string, ProtoAction> {
+                        { "encounter_start", new ProtoAction { Name = "encounter_start", Effects = new List<Effect> { next } } },
+                        { "turn", new ProtoAction { Name = "turn", Effects = new List<Effect> {
+                            new ForEachEffect { In = P("dungeon.children"), Var = "hero", Effects = new List<Effect> {
+                                new ExecuteAbilityEffect { Ability = P("hero.abilities"), Params = new Dictionary<string, Expression> { { "targets", P("encounter.children") } } } } },
+                            new ForEachEffect { In = P("encounter.children"), Var = "enemy", Effects = new List<Effect> {
+                                new ExecuteAbilityEffect { Ability = P("enemy.abilities"), Queued = L(false), Params = new Dictionary<string, Expression> { { "targets", P("dungeon.children") } } } } },
+                            next } } } } };
+            }
+
+            static ProtoDungeonRoom Room(int id_, string name_, string friendly_, params ProtoEncounter[] encounters_) => new ProtoDungeonRoom {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_, "Models/DungeonRoom"), Values = Values(),
+                Encounters = new List<ProtoObject>(encounters_) };
+
+            // A campaign dungeon: the knight spawns as its hero; at its end the player's sim pays the reward and the run is over.
+            static ProtoDungeon Campaign(int id_, string name_, string friendly_, int reward_, ProtoCharacter hero_, params ProtoDungeonRoom[] rooms_) => new ProtoDungeon {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_, "Models/Dungeon"), Hidden = L(false), Unlocked = L(true),
+                Rooms = new List<ProtoDungeonRoom>(rooms_),
+                Values = Values(new ProtoFunc { Name = "allies", Exp = L(new List<Character>()) },
+                    new ProtoFunc { Name = "characters", Exp = L(new List<Character>()) }),
+                Actions = new Dictionary<string, ProtoAction> {
+                    { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
+                        new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
+                    { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
+                        new SimCommandEffect { Name = L("complete_dungeon"), Params = new Dictionary<string, Expression> { { "reward", L((long)reward_) }, { "dungeon_name", L(friendly_) } } },
+                        new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
+
+            // A hero the player owns, drawn as its base skin.
+            static ProtoRPGCharacter Hero(int id_, string name_, string friendly_) => new ProtoRPGCharacter {
+                Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
+                PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> {
+                    { "base", new ProtoCharacter { Name = name_, UX = Twin(name_, friendly_, "Models/Character"), Values = Values() } } } } } };
+
+            // The player's own dungeon: its guard room defended by the player's two defenders (their heroes, by ProtoID),
+            // drawn in its room prefab with the chest; the defenders stand on my_dungeon_formation.
+            static FVector3 Spot(long x_, long z_) => new FVector3((FixedPointNumber)x_, FixedPointNumber.Zero, (FixedPointNumber)z_);
+
+            static void OwnDungeon(RPGData data, ProtoPlayer player)
+            {
+                var defenders = new List<ProtoSimObject> { Hero(3501, "guard", "Guard"), Hero(3502, "archer", "Archer") };
+                player.Children = player.Children ?? new Dictionary<string, ProtoSimObject.ProtoChildList>();
+                player.Children["defenders"] = new ProtoSimObject.ProtoChildList { Children = defenders };
+                foreach (var hero in defenders) data.ProtoSimObjects[hero.ProtoID] = hero;
+                var chest = new ProtoCharacter { Name = "chest", ProtoID = 3503, UX = Twin("chest", "Treasure Chest", "Models/Chest"), Values = Values() };
+                data.ProtoSimObjects[chest.ProtoID] = chest;
+                var room = new ProtoSimObject { Name = "guard_room", ProtoID = 3602, Values = Values(
+                    new ProtoList { Name = "team", Value = new ArrayExpression(L(3501), L(3502)) },
+                    new ProtoFunc { Name = "prefab", Exp = L("Rooms/MyDungeonRoom") }) };
+                data.Dungeons = data.Dungeons ?? new Dictionary<string, ProtoDungeon>();
+                data.Dungeons["my_dungeon"] = new ProtoDungeon { Name = "my_dungeon", ProtoID = 3601, Hidden = L(true), Unlocked = L(false),
+                    Values = Values(new ProtoFunc { Name = "proto_chest", Exp = L(chest) }),
+                    Children = new Dictionary<string, ProtoSimObject.ProtoChildList> { { "rooms", new ProtoSimObject.ProtoChildList { Children = new List<ProtoSimObject> { room } } } } };
+                data.DungeonRooms = data.DungeonRooms ?? new Dictionary<string, ProtoDungeonRoom>();
+                foreach (var name in new[] { "DefaultRoom", "DefaultRoom_dungeon01" })
+                    data.DungeonRooms[name] = new ProtoDungeonRoom { Name = name, UX = new ProtoUX { Name = name, Values = Values(), Lights = new Dictionary<string, ProtoLight>() } };
+                data.BattleFormations = data.BattleFormations ?? new Dictionary<string, ProtoBattleFormation>();
+                data.BattleFormations["my_dungeon_formation"] = new ProtoBattleFormation { Name = "my_dungeon_formation", Formations = new List<ProtoFormation> {
+                    new ProtoFormation { Name = "defenders", Coordinates = new[] { Spot(-1, 0), Spot(1, 0), Spot(-1, 2), Spot(1, 2) } } } };
+            }
+
+            static Expression Call(string function_, params Expression[] args_) => new FunctionExpression(P(function_), args_);
+            static ProtoFunc Function(string name_, Expression exp_, params string[] args_)
+            {
+                var args = new Dictionary<string, Expression>();
+                foreach (var arg in args_) args[arg] = L(null);
+                return new ProtoFunc { Name = name_, Args = args, Exp = exp_ };
+            }
+            // A cost that adds amount_ (an expression) to the resource: a negative cost.
+            static Cost Gain(string resource_, Expression amount_) => new Cost { Resource = P(resource_), Amount = Call("sub", L(0L), amount_) };
+            static RPGSim.PVPDungeonInfo Opponent(long bfid_, string name_, int rank_) => new RPGSim.PVPDungeonInfo {
+                BFID = bfid_, Name = name_, Rank = rank_, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { new RPGSim.PVPDungeonRoomInfo() } };
+
+            // PvP: from My Dungeon's Raid button, the opponents (two sets, swapped by a refresh) to scout; a raid costs a
+            // ticket and runs the arena against the opponent's guard; a win pays gold and trophies and shows the results,
+            // a rank-up (Silver at 10 trophies) with its reward. Out of tickets, a refill costs gold.
+            static void Pvp(RPGData data, ProtoPlayer player, ProtoCharacter guard_, ProtoCharacter hero_)
+            {
+                foreach (var value in new ProtoValue[] { new ProtoIntValue { Name = "trophies", Value = L(9L) },
+                    new ProtoIntValue { Name = "raid_tickets", Value = L(3L) }, new ProtoIntValue { Name = "pvp_round", Value = L(0L) },
+                    new ProtoIntValue { Name = "attack_gold", Value = L(30L) }, new ProtoIntValue { Name = "attack_honor", Value = L(1L) } })
+                    player.Values.Values[value.Name] = value;
+                var first = new List<RPGSim.PVPDungeonInfo> { Opponent(9001, "Rival", 4), Opponent(9002, "Brute", 6) };
+                var second = new List<RPGSim.PVPDungeonInfo> { Opponent(9003, "Shade", 5), Opponent(9004, "Warden", 7) };
+                player.Values.Values["pvp_season"] = new ProtoFunc { Name = "pvp_season", Exp = new MapExpression(new Dictionary<Expression, Expression> {
+                    { L("tournament"), L("league") }, { L("trophies"), P("player.trophies") }, { L("division"), L(0) }, { L("win_streak"), L(0) },
+                    { L("opponents"), Call("if", Call("equal_to", P("player.pvp_round"), L(0L)), L(first), L(second)) },
+                    { L("rewards"), P("player") }, // a raid's rewards: the player's attack_gold and attack_honor
+                    { L("get_attack_trophies"), P("get_attack_trophies") } }) };
+                foreach (var function in new[] {
+                    Function("format_timespan", Call("t.format", L(@"h\hmm\m")), "t"),
+                    Function("format_delta", Call("if", Call("less_than", P("n"), L(0)), Call("add", L(""), P("n")), Call("add", L("+"), P("n"))), "n"),
+                    Function("team_power", Call("mul", P("team.count"), L(100)), "team"),
+                    Function("generated_char_power", L(100L), "character"),
+                    Function("get_attack_trophies", Call("sub", L(3), P("index")), "index") })
+                    data.GlobalFunctions.Values[function.Name] = function;
+
+                data.RPGSimCommands["refresh_pvp_opponents"] = new ProtoCommand { Name = "refresh_pvp_opponents",
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(0L) }, // free; the button shows "Free"
+                        new Cost { Resource = P("player.pvp_round"), Amount = Call("sub", Call("mul", L(2L), P("player.pvp_round")), L(1L)) } } };
+                data.RPGSimCommands["refill_pvp_raids"] = new ProtoCommand { Name = "refill_pvp_raids",
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(20L) },
+                        new Cost { Resource = P("player.raid_tickets"), Amount = Call("sub", P("player.raid_tickets"), L(3L)) } } };
+                data.RPGSimCommands["pvp_attack"] = new ProtoCommand { Name = "pvp_attack", Costs = new List<Cost> { new Cost { Resource = P("player.raid_tickets"), Amount = L(1L) } } };
+                data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
+                    Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
+                        PVPLoot = L(new[] { new Dictionary<string, object> { { "type", "gold" }, { "name", "Gold" }, { "value", 30 } } }) } } };
+                data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")) } };
+
+                var arena = new ProtoDungeon { Name = "arena", ProtoID = 3303, UX = Twin("arena", "Arena", "Models/Dungeon"), Hidden = L(true), Unlocked = L(false),
+                    Params = new Dictionary<string, Expression> { { "is_pvp", L(true) } },
+                    Rooms = new List<ProtoDungeonRoom> { Room(3403, "arena_floor", "Arena", Fight(3203, "duel", guard_)) },
+                    Values = Values(new ProtoFunc { Name = "allies", Exp = L(new List<Character>()) }, new ProtoFunc { Name = "characters", Exp = L(new List<Character>()) }),
+                    Actions = new Dictionary<string, ProtoAction> {
+                        { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
+                            new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
+                        { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
+                            new SimCommandEffect { Name = L("pvp_win"), Params = new Dictionary<string, Expression> { { "trophies", L(2) }, { "gold", L(30L) } } },
+                            new SimCommandEffect { Name = L("pvp_trophies"), Params = new Dictionary<string, Expression> { { "trophies", L(2L) } } },
+                            new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
+                data.ProtoSimObjects[arena.ProtoID] = arena;
+                data.ProtoSimObjects[guard_.ProtoID] = guard_;
+
+                data.PvpTournaments = data.PvpTournaments ?? new Dictionary<string, ProtoTournament>();
+                data.PvpTournaments["league"] = new ProtoTournament { Name = "league", ProtoID = 3701, Divisions = new List<ProtoDivision> { new ProtoDivision { Name = "league_1", ProtoID = 3702,
+                    Ranks = new List<ProtoDivisionRank> { new ProtoDivisionRank { Name = "bronze", FriendlyName = new LocalizedString("Bronze") },
+                        new ProtoDivisionRank { Name = "silver", Index = 1, FriendlyName = new LocalizedString("Silver"), Trophies = (FixedPointNumber)10L },
+                        new ProtoDivisionRank { Name = "gold", Index = 2, FriendlyName = new LocalizedString("Gold"), Trophies = (FixedPointNumber)20L } } } } };
+
+                // My Dungeon's Raid button opens the opponents; the one scouted and attacked is raided.
+                data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
+                data.Dialogs["choose_pvp_dungeon"] = new ProtoDialog { Name = "choose_pvp_dungeon", Values = Values() };
+                data.Dialogs["rpg_dungeon_room_view"] = new ProtoDialog { Name = "rpg_dungeon_room_view", Values = Values(), Controls = new ProtoControl.ProtoControlList {
+                    Controls = new List<ProtoControl> { new ProtoButton { Name = "RaidButton", Text = Text("Raid"), ClickEffects = new List<Effect> {
+                        new DialogEffect { Dialog = L("choose_pvp_dungeon"), Params = new Dictionary<string, Expression> { { "opponents", P("player.pvp_season.opponents") } },
+                            Callbacks = new Dictionary<string, ProtoEffect> { { "select", new ProtoEffect { Effects = new List<Effect> {
+                                new SimCommandEffect { Name = L("pvp_attack"), Effects = new List<Effect> { new StartDungeonEffect { Dungeon = L(arena) } } } } } } } } } } } } };
+
+                foreach (var text in new Dictionary<string, string> {
+                    { "attack", "Attack" }, { "refresh", "Refresh" }, { "pvp_free_refresh", "Free" }, { "cost_reset", "Resets in {0}" },
+                    { "tooltip_my_dungeon_scout_level_title", "Rank" }, { "tooltip_my_dungeon_scout_level", "{0} is rank {1}" },
+                    { "tooltip_my_dungeon_scout_portrait", "{0}, defending {1}'s dungeon" }, { "entry_recommandation_title", "Refresh opponents?" },
+                    { "pvp_refresh_opponents_warning", "A refresh ends your win streak." }, { "dialog_pvp_results_header", "Raid Results" },
+                    { "rank_up", "Rank up!" }, { "trophies_earned", "Trophies earned" }, { "tap_to_continue", "Tap to continue" } })
+                    data.Strings[text.Key] = new LocalizedString(text.Value);
+            }
+
+            public static void Build(RPGData data)
+            {
+                var strike = Hit(3101, "strike", "Strike", 4);
+                var knight = Fighter(3001, "knight", "Knight", 60, strike);
+                var goblin = Fighter(3002, "goblin", "Goblin", 8, Hit(3102, "claw", "Claw", 2));
+                var wolf = Fighter(3003, "wolf", "Wolf", 6, Hit(3103, "bite", "Bite", 3));
+                var orc = Fighter(3004, "orc", "Orc", 12, Hit(3104, "cleave", "Cleave", 3));
+                orc.EnemyHint = new LocalizedString("Hits hard");
+                var ambush = Fight(3201, "ambush", goblin, wolf);
+                var den = Fight(3202, "den", orc);
+                var forest = Campaign(3301, "forest", "Dark Forest", 50, knight,
+                    Room(3401, "forest_path", "Forest Path", ambush), Room(3402, "forest_den", "Orc Den", den));
+                foreach (var proto in new ProtoSimObject[] { knight, goblin, wolf, orc, strike, ambush, den, forest })
+                    data.ProtoSimObjects[proto.ProtoID] = proto;
+
+                var player = data.ProtoSimObjects[1];
+                player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", Value = L(0L) };
+                // The reward of a finished run: a negative cost adds to the player's gold.
+                OwnDungeon(data, (ProtoPlayer)player);
+                Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight);
+
+                data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },
+                    Effects = new List<Effect> { new MessageBoxEffect { Title = Text("Victory!"),
+                        Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold"), P("dungeon_name"), P("reward")) } } };
+            }
+        }
+    }
+}
