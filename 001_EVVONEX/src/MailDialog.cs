@@ -1,12 +1,48 @@
+using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.Mail;
+using EVVONEX.PELMEVEL.RPG;
+
 /// <summary>
-/// The mailbox: how many messages are unread, read again from the server when it opens.
+/// The mailbox: how many messages are unread, then the player's messages from the server, each
+/// formatted for the screen (sender, subject, body); a tap on one processes it (its gifts are
+/// claimed) through RPGUX.ProcessMail, and the box is read again once the server has it.
 /// </summary>
 public class MailDialog : ListDialog
 {
     protected override void Fill(object state_)
     {
+        AddItem("Unread", RPGData.LocStringFormat("mail_unread", EVVONEX.Hammer.Hammer.Session.CachedUnreadMailCount));
+        Refresh();
+    }
+
+    private void Refresh()
+    {
         var session = EVVONEX.Hammer.Hammer.Session;
-        var unread = AddItem("Unread", session.CachedUnreadMailCount.ToString());
-        session.GetInboxUnreadSize(() => unread.Text = session.CachedUnreadMailCount.ToString());
+        var ux = EVVONEX.Hammer.Hammer.UX;
+        session.RequestInbox(messages_ =>
+        {
+            if (this == null) return;
+            ClearItems();
+            var unread = AddItem("Unread", RPGData.LocStringFormat("mail_unread", session.CachedUnreadMailCount));
+            if (messages_.Count == 0)
+                AddItem("Empty", RPGData.LocString("mail_empty"));
+            messages_.Sort((a_, b_) => a_.CompareTo(b_));
+            foreach (var message in messages_)
+            {
+                var mail = message;
+                mail.Format(ux.Context);
+                var text = mail.From.User + ": " + mail.Subject + (string.IsNullOrEmpty(mail.Body) ? "" : " - " + mail.Body);
+                var row = AddItem("Mail_" + mail.ID, text, () =>
+                {
+                    ux.ProcessMail(mail);
+                    ux.Manager.QueueAction(Refresh);
+                });
+                row.IsEnabled = mail.ShouldProcess(ux.Context);
+            }
+            session.GetInboxUnreadSize(() =>
+            {
+                if (unread != null) unread.Text = RPGData.LocStringFormat("mail_unread", session.CachedUnreadMailCount);
+            });
+        }, error_ => UnityEngine.Debug.LogWarning("MailDialog: " + error_));
     }
 }

@@ -187,6 +187,8 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(LogEventEffect), () => { return new LogEventEffect(); });
         Register(typeof(AddComponentEffect), () => { return new AddComponentEffect(); });
         Register(typeof(AddEligibleRewardEffect), () => { return new AddEligibleRewardEffect(); });
+        Register(typeof(AddDailyRewardEffect), () => { return new AddDailyRewardEffect(); });
+        Register(typeof(ClaimDailyRewardEffect), () => { return new ClaimDailyRewardEffect(); });
         Register(typeof(AddInternalMailEffect), () => { return new AddInternalMailEffect(); });
         Register(typeof(AddUsedConsumableEffect), () => { return new AddUsedConsumableEffect(); });
         Register(typeof(AllowInputEffect), () => { return new AllowInputEffect(); });

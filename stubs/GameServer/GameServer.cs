@@ -22,7 +22,6 @@ namespace GameServer
             public DateTime LastLogin;
             public readonly HashSet<long> Friends = new HashSet<long>();
             public readonly HashSet<long> Invited = new HashSet<long>();
-            public long UnreadMail = 1; // the welcome message
         }
 
         readonly HttpListener _listener = new HttpListener();
@@ -170,14 +169,14 @@ namespace GameServer
                 string sid = Guid.NewGuid().ToString("N");
                 _sessions[sid] = a.Bfid;
                 a.LastLogin = DateTime.UtcNow;
-                return new Dictionary<string, object> { { "sid", sid }, { "server_time", Millis(DateTime.UtcNow) } };
+                return new Dictionary<string, object> { { "sid", sid }, { "server_time", Millis(Now) } };
             }
             else if (path.StartsWith("/game/"))
             {
                 long me;
                 if (!_sessions.TryGetValue(form.GetValueOrDefault("sid") ?? "", out me))
                     return Error("invalid_session");
-                return Game(path, _accounts[me], form) ?? new Dictionary<string, object> { { "server_time", Millis(DateTime.UtcNow) } };
+                return Mail(path, _accounts[me], form) ?? Game(path, _accounts[me], form) ?? new Dictionary<string, object> { { "server_time", Millis(Now) } };
             }
             return new Dictionary<string, object> { { "error", "notfound" }, { "code", 404L } };
         }
@@ -189,10 +188,10 @@ namespace GameServer
             switch (path)
             {
                 case "/game/command":
+                    MailCommand(me, form.GetValueOrDefault("command") ?? "");
+                    return null;
                 case "/game/client_exception":
                     return null;
-                case "/game/mail/unread_count":
-                    return new Dictionary<string, object> { { "count", me.UnreadMail } };
                 case "/game/friends/list":
                     return new Dictionary<string, object> { { "friends", me.Friends.Select(f => (object)Entry(_accounts[f])).ToList() } };
                 case "/game/friends/data":
@@ -205,11 +204,11 @@ namespace GameServer
                     {
                         me.Friends.Add(other.Bfid);
                         other.Friends.Add(me.Bfid);
-                        other.UnreadMail++; // invite accepted
+                        Deliver(other.Bfid, new Dictionary<string, object> { { "type", "acc" }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } }); // invite accepted
                     }
                     else if (!me.Friends.Contains(other.Bfid) && me.Invited.Add(other.Bfid))
                     {
-                        other.UnreadMail++; // friend invite
+                        Deliver(other.Bfid, new Dictionary<string, object> { { "type", "inv" }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } }); // friend invite
                     }
                     return null;
                 case "/game/friends/remove":

@@ -63,59 +63,6 @@ namespace EVVONEX.Tests
       }
     }
 
-    class Buy : Effect
-    {
-      public List<ProtoShopItem> Items;
-      public override void Execute(IScriptInspectable context_) => Items.Find(i => i.ProtoID == Convert.ToInt32(context_.ScriptGet("item_id"))).PurchaseAction.Execute(null, context_);
-    }
-
-    class NoLog : EVVONEX.ILogger { public void Log(int c, EVVONEX.LogSeverity s, string m) { } }
-
-    // Soft currency pays through the "shop_purchase" command, short fails; an ad item is granted once the ad stand-in
-    // is watched; a real-money item gets the server's ticket, then the billing stand-in answers unpaid: nothing granted.
-    [Fact]
-    public void ShopItemsArePaidBySoftCurrencyAnAdOrNotAtAllByTheStandInBilling()
-    {
-      var seen = new List<object>();
-      Func<int, Cost, ProtoShopItem> item = (id, cost) => new ProtoShopItem { ProtoID = id, PurchaseAction = new ProtoAction { Costs = new List<Cost> { cost }, Effects = new List<Effect> { new Record { Seen = seen, What = L(id) } } } };
-      var items = new List<ProtoShopItem> { item(1, new Cost { Resource = P("gold"), Amount = L(4) }), item(2, new Cost { AdIdentifier = "potion_ad" }), item(3, new Cost { InAppPurchaseProductID = "gems_100" }) };
-      var sim = NewSim(new RPGData { RPGSimCommands = new Dictionary<string, ProtoCommand> { { "shop_purchase", new ProtoCommand { Name = "shop_purchase", Effects = new List<Effect> { new Buy { Items = items } } } } } });
-      var gold = new VarValue<long>(6);
-      gold.Init(new ProtoIntValue { Name = "gold" }, sim.Context);
-      sim.Context.Set("gold", gold);
-      var requests = new ConcurrentQueue<string>();
-      string url;
-      using (SessionTests.Serve(requests, path => "{\"pid\":\"t1\"}", out url))
-      try
-      {
-        Hammer.Hammer.Session = new EVVONEX.Session.RPGSession(url);
-        Hammer.Hammer.Sim = sim;
-        Hammer.Hammer.UX = new RPGUX(sim, Hammer.Hammer.Session);
-        BFAds.Initialize((Dictionary<string, object>)MiniJSON.Json.Deserialize("{\"enabled\":true,\"defaultProvider\":\"dummyAdProvider\",\"providers\":{\"dummyAdProvider\":{\"errorOnLoad\":false}}}"), 1);
-        BFPurchase.Initialize(null, new NoLog(), 0, new[] { "gems_100" });
-        var status = new List<ProtoShopItem.PurchaseStatus>();
-        foreach (var i in new[] { 0, 0, 1, 2 })
-        {
-          var n = status.Count;
-          Hammer.Hammer.ExecuteShopItemPurchase(items[i], status.Add);
-          SessionTests.RunFramesUntil(() => { Hammer.Hammer.UX.Update(); return status.Count > n; });
-        }
-        Assert.Equal(new[] { ProtoShopItem.PurchaseStatus.Succeeded, ProtoShopItem.PurchaseStatus.Failed, ProtoShopItem.PurchaseStatus.Succeeded, ProtoShopItem.PurchaseStatus.Failed }, status);
-        Assert.Equal(new object[] { 1, 2 }, seen);
-        Assert.Equal(2L, gold.Get());
-        Assert.Contains("/game/purchase/ticket item_id=3", requests);
-        Assert.DoesNotContain(requests, r => r.StartsWith("/game/purchase/verify"));
-      }
-      finally
-      {
-        BFPurchase.Cleanup();
-        BFAds.Initialize(new Dictionary<string, object>(), 0);
-        Hammer.Hammer.Session = null;
-        Hammer.Hammer.UX = null;
-        Hammer.Hammer.Sim = null;
-      }
-    }
-  
     // Stands in for the data's write: value -= amount, as a cost pays.
     class Take : Effect
     {

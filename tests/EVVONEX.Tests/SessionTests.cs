@@ -94,7 +94,7 @@ namespace EVVONEX.Tests
         UnityEngine.Object.Destroy(root);
         PlayerLoop.RunFrame();
 
-        Assert.Equal(1, Hammer.Hammer.Session.CachedUnreadMailCount);
+        Assert.Equal(0, Hammer.Hammer.Session.CachedUnreadMailCount); // a new player has no mail yet
         Assert.Equal("bfguest", EVVONEX.Auth.BFAuth.GetCachedAuthData("bfguest").provider);
         Hammer.Hammer.Session = null;
       }

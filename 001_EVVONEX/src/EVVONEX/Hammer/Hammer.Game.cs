@@ -83,7 +83,12 @@ namespace EVVONEX.Hammer
             }
             if (!string.IsNullOrEmpty(item_.AdIdentifier))
             {
-                BFAds.LoadAd(item_.AdIdentifier, loaded =>
+                // The data maps the item's ad to the running provider's own ad unit.
+                string adId = item_.AdIdentifier, mapped;
+                ProtoAdMapping mapping;
+                if (ProtoData.AdMappings != null && ProtoData.AdMappings.TryGetValue(adId, out mapping) && mapping.TryGetMappedAdId(BFAds.ProviderKey, out mapped))
+                    adId = mapped;
+                BFAds.LoadAd(adId, loaded =>
                 {
                     if (!loaded.TryShowAd(status =>
                         {

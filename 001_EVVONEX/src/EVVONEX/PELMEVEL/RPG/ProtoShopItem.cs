@@ -508,12 +508,12 @@ namespace EVVONEX.PELMEVEL.RPG
         {
             get
             {
-                // The context carries shop_item so the ItemProto expression can refer to this item.
+                // The context carries shop_item so the name expression can refer to this item.
                 var ctx = Hammer.Hammer.Sim.Context.With("shop_item", this);
 
                 if (FriendlyNameDirect != null)
                 {
-                    return FriendlyNameDirect;
+                    return FriendlyNameDirect.Evaluate(ctx);
                 }
 
                 // Without a direct name, the UX name of the item's sim object proto is used. The

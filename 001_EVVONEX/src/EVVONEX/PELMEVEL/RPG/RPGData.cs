@@ -72,6 +72,8 @@ namespace EVVONEX.PELMEVEL.RPG
 		public Dictionary<string, ProtoControl> Controls;
 		[ProtoSchema(".ux_widgets.*", Parse.As.Type)]
 		public Dictionary<string, ProtoUX> UXWidgets;
+		[ProtoSchema(".ad_mappings.*", Parse.As.Type)]
+		public Dictionary<string, ProtoAdMapping> AdMappings;
 		[ProtoSchema("@gem_subscription_repurchase_remainder", Parse.As.Type)]
 		public int GemSubscriptionRepurchaseRemainder;
 
@@ -116,6 +118,24 @@ namespace EVVONEX.PELMEVEL.RPG
 		public T GetByID<T>(int id_) where T : class
 		{
 			return ProtoSimObjects.GetOrDefault(id_) as T;
+		}
+
+		/// <summary>
+		/// The proto sim object with ID id_, for scripts as get_by_id(id); null when there is none.
+		/// </summary>
+		public ProtoSimObject GetProtoSimObject(int id_)
+		{
+			return GetByID<ProtoSimObject>(id_);
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			if (key_ != null && key_.ToString() == "get_by_id")
+			{
+				result_ = ScriptFunction.Create(this, typeof(RPGData).GetMethod("GetProtoSimObject"));
+				return true;
+			}
+			return base.ScriptTryGet(key_, out result_);
 		}
 
 		/// <summary>

@@ -95,7 +95,7 @@ namespace EVVONEX.PELMEVEL.Sim
             context_.SetGetter("rand", () => _rand);
             context_.SetGetter("now", () => _now);
             context_.SetGetter("player", () => Player);
-            context_.SetGetter("proto_data", () => ProtoData);
+            foreach (var name in RPGData.ScriptNames) context_.SetGetter(name, () => ProtoData);
         }
 
         #endregion

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.Localization;
+using EVVONEX.Core.Values;
+using EVVONEX.PELMEVEL.RPG;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // Issue 12's jobs from the start, on the shipped data and views, against the game server's stand-in.
+  [Collection("frame loop")]
+  public class ShopStartTests
+  {
+    // Starts the game on the server, taps the title and waits for the town; run_ gets the server, then the start is undone.
+    static void FromTheTown(Action<GameServer.LocalGameServer> run_)
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        Hammer.Hammer.Session = null;
+        var root = new GameObject("Hammer");
+        root.AddComponent<Hammer.Hammer>().ServerUrl = server.Url;
+        try
+        {
+          SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+          Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
+          SessionTests.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TownDialogAlt>() != null);
+          run_(server);
+        }
+        finally
+        {
+          while (UIManager.Instance.GetTopDialog<DialogBase>() != null)
+            UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<DialogBase>());
+          UnityEngine.Object.Destroy(root);
+          PlayerLoop.RunFrame();
+          Hammer.Hammer.Session = null;
+        }
+      }
+    }
+
+    static void Click(string path_)
+    {
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path_) != null);
+      Assert.True(dfGUIManager.Find(path_).DoClick());
+      PlayerLoop.RunFrame();
+    }
+
+    static long Gold => Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet("gold")).Get());
+
+    // Shop: stamina for gold (100 -> 40), a second one when short shows the cost's message and takes nothing; gems for real
+    // money go to billing, whose stand-in does not pay: nothing granted; the ad item pays 50 gold once the ad is watched.
+    [Fact]
+    public void ShopSellsForGoldRefusesWhenShortAndUnpaidAndGrantsAfterTheAd()
+    {
+      FromTheTown(server =>
+      {
+        Click("TownDialogAlt/ShopButton");
+        Assert.Contains("Balance_gold (dfButton) \"Gold 100\"", dfGUIManager.RenderText());
+        Click("ShopDialog/stamina_pack");
+        Click("ShopConfirmationDialog/OkButton");
+        SessionTests.RunFramesUntil(() => Gold == 40);
+        Click("ShopDialog/stamina_pack");
+        Click("ShopConfirmationDialog/OkButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("MessageBox/MessageLabel") != null);
+        Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold.\"", dfGUIManager.RenderText());
+        Click("MessageBox/OkButton");
+        Assert.Equal(40L, Gold);
+        var why = new List<LocalizedString>();
+        Assert.False(RPGData.LoadedData.GetByID<ProtoShopItem>(4001).PurchaseAction.CanExecute(Hammer.Hammer.Sim.Context, null, why));
+        Assert.Equal("You cannot afford this.", (string)why.Single());
+
+        Click("ShopDialog/gem_pouch");
+        Click("ShopConfirmationDialog/OkButton");
+        Assert.True(Hammer.Hammer.PurchaseInProgress);
+        SessionTests.RunFramesUntil(() => !Hammer.Hammer.PurchaseInProgress);
+        Assert.Equal(0L, Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet("gems")).Get()));
+
+        Click("ShopDialog/ad_gold");
+        SessionTests.RunFramesUntil(() => Gold == 90);
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 90\""));
+      });
+    }
+
+    // The town's ad offer is the data's ad item: a tap plays the ad and pays its gold.
+    [Fact]
+    public void TownAdOfferPlaysTheAd()
+    {
+      FromTheTown(server =>
+      {
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        Click("TownDialogAlt/AdOfferButton");
+        SessionTests.RunFramesUntil(() => Gold == 150);
+      });
+    }
+
+    // Daily reward: the town's check gives today's reward; Claim pays it once and is disabled after.
+    [Fact]
+    public void DailyRewardIsClaimedOnce()
+    {
+      FromTheTown(server =>
+      {
+        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        Click("TownDialogAlt/DailyRewardsButton");
+        Assert.Contains("ClaimButton (dfButton) \"Claim\"", dfGUIManager.RenderText());
+        Click("DailyRewardDialog/ClaimButton");
+        SessionTests.RunFramesUntil(() => Gold == 125);
+        Click("TownDialogAlt/DailyRewardsButton");
+        Assert.Contains("ClaimButton (dfButton) \"Claim\" disabled", dfGUIManager.RenderText());
+      });
+    }
+
+    // Mail: a new player's box is empty; the stand-in's system mail then arrives, is listed formatted, and a tap claims its
+    // gold; the unread count drops to 0.
+    [Fact]
+    public void SystemMailArrivesIsProcessedByATapAndTheCountDrops()
+    {
+      FromTheTown(server =>
+      {
+        Click("TownDialogAlt/MailButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Empty (dfButton) \"No messages\""));
+        Assert.Contains("Unread: 0", dfGUIManager.RenderText());
+        Click("MailDialog/CloseButton");
+        server.ClockOffset = TimeSpan.FromMinutes(1);
+        Click("TownDialogAlt/MailButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
+        Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\"", dfGUIManager.RenderText());
+        Click("MailDialog/Mail_system0");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 0"));
+        Assert.Equal(130L, Gold);
+        Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\" disabled", dfGUIManager.RenderText());
+      });
+    }
+  }
+}

@@ -1,0 +1,89 @@
+// Issue 12's data: the player's currencies, the shop (soft currency, real money, an ad), the town's ad offer, the
+// commands the shop, the daily reward and the mailbox run, and the strings their screens show. ProtoIDs 4000-4999.
+using System.Collections.Generic;
+using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Localization;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
+
+namespace EVVONEX.Tools
+{
+    public static partial class ProtoDataGen
+    {
+        static Expression L(object value_) { return new LiteralExpression(value_); }
+        static Expression P(string path_) { return new PropertyExpression(path_); }
+        static Expression F(string function_, params Expression[] args_) { return new FunctionExpression(P(function_), args_); }
+
+        // Adds amount (a script over the action's params) to the player's gold: a cost paid backwards, through the sim's own action.
+        static Effect GrantGold(Expression amount_)
+        {
+            return new PerformActionEffect
+            {
+                Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = F("neg", P("amount")) } } }),
+                Params = new Dictionary<string, Expression> { { "amount", amount_ } },
+            };
+        }
+
+        static ProtoShopItem ShopItem(int id_, string name_, string friendlyName_, Cost cost_, params Effect[] effects_)
+        {
+            return new ProtoShopItem
+            {
+                Name = name_, ProtoID = id_, FriendlyNameDirect = new LocalizedString(friendlyName_),
+                PurchaseAction = new ProtoAction { Costs = new List<Cost> { cost_ }, Effects = new List<Effect>(effects_) },
+            };
+        }
+
+        static partial void Shop(RPGData data)
+        {
+            var player = data.ProtoSimObjects[1];
+            player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", Value = L(100L), FriendlyName = new LocalizedString("Gold"), Icon = "gold" };
+            player.Values.Values["gems"] = new ProtoIntValue { Name = "gems", Value = L(0L), FriendlyName = new LocalizedString("Gems"), Icon = "gem" };
+            player.Values.Values["stamina"] = new ProtoIntValue { Name = "stamina", Value = L(0L), FriendlyName = new LocalizedString("Stamina"), Icon = "stamina" };
+            data.GlobalFunctions.Values["ad_gold_amount"] = new ProtoIntValue { Name = "ad_gold_amount", Value = L(50L) };
+            data.GlobalFunctions.Values["daily_gold_amount"] = new ProtoIntValue { Name = "daily_gold_amount", Value = L(25L) };
+
+            // The shop: stamina for gold, gems for real money (billing), gold for watching an ad (also the town's ad offer).
+            var stamina = ShopItem(4001, "stamina_pack", "Stamina pack", new Cost { Resource = P("player.gold"), Amount = L(60L) },
+                new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.stamina"), Amount = L(-10L) } } }) });
+            var gems = ShopItem(4002, "gem_pouch", "Pouch of gems", new Cost { InAppPurchaseProductID = "gems_100" },
+                new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.gems"), Amount = L(-100L) } } }) });
+            var adGold = ShopItem(4003, "ad_gold", "{ad_gold_amount} free gold", new Cost { AdIdentifier = "free_gold" }, GrantGold(P("ad_gold_amount")));
+            adGold.IconName = "ad_gold";
+            foreach (var item in new[] { stamina, gems, adGold })
+                data.ProtoSimObjects[item.ProtoID] = item;
+            data.GlobalFunctions.Values["get_town_ad_offer_item"] = new ProtoFunc { Name = "get_town_ad_offer_item", Exp = F("proto.get_by_id", L(adGold.ProtoID)) };
+            // The ad's unit on each provider.
+            data.AdMappings = new Dictionary<string, ProtoAdMapping> { { "free_gold", new ProtoAdMapping { AndroidAdIdMappings = new Dictionary<string, string> {
+                { "googleAdMobile", "ca-app-pub-0000000000000000/free_gold" } } } } };
+
+            // A shop item is bought by its ID: its purchase action is checked, paid and run by the sim.
+            data.RPGSimCommands["shop_purchase"] = new ProtoCommand { Name = "shop_purchase", Effects = new List<Effect> {
+                new PerformActionEffect { Action = new PropertyExpression("purchase", F("proto.get_by_id", P("item_id"))) } } };
+
+            // The daily reward: the town's check gives the day's reward once a day; the claim pays it.
+            data.RPGSimCommands["check_daily_rewards"] = new ProtoCommand { Name = "check_daily_rewards", Effects = new List<Effect> {
+                new UpdateEligibleRewardsEffect(),
+                new AddDailyRewardEffect { Day = L(1), Rewards = L(new List<Dictionary<string, object>> { new Dictionary<string, object> { { "gold", 25L } } }) } } };
+            data.RPGSimCommands["claim_daily_reward"] = new ProtoCommand { Name = "claim_daily_reward", Effects = new List<Effect> {
+                new ClaimDailyRewardEffect { Effects = new List<Effect> { GrantGold(P("daily_gold_amount")) } } } };
+
+            // A mail message is processed once: its gifts of gold are paid.
+            data.GlobalFunctions.Values["should_process_mail"] = new ProtoFunc { Name = "should_process_mail", Exp = F("not", P("mail.read")),
+                Args = new Dictionary<string, Expression> { { "mail", null } } };
+            data.RPGSimCommands["process_mail"] = new ProtoCommand { Name = "process_mail", Effects = new List<Effect> {
+                new ForEachEffect { In = P("message.gifts"), Var = "gift", Effects = new List<Effect> { GrantGold(P("gift.gold")) } } } };
+
+            foreach (var text in new Dictionary<string, string> {
+                { "shop_watch_ad", "Watch ad" }, { "money", "Buy" },
+                { "shop_insufficient_resource", "Not enough {0}." }, { "shop_insufficient_resource_title", "Not enough" },
+                { "default_cost_message", "You cannot afford this." }, { "you_are_good", "Limit reached" }, { "item_limit_hit", "You cannot buy more of this item." },
+                { "claim", "Claim" }, { "daily_rewards", "Daily rewards" }, { "daily_reward_day", "Day {0}" },
+                { "mail_empty", "No messages" }, { "mail_unread", "Unread: {0}" }, { "system_msg_sender", "The Guild Hall" },
+                { "welcome_mail_subject", "Welcome!" }, { "welcome_mail_body", "A gift to start your adventure." },
+                { "tournament_rewards_err_subject", "Tournament rewards" }, { "tournament_rewards_err_body", "Your guild's tournament loot." },
+            })
+                data.Strings[text.Key] = new LocalizedString(text.Value);
+        }
+    }
+}
