@@ -62,7 +62,8 @@ public class QuestsDialog : ListDialog
         foreach (var category in _categories.Keys)
         {
             var c = category;
-            AddItem("Category_" + c, c == category_ ? "> " + c : c, () => SelectCategory(c));
+            var name = (string)RPGData.LocString(c);
+            AddItem("Category_" + c, c == category_ ? "> " + name : name, () => SelectCategory(c));
         }
         if (!HasCategory(category_))
             return;

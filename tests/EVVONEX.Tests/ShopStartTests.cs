@@ -48,7 +48,7 @@ namespace EVVONEX.Tests
 
     static long Gold => Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet("gold")).Get());
 
-    // Shop: stamina for gold (100 -> 40), a second one when short shows the cost's message and takes nothing; gems for real
+    // Shop: stamina for gold (100 -> 40, and the first purchase quest pays 10), a second one when short shows the cost's message and takes nothing; gems for real
     // money go to billing, whose stand-in does not pay: nothing granted; the ad item pays 50 gold once the ad is watched.
     [Fact]
     public void ShopSellsForGoldRefusesWhenShortAndUnpaidAndGrantsAfterTheAd()
@@ -59,13 +59,13 @@ namespace EVVONEX.Tests
         Assert.Contains("Balance_gold (dfButton) \"Gold 100\"", dfGUIManager.RenderText());
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
-        SessionTests.RunFramesUntil(() => Gold == 40);
+        SessionTests.RunFramesUntil(() => Gold == 50);
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
         SessionTests.RunFramesUntil(() => dfGUIManager.Find("MessageBox/MessageLabel") != null);
         Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold.\"", dfGUIManager.RenderText());
         Click("MessageBox/OkButton");
-        Assert.Equal(40L, Gold);
+        Assert.Equal(50L, Gold);
         var why = new List<LocalizedString>();
         Assert.False(RPGData.LoadedData.GetByID<ProtoShopItem>(4001).PurchaseAction.CanExecute(Hammer.Hammer.Sim.Context, null, why));
         Assert.Equal("You cannot afford this.", (string)why.Single());
@@ -77,12 +77,12 @@ namespace EVVONEX.Tests
         Assert.Equal(0L, Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet("gems")).Get()));
 
         Click("ShopDialog/ad_gold");
-        SessionTests.RunFramesUntil(() => Gold == 90);
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 90\""));
+        SessionTests.RunFramesUntil(() => Gold == 100);
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 100\""));
       });
     }
 
-    // The town's ad offer is the data's ad item: a tap plays the ad and pays its gold.
+    // The town's ad offer is the data's ad item: a tap plays the ad and pays its gold (and the first purchase quest's 10).
     [Fact]
     public void TownAdOfferPlaysTheAd()
     {
@@ -90,7 +90,29 @@ namespace EVVONEX.Tests
       {
         SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
         Click("TownDialogAlt/AdOfferButton");
-        SessionTests.RunFramesUntil(() => Gold == 150);
+        SessionTests.RunFramesUntil(() => Gold == 160);
+      });
+    }
+
+    // Quests: the town starts the first purchase quest (campaign); a purchase completes it and it pays its gold once.
+    [Fact]
+    public void QuestCompletesOnAPurchaseAndPays()
+    {
+      FromTheTown(server =>
+      {
+        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.Children.OfType<Quest>().Any());
+        Click("TownDialogAlt/QuestsButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 0/1\""));
+        Assert.Contains("Category_campaign (dfButton) \"> Campaign\"", dfGUIManager.RenderText());
+        Click("QuestsDialog/CloseButton");
+        Click("TownDialogAlt/ShopButton");
+        Click("ShopDialog/ad_gold");
+        SessionTests.RunFramesUntil(() => Gold == 160);
+        Click("ShopDialog/CloseButton");
+        Click("TownDialogAlt/QuestsButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 1/1\""));
+        for (int i = 0; i < 10; i++) PlayerLoop.RunFrame();
+        Assert.Equal(160L, Gold);
       });
     }
 

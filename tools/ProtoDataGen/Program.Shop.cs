@@ -57,9 +57,25 @@ namespace EVVONEX.Tools
             data.AdMappings = new Dictionary<string, ProtoAdMapping> { { "free_gold", new ProtoAdMapping { AndroidAdIdMappings = new Dictionary<string, string> {
                 { "googleAdMobile", "ca-app-pub-0000000000000000/free_gold" } } } } };
 
-            // A shop item is bought by its ID: its purchase action is checked, paid and run by the sim.
+            // A quest: "Buy something in the shop", started when the town first checks the player's rewards; done by a purchase,
+            // it pays its gold at the next update (its "update" action runs while it is complete and its reward is unpaid).
+            var quest = new ProtoQuest { Name = "first_purchase", ProtoID = 4100, QuestCategories = new[] { "campaign" },
+                UX = new ProtoUX { Name = "first_purchase", FriendlyName = new LocalizedString("Buy something in the shop") },
+                Values = Values(new ProtoIntValue { Name = "progress_denominator", Value = L(1L) }, new ProtoBoolValue { Name = "complete", Value = L(false) },
+                    new ProtoIntValue { Name = "reward_unpaid", Value = L(1L) }),
+                Actions = new Dictionary<string, ProtoAction> { { "update", new ProtoAction { ActionRequirement = new Requirement { Expression = P("quest.complete") },
+                    Costs = new List<Cost> { new Cost { Resource = P("quest.reward_unpaid"), Amount = L(1L) }, new Cost { Resource = P("player.gold"), Amount = L(-10L) } } } } } };
+            data.ProtoSimObjects[quest.ProtoID] = quest;
+            player.Values.Values["intro_quests_unstarted"] = new ProtoIntValue { Name = "intro_quests_unstarted", Value = L(1L) };
+            data.RPGSimCommands["update_player_rewards"] = new ProtoCommand { Name = "update_player_rewards", Effects = new List<Effect> {
+                new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.intro_quests_unstarted"), Amount = L(1L) } },
+                    Effects = new List<Effect> { new StartQuestEffect { Quest = F("proto.get_by_id", L(quest.ProtoID)) } } }) },
+                new UpdateQuestsEffect() } };
+
+            // A shop item is bought by its ID: its purchase action is checked, paid and run by the sim; a purchase counts for the quest.
             data.RPGSimCommands["shop_purchase"] = new ProtoCommand { Name = "shop_purchase", Effects = new List<Effect> {
-                new PerformActionEffect { Action = new PropertyExpression("purchase", F("proto.get_by_id", P("item_id"))) } } };
+                new PerformActionEffect { Action = new PropertyExpression("purchase", F("proto.get_by_id", P("item_id"))) },
+                new ModifySimQuestEffect { Quest = F("proto.get_by_id", L(quest.ProtoID)) }, new UpdateQuestsEffect() } };
 
             // The daily reward: the town's check gives the day's reward once a day; the claim pays it.
             data.RPGSimCommands["check_daily_rewards"] = new ProtoCommand { Name = "check_daily_rewards", Effects = new List<Effect> {
@@ -79,7 +95,7 @@ namespace EVVONEX.Tools
                 { "shop_insufficient_resource", "Not enough {0}." }, { "shop_insufficient_resource_title", "Not enough" },
                 { "default_cost_message", "You cannot afford this." }, { "you_are_good", "Limit reached" }, { "item_limit_hit", "You cannot buy more of this item." },
                 { "claim", "Claim" }, { "daily_rewards", "Daily rewards" }, { "daily_reward_day", "Day {0}" },
-                { "mail_empty", "No messages" }, { "mail_unread", "Unread: {0}" }, { "system_msg_sender", "The Guild Hall" },
+                { "campaign", "Campaign" }, { "mail_empty", "No messages" }, { "mail_unread", "Unread: {0}" }, { "system_msg_sender", "The Guild Hall" },
                 { "welcome_mail_subject", "Welcome!" }, { "welcome_mail_body", "A gift to start your adventure." },
                 { "tournament_rewards_err_subject", "Tournament rewards" }, { "tournament_rewards_err_body", "Your guild's tournament loot." },
             })
