@@ -13,10 +13,11 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class ShopStartTests
   {
-    // Starts the game on the server, taps the title and waits for the town; run_ gets the server, then the start is undone.
-    static void FromTheTown(Action<GameServer.LocalGameServer> run_)
+    // Starts the game on the server (its clock moved by clock_), taps the title and waits for the town; run_ gets the server,
+    // then the start is undone.
+    static void FromTheTown(Action<GameServer.LocalGameServer> run_, TimeSpan clock_ = default)
     {
-      using (var server = new GameServer.LocalGameServer())
+      using (var server = new GameServer.LocalGameServer { ClockOffset = clock_ })
       {
         Hammer.Hammer.Session = null;
         var root = new GameObject("Hammer");
@@ -46,7 +47,8 @@ namespace EVVONEX.Tests
       PlayerLoop.RunFrame();
     }
 
-    static long Gold => Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet("gold")).Get());
+    static long Value(string name_) => Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet(name_)).Get());
+    static long Gold => Value("gold");
 
     // Shop: stamina for gold (100 -> 40, and the first purchase quest pays 10), a second one when short shows the cost's message and takes nothing; gems for real
     // money go to billing, whose stand-in does not pay: nothing granted; the ad item pays 50 gold once the ad is watched.
@@ -130,6 +132,25 @@ namespace EVVONEX.Tests
         Click("TownDialogAlt/DailyRewardsButton");
         Assert.Contains("ClaimButton (dfButton) \"Claim\" disabled", dfGUIManager.RenderText());
       });
+    }
+
+    // A new server day, on a stand-in whose clock is just before midnight: at midnight today's ads count from zero again,
+    // and the new game day gives the next daily reward.
+    [Fact]
+    public void NewServerDayRunsItsResets()
+    {
+      FromTheTown(server =>
+      {
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        Click("TownDialogAlt/AdOfferButton");
+        SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 1);
+        Click("TownDialogAlt/DailyRewardsButton");
+        Click("DailyRewardDialog/ClaimButton");
+        SessionTests.RunFramesUntil(() => !Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        var day = Hammer.Hammer.Sim.CurrentServerDay;
+        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.CurrentServerDay == day + 1);
+        SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 0 && Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+      }, DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow - TimeSpan.FromSeconds(4));
     }
 
     // Mail: a new player's box is empty; the stand-in's system mail then arrives, is listed formatted, and a tap claims its

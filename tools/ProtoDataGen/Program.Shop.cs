@@ -48,7 +48,12 @@ namespace EVVONEX.Tools
                 new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.stamina"), Amount = L(-10L) } } }) });
             var gems = ShopItem(4002, "gem_pouch", "Pouch of gems", new Cost { InAppPurchaseProductID = "gems_100" },
                 new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.gems"), Amount = L(-100L) } } }) });
-            var adGold = ShopItem(4003, "ad_gold", "{ad_gold_amount} free gold", new Cost { AdIdentifier = "free_gold" }, GrantGold(P("ad_gold_amount")));
+            // Three ads a day: each one counts, and the new server day resets the count.
+            player.Values.Values["ads_watched_today"] = new ProtoIntValue { Name = "ads_watched_today", Value = L(0L) };
+            var adGold = ShopItem(4003, "ad_gold", "{ad_gold_amount} free gold", new Cost { AdIdentifier = "free_gold" }, GrantGold(P("ad_gold_amount")),
+                new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.ads_watched_today"), Amount = L(-1L) } } }) });
+            adGold.PurchaseAction.ActionRequirement = new Requirement { Expression = F("less_than", P("player.ads_watched_today"), L(3L)),
+                Message = new LocalizedString("You have watched all of today's ads.") };
             adGold.IconName = "ad_gold";
             foreach (var item in new[] { stamina, gems, adGold })
                 data.ProtoSimObjects[item.ProtoID] = item;
@@ -77,12 +82,18 @@ namespace EVVONEX.Tools
                 new PerformActionEffect { Action = new PropertyExpression("purchase", F("proto.get_by_id", P("item_id"))) },
                 new ModifySimQuestEffect { Quest = F("proto.get_by_id", L(quest.ProtoID)) }, new UpdateQuestsEffect() } };
 
-            // The daily reward: the town's check gives the day's reward once a day; the claim pays it.
-            data.RPGSimCommands["check_daily_rewards"] = new ProtoCommand { Name = "check_daily_rewards", Effects = new List<Effect> {
-                new UpdateEligibleRewardsEffect(),
-                new AddDailyRewardEffect { Day = L(1), Rewards = L(new List<Dictionary<string, object>> { new Dictionary<string, object> { { "gold", 25L } } }) } } };
+            // The daily reward: the town's check (and each new game day) gives the day's reward once a day; the claim pays it.
+            player.Values.Values["daily_rewards_claimed"] = new ProtoIntValue { Name = "daily_rewards_claimed", Value = L(0L) };
+            var dailyCheck = new List<Effect> { new UpdateEligibleRewardsEffect(), new AddDailyRewardEffect { Day = F("add", P("player.daily_rewards_claimed"), L(1L)),
+                Rewards = L(new List<Dictionary<string, object>> { new Dictionary<string, object> { { "gold", 25L } } }) } };
+            data.RPGSimCommands["check_daily_rewards"] = new ProtoCommand { Name = "check_daily_rewards", Effects = dailyCheck };
+            data.RPGSimCommands["new_game_day"] = new ProtoCommand { Name = "new_game_day", Effects = dailyCheck };
             data.RPGSimCommands["claim_daily_reward"] = new ProtoCommand { Name = "claim_daily_reward", Effects = new List<Effect> {
-                new ClaimDailyRewardEffect { Effects = new List<Effect> { GrantGold(P("daily_gold_amount")) } } } };
+                new ClaimDailyRewardEffect { Effects = new List<Effect> { GrantGold(P("daily_gold_amount")),
+                    new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.daily_rewards_claimed"), Amount = L(-1L) } } }) } } } } };
+            // The new server day's resets: today's ads count from zero again.
+            data.RPGSimCommands["new_server_day"] = new ProtoCommand { Name = "new_server_day",
+                Costs = new List<Cost> { new Cost { Resource = P("player.ads_watched_today"), Amount = P("player.ads_watched_today") } } };
 
             // A mail message is processed once: its gifts of gold are paid.
             data.GlobalFunctions.Values["should_process_mail"] = new ProtoFunc { Name = "should_process_mail", Exp = F("not", P("mail.read")),
