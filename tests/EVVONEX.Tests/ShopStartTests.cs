@@ -50,7 +50,7 @@ namespace EVVONEX.Tests
     static long Value(string name_) => Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet(name_)).Get());
     static long Gold => Value("gold");
 
-    // Shop: stamina for gold (100 -> 40, and the first purchase quest pays 10), a second one when short shows the cost's message and takes nothing; gems for real
+    // Shop: stamina for gold (100 -> 40, and the first purchase quest pays 10), a second one when short shows the cost's message and the mini shop's top-up (closed: nothing taken); gems for real
     // money go to billing, whose stand-in does not pay: nothing granted; the ad item pays 50 gold once the ad is watched.
     [Fact]
     public void ShopSellsForGoldRefusesWhenShortAndUnpaidAndGrantsAfterTheAd()
@@ -64,9 +64,10 @@ namespace EVVONEX.Tests
         SessionTests.RunFramesUntil(() => Gold == 50);
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.Find("MessageBox/MessageLabel") != null);
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("MiniShopDialog/MessageLabel") != null);
         Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold.\"", dfGUIManager.RenderText());
-        Click("MessageBox/OkButton");
+        Assert.Contains("MiniShopItem(Clone) (dfButton) \"50 free gold  Watch ad\"", dfGUIManager.RenderText());
+        Click("MiniShopDialog/CloseButton");
         Assert.Equal(50L, Gold);
         var why = new List<LocalizedString>();
         Assert.False(RPGData.LoadedData.GetByID<ProtoShopItem>(4001).PurchaseAction.CanExecute(Hammer.Hammer.Sim.Context, null, why));

@@ -57,6 +57,10 @@ namespace EVVONEX.Tools
             adGold.IconName = "ad_gold";
             foreach (var item in new[] { stamina, gems, adGold })
                 data.ProtoSimObjects[item.ProtoID] = item;
+            // Short of gold, the mini shop offers the ad's gold (the player's UX filters the offer: all of it here).
+            ((ProtoValue)player.Values.Values["gold"]).Params = new Dictionary<string, Expression> { { "shop_items", new ArrayExpression(F("proto.get_by_id", L(adGold.ProtoID))) } };
+            player.UX.Values.Values["filter_cost_shop_items"] = new ProtoFunc { Name = "filter_cost_shop_items", Exp = P("items"),
+                Args = new Dictionary<string, Expression> { { "items", null }, { "instant", null } } };
             data.GlobalFunctions.Values["get_town_ad_offer_item"] = new ProtoFunc { Name = "get_town_ad_offer_item", Exp = F("proto.get_by_id", L(adGold.ProtoID)) };
             // The ad's unit on each provider.
             data.AdMappings = new Dictionary<string, ProtoAdMapping> { { "free_gold", new ProtoAdMapping { AndroidAdIdMappings = new Dictionary<string, string> {
