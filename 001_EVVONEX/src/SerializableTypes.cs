@@ -189,6 +189,7 @@ public class SerializableTypes : BFSerializableTypeRegistry
         Register(typeof(AddEligibleRewardEffect), () => { return new AddEligibleRewardEffect(); });
         Register(typeof(AddDailyRewardEffect), () => { return new AddDailyRewardEffect(); });
         Register(typeof(ClaimDailyRewardEffect), () => { return new ClaimDailyRewardEffect(); });
+        Register(typeof(SetPlayerNameEffect), () => { return new SetPlayerNameEffect(); });
         Register(typeof(AddInternalMailEffect), () => { return new AddInternalMailEffect(); });
         Register(typeof(AddUsedConsumableEffect), () => { return new AddUsedConsumableEffect(); });
         Register(typeof(AllowInputEffect), () => { return new AllowInputEffect(); });

@@ -154,6 +154,32 @@ namespace EVVONEX.Tests
       }, DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow - TimeSpan.FromSeconds(4));
     }
 
+    // The town's guide: a tip; OK, then the name input, where an empty name is taken as the code takes it (the player
+    // stays without a name); the Guild Hall's scripted dialog greets with an achievement's toaster; its OK leaves a mini tip.
+    [Fact]
+    public void TownTipNameInputScriptedDialogAndAchievementToasterShowOnTheirRoute()
+    {
+      FromTheTown(server =>
+      {
+        Click("TownDialogAlt/GuideButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
+        Click("TutorialPopUp/Button");
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
+        Assert.Contains("TitleLabel (dfLabel) \"What is your name?\"", dfGUIManager.RenderText());
+        ((dfTextbox)dfGUIManager.Find("GenericInputDialogWide/TextBox")).EnterText("");
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("guild_hall_welcome/OkButton") != null);
+        Assert.False(Hammer.Hammer.Sim.Player.HasName);
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementToaster (dfPanel)"));
+        var screen = dfGUIManager.RenderText();
+        Assert.Contains("Greeting (dfLabel) \"Welcome to the Guild Hall!\"", screen);
+        Assert.Contains("AchievementNameLabel (dfLabel) \"Town visitor\"", screen);
+        Assert.Contains("TitleLabel (dfLabel) \"Achievement unlocked\"", screen);
+        Click("guild_hall_welcome/OkButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
+        Assert.NotNull(UIManager.Instance.GetTopDialog<TutorialMiniPopUp>());
+      });
+    }
+
     // Mail: a new player's box is empty; the stand-in's system mail then arrives, is listed formatted, and a tap claims its
     // gold; the unread count drops to 0.
     [Fact]

@@ -105,12 +105,32 @@ namespace EVVONEX.Tools
             data.RPGSimCommands["process_mail"] = new ProtoCommand { Name = "process_mail", Effects = new List<Effect> {
                 new ForEachEffect { In = P("message.gifts"), Var = "gift", Effects = new List<Effect> { GrantGold(P("gift.gold")) } } } };
 
+            // The town's guide (a button its UX layer, town_dialog, adds): a tip, then the name input; a name given, the Guild Hall
+            // greets the player in a scripted dialog that shows an achievement's toaster, and its OK leaves a mini tip.
+            data.RPGSimCommands["change_name"] = new ProtoCommand { Name = "change_name", Effects = new List<Effect> { new SetPlayerNameEffect { Name = P("name") } } };
+            var achievement = new ProtoAchievement { Name = "town_visitor", ProtoID = 4200, Params = new Dictionary<string, Expression> { { "title", L("Town visitor") } } };
+            data.ProtoSimObjects[achievement.ProtoID] = achievement;
+            data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
+            data.Dialogs["guild_hall_welcome"] = new ProtoDialog { Name = "guild_hall_welcome",
+                Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
+                    new ProtoLabel { Name = "Greeting", Text = L("Welcome to the Guild Hall!") },
+                    new ProtoButton { Name = "OkButton", Text = L("OK"), ClickEffects = new List<Effect> { new PopDialogEffect(),
+                        new PopupEffect { ID = L("shop_tip"), Text = L("Gold buys stamina in the shop."), Mini = L(true), ClickToClose = L(true) } } } } },
+                Show = new ProtoEffect { Effects = new List<Effect> { new AddControlEffect { To = P("this.game_object"), ControlExp = L(new ProtoWidget {
+                    Name = "AchievementToaster", Prefab = L("UI/Prefabs/AchievementToaster"),
+                    Params = new Dictionary<string, Expression> { { "achievement", F("proto.get_by_id", L(achievement.ProtoID)) }, { "message", L("Achievement unlocked") } } }) } } } };
+            data.Dialogs["town_dialog"] = new ProtoDialog { Name = "town_dialog", Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
+                new ProtoButton { Name = "GuideButton", Text = L("Guide"), ClickEffects = new List<Effect> {
+                    new PopupEffect { ID = L("town_tip"), Title = L("Welcome to town"), Text = L("Tap Shop to spend your gold and Mail to read your messages."),
+                        Effects = new List<Effect> { new EnterNameEffect { Message = L("What is your name?"),
+                            AcceptEffects = new List<Effect> { new DialogEffect { Dialog = L("guild_hall_welcome") } } } } } } } } } };
+
             foreach (var text in new Dictionary<string, string> {
                 { "shop_watch_ad", "Watch ad" }, { "money", "Buy" },
                 { "shop_insufficient_resource", "Not enough {0}." }, { "shop_insufficient_resource_title", "Not enough" },
                 { "default_cost_message", "You cannot afford this." }, { "you_are_good", "Limit reached" }, { "item_limit_hit", "You cannot buy more of this item." },
                 { "claim", "Claim" }, { "daily_rewards", "Daily rewards" }, { "daily_reward_day", "Day {0}" },
-                { "campaign", "Campaign" }, { "mail_empty", "No messages" }, { "mail_unread", "Unread: {0}" }, { "system_msg_sender", "The Guild Hall" },
+                { "campaign", "Campaign" }, { "button_ok", "OK" }, { "tutorial_popup_existing_account_button", "I have an account" }, { "mail_empty", "No messages" }, { "mail_unread", "Unread: {0}" }, { "system_msg_sender", "The Guild Hall" },
                 { "welcome_mail_subject", "Welcome!" }, { "welcome_mail_body", "A gift to start your adventure." },
                 { "tournament_rewards_err_subject", "Tournament rewards" }, { "tournament_rewards_err_body", "Your guild's tournament loot." },
             })
