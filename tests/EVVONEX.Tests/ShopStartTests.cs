@@ -180,8 +180,8 @@ namespace EVVONEX.Tests
       });
     }
 
-    // Mail: a new player's box is empty; the stand-in's system mail then arrives, is listed formatted, and a tap claims its
-    // gold; the unread count drops to 0.
+    // Mail: a new player's box is empty; the stand-in's system mail (a reward, a guild tournament's loot) then arrives, is
+    // listed formatted, and a tap claims the reward's gold; the unread count drops.
     [Fact]
     public void SystemMailArrivesIsProcessedByATapAndTheCountDrops()
     {
@@ -193,10 +193,11 @@ namespace EVVONEX.Tests
         Click("MailDialog/CloseButton");
         server.ClockOffset = TimeSpan.FromMinutes(1);
         Click("TownDialogAlt/MailButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 2"));
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\"", dfGUIManager.RenderText());
+        Assert.Contains("Mail_system1 (dfButton) \"The Guild Hall: Guild Cup: your guild placed #2 - Here is your share of the loot.\"", dfGUIManager.RenderText());
         Click("MailDialog/Mail_system0");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 0"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
         Assert.Equal(130L, Gold);
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\" disabled", dfGUIManager.RenderText());
       });

@@ -102,6 +102,12 @@ namespace EVVONEX.Tools
             // A mail message is processed once: its gifts of gold are paid.
             data.GlobalFunctions.Values["should_process_mail"] = new ProtoFunc { Name = "should_process_mail", Exp = F("not", P("mail.read")),
                 Args = new Dictionary<string, Expression> { { "mail", null } } };
+            // The guild tournament whose loot the stand-in's system mail brings: its mail names the guild's rank.
+            var tournamentArgs = new Dictionary<string, Expression> { { "payload", null }, { "tournament", null } };
+            data.PvpGuildTournaments = data.PvpGuildTournaments ?? new Dictionary<string, ProtoGuildTournament>();
+            data.PvpGuildTournaments["guild_cup"] = new ProtoGuildTournament { Name = "guild_cup", Icon = "cup", FriendlyName = new LocalizedString("Guild Cup"),
+                GetMessageSubjectFunc = new ProtoFunc { Name = "get_message_subject", Exp = F("add", L("Guild Cup: your guild placed #"), P("payload.rank")), Args = tournamentArgs },
+                GetMessageBodyFunc = new ProtoFunc { Name = "get_message_body", Exp = L("Here is your share of the loot."), Args = tournamentArgs } };
             data.RPGSimCommands["process_mail"] = new ProtoCommand { Name = "process_mail", Effects = new List<Effect> {
                 new ForEachEffect { In = P("message.gifts"), Var = "gift", Effects = new List<Effect> { GrantGold(P("gift.gold")) } } } };
 
