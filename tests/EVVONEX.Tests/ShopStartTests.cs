@@ -155,7 +155,8 @@ namespace EVVONEX.Tests
     }
 
     // The town's guide: a tip; OK, then the name input, where an empty name is taken as the code takes it (the player
-    // stays without a name); the Guild Hall's scripted dialog greets with an achievement's toaster; its OK leaves a mini tip.
+    // stays without a name); the Guild Hall's scripted dialog greets with an achievement's toaster; its OK leaves a mini tip and runs the welcome
+    // gift (an anonymous action that queues another).
     [Fact]
     public void TownTipNameInputScriptedDialogAndAchievementToasterShowOnTheirRoute()
     {
@@ -177,6 +178,9 @@ namespace EVVONEX.Tests
         Click("guild_hall_welcome/OkButton");
         SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
         Assert.NotNull(UIManager.Instance.GetTopDialog<TutorialMiniPopUp>());
+        SessionTests.RunFramesUntil(() => Gold == 105); // the welcome gift, an anonymous action
+        Assert.Equal(0L, Value("stamina"));
+        SessionTests.RunFramesUntil(() => Value("stamina") == 10); // its queued rest, a second later
       });
     }
 

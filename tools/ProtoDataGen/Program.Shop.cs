@@ -116,11 +116,20 @@ namespace EVVONEX.Tools
             data.RPGSimCommands["change_name"] = new ProtoCommand { Name = "change_name", Effects = new List<Effect> { new SetPlayerNameEffect { Name = P("name") } } };
             var achievement = new ProtoAchievement { Name = "town_visitor", ProtoID = 4200, Params = new Dictionary<string, Expression> { { "title", L("Town visitor") } } };
             data.ProtoSimObjects[achievement.ProtoID] = achievement;
+            // The Guild Hall's welcome gift, an anonymous action run by its ID: 5 gold once, and a queued rest that gives 10
+            // stamina a second later.
+            player.Values.Values["welcome_gift_unclaimed"] = new ProtoIntValue { Name = "welcome_gift_unclaimed", Value = L(1L) };
+            data.AnonymousSimActions = data.AnonymousSimActions ?? new Dictionary<int, ProtoCommand>();
+            data.AnonymousSimActions[4400] = new ProtoCommand { Name = "welcome_gift",
+                Costs = new List<Cost> { new Cost { Resource = P("player.welcome_gift_unclaimed"), Amount = L(1L) } },
+                Effects = new List<Effect> { GrantGold(L(5L)), new PerformActionEffect { In = L(1), Action = F("proto.get_by_id", L(4401)) } } };
+            data.ProtoSimObjects[4401] = new ProtoAction { Name = "rest", ProtoID = 4401,
+                Costs = new List<Cost> { new Cost { Resource = P("player.stamina"), Amount = L(-10L) } } };
             data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
             data.Dialogs["guild_hall_welcome"] = new ProtoDialog { Name = "guild_hall_welcome",
                 Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
                     new ProtoLabel { Name = "Greeting", Text = L("Welcome to the Guild Hall!") },
-                    new ProtoButton { Name = "OkButton", Text = L("OK"), ClickEffects = new List<Effect> { new PopDialogEffect(),
+                    new ProtoButton { Name = "OkButton", Text = L("OK"), ClickEffects = new List<Effect> { new PopDialogEffect(), new SimActionEffect { ID = 4400 },
                         new PopupEffect { ID = L("shop_tip"), Text = L("Gold buys stamina in the shop."), Mini = L(true), ClickToClose = L(true) } } } } },
                 Show = new ProtoEffect { Effects = new List<Effect> { new AddControlEffect { To = P("this.game_object"), ControlExp = L(new ProtoWidget {
                     Name = "AchievementToaster", Prefab = L("UI/Prefabs/AchievementToaster"),
