@@ -193,9 +193,10 @@ namespace EVVONEX.Tests
 
       new ScheduleNotificationEffect { Key = "full", Message = L(new EVVONEX.Core.Localization.LocalizedString("x")), At = L(t0.AddHours(6)) }.Execute(sim.Context);
       new ScheduleNotificationEffect { Key = "past", Message = L(new EVVONEX.Core.Localization.LocalizedString("x")), At = L(t0) }.Execute(sim.Context);
-      Assert.Equal(new[] { "full" }, Hammer.Hammer.LocalNotifications.Keys);
+      Assert.Contains("full", Hammer.Hammer.LocalNotifications.Keys);
+      Assert.DoesNotContain("past", Hammer.Hammer.LocalNotifications.Keys);
       new CancelNotificationEffect { Key = "full" }.Execute(sim.Context);
-      Assert.Empty(Hammer.Hammer.LocalNotifications);
+      Assert.DoesNotContain("full", Hammer.Hammer.LocalNotifications.Keys);
     }
   
     static Expression F(string name, params Expression[] args) => new FunctionExpression(P(name), args);

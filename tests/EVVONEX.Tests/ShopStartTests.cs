@@ -184,6 +184,20 @@ namespace EVVONEX.Tests
       });
     }
 
+    // Scheduled events: the town fetches the stand-in's schedule; the gold festival running now starts (a festival token)
+    // and sets a local notification for an hour before its end.
+    [Fact]
+    public void ScheduledEventFromTheServerStartsAndSetsItsNotification()
+    {
+      FromTheTown(server =>
+      {
+        SessionTests.RunFramesUntil(() => Value("festival_tokens") == 1);
+        var end = Hammer.Hammer.LocalNotifications["gold_festival_end"];
+        Assert.Equal("The gold festival ends in an hour!", end.Value);
+        Assert.InRange(end.Key - DateTime.UtcNow, TimeSpan.FromHours(46), TimeSpan.FromHours(47));
+      });
+    }
+
     // Mail: a new player's box is empty; the stand-in's system mail (a reward, a guild tournament's loot) then arrives, is
     // listed formatted, and a tap claims the reward's gold; the unread count drops.
     [Fact]

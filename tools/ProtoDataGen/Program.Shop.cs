@@ -134,7 +134,21 @@ namespace EVVONEX.Tools
                 Show = new ProtoEffect { Effects = new List<Effect> { new AddControlEffect { To = P("this.game_object"), ControlExp = L(new ProtoWidget {
                     Name = "AchievementToaster", Prefab = L("UI/Prefabs/AchievementToaster"),
                     Params = new Dictionary<string, Expression> { { "achievement", F("proto.get_by_id", L(achievement.ProtoID)) }, { "message", L("Achievement unlocked") } } }) } } } };
-            data.Dialogs["town_dialog"] = new ProtoDialog { Name = "town_dialog", Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
+            // A scheduled event the stand-in's schedule names: the town fetches the schedule when it shows; while the festival
+            // runs, the player holds a festival token, and a local notification is set for an hour before its end.
+            player.Values.Values["festival_tokens"] = new ProtoIntValue { Name = "festival_tokens", Value = L(0L) };
+            data.ScheduledEvents = data.ScheduledEvents ?? new Dictionary<string, ProtoScheduledEvent>();
+            data.ScheduledEvents["gold_festival"] = new ProtoScheduledEvent { Name = "gold_festival", ProtoID = 4500, DisplayName = new LocalizedString("Gold festival"),
+                Duration = System.TimeSpan.FromHours(48), Effects = new Dictionary<string, ProtoEffect> {
+                    { "start", new ProtoEffect { Effects = new List<Effect> {
+                        new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.festival_tokens"), Amount = L(-1L) } } }) },
+                        new ScheduleNotificationEffect { Key = "gold_festival_end", Message = L(new LocalizedString("The gold festival ends in an hour!")),
+                            At = F("add", P("params.start_time"), L(System.TimeSpan.FromHours(47))) } } } },
+                    { "end", new ProtoEffect { Effects = new List<Effect> {
+                        new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.festival_tokens"), Amount = L(1L) } } }) } } } } } };
+            data.Dialogs["town_dialog"] = new ProtoDialog { Name = "town_dialog",
+                Show = new ProtoEffect { Effects = new List<Effect> { new FetchSessionDataEffect { Keys = new Dictionary<string, Expression> { { "scheduled_events", L(true) } } } } },
+                Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
                 new ProtoButton { Name = "GuideButton", Text = L("Guide"), ClickEffects = new List<Effect> {
                     new PopupEffect { ID = L("town_tip"), Title = L("Welcome to town"), Text = L("Tap Shop to spend your gold and Mail to read your messages."),
                         Effects = new List<Effect> { new EnterNameEffect { Message = L("What is your name?"),

@@ -94,6 +94,22 @@ namespace EVVONEX.PELMEVEL.RPG
 		}
 
 		/// <summary>
+		/// Starts the events of the server's schedule (read by SchedulerData) that are not over and not yet running, each
+		/// in its window.
+		/// </summary>
+		public void StartScheduledEvents(List<object> schedule_)
+		{
+			Dictionary<string, SchedulerEntry> entries;
+			if (!SchedulerData.TryParse(schedule_, out entries, null)) return;
+			foreach (var entry in entries.Values)
+			{
+				if (entry.EndTime <= Now || SimObjects.OfType<ScheduledEvent>().Any(e => e.SchedulerInstanceID == entry.InstanceID)) continue;
+				entry.ProtoEvent.Instantiate(null, this, new Dictionary<string, object> { { "start_time", entry.StartTime }, { "scheduler_instance_id", entry.InstanceID } },
+					entry.EndTime - entry.StartTime);
+			}
+		}
+
+		/// <summary>
 		/// Generates dungeon_ for team_ with this sim's context; the selected consumables and the
 		/// team go in as params.
 		/// </summary>

@@ -145,6 +145,9 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
                 if (!cancelled)
                 {
+                    // A reply carrying the server's schedule (asked for by a fetch's "scheduled_events") starts its events.
+                    var schedule = r != null && !r.IsError ? Core.HelperExtensions.GetOrDefaultAs<List<object>>(r.JSONObject, "scheduled_events") : null;
+                    if (schedule != null) ux.RPGSim.StartScheduledEvents(schedule);
                     if (Effects != null)
                     {
                         IScriptInspectable ctx = context_;
