@@ -1,9 +1,10 @@
 using System;
+using System.Linq;
 using EVVONEX.PELMEVEL.RPG;
 using Action = System.Action;
 
 /// <summary>
-/// The daily reward: claimable once a day; the claim runs the caller's callback (by default the
+/// The daily reward: the open day's reward and what it gives, claimable once a day; the claim runs the caller's callback (by default the
 /// claim_daily_reward command), closing runs the close callback.
 /// </summary>
 public class DailyRewardDialog : ListDialog
@@ -29,6 +30,16 @@ public class DailyRewardDialog : ListDialog
     {
         var state = (SetupState)state_;
         OnClosed = state.OnClose;
+        GuiHelper.SetText(TitleLabel, RPGData.LocString("daily_rewards"));
+        // Each open daily reward: its day and what it gives.
+        foreach (var reward in state.Player.EligibleRewards.Values)
+        {
+            SimpleReward simple;
+            if (!(reward is DailyReward) || !reward.IsEligible(state.Player.Sim) || !reward.GetSimpleReward(state.Player.Sim, out simple))
+                continue;
+            var gives = simple.ExplicitRewards == null ? "" : string.Join(", ", simple.ExplicitRewards.SelectMany(r_ => r_).Select(p_ => p_.Value + " " + RPGData.LocString(p_.Key)));
+            AddItem("Reward" + reward.ID, simple.Title + ": " + gives);
+        }
         var claim = AddItem("ClaimButton", RPGData.LocString("claim"), () =>
         {
             state.OnClaim();

@@ -127,6 +127,8 @@ namespace EVVONEX.Tests
       {
         SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
         Click("TownDialogAlt/DailyRewardsButton");
+        Assert.Contains("TitleLabel (dfLabel) \"Daily rewards\"", dfGUIManager.RenderText());
+        Assert.Contains("Reward1 (dfButton) \"Day 1: 25 gold\"", dfGUIManager.RenderText());
         Assert.Contains("ClaimButton (dfButton) \"Claim\"", dfGUIManager.RenderText());
         Click("DailyRewardDialog/ClaimButton");
         SessionTests.RunFramesUntil(() => Gold == 125);

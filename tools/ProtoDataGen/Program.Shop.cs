@@ -158,7 +158,7 @@ namespace EVVONEX.Tools
                 { "shop_watch_ad", "Watch ad" }, { "money", "Buy" },
                 { "shop_insufficient_resource", "Not enough {0}." }, { "shop_insufficient_resource_title", "Not enough" },
                 { "default_cost_message", "You cannot afford this." }, { "you_are_good", "Limit reached" }, { "item_limit_hit", "You cannot buy more of this item." },
-                { "claim", "Claim" }, { "daily_rewards", "Daily rewards" }, { "daily_reward_day", "Day {0}" },
+                { "claim", "Claim" }, { "daily_rewards", "Daily rewards" }, { "daily_reward_day", "Day {0}" }, { "gold", "gold" },
                 { "campaign", "Campaign" }, { "button_ok", "OK" }, { "tutorial_popup_existing_account_button", "I have an account" }, { "mail_empty", "No messages" }, { "mail_unread", "Unread: {0}" }, { "system_msg_sender", "The Guild Hall" },
                 { "welcome_mail_subject", "Welcome!" }, { "welcome_mail_body", "A gift to start your adventure." },
                 { "tournament_rewards_err_subject", "Tournament rewards" }, { "tournament_rewards_err_body", "Your guild's tournament loot." },
