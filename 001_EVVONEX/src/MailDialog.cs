@@ -5,7 +5,7 @@ using EVVONEX.PELMEVEL.RPG;
 /// <summary>
 /// The mailbox: how many messages are unread, then the player's messages from the server, each
 /// formatted for the screen (sender, subject, body); a tap on one processes it (its gifts are
-/// claimed) through RPGUX.ProcessMail, and the box is read again once the server has it.
+/// claimed) through RPGUX.ProcessMail, and the box is read again once the server has it; the town's unread count follows.
 /// </summary>
 public class MailDialog : ListDialog
 {
@@ -42,6 +42,8 @@ public class MailDialog : ListDialog
             session.GetInboxUnreadSize(() =>
             {
                 if (unread != null) unread.Text = RPGData.LocStringFormat("mail_unread", session.CachedUnreadMailCount);
+                var town = UIManager.Instance.GetTopDialog<TownDialogAlt>();
+                if (town != null) town.RefreshUnreadMessageToaster();
             });
         }, error_ => UnityEngine.Debug.LogWarning("MailDialog: " + error_));
     }

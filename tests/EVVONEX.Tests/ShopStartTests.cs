@@ -219,6 +219,7 @@ namespace EVVONEX.Tests
         Click("MailDialog/Mail_system0");
         SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
         Assert.Equal(130L, Gold);
+        Assert.Contains("UnreadMessageCountLabel (dfLabel) \"1\"", dfGUIManager.RenderText());
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\" disabled", dfGUIManager.RenderText());
       });
     }
