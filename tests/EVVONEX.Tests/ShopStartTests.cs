@@ -153,7 +153,7 @@ namespace EVVONEX.Tests
         var day = Hammer.Hammer.Sim.CurrentServerDay;
         SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.CurrentServerDay == day + 1);
         SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 0 && Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
-      }, DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow - TimeSpan.FromSeconds(4));
+      }, DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow - TimeSpan.FromSeconds(6));
     }
 
     // The town's guide: a tip; OK, then the name input, where an empty name is taken as the code takes it (the player
