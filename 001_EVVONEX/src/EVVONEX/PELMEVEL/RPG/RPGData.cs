@@ -72,6 +72,8 @@ namespace EVVONEX.PELMEVEL.RPG
 		public Dictionary<string, ProtoControl> Controls;
 		[ProtoSchema(".ux_widgets.*", Parse.As.Type)]
 		public Dictionary<string, ProtoUX> UXWidgets;
+		[ProtoSchema(".ad_mappings.*", Parse.As.Type)]
+		public Dictionary<string, ProtoAdMapping> AdMappings;
 		[ProtoSchema("@gem_subscription_repurchase_remainder", Parse.As.Type)]
 		public int GemSubscriptionRepurchaseRemainder;
 
@@ -116,6 +118,14 @@ namespace EVVONEX.PELMEVEL.RPG
 		public T GetByID<T>(int id_) where T : class
 		{
 			return ProtoSimObjects.GetOrDefault(id_) as T;
+		}
+
+		/// <summary>
+		/// The proto sim object with ID id_, for scripts as get_by_id(id); null when there is none.
+		/// </summary>
+		public ProtoSimObject GetProtoSimObject(int id_)
+		{
+			return GetByID<ProtoSimObject>(id_);
 		}
 
 		/// <summary>
@@ -187,6 +197,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			if (Dialogs != null) serializer_.SerializeMember("Dialogs", Dialogs);
 			if (Controls != null) serializer_.SerializeMember("Controls", Controls);
 			if (UXWidgets != null) serializer_.SerializeMember("UXWidgets", UXWidgets);
+			if (AdMappings != null) serializer_.SerializeMember("AdMappings", AdMappings);
 			serializer_.SerializeMember("GemSubscriptionRepurchaseRemainder", GemSubscriptionRepurchaseRemainder);
 		}
 
@@ -218,6 +229,7 @@ namespace EVVONEX.PELMEVEL.RPG
 				case "Dialogs": Dialogs = (Dictionary<string, ProtoDialog>)value_; break;
 				case "Controls": Controls = (Dictionary<string, ProtoControl>)value_; break;
 				case "UXWidgets": UXWidgets = (Dictionary<string, ProtoUX>)value_; break;
+				case "AdMappings": AdMappings = (Dictionary<string, ProtoAdMapping>)value_; break;
 				case "GemSubscriptionRepurchaseRemainder": GemSubscriptionRepurchaseRemainder = Convert.ToInt32(value_); break;
 				default: base.Deserialize(version_, member_, value_); break;
 			}
@@ -251,6 +263,8 @@ namespace EVVONEX.PELMEVEL.RPG
 				case "dialogs": result_ = Dialogs; return true;
 				case "controls": result_ = Controls; return true;
 				case "ux_widgets": result_ = UXWidgets; return true;
+				case "ad_mappings": result_ = AdMappings; return true;
+				case "get_by_id": result_ = ScriptFunction.Create(this, typeof(RPGData).GetMethod("GetProtoSimObject")); return true;
 				case "gem_subscription_repurchase_remainder": result_ = GemSubscriptionRepurchaseRemainder; return true;
 				default: return base.ScriptTryGet(key_, out result_);
 			}
