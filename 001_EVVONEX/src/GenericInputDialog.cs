@@ -37,9 +37,9 @@ public class GenericInputDialog : DialogBase
 	public override void Setup(object state, Action callback)
 	{
 		_state = state as SetupState ?? new SetupState();
-		TitleLabel.SetText(_state.title);
+		TitleLabel.SetText(EVVONEX.PELMEVEL.RPG.RPGData.LocString(_state.title));
 		TextBox.Text = _state.startingInput;
-		if (!string.IsNullOrEmpty(_state.buttonText)) ConfirmButton.SetText(_state.buttonText);
+		if (!string.IsNullOrEmpty(_state.buttonText)) ConfirmButton.SetText(EVVONEX.PELMEVEL.RPG.RPGData.LocString(_state.buttonText));
 		TextBox.TextSubmitted += (c, text) => Confirm();
 		base.Setup(state, callback);
 	}

@@ -38,6 +38,9 @@ public class GuildDialog : DialogBase, IScriptInspectable
     public dfButton CloseButton;
     public ParticleSystem GuildNameChangeEffect;
     public PopIn PopIn;
+    // Shown to a player in no guild looking at a guild: joins it (the guild's invite or an open guild lets them in).
+    public dfButton JoinButton;
+    public dfLabel JoinLabel;
 
     private ScheduledEventData mCrownData;
     private List<Dictionary<string, object>> mCrownBoardData;
@@ -589,6 +592,13 @@ public class GuildDialog : DialogBase, IScriptInspectable
         // the remaining buttons close the gap.
         bool hasPermission = GuildDialogExtension.IsMemberOfGuild(mSetupState.ViewType);
         GuiHelper.SetActive(PendingButton, hasPermission );
+        bool canJoin = !hasPermission && GuildManager.Instance.Guild == null;
+        GuiHelper.SetActive(JoinButton, canJoin);
+        if (canJoin)
+        {
+            var status = mSetupState._guildData.GetPendingInviteEntryByBFID(Hammer.Sim.Player.BFID) != null ? GuildStatus.Pending : GetGuildStatus(mSetupState._guildData);
+            GuiHelper.SetText(JoinLabel, RPGData.LocString(status.GetActionLabel()));
+        }
         TabFlowLayout.PerformLayout();
 
         var tabButtons = TabFlowLayout.GetComponentsInChildren<TabButton>();
@@ -631,6 +641,26 @@ public class GuildDialog : DialogBase, IScriptInspectable
         {
             SelectPanel(PendingPanel);
         }
+        else if (args_.Source == JoinButton)
+        {
+            Join();
+        }
+    }
+
+    // The joined guild's values arrive through OnGuildValuesUpdated, which refreshes this dialog as a member's.
+    void Join()
+    {
+        long guildId = mSetupState._guildData.GuildId;
+        ShowGuildConnectingPopUp();
+        GuildManager.Instance.Join(guildId, () =>
+        {
+            HideGuildConnectingPopUp();
+            StatsTracking.LogGuildJoin(guildId);
+        }, error =>
+        {
+            HideGuildConnectingPopUp();
+            GuildUXUtil.MessageBoxForError("guild_join", error);
+        });
     }
 
     GuildDialogPanel mViewingPanel;

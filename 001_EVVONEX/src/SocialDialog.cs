@@ -3,8 +3,9 @@ using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.Core;
 
 /// <summary>
-/// Friends: each friend opens their profile; below them the player's summoned heroes, one of
-/// which is chosen as the hero shown to friends.
+/// Friends, read again from the server when it opens: each friend opens their profile, each player who invited the
+/// player opens the invite card to answer; a line invites a player by name or id. Below them the player's summoned
+/// heroes, one of which is chosen as the hero shown to friends.
 /// </summary>
 public class SocialDialog : ListDialog
 {
@@ -15,13 +16,35 @@ public class SocialDialog : ListDialog
         public Action<RPGCharacterUIState> OnSharedHeroSelect;
     }
 
+    private SetupState _state;
+
     protected override void Fill(object state_)
     {
-        var state = (SetupState)state_;
+        _state = (SetupState)state_;
+        GuiHelper.SetText(TitleLabel, RPGData.LocString("friends"));
+        ListFriends();
+        if (EVVONEX.Hammer.Hammer.Session != null)
+        {
+            EVVONEX.Hammer.Hammer.Session.RequestFriendList(friends_ =>
+            {
+                _state.Sim.PlayerFriendList.SetFriends(friends_);
+                ClearItems();
+                ListFriends();
+            }, null);
+        }
+    }
+
+    private void ListFriends()
+    {
+        var state = _state;
+        AddItem("InviteButton", RPGData.LocString("friend_invite"), () => GenericInputDialog.Push("friend_invite_input", string.Empty, "friend_invite", Invite));
         foreach (var friend in state.Sim.PlayerFriendList.Friends.Values)
         {
             var f = friend;
-            AddItem("Friend" + f.BFID, f.Name, () => PlayerProfileDialog.ShowProfileForFriend(f));
+            if (f.IsSuggested)
+                AddItem("Friend" + f.BFID, f.Name, () => UIManager.Instance.PushDialog<FriendItemDialog>(new FriendItemDialog.SetupState { Sim = state.Sim, FriendResolver = state.SocialMed, FriendData = f }));
+            else
+                AddItem("Friend" + f.BFID, f.Name, () => PlayerProfileDialog.ShowProfileForFriend(f));
         }
         foreach (var character in state.Sim.Player.RPGCharacters.Values)
         {
@@ -35,5 +58,12 @@ public class SocialDialog : ListDialog
                         state.OnSharedHeroSelect(new RPGCharacterUIState(c, null));
                 }));
         }
+    }
+
+    private void Invite(string player_)
+    {
+        UIFriendResolver.DisplayInviteStatusMessageBox(_state.SocialMed.AttemptInviteRequest(player_,
+            () => UIManager.Instance.ShowFlashyPopup(RPGData.LocString("invite_sent")),
+            error_ => EVVONEX.Hammer.UI.ServerErrorHelpers.ShowErrorMessageBox("friends", "invite", error_, null)));
     }
 }

@@ -186,18 +186,27 @@ namespace GameServer
         object Game(string path, Account me, Dictionary<string, string> form)
         {
             Account other = form.ContainsKey("name") ? _accounts.Values.FirstOrDefault(a => a.Name == form["name"]) : Find(form.GetValueOrDefault("bfid"));
+            if (path.StartsWith("/game/guild/")) return Guild(path.Substring(12), me, form);
+            if (path.StartsWith("/game/chat/")) return Chat(path.Substring(11), me, form);
             switch (path)
             {
                 case "/game/command":
+                    Command(me, form.GetValueOrDefault("command"));
+                    return null;
                 case "/game/client_exception":
                     return null;
                 case "/game/mail/unread_count":
                     return new Dictionary<string, object> { { "count", me.UnreadMail } };
                 case "/game/friends/list":
-                    return new Dictionary<string, object> { { "friends", me.Friends.Select(f => (object)Entry(_accounts[f])).ToList() } };
+                    return FriendList(me);
                 case "/game/friends/data":
-                case "/game/profile":
                     return other != null ? Entry(other) : Error("notfound");
+                case "/game/profile":
+                    return other != null ? Profile(other) : Error("notfound");
+                case "/game/mail/send_guild":
+                    foreach (var member in GuildOf(me.Bfid)?.Members.Keys.Where(b => b != me.Bfid) ?? Enumerable.Empty<long>())
+                        _accounts[member].UnreadMail++;
+                    return null;
                 case "/game/friends/invite":
                     if (other == null || other == me)
                         return Error("notfound");
@@ -220,9 +229,6 @@ namespace GameServer
                 case "/game/replays/check":
                     // No battle replays are kept: every key asked about is gone.
                     return ((List<object>)Json.Deserialize(form.GetValueOrDefault("keys") ?? "[]")).ToDictionary(k => (string)k, k => (object)false);
-                case "/game/guild/find":
-                    // No guild is created here (guild_create is a sim command), so none is found.
-                    return new List<object>();
                 case "/game/purchase/ticket":
                     string pid = Guid.NewGuid().ToString("N");
                     _tickets.Add(pid);

@@ -58,7 +58,8 @@ namespace UnityEngine
         }
 
         // The prefab's layout from Resources/PATH.layout if there is one: per line a path of children below the prefab
-        // (a missing child is made, or moved there from the prefab's top level; "." is the prefab) and the names of the components it gets;
+        // (a missing child is made, or moved there from the prefab's top level; "." is the prefab) and the names of the components it gets,
+        // whose empty serialized fields are filled as a placeholder's are;
         // or "PATH MEMBER = VALUE...": a field or property of a component at PATH set, as the editor sets it, to a child's path,
         // a prefab's Resources path after "@", or a literal (a number, text, or numbers for a vector); several values make an array or list.
         static GameObject Layout(string path, GameObject go)
@@ -76,7 +77,7 @@ namespace UnityEngine
                 }
                 if (words.Length > 2 && words[2] == "=") { Assign(go, at, words[1], words.Skip(3).ToArray()); continue; }
                 foreach (var type in words.Skip(1).Select(ComponentType))
-                    if (at.GetComponent(type) == null) at.gameObject.AddComponent(type);
+                    Fill(at.GetComponent(type) ?? at.gameObject.AddComponent(type), at.gameObject);
             }
             return go;
         }

@@ -64,35 +64,6 @@ namespace EVVONEX.Tests
     static void Click(string path) { Assert.True(dfGUIManager.Find(path).DoClick()); PlayerLoop.RunFrame(); }
     static void Shows(string text) { SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains(text)); }
 
-    static GameObject Row<T>() where T : Component
-    {
-      var row = Resources.Load<T>("UI/Prefabs/" + typeof(T).Name).gameObject;
-      if (row.GetComponent<dfControl>() == null) row.AddComponent<dfPanel>().Size = new Vector2(400, 40);
-      return row;
-    }
-
-    // The guild dialog's prefab: its three tabs (the summary tab shows the bonus abilities), member and invite rows.
-    static void GuildDialogLayout()
-    {
-      var dialog = Resources.Load<GuildDialog>("UI/DFDialogs/GuildDialog");
-      if (dialog.RosterPanel != null) return;
-      GuildDialogPanel Panel<T>() where T : GuildDialogPanel
-      {
-        var panel = Resources.Load<T>("UI/Prefabs/" + typeof(T).Name);
-        panel.gameObject.AddComponent<dfPanel>();
-        panel.transform.SetParent(dialog.transform, false);
-        return panel;
-      }
-      var bonus = (GuildDialogBonusPanel)(dialog.SummaryPanel = Panel<GuildDialogBonusPanel>());
-      var roster = (GuildDialogRosterPanel)(dialog.RosterPanel = Panel<GuildDialogRosterPanel>());
-      var pending = (GuildDialogPendingPanel)(dialog.PendingPanel = Panel<GuildDialogPendingPanel>());
-      roster.MemberPrefab = Row<GuildMemberSubItem>();
-      pending.invitePrefab = Row<GuildInviteSubItem>();
-      pending.NoPendingTexture.gameObject.AddComponent<Fader>();
-      roster.ScrollPanel.Size = pending.ScrollPanel.Size = new Vector2(400, 400);
-      bonus.ScrollPanel.AddControl(Row<AbilityInfoCard>().GetComponent<dfControl>());
-    }
-
     // The player's unnamed guild: the player leads it, Al is an officer, Bo a member, Cy is invited.
     const string Guild = "{\"gid\":5,\"name\":\"NAME\",\"members\":{\"0\":{\"rank\":0},\"2\":{\"rank\":2},\"3\":{\"rank\":1}},\"invites\":{\"4\":{\"fromBfid\":0,\"sent\":1000}},"
       + "\"social\":{\"2\":{\"bfid\":2,\"user\":{\"name\":\"Bo\"}},\"3\":{\"bfid\":3,\"user\":{\"name\":\"Al\"}},\"4\":{\"bfid\":4,\"user\":{\"name\":\"Cy\"}}}}";
@@ -124,10 +95,6 @@ namespace EVVONEX.Tests
       using (SessionTests.Serve(seen, path => path == "/game/guild/load" && seen.Count > 2 ? Guild.Replace("NAME", "") : path == "/game/guild/load" ? "{\"error\":\"notfound\"}" : "{}", out url))
       {
         var game = StartGame(url, 50);
-        GuildDialogLayout();
-        var mini = Resources.Load<MiniShopDialog>("UI/DFDialogs/MiniShopDialog");
-        mini.ItemPrefab = Row<dfButton>();
-        mini.ItemsPanel.Size = new Vector2(400, 400);
         UIManager.Instance.PushDialog<GuildCreateOrSearchDialog>();
         PlayerLoop.RunFrame();
         Click("GuildCreateOrSearchDialog/CreateButton");
@@ -148,7 +115,8 @@ namespace EVVONEX.Tests
         Assert.Contains("ErrorLabel (dfLabel) \"guild_error_creating\"", error);
         Assert.Equal(50L, gold);
         Assert.Null(created);
-        Assert.Equal(new[] { "/game/command", "/game/guild/load", "/game/event-group-leaderboard/players" }, seen.Skip(2).Select(s => s.Split(' ')[0]));
+        Assert.Equal(new[] { "/game/command", "/game/guild/load", "/game/event-group-leaderboard/players" },
+          seen.Select(s => s.Split(' ')[0]).Where(s => !s.StartsWith("/game/friends") && s != "/game/profile").Skip(1));
       }
     }
 
@@ -161,10 +129,9 @@ namespace EVVONEX.Tests
       string url;
       var name = "";
       using (SessionTests.Serve(seen, path => path == "/game/guild/options" && (name = "Knights") == null ? null : path.StartsWith("/game/guild/") ? Guild.Replace("NAME", name)
-        : path == "/game/event-group-leaderboard/players" ? "{\"board\":[{\"id\":2,\"score\":7},{\"id\":3,\"score\":9}]}" : "{}", out url))
+        : path == "/game/event-group-leaderboard/players" ? "{\"board\":[{\"id\":2,\"score\":7},{\"id\":3,\"score\":9}]}" : path == "/game/friends/data" || path == "/game/profile" ? "{\"error\":\"notfound\"}" : "{}", out url))
       {
         var game = StartGame(url, 0);
-        GuildDialogLayout();
         SessionTests.RunFramesUntil(() => GuildManager.Instance.Guild != null);
         GuildDialog.InspectGuild(5);
         SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is GenericInputDialogWide w && w.IsShowing);
@@ -195,7 +162,8 @@ namespace EVVONEX.Tests
         Assert.Matches("SortButtonLabel \\(dfLabel\\) \"By guild_sort_name\"[^$]*\"Al\"[^$]*CrownsLabel \\(dfLabel\\) \"9\"[^$]*\"Bo\"[^$]*CrownsLabel \\(dfLabel\\) \"7\"", roster);
         Assert.Contains("NameLabel (dfLabel) \"Cy\"", pending);
         Assert.Equal(new[] { "/game/event-group-leaderboard/players event_id=ev1&sb_id=group_board&group_id=5", "/game/guild/options name=Knights", "/game/guild/remove bfid=3",
-          "/game/guild/invite player=Dee", "/game/mail/send_guild subject=send_message_input_subject&body=Hi%20all", "/game/guild/uninvite bfid=4" }, seen.Skip(2));
+          "/game/guild/invite player=Dee", "/game/mail/send_guild subject=send_message_input_subject&body=Hi%20all", "/game/guild/uninvite bfid=4" },
+          seen.Where(s => !s.StartsWith("/game/friends") && !s.StartsWith("/game/profile")).Skip(1));
       }
     }
 
@@ -216,13 +184,6 @@ namespace EVVONEX.Tests
         FriendDataManager.Instance.GetFriendData(2, d => bo = d, null);
         SessionTests.RunFramesUntil(() => bo != null && sim.PlayerFriendList.Friends.Count == 1);
         FriendDataManager.Instance.GetFriendData(2, d => again = d, null);
-        var card = Resources.Load<FriendItemDialog>("UI/DFDialogs/FriendItemDialog");
-        if (card.FriendSubItemPrefab == null)
-        {
-          card.FriendSubItemPrefab = Row<FriendSubItem>();
-          card.DarkBG.gameObject.AddComponent<Fader>();
-          card.VisiblePanel.gameObject.AddComponent<PopIn>();
-        }
         var social = new SocialMediator(sim.Player, sim.PlayerFriendList, sim.IgnoreList, EVVONEX.Hammer.Hammer.Session);
         UIManager.Instance.PushDialog<FriendItemDialog>(new FriendItemDialog.SetupState { Sim = sim, FriendResolver = social, FriendData = bo });
         PlayerLoop.RunFrame();
@@ -240,7 +201,7 @@ namespace EVVONEX.Tests
         Assert.Equal("Bo", bo.Name);
         Assert.Null(closed);
         Assert.Equal(new[] { "remove_friend_button", "dialog_friends_already_invited" }, labels);
-        Assert.Equal(new[] { "/game/friends/data bfid=2", "/game/friends/invite bfid=2" }, seen.Where(s => !s.StartsWith("/game/guild") && !s.StartsWith("/game/friends/list")));
+        Assert.Equal(new[] { "/game/friends/data bfid=2", "/game/friends/invite bfid=2" }, seen.Where(s => !s.StartsWith("/game/guild") && !s.StartsWith("/game/friends/list") && !s.EndsWith("bfid=0")));
       }
     }
   }

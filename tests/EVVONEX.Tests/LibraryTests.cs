@@ -40,6 +40,7 @@ namespace EVVONEX.Tests
       var chat = ChatManager.Instance;
       var client = new BatchChatClient();
       chat.Client = client;
+      chat.Primary.Reset(ChannelDescriptor.MakeInvalid()); // a started game's channel may be left over
       try
       {
         chat.CheckForNewChatMessages();

@@ -33,10 +33,6 @@ namespace EVVONEX.Tests
       StartGame();
       var t = new ProtoSimObject { Name = "hero_title", UX = new ProtoUX { Name = "hero_title", FriendlyName = new LocalizedString("Hero"), Description = new LocalizedString("A hero") } };
       ProtoSimObject chosen = null;
-      var prefab = Resources.Load<TitleSelectDialog>("UI/DFDialogs/TitleSelectDialog");
-      prefab.ListScroll.Size = new Vector2(300, 200);
-      prefab.ScrollItemPrefab = Resources.Load<ListItemProtoSimObject>("UI/Prefabs/ListItemProtoSimObject");
-      prefab.ScrollItemPrefab.GetComponent<dfControl>().Size = new Vector2(300, 50);
       var d = UIManager.Instance.PushDialog<TitleSelectDialog>(new TitleSelectDialog.SetupState { TitleChoices = new List<ProtoSimObject> { t }, OnClose = p => chosen = p });
       Frames(1);
       Assert.True(d.ListScroll.Controls[1].DoClick());
@@ -137,29 +133,6 @@ namespace EVVONEX.Tests
       sim.Player.Values.Add("active_title", new VarValue<int>(0));
       sim.RPGDungeon = new SimObject(null, new ProtoSimObject { Name = "dungeon" }, null, sim);
       new SimObject(null, new ProtoSimObject { Name = "room" }, sim.RPGDungeon).Values.Add("team", new VarValue<int>(0));
-      var prefab = Resources.Load<PlayerProfileDialog>("UI/DFDialogs/PlayerProfileDialog");
-      if (prefab.InfoPage.name == "InfoPage")
-      {
-        prefab.DarkBG.gameObject.AddComponent<Fader>();
-        prefab.InfoPage = Part<PlayerProfileInfo>(prefab);
-        prefab.CurrencyPage = Part<PlayerProfileCurrency>(prefab);
-        prefab.CurrencyPage.ItemPrefab = Resources.Load<ResourceWidget>("UI/Prefabs/ResourceWidget");
-        prefab.CurrencyPage.ItemPrefab.gameObject.AddComponent<dfPanel>();
-        prefab.CurrencyPage.gameObject.SetActive(false);
-        var info = prefab.InfoPage; // the buttons sit in their groups
-        foreach (var (b, set) in new (dfButton, System.Action<dfControl>)[] { (info.GuildButton, g => info.GuildButtonGroup = g), (info.FriendButton, g => info.FriendButtonGroup = g) })
-        {
-          var group = new GameObject(b.name + "Group", typeof(dfPanel)).GetComponent<dfPanel>();
-          group.transform.SetParent(info.transform, false);
-          b.transform.SetParent(group.transform, false);
-          set(group);
-        }
-        prefab.TabVC = Part<TabViewController>(prefab);
-        prefab.TabVC.OriginalTab.transform.SetParent(prefab.TabVC.TabsPanel.transform, false);
-        prefab.InfoPage.ElementPowerLabels = new dfLabel[5];
-        for (int i = 0; i < 5; i++)
-          (prefab.InfoPage.ElementPowerLabels[i] = new GameObject("Power" + i, typeof(dfLabel)).GetComponent<dfLabel>()).transform.SetParent(prefab.InfoPage.transform, false);
-      }
       string Show(long bfid, string name, string tab)
       {
         var user = new Dictionary<string, object> { { "name", name } };
@@ -168,7 +141,7 @@ namespace EVVONEX.Tests
           { "elem_power_levels", new Dictionary<string, int>() }, { "campaign_info", new Dictionary<string, int>() }, { "my_dungeon_defenders", new List<Dictionary<string, object>>() } });
         var d = UIManager.Instance.PushDialog<PlayerProfileDialog>(PlayerProfileDialog.SetupState.Create(friend, ext, null));
         Frames(2);
-        if (tab != null) Assert.True(dfGUIManager.Find("PlayerProfileDialog/TabViewController/TabsPanel/" + tab).DoClick());
+        if (tab != null) Assert.True(dfGUIManager.Find("PlayerProfileDialog/TabVC/TabsPanel/" + tab).DoClick());
         var screen = dfGUIManager.RenderText();
         Assert.True(dfGUIManager.Find("PlayerProfileDialog/CloseButton").DoClick());
         Frames(1);

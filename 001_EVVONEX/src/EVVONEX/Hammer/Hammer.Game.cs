@@ -32,6 +32,12 @@ namespace EVVONEX.Hammer
             UX = new RPGUX(sim_, Session);
             if (Session != null)
             {
+                // The local player is the signed-in account (named as the server knows it until named in play); its extended
+                // profile is cached for its own profile screen. Chat goes over the session.
+                sim_.Player.BFID = Session.BFID;
+                FriendDataManager.Instance.GetFriendData(Session.BFID, data_ => sim_.Player.Name = sim_.Player.Name ?? data_.Name, null);
+                FriendDataManager.Instance.GetExtendedProfileData(Session.BFID, null, null);
+                EVVONEX.Chat.ChatManager.Instance.Client = new EVVONEX.Chat.SessionChatClient(Session);
                 GuildManager.Instance.SyncGuild(null, e => UnityEngine.Debug.LogWarning("Hammer: guild sync failed: " + (string)e));
                 Session.RequestFriendList(sim_.PlayerFriendList.SetFriends, e => UnityEngine.Debug.LogWarning("Hammer: friend list not loaded: " + (string)e));
             }

@@ -14,7 +14,7 @@ namespace EVVONEX.Session
 		{
 			UserRequest(UserRequestType.Send, "/game/friends/data", res =>
 			{
-				if (res.JSONObject == null)
+				if (res.IsError || res.JSONObject == null)
 				{
 					onError_?.Invoke(res.IsError ? res.ErrorMessage : "RequestFriendData: unexpected response");
 				}

@@ -33,6 +33,8 @@ namespace EVVONEX.Session
 
 		public string ServerUrl { get; private set; }
 		public string SessionID { get; private set; }
+		/// <summary>The signed-in account whose session this is.</summary>
+		public long BFID { get; private set; }
 		public long CachedUnreadMailCount { get; private set; }
 		public DateTime LastTimeCachedUnreadMailCount { get; private set; }
 
@@ -61,6 +63,7 @@ namespace EVVONEX.Session
 					return;
 				}
 				SessionID = sid;
+				BFID = long.Parse(bfid_);
 				Stats.BFStats.RPGSessionID = sid;
 				onSuccess_?.Invoke();
 			}, "bfid", bfid_, "token", token_);
@@ -206,7 +209,7 @@ namespace EVVONEX.Session
 		{
 			UserRequest(UserRequestType.Send, "/game/profile", res =>
 			{
-				if (res.JSONObject == null)
+				if (res.IsError || res.JSONObject == null)
 				{
 					Fail(res, "RequestPlayerProfile", onError_);
 				}
