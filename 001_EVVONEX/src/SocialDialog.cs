@@ -28,6 +28,8 @@ public class SocialDialog : ListDialog
             EVVONEX.Hammer.Hammer.Session.RequestFriendList(friends_ =>
             {
                 _state.Sim.PlayerFriendList.SetFriends(friends_);
+                if (this == null)
+                    return; // closed meanwhile
                 ClearItems();
                 ListFriends();
             }, null);

@@ -50,6 +50,8 @@ namespace EVVONEX.Tools
             data.Abilities = data.Abilities ?? new Dictionary<string, ProtoAbility>();
             data.Abilities["thunder_shout_1"] = new ProtoAbility { Name = "thunder_shout_1", ProtoID = 1010,
                 UX = GuildUX("thunder_shout_1", "Thunder Shout", "The guild's heroes strike harder.") };
+            data.Abilities["thunder_shout_2"] = new ProtoAbility { Name = "thunder_shout_2", ProtoID = 1011,
+                UX = GuildUX("thunder_shout_2", "Thunder Shout II", "The guild's heroes strike harder still.") };
             data.Leaderboards = data.Leaderboards ?? new Dictionary<string, ProtoLeaderboard>();
             // The running scheduled event of a name: none runs in this data (no crown scoreboard event), so the guild shows no crowns.
             data.GlobalFunctions.Values["get_event"] = new ProtoFunc { Name = "get_event", Exp = new LiteralExpression(null), Args = new Dictionary<string, Expression> { { "name", null } } };
@@ -82,7 +84,7 @@ namespace EVVONEX.Tools
                 { "guild_sort_crowns", "Crowns" }, { "guild_sort_trophies", "Trophies" }, { "guild_sort_power", "Power" }, { "guild_roster_membership", "Members {0}/{1}" },
                 { "guild_rank_guildleader", "Leader" }, { "guild_rank_officer", "Officer" }, { "guild_rank_member", "Member" }, { "guild_rank_nonmember", "" },
                 { "guild_invite", "Invite" }, { "guild_invite_input_message", "Name of the player to invite" }, { "invite_sent", "Invite sent" },
-                { "guild_invited_by", "Invited by {0}" }, { "guild_invite_cancel", "Cancel the invite?" }, { "guild_kick_confirm", "Remove {0} from the guild?" },
+                { "guild_invited_by", "Invited by {0}" }, { "guild_invite_cancel", "The invite of {0} is cancelled" }, { "guild_kick_confirm", "{0} is no longer in the guild" },
                 { "guild_apply", "Join" }, { "guild_closed", "Closed" }, { "guild_maxed", "Full" }, { "guild_no_pending", "No invites pending" },
                 { "send_message_title", "Mail" }, { "send_message_to", "To: {0}" }, { "send_message_input_subject", "Subject" }, { "send_message_input_message", "Message" },
                 { "send_message_sent", "Mail sent" }, { "send", "Send" }, { "cancel", "Cancel" }, { "ok", "OK" }, { "error", "Error" },
@@ -96,7 +98,7 @@ namespace EVVONEX.Tools
                 { "dialog_profile_request_error_title", "Profile" }, { "dialog_profile_request_error", "The profile could not be loaded." },
                 { "profile", "Profile" }, { "currency", "Currency" }, { "options", "Options" }, { "title_select", "Choose a title" }, { "no_title", "No title" },
                 { "chat_send", "Say" }, { "time_since_never", "never" }, { "guild_error_generic", "Something went wrong. Try again later." }, { "guild_request_invite", "Sending the invite..." },
-                { "guild_invite_cancel_title", "Cancel invite" }, { "guild_invite_cancel_message", "Cancel the invite of {0}?" }, { "guild_invite_cancel_no_name", "Cancel invite" },
+                { "guild_invite_cancel_title", "Cancel invite" }, { "guild_invite_cancel_message", "Cancel the invite of {0}?" }, { "guild_invite_cancel_no_name", "The invite is cancelled" },
                 { "guild_invite_cancel_message_no_name", "Cancel this invite?" }, { "guild_kick_title", "Remove member" }, { "guild_kick_message", "Remove {0} from the guild?" },
                 { "guild_invite_social_button", "Invite to guild" }, { "guild_cancel_invite_social_button", "Cancel guild invite" }, { "guild_kick_social_button", "Remove from guild" },
                 { "invite_title", "Add friend" }, { "invite_failed", "The invite failed" }, { "friend_remove_title", "Remove friend" }, { "friend_remove_confirm", "Remove this friend?" },

@@ -38,6 +38,7 @@ namespace EVVONEX.Hammer
                 FriendDataManager.Instance.GetFriendData(Session.BFID, data_ => sim_.Player.Name = sim_.Player.Name ?? data_.Name, null);
                 FriendDataManager.Instance.GetExtendedProfileData(Session.BFID, null, null);
                 EVVONEX.Chat.ChatManager.Instance.Client = new EVVONEX.Chat.SessionChatClient(Session);
+                EVVONEX.Chat.ChatManager.Instance.Primary.Reset(EVVONEX.Chat.ChannelDescriptor.MakeInvalid());
                 GuildManager.Instance.SyncGuild(null, e => UnityEngine.Debug.LogWarning("Hammer: guild sync failed: " + (string)e));
                 Session.RequestFriendList(sim_.PlayerFriendList.SetFriends, e => UnityEngine.Debug.LogWarning("Hammer: friend list not loaded: " + (string)e));
             }

@@ -1,0 +1,262 @@
+using System.Linq;
+using EVVONEX.Auth;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // Guilds, friends, profiles and chat from the start, on the shipped data and views, with players on one game-server stand-in.
+  [Collection("frame loop")]
+  public class GuildStartTests
+  {
+    // A player on this device: Hammer signs in as the device's guest (a new guest on a new device), a tap on the title opens the town.
+    static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
+    {
+      if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject); // a failed test's player
+      FriendDataManager.Instance = new OnlineFriendDataManager(); // each player a process of its own
+      EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
+      BFAuth.DeleteCachedAuthData();
+      if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
+      EVVONEX.Hammer.Hammer.Session = null;
+      EVVONEX.Hammer.Hammer.Sim = null;
+      UIManager.Instance.HideAndUnloadTitleDialog();
+      var root = new GameObject("Hammer");
+      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
+      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
+      Click("TitleDialog/TapToPlayLabel");
+      Shows("TownDialogAlt");
+      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
+        && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
+      return root;
+    }
+
+    static BFLocalAuthData Quit(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      UIManager.Instance.HideConnectingPopUp();
+      Object.Destroy(root);
+      PlayerLoop.RunFrame();
+      EVVONEX.Hammer.Hammer.Session = null;
+      return BFAuth.GetCachedAuthData("bfguest");
+    }
+
+    static void Click(string path)
+    {
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      Assert.True(dfGUIManager.Find(path).DoClick());
+      PlayerLoop.RunFrame();
+    }
+
+    static void Type(string path, string text)
+    {
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
+      PlayerLoop.RunFrame();
+    }
+
+    static string Shows(string text)
+    {
+      var clock = System.Diagnostics.Stopwatch.StartNew();
+      while (!dfGUIManager.RenderText().Contains(text) && clock.Elapsed.TotalSeconds < 10) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(5); }
+      var screen = dfGUIManager.RenderText();
+      Assert.True(screen.Contains(text), text + " not in:\n" + screen);
+      return screen;
+    }
+
+    static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
+
+    // Guild -> Create, short of gold: the mini shop's gold pack; bought, Create pays, makes the guild and opens it to be named.
+    static void CreateGuild(string name)
+    {
+      Click("TownDialogAlt/GuildButton");
+      Click("GuildCreateOrSearchDialog/CreateButton");
+      Click("GuildCreateDialog/CreateButton");
+      Click("MiniShopDialog/MiniShopItem(Clone)");
+      Click("ShopConfirmationDialog/OkButton");
+      Shows("CreateLabel (dfLabel) \"Create for [sprite ] [color gold]100[/color]\"");
+      Click("GuildCreateDialog/CreateButton");
+      Type("GenericInputDialogWide/TextBox", name);
+      Shows("GuildName (dfLabel) \"" + name + "\"");
+    }
+
+    // Jobs 3, 4, 14: short of the cost, the mini shop sells gold for gems; with enough, the guild is created; an empty name is refused
+    // and asked again; the named guild shows its bonus ability, whose info opens.
+    [Fact]
+    public void CreateAGuildFromTheStart()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        Click("TownDialogAlt/GuildButton");
+        Click("GuildCreateOrSearchDialog/CreateButton");
+        Click("GuildCreateDialog/CreateButton");
+        var shop = Shows("MiniShopDialog");
+        Click("MiniShopDialog/MiniShopItem(Clone)");
+        Click("ShopConfirmationDialog/OkButton");
+        Shows("[color gold]100[/color]");
+        Click("GuildCreateDialog/CreateButton");
+        Type("GenericInputDialogWide/TextBox", "");
+        var empty = Shows("MessageBox");
+        Click("MessageBox/OkButton");
+        Type("GenericInputDialogWide/TextBox", "Knights");
+        var guild = Shows("GuildName (dfLabel) \"Knights\"");
+        Click("GuildDialog/ActionButton");
+        var ability = Shows("AbilityInfoDialog");
+        Click("AbilityInfoDialog/CloseButton");
+        Quit(a);
+
+        Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold\"", shop);
+        Assert.Contains("MiniShopItem(Clone) (dfButton) \"Gold pack   [color gold]10[/color]\"", shop);
+        Assert.Contains("MessageBox (", empty);
+        Assert.Contains("NameLabel (dfLabel) \"Thunder Shout\"", guild);
+        Assert.Contains("DescriptionLabel (dfLabel) \"The guild's heroes strike harder.\"", ability);
+      }
+    }
+
+    // Jobs 3, 5, 31: A invites B by name; B finds the guild by a part of its name (an empty name lists every guild) and joins;
+    // A's roster lists both and sorts by name; A mails the guild, B's unread count shows it; A kicks B.
+    [Fact]
+    public void AnInvitedPlayerFindsJoinsIsMailedAndKicked()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var b = Play(server);
+        var bName = Name;
+        var bDevice = Quit(b);
+        var a = Play(server);
+        CreateGuild("Knights");
+        Click("GuildDialog/RosterButton");
+        Click("GuildDialog/InviteButton");
+        Type("GenericInputDialog/TextBox", bName);
+        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+        var aDevice = Quit(a);
+
+        b = Play(server, bDevice);
+        Click("TownDialogAlt/GuildButton");
+        Click("GuildCreateOrSearchDialog/SearchButton");
+        Type("GuildSearchDialog/SearchBox", "");
+        Click("GuildSearchDialog/SearchButton");
+        var all = Shows("GuildSearchResult(Clone) (dfButton) \"Knights\"");
+        Type("GuildSearchDialog/SearchBox", "kni");
+        Click("GuildSearchDialog/SearchButton");
+        Click("GuildSearchDialog/GuildSearchResult(Clone)");
+        var invited = Shows("JoinLabel (dfLabel) \"Join\"");
+        Click("GuildDialog/JoinButton");
+        Shows("PendingButton");
+        Quit(b);
+
+        a = Play(server, aDevice);
+        Click("TownDialogAlt/GuildButton");
+        Click("GuildDialog/RosterButton");
+        Click("GuildDialog/SortButton");
+        var roster = Shows("Sort: Name");
+        Click("GuildDialog/SendMailButton");
+        Type("SendMessageDialog/SubjectBox", "Hello");
+        ((dfTextbox)dfGUIManager.Find("SendMessageDialog/MessageTextBox")).Text = "Welcome";
+        Click("SendMessageDialog/SendButton");
+        Shows("FlashyPopup (dfLabel) \"Mail sent\"");
+        Click("GuildDialog/KickButton");
+        Click("MessageBox/OkButton");
+        var kicked = Shows("Members 1/30");
+        Quit(a);
+
+        b = Play(server, bDevice);
+        var town = Shows("UnreadMessageCountLabel (dfLabel) \"4\"");
+        Quit(b);
+
+        Assert.Contains("Members 2/30", roster);
+        Assert.Matches("NameLabel \\(dfLabel\\) \"Guest100[0-9]\"[^$]*RankLabel \\(dfLabel\\) \"Member\"", roster.Replace("\n", " "));
+        Assert.DoesNotContain("NameLabel (dfLabel) \"" + bName + "\"", kicked);
+        Assert.Contains("UnreadMessageCountLabel", town); // welcome, guild invite, guild mail, kick
+      }
+    }
+
+    // Jobs 6, 15: A invites B by name from the friends screen; B finds A among those who invited them, accepts on A's card; each opens
+    // the other's profile from the friends list.
+    [Fact]
+    public void FriendsInviteAcceptAndOpenEachOthersProfile()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var b = Play(server);
+        var bName = Name;
+        var bDevice = Quit(b);
+        var a = Play(server);
+        var aName = Name;
+        Click("TownDialogAlt/FriendsButton");
+        Click("SocialDialog/InviteButton");
+        Type("GenericInputDialog/TextBox", bName);
+        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+        var aDevice = Quit(a);
+
+        b = Play(server, bDevice);
+        Click("TownDialogAlt/FriendsButton");
+        Shows("\"" + aName + "\"");
+        Click("SocialDialog/Friend" + aName.Substring(5));
+        var card = Shows("FriendItemDialog");
+        Click("FriendItemDialog/InviteButton");
+        Click("SocialDialog/CloseButton");
+        Click("TownDialogAlt/FriendsButton");
+        SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
+        Click("SocialDialog/Friend" + aName.Substring(5));
+        var aProfile = Shows("PlayerProfileDialog");
+        Quit(b);
+
+        a = Play(server, aDevice);
+        Click("TownDialogAlt/FriendsButton");
+        Click("SocialDialog/Friend" + bName.Substring(5));
+        var bProfile = Shows("PlayerProfileDialog");
+        Quit(a);
+
+        Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", card);
+        Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", aProfile.Substring(aProfile.IndexOf("PlayerProfileDialog")));
+        Assert.Contains("FriendLabel (dfLabel) \"Remove friend\"", aProfile);
+        Assert.Contains("NameLabel (dfLabel) \"" + bName + "\"", bProfile);
+      }
+    }
+
+    // Jobs 6, 7: the own profile opens from the player panel, with the currency tab; its title button lists the titles and a choice
+    // is handed to the sim's set_active_title command.
+    [Fact]
+    public void OwnProfileOpensFromThePlayerPanelAndChoosesATitle()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        var name = Name;
+        Click("TownDialogAlt/PlayerPanel");
+        var profile = Shows("PlayerProfileDialog");
+        Click("PlayerProfileDialog/ChangeTitleButton");
+        var titles = Shows("TitleSelectDialog");
+        Click("TitleSelectDialog/ListItemProtoSimObject(Clone)");
+        Click("TitleSelectDialog/CloseButton");
+        SessionTests.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TitleSelectDialog>() == null);
+        Quit(a);
+
+        Assert.Contains("NameLabel (dfLabel) \"" + name + "\"", profile);
+        Assert.Contains("Tab_currency (dfButton)", profile);
+        Assert.Contains("SelectedTitleNameLabel (dfLabel) \"No title\"", titles);
+      }
+    }
+
+    // Job 37: a line A says in the town's chat box shows in B's town.
+    [Fact]
+    public void AChatLineSentByOnePlayerShowsAtTheOther()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        var aName = Name;
+        SessionTests.RunFramesUntil(() => EVVONEX.Chat.ChatManager.Instance.Primary.ChannelDesc.IsValid);
+        Type("TownDialogAlt/InputBox", "Hello from A");
+        Shows("MessageLabel (dfLabel) \"" + aName + ": Hello from A\"");
+        Quit(a);
+        var b = Play(server);
+        var town = Shows("MessageLabel (dfLabel) \"" + aName + ": Hello from A\"");
+        Quit(b);
+
+        Assert.Contains("InputBox (dfTextbox)", town);
+      }
+    }
+  }
+}
