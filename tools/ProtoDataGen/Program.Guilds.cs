@@ -3,6 +3,7 @@
 // strings these screens show. ProtoIDs 1000-1999.
 using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
+using EVVONEX.Core.Math;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
@@ -61,6 +62,11 @@ namespace EVVONEX.Tools
                 Exp = new LocalizedStringExpression(new LocalizedString("{0:%d}d {0:%h}h {0:%m}m ago"), new PropertyExpression("elapsed")) };
             data.GlobalFunctions.Values["elapsed_string_course"] = new ProtoFunc { Name = "elapsed_string_course", Args = new Dictionary<string, Expression> { { "elapsed", null } },
                 Exp = new LocalizedStringExpression(new LocalizedString("{0:%d} days ago"), new PropertyExpression("elapsed")) };
+
+            // The player's ranks: the experience each ends at (the profile's rank and bar).
+            data.PlayerRanks = new List<ProtoRank>();
+            foreach (var xp in new[] { 100, 250, 500 })
+                data.PlayerRanks.Add(new ProtoRank { Index = data.PlayerRanks.Count, Name = "rank_" + (data.PlayerRanks.Count + 1), RankXp = (FixedPointNumber)xp });
 
             // Titles the player has unlocked; chat on.
             var hero = new ProtoSimObject { Name = "title_hero", ProtoID = 1020, UX = GuildUX("title_hero", "Hero", "Won a first battle.") };
