@@ -51,11 +51,10 @@ namespace GameServer
             }
         }
 
-        /// <summary>The extended profile of an account: its social entry, its guild, and no heroes, powers, campaign or defenders recorded.</summary>
+        /// <summary>The extended profile of an account: its social entry (with its guild), and no heroes, powers, campaign or defenders recorded.</summary>
         Dictionary<string, object> Profile(Account a)
         {
             var profile = Entry(a);
-            profile["gid"] = GuildOf(a.Bfid)?.Gid ?? -1L;
             profile["characters"] = new List<object>();
             profile["elem_power_levels"] = new Dictionary<string, object>();
             profile["campaign_info"] = new Dictionary<string, object>();

@@ -108,7 +108,7 @@ namespace GameServer
         {
             return new Dictionary<string, object>
             {
-                { "bfid", a.Bfid }, { "user", new Dictionary<string, object> { { "name", a.Name } } }, { "last_login", Millis(a.LastLogin) },
+                { "bfid", a.Bfid }, { "user", new Dictionary<string, object> { { "name", a.Name } } }, { "last_login", Millis(a.LastLogin) }, { "gid", GuildOf(a.Bfid)?.Gid ?? -1L },
             };
         }
 
