@@ -239,6 +239,23 @@ namespace EVVONEX.Tests
       }
     }
 
+    // Job 39 from the town: the data's Link account button binds the guest to the social account, and the session reopens under it.
+    [Fact]
+    public void TheTownsLinkAccountButtonSignsInWithRave()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        var session = EVVONEX.Hammer.Hammer.Session.SessionID;
+        Click("TownDialogAlt/LinkAccountButton");
+        SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
+        var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
+        Quit(a);
+
+        Assert.Equal(long.Parse(BFAuth.GetCachedAuthData("rave").bfid), bfid);
+      }
+    }
+
     // Job 37: a line A says in the town's chat box shows in B's town.
     [Fact]
     public void AChatLineSentByOnePlayerShowsAtTheOther()

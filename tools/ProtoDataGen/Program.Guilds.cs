@@ -68,6 +68,14 @@ namespace EVVONEX.Tools
             foreach (var xp in new[] { 100, 250, 500 })
                 data.PlayerRanks.Add(new ProtoRank { Index = data.PlayerRanks.Count, Name = "rank_" + (data.PlayerRanks.Count + 1), RankXp = (FixedPointNumber)xp });
 
+            // The town's data-driven controls: a button that binds the guest account to a social account (Rave).
+            data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
+            if (!data.Dialogs.TryGetValue("town_dialog", out var town))
+                data.Dialogs["town_dialog"] = town = new ProtoDialog { Name = "town_dialog" };
+            town.Controls = town.Controls ?? new ProtoControl.ProtoControlList { Controls = new List<ProtoControl>() };
+            town.Controls.Controls.Add(new ProtoButton { Name = "LinkAccountButton", Text = new LiteralExpression(new LocalizedString("Link account")),
+                ClickEffects = new List<Effect> { new ShowRaveEffect() } });
+
             // Titles the player has unlocked; chat on.
             var hero = new ProtoSimObject { Name = "title_hero", ProtoID = 1020, UX = GuildUX("title_hero", "Hero", "Won a first battle.") };
             var founder = new ProtoSimObject { Name = "title_founder", ProtoID = 1021, UX = GuildUX("title_founder", "Founder", "Founded a guild.") };
