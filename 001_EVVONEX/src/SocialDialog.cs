@@ -27,9 +27,9 @@ public class SocialDialog : ListDialog
         {
             EVVONEX.Hammer.Hammer.Session.RequestFriendList(friends_ =>
             {
-                _state.Sim.PlayerFriendList.SetFriends(friends_);
                 if (this == null)
-                    return; // closed meanwhile
+                    return; // closed meanwhile: a later list may have come
+                _state.Sim.PlayerFriendList.SetFriends(friends_);
                 ClearItems();
                 ListFriends();
             }, null);

@@ -115,8 +115,9 @@ namespace EVVONEX.Tests
         Assert.Contains("ErrorLabel (dfLabel) \"guild_error_creating\"", error);
         Assert.Equal(50L, gold);
         Assert.Null(created);
-        Assert.Equal(new[] { "/game/command", "/game/guild/load", "/game/event-group-leaderboard/players" },
-          seen.Select(s => s.Split(' ')[0]).Where(s => !s.StartsWith("/game/friends") && s != "/game/profile").Skip(1));
+        var paths = seen.Select(s => s.Split(' ')[0]).Where(s => !s.StartsWith("/game/friends") && s != "/game/profile").ToList();
+        paths.Remove("/game/guild/load"); // the start's
+        Assert.Equal(new[] { "/game/command", "/game/guild/load", "/game/event-group-leaderboard/players" }, paths);
       }
     }
 

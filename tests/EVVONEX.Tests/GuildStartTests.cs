@@ -199,19 +199,19 @@ namespace EVVONEX.Tests
         Click("TownDialogAlt/FriendsButton");
         SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
         Click("SocialDialog/Friend" + aName.Substring(5));
-        var aProfile = Shows("PlayerProfileDialog");
+        var aProfile = Shows("FriendLabel (dfLabel) \"Remove friend\"");
         Quit(b);
 
         a = Play(server, aDevice);
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + bName.Substring(5));
-        var bProfile = Shows("PlayerProfileDialog");
+        var bProfile = Shows("  NameLabel (dfLabel) \"" + bName + "\"");
         Quit(a);
 
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", card);
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", aProfile.Substring(aProfile.IndexOf("PlayerProfileDialog")));
-        Assert.Contains("FriendLabel (dfLabel) \"Remove friend\"", aProfile);
-        Assert.Contains("NameLabel (dfLabel) \"" + bName + "\"", bProfile);
+        Assert.Contains("PlayerProfileDialog", aProfile);
+        Assert.Contains("FriendLabel (dfLabel) \"Remove friend\"", bProfile);
       }
     }
 
