@@ -107,7 +107,7 @@ namespace EVVONEX.Tests
 
         Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold\"", shop);
         Assert.Contains("MiniShopItem(Clone) (dfButton) \"Gold pack   [color gold]10[/color]\"", shop);
-        Assert.Contains("MessageBox (", empty);
+        Assert.Contains("MessageLabel (dfLabel) \"Give the guild a name.\"", empty);
         Assert.Contains("NameLabel (dfLabel) \"Thunder Shout\"", guild);
         Assert.Contains("DescriptionLabel (dfLabel) \"The guild's heroes strike harder.\"", ability);
       }

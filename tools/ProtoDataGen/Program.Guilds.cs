@@ -2,6 +2,7 @@
 // for gems (the mini shop when short), the guild's base values and bonus abilities, the player's titles, chat on, and the
 // strings these screens show. ProtoIDs 1000-1999.
 using System.Collections.Generic;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Localization;
@@ -48,6 +49,13 @@ namespace EVVONEX.Tools
                 new ProtoFunc { Name = "guild_id", Exp = new PropertyExpression("guild.external_values.gid") },
                 new ProtoFunc { Name = "guild_capacity", Exp = new LiteralExpression(30) }, new ProtoFunc { Name = "guild_is_full", Exp = new LiteralExpression(false) },
                 new ProtoFunc { Name = "guild_summary_crowns", Exp = new LiteralExpression(0) }, new ProtoFunc { Name = "guild_roster_entry_crowns", Exp = new LiteralExpression(0) }) };
+            // The guild's errors by the server's (or the client check's) key; any other gets the generic message.
+            var errors = new List<ProtoServerError>();
+            foreach (var (key, title, body) in new[] { ("name_empty", "No name", "Give the guild a name."),
+                ("name_too_long", "Name too long", "A guild name has at most 25 letters."), ("invalid_player", "No such player", "No player has that name."),
+                ("already_member", "Already a member", "That player is already in the guild."), ("notfound", "Not found", "The guild or player is gone.") })
+                errors.Add(new ProtoServerError { ServerKeys = new TagCollection { key }, Title = new LocalizedString(title), Body = new LocalizedString(body) });
+            data.Guilds["guild_base"].ServerErrors = new ProtoServerError { Name = "guild_errors", ChildErrors = errors };
             data.Abilities = data.Abilities ?? new Dictionary<string, ProtoAbility>();
             data.Abilities["thunder_shout_1"] = new ProtoAbility { Name = "thunder_shout_1", ProtoID = 1010,
                 UX = GuildUX("thunder_shout_1", "Thunder Shout", "The guild's heroes strike harder.") };
