@@ -214,7 +214,6 @@ namespace EVVONEX.Tools
                     data.ProtoSimObjects[proto.ProtoID] = proto;
 
                 var player = data.ProtoSimObjects[1];
-                player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", Value = L(0L) };
                 // The reward of a finished run: a negative cost adds to the player's gold.
                 OwnDungeon(data, (ProtoPlayer)player);
                 Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight);

@@ -22,25 +22,16 @@ namespace EVVONEX.Tools
         static partial void Guilds(RPGData data)
         {
             var player = (ProtoPlayer)data.ProtoSimObjects[1];
-            // Gold pays for the guild; the gold pack sells 100 gold for 10 gems.
+            // Gold pays for the guild; the gold pack sells 100 gold for 10 gems, in the mini shop beside the ad's gold.
             var goldPack = new ProtoShopItem { Name = "gold_pack", ProtoID = 1001, FriendlyNameDirect = new LocalizedString("Gold pack"),
-                PurchaseAction = new ProtoAction {
-                    Costs = new List<Cost> { new Cost { Resource = new PropertyExpression("player.gems"), Amount = new LiteralExpression(10L) } } } };
-            // What the pack grants: a cost of -100 gold, the one change of a value the data can make.
-            var grantGold = new ProtoAction { Costs = new List<Cost> { new Cost { Resource = new PropertyExpression("player.gold"), Amount = new LiteralExpression(-100L) } } };
+                PurchaseAction = new ProtoAction { Costs = new List<Cost> { new Cost { Resource = new PropertyExpression("player.gems"), Amount = new LiteralExpression(10L) } },
+                    Effects = new List<Effect> { GrantGold(new LiteralExpression(100L)) } } };
             data.ProtoSimObjects[goldPack.ProtoID] = goldPack;
-            player.Values.Values["gold"] = new ProtoIntValue { Name = "gold", FriendlyName = new LocalizedString("Gold"), Value = new LiteralExpression(50L),
-                Params = new Dictionary<string, Expression> { { "shop_items", new LiteralExpression(new List<object> { goldPack }) } } };
-            player.Values.Values["gems"] = new ProtoIntValue { Name = "gems", FriendlyName = new LocalizedString("Gems"), Value = new LiteralExpression(30L) };
-            // A soft-currency purchase runs the item's purchase action (the one item here; the shop's data may replace this command).
-            data.RPGSimCommands["shop_purchase"] = new ProtoCommand { Name = "shop_purchase", Effects = new List<Effect> { new SwitchEffect { Value = new PropertyExpression("item_id"),
-                Cases = new List<SwitchEffect.Case> { new SwitchEffect.Case { Value = new LiteralExpression(goldPack.ProtoID), Effects = new List<Effect> {
-                    new PerformActionEffect { Action = new LiteralExpression(goldPack.PurchaseAction) }, new PerformActionEffect { Action = new LiteralExpression(grantGold) } } } } } } };
-            // The shop items offered for a cost: all of them.
-            player.UX.Values.Values["filter_cost_shop_items"] = new ProtoFunc { Name = "filter_cost_shop_items", Exp = new PropertyExpression("items"),
-                Args = new Dictionary<string, Expression> { { "items", null } } };
+            var gold = (ProtoValue)player.Values.Values["gold"];
+            gold.Params["shop_items"] = new ArrayExpression(L(goldPack), F("proto.get_by_id", L(4003))); // 4003: the shop's ad gold
+            player.Values.Values["gems"] = new ProtoIntValue { Name = "gems", FriendlyName = new LocalizedString("Gems"), Value = new LiteralExpression(30L), Icon = "gem" };
             data.RPGSimCommands["guild_create"] = new ProtoCommand { Name = "guild_create",
-                Costs = new List<Cost> { new Cost { Resource = new PropertyExpression("player.gold"), Amount = new LiteralExpression(100L) } } };
+                Costs = new List<Cost> { new Cost { Resource = new PropertyExpression("player.gold"), Amount = new LiteralExpression(150L) } } };
 
             // The guild: its values read from the server's record, 30 members at most; the bonus ability the summary shows.
             data.Guilds = data.Guilds ?? new Dictionary<string, ProtoGuild>();

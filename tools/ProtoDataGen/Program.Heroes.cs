@@ -75,7 +75,6 @@ namespace EVVONEX.Tools
                 new ProtoBoolValue { Name = "can_combine_evos", Value = L(true) },
                 new ProtoBoolValue { Name = "can_equip_runes", Value = L(true) },
                 new ProtoBoolValue { Name = "can_start_tower", Value = L(true) },
-                new ProtoIntValue { Name = "gold", Value = L(200L) },
                 new ProtoIntValue { Name = "aether", Value = L(0L) },
                 new ProtoValueCollection { Name = "excess_tier_points", Values = Values(
                     new ProtoIntValue { Name = "knight", Value = L(30L) }, new ProtoIntValue { Name = "mage", Value = L(12L) }).Values },
@@ -95,7 +94,7 @@ namespace EVVONEX.Tools
                 Command("unequip_rune", null, new RuneEffect { Op = "unequip" }),
                 Command("break_rune", null, new RuneEffect { Op = "break" }),
                 Command("upgrade_rune_level", new List<Cost> { Cost("player.gold", 50L, "Not enough gold.") }, new RuneEffect { Op = "upgrade" }),
-                Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L, "Not enough Fire Larvae."), Cost("player.gold", 100L, "Not enough gold.") },
+                Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L, "Not enough Fire Larvae."), Cost("player.gold", 50L, "Not enough gold.") },
                     new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
             // Held, the combine button combines again and again.

@@ -23,10 +23,10 @@ namespace EVVONEX.Tools
 
         // Each area's content, in a file of its own (Program.AREA.cs).
         static partial void Screens(RPGData data);
+        static partial void Shop(RPGData data); // the player's currencies and the shop, which the other areas sell through
         static partial void Guilds(RPGData data);
         static partial void Heroes(RPGData data);
         static partial void Dungeons(RPGData data);
-        static partial void Shop(RPGData data);
 
         public static void Main(string[] args)
         {
@@ -56,10 +56,10 @@ namespace EVVONEX.Tools
                     UX = new ProtoUX { Name = "player", Values = Values(new ProtoFunc { Name = "determine_town_visible_offers", Exp = new ArrayExpression() }) } } } },
             };
             Screens(data);
+            Shop(data);
             Guilds(data);
             Heroes(data);
             Dungeons(data);
-            Shop(data);
             var strings = new BuiltInStrings { APP_NAME = new LocalizedString("EVVONEX"), TAP_TO_PLAY = new LocalizedString("Tap to play"), EMPTY_STRING = new LocalizedString(""),
                 BUTTON_OK = new LocalizedString("OK"), CONNECTING = new LocalizedString("Connecting...") };
             Directory.CreateDirectory(folder);
