@@ -37,13 +37,14 @@ namespace EVVONEX.Tests
     }
 
     // Town hub: each button opens its screen under its title, and back leaves the town taking taps again; the ad
-    // offer and the events button hide with nothing to show.
+    // offer shows in its box, with its button and label; the events button hides with no event to show.
     [Fact]
     public void EachTownButtonOpensItsScreenAndTheTownTakesTheNext()
     {
       using (var server = new GameServer.LocalGameServer())
       {
         var root = StartTown(server);
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferButton"));
         var town = dfGUIManager.RenderText();
         var seen = new System.Collections.Generic.List<string>();
         foreach (var button in new[] { "ShopButton", "MailButton", "DailyRewardsButton", "FriendsButton", "PVEButton", "CraftButton", "CollectionButton", "TowerButton" })
@@ -57,7 +58,7 @@ namespace EVVONEX.Tests
         End(root);
 
         Assert.Contains("  PlayerPanel (dfPanel)", town);
-        Assert.DoesNotContain("AdOfferButton", town);
+        Assert.Contains("  AdOfferIconBox (dfPanel)\n    AdOfferIcon (dfTextureSprite) []\n    AdOfferButton (dfButton)\n    AdOfferLabel (dfLabel) \"50 free gold\"", town);
         Assert.DoesNotContain("EventsButton", town);
         Assert.Equal(new[] { "Shop", "Mail", "Daily rewards", "Friends", "Campaign", "Crafting", "Collection", "Tower" }.Select(t => "TitleLabel (dfLabel) \"" + t + "\""), seen);
       }
