@@ -224,6 +224,12 @@ public static class GuiHelper
 		Fader.FadeIn(control_, duration_);
 	}
 
+	/// <summary>Fades the control in through its Fader, then runs the callback.</summary>
+	public static void FadeIn(this dfControl control_, Action callback_)
+	{
+		control_.GetComponent<Fader>().FadeIn(callback_);
+	}
+
 	/// <summary>Width of the visible children's extent plus the padding.</summary>
 	public static void FitWidthToContents(this dfControl control_, int padding_ = 0)
 	{

@@ -124,7 +124,7 @@ public class GuildDialogPendingPanel : GuildDialogPanel
             return;
         }
 
-        NoPendingTexture.GetComponent<Fader>().FadeIn(null);
+        NoPendingTexture.FadeIn(null);
         // The parent scales from 1.3 down to 1 over 0.12 s while it springs back to zero rotation
         // after a 0.1 s delay.
         iTween.ValueTo(NoPendingTexture.Parent.gameObject, iTween.Hash("from", new Vector3(1.3f, 1.3f, 1.3f), "to", Vector3.one, 

@@ -406,7 +406,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
                         // The dialog opens only from the name-entry callback.
                         if (!player.HasName)
                         {
-                            Hammer.ChangePlayerName(RPGData.LocString("profile_champion_click_no_name").Text, input => ShowSocialDialog());
+                            Hammer.ChangePlayerName(RPGData.LocString("profile_champion_click_no_name").Str, input => ShowSocialDialog());
                         }
                         else
                         {

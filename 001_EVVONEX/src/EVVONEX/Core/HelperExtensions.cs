@@ -135,6 +135,12 @@ namespace EVVONEX.Core {
       return dictionary_;
     }
 
+    /// <summary>dictionary_ with every entry of source_ copied in.</summary>
+    public static Dictionary<string, object> Merge(Dictionary<string, object> dictionary_, Dictionary<string, object> source_) {
+      int changed;
+      return (Dictionary<string, object>)Merge((IDictionary)dictionary_, source_, out changed);
+    }
+
     /// <summary>
     /// Equals, except that lists compare item by item and dictionaries entry by entry.
     /// </summary>

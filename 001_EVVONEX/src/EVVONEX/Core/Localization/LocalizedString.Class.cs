@@ -20,6 +20,9 @@ namespace EVVONEX.Core.Localization {
 
         public string Text { get; private set; }
 
+        /// <summary>The text, as the screens read it.</summary>
+        public string Str { get { return Text; } }
+
         /// <summary>
         /// True for text made by Invalid, which carries a message that is not localized.
         /// </summary>
@@ -56,6 +59,11 @@ namespace EVVONEX.Core.Localization {
 
         public static implicit operator string(LocalizedString value_) {
             return value_ != null ? value_.Text : null;
+        }
+
+        /// <summary>The text with its placeholders ({0}, {1}...) filled by the arguments.</summary>
+        public string Format(params object[] args_) {
+            return string.Format(LocaleCultureInfo, Text, args_);
         }
 
         public override string ToString() {

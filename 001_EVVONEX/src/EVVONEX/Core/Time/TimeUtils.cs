@@ -6,7 +6,7 @@ namespace EVVONEX.Core.Time
 	{
 		public static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-		public static DateTime FromMillisecondsSinceUnixEpoch(long milliseconds_)
+		public static DateTime FromMillisecondsSinceUnixEpoch(this long milliseconds_)
 		{
 			return UnixEpoch.AddMilliseconds(milliseconds_);
 		}

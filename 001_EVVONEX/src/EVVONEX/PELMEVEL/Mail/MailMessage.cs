@@ -424,12 +424,12 @@ namespace EVVONEX.PELMEVEL.Mail
 
             // The server sends times as milliseconds since the Unix epoch; for example, 1000
             // becomes one second past the epoch.
-            mail.Sent = TimeUtils.FromMillisecondsSinceUnixEpoch((long) value);
+            mail.Sent = ((long) value).FromMillisecondsSinceUnixEpoch();
 
             //Expires data_
             if (data_.TryGetValue("expires", out value) && (value is long))
             {
-                mail.Expires = TimeUtils.FromMillisecondsSinceUnixEpoch((long) value);
+                mail.Expires = ((long) value).FromMillisecondsSinceUnixEpoch();
             }
 
             //Read data_
@@ -603,8 +603,8 @@ namespace EVVONEX.PELMEVEL.Mail
                     break;
                 }
                 case MailMessage.WelcomeType:
-                    this.Subject = RPGData.LocStringFormat("welcome_mail_subject");
-                    this.Body = RPGData.LocStringFormat("welcome_mail_body");
+                    this.Subject = RPGData.LocString("welcome_mail_subject").Format();
+                    this.Body = RPGData.LocString("welcome_mail_body").Format();
                     SetSystemSender();
                     break;
                 
@@ -618,7 +618,7 @@ namespace EVVONEX.PELMEVEL.Mail
                     List<string> friends;
                     this.Payload.GetOrDefault("friend_names").TryCastToType(out friends);
 
-                    this.Subject = RPGData.LocStringFormat("social_use_subject");
+                    this.Subject = RPGData.LocString("social_use_subject").Format();
 
                     // A null friends list always uses the single-use text, whatever the count. The
                     // uses >= 2 test is reached only for an empty list.
@@ -664,7 +664,7 @@ namespace EVVONEX.PELMEVEL.Mail
                     
                     // This kind always shows the fixed character sender, replacing the server's
                     // sender.
-                    this.From.User = RPGData.LocStringFormat("thalia");
+                    this.From.User = RPGData.LocString("thalia").Format();
                     this.From.Icon = "thalia";
 
                     break;
@@ -679,15 +679,15 @@ namespace EVVONEX.PELMEVEL.Mail
 
                     var from = this.Payload.GetOrDefaultAs<Dictionary<string, object>>("from");
 
-                    this.From.User = from.GetOrDefaultAs("user", RPGData.LocStringFormat("thalia"));
+                    this.From.User = from.GetOrDefaultAs("user", RPGData.LocString("thalia").Format());
                     this.From.Icon = from.GetOrDefaultAs("icon", "thalia");
 
                     break;
 
                 case MailMessage.InviteType:
-                    this.Subject = RPGData.LocStringFormat("friend_invite_mail_subject");
+                    this.Subject = RPGData.LocString("friend_invite_mail_subject").Format();
                     // The inviter's display name comes from the sender parsed from the server.
-                    this.Body = RPGData.LocStringFormat("friend_invite_mail_body", this.From.User);
+                    this.Body = RPGData.LocString("friend_invite_mail_body").Format(this.From.User);
                     break;
 
                 case MailMessage.GuildInviteType:
@@ -713,8 +713,8 @@ namespace EVVONEX.PELMEVEL.Mail
                 }
 
                 case MailMessage.AcceptedType:
-                    this.Subject = RPGData.LocStringFormat("friend_accepted_mail_subject");
-                    this.Body = RPGData.LocStringFormat("friend_accepted_mail_body", this.From.User);
+                    this.Subject = RPGData.LocString("friend_accepted_mail_subject").Format();
+                    this.Body = RPGData.LocString("friend_accepted_mail_body").Format(this.From.User);
                     break;
 
                 case MailMessage.AdminType:
@@ -735,9 +735,9 @@ namespace EVVONEX.PELMEVEL.Mail
                     break;
 
                 case MailMessage.GemSubReminderType:
-                    this.Subject = RPGData.LocStringFormat("gem_sub_reminder_mail_subject");
-                    this.Body = RPGData.LocStringFormat("gem_sub_reminder_mail_body");
-                    this.From.User = RPGData.LocStringFormat("thalia");
+                    this.Subject = RPGData.LocString("gem_sub_reminder_mail_subject").Format();
+                    this.Body = RPGData.LocString("gem_sub_reminder_mail_body").Format();
+                    this.From.User = RPGData.LocString("thalia").Format();
                     this.From.Icon = "thalia";
                     break;
 
@@ -753,7 +753,7 @@ namespace EVVONEX.PELMEVEL.Mail
         /// </summary>
         void SetSystemSender(string icon_ = null)
         {
-            this.From.User = RPGData.LocStringFormat("system_msg_sender");
+            this.From.User = RPGData.LocString("system_msg_sender").Format();
             this.From.Icon = string.IsNullOrEmpty(icon_) ? MailMessage.AdminType : icon_;
             // Cleared so that no guild is shown next to the system sender.
             this.From.GuildName = string.Empty;

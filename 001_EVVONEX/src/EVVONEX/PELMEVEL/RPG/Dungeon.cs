@@ -470,7 +470,7 @@ namespace EVVONEX.PELMEVEL.RPG
                     throw new System.InvalidOperationException("Unable to find ability " + cmd.AbilityID);
                 }
 
-                var targets = cmd.TargetIDs.Select((int id) => Sim.GetSimObjectByID(id)).ToList();
+                var targets = cmd.TargetIDs.BFSelect((int id) => Sim.GetSimObjectByID(id));
                 Dictionary<string, object> ctx = new Dictionary<string, object>() { { "targets", targets } };
                 // Throws instead of skipping when the ability refuses the resolved targets, so a
                 // rejected command is never partly run.

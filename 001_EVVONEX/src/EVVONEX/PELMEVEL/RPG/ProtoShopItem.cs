@@ -786,7 +786,7 @@ namespace EVVONEX.PELMEVEL.RPG
             // Costs are joined with two spaces. A cost whose resource is not a BaseValue gives
             // null, which String.Join writes as empty text. This uses the plain sim context
             // without shop_item, unlike GetCostString.
-            return String.Join("  ", costInfo.Select(DetermineCostResource).ToArray());
+            return String.Join("  ", costInfo.BFSelect(DetermineCostResource).ToArray());
         }
 
         private static string DetermineCostResource(Cost.Data costDatum)
@@ -821,11 +821,11 @@ namespace EVVONEX.PELMEVEL.RPG
             
             if (includeIcon)
             {
-                return String.Join("  ", costInfo.Select(DetermineCostStringWithResourceIcon).ToArray());
+                return String.Join("  ", costInfo.BFSelect(DetermineCostStringWithResourceIcon).ToArray());
             }
             else
             {
-                return String.Join("  ", costInfo.Select(DetermineCostStringNoResourceIcon).ToArray());
+                return String.Join("  ", costInfo.BFSelect(DetermineCostStringNoResourceIcon).ToArray());
             }
         }
 

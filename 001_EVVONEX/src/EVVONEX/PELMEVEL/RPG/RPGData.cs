@@ -93,7 +93,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
 		public static LocalizedString LocStringFormat(string key_, params object[] args_)
 		{
-			return new LocalizedString(string.Format(LocalizedString.LocaleCultureInfo, LocString(key_).Text, args_));
+			return new LocalizedString(LocString(key_).Format(args_));
 		}
 
 		public static ProtoGuild GetGuildBase()

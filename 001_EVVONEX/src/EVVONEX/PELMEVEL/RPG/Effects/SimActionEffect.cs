@@ -149,14 +149,14 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
             // "sim_type" is always present, even as Auto, so the handler can tell RPG from dungeon
             // actions.
-            var @params = (Dictionary<string, object>)HelperExtensions
+            var @params = HelperExtensions
                 .Merge(
                     NamedValues
                         .Create(
                             "sim_type", _simType),
                     Params
                         .Evaluate(context_)
-                        .Merge(ParamsExp, context_), out _);
+                        .Merge(ParamsExp, context_));
 
             // onProcessed_ is passed as null here, so no effects are queued after the action is
             // processed.

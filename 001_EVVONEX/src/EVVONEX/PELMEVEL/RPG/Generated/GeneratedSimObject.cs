@@ -6,7 +6,6 @@ using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace EVVONEX.PELMEVEL.RPG.Generated
 {
@@ -395,7 +394,7 @@ namespace EVVONEX.PELMEVEL.RPG.Generated
 			Params.Remove("loot");
 			if (customLoot != null)
 			{
-                customLoot = customLoot.Select(HelperExtensions.CopyOrNull).ToList();
+                customLoot = customLoot.BFSelect(HelperExtensions.CopyOrNull);
                 if (Loot != null)
 				{
                     Loot.AddRange(customLoot);
