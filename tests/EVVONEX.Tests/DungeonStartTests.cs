@@ -13,14 +13,18 @@ using Xunit;
 
 namespace EVVONEX.Tests
 {
-  // Dungeon runs, the own dungeon and their twins as a user reaches them: the start, offline, on the shipped data and views.
+  // Dungeon runs, the own dungeon and their twins as a user reaches them: the start, on the game server's stand-in, on the shipped data and views.
   [Collection("frame loop")]
   public class DungeonStartTests
   {
+    static GameServer.LocalGameServer server;
+
     static GameObject StartTown()
     {
       EVVONEX.Hammer.Hammer.Session = null;
-      var root = new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
+      server = new GameServer.LocalGameServer();
+      var root = new GameObject("Hammer");
+      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
       SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
       Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
       SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
@@ -32,6 +36,8 @@ namespace EVVONEX.Tests
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       Object.Destroy(root);
       PlayerLoop.RunFrame();
+      EVVONEX.Hammer.Hammer.Session = null;
+      server.Dispose();
     }
 
     // PVE, then the map's Dark Forest: its rooms run one after the other, each room's fight rolled from its table;
@@ -40,6 +46,7 @@ namespace EVVONEX.Tests
     public void AMapEntryRunsItsDungeonRoomByRoomToItsReward()
     {
       var root = StartTown();
+      var before = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
       Assert.True(dfGUIManager.Find("TownDialogAlt/PVEButton").DoClick());
       SessionTests.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
       Assert.True(dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest").DoClick());
@@ -61,7 +68,7 @@ namespace EVVONEX.Tests
       Assert.Contains(screens, s => s.Contains("NameLabel (dfLabel) \"Knight\"") && (s.Contains("\"Wolf\"") || s.Contains("\"Goblin\"")));
       Assert.Contains(screens, s => s.Contains("NameLabel (dfLabel) \"Orc\"") && s.Contains("HealthBar (dfProgressBar) = 0.33"));
       Assert.Contains("MessageLabel (dfLabel) \"Dark Forest cleared: +50 gold\"", result);
-      Assert.Equal(50L, gold);
+      Assert.Equal(before + 50L, gold);
       Assert.True(over);
     }
 

@@ -65,7 +65,7 @@ namespace EVVONEX.Tests
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
         SessionTests.RunFramesUntil(() => dfGUIManager.Find("MiniShopDialog/MessageLabel") != null);
-        Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold.\"", dfGUIManager.RenderText());
+        Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold", dfGUIManager.RenderText());
         Assert.Contains("MiniShopItem(Clone) (dfButton) \"50 free gold  Watch ad\"", dfGUIManager.RenderText());
         Click("MiniShopDialog/CloseButton");
         Assert.Equal(50L, Gold);
@@ -73,11 +73,12 @@ namespace EVVONEX.Tests
         Assert.False(RPGData.LoadedData.GetByID<ProtoShopItem>(4001).PurchaseAction.CanExecute(Hammer.Hammer.Sim.Context, null, why));
         Assert.Equal("You cannot afford this.", (string)why.Single());
 
+        var gems = Value("gems");
         Click("ShopDialog/gem_pouch");
         Click("ShopConfirmationDialog/OkButton");
         Assert.True(Hammer.Hammer.PurchaseInProgress);
         SessionTests.RunFramesUntil(() => !Hammer.Hammer.PurchaseInProgress);
-        Assert.Equal(0L, Convert.ToInt64(((IGettable)Hammer.Hammer.Sim.Player.ScriptGet("gems")).Get()));
+        Assert.Equal(gems, Value("gems"));
 
         Click("ShopDialog/ad_gold");
         SessionTests.RunFramesUntil(() => Gold == 100);
