@@ -11,8 +11,6 @@ public static class BFAudioManager
 
 	public static string CurrentAmbientSound { get { return _ambient; } }
 
-	public static bool IsAudioControllerLoaded(string name_) { return _controllers.ContainsKey(name_); }
-
 	/// <param name="delay_">Seconds the toolkit waits before the sound starts.</param>
 	/// <returns>The sound started; null for no name.</returns>
 	public static AudioObject PlaySound(string name_, float delay_ = 0f, float volume_ = 1f, float pitch_ = 1f)

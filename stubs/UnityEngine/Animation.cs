@@ -131,15 +131,9 @@ namespace UnityEngine
             else _queue.Add((s, fadeLength));
             return s;
         }
-        public AnimationState PlayQueued(string animation, QueueMode queue = QueueMode.CompleteOthers, PlayMode mode = PlayMode.StopSameLayer)
-        {
-            return CrossFadeQueued(animation, 0f, queue, mode);
-        }
 
         public void Stop() { Sync(); _queue.Clear(); foreach (var s in _states) Halt(s); }
         public void Stop(string name) { var s = this[name]; if (s != null) Halt(s); }
-        public void Rewind() { foreach (var s in _states) s.time = 0f; }
-        public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0f; }
         public void Sample() { Sync(); }
 
         AnimationState Start(string name, PlayMode mode)

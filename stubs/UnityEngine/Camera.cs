@@ -55,7 +55,7 @@ namespace UnityEngine
         }
 
         /// <summary>x, y in 0..1 across the view, z the distance in front of the camera along its forward axis.</summary>
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        Vector3 WorldToViewportPoint(Vector3 position)
         {
             var d = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             var half = HalfExtents();
@@ -63,7 +63,7 @@ namespace UnityEngine
             if (s == 0f) s = 1e-6f;
             return new Vector3(0.5f + d.x / (s * half.x) * 0.5f, 0.5f + d.y / (s * half.y) * 0.5f, d.z);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 p)
+        Vector3 ViewportToWorldPoint(Vector3 p)
         {
             var half = HalfExtents();
             float s = orthographic ? 1f : p.z;
@@ -71,8 +71,8 @@ namespace UnityEngine
             return transform.position + transform.rotation * d;
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 p) { var r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 p)
+        Vector3 ViewportToScreenPoint(Vector3 p) { var r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
+        Vector3 ScreenToViewportPoint(Vector3 p)
         {
             var r = pixelRect;
             return new Vector3(r.width == 0f ? 0f : (p.x - r.x) / r.width, r.height == 0f ? 0f : (p.y - r.y) / r.height, p.z);
@@ -81,7 +81,7 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
         /// <summary>A ray from the near plane through the viewport point.</summary>
-        public Ray ViewportPointToRay(Vector3 p)
+        Ray ViewportPointToRay(Vector3 p)
         {
             var origin = ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
             return new Ray(origin, orthographic ? transform.forward : origin - transform.position);

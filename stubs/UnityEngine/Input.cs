@@ -39,20 +39,6 @@ namespace UnityEngine
             Up[key] = Time.frameCount + 2;
         }
 
-        /// <summary>The host moves the pointer (screen pixels, origin bottom-left) and holds or releases the left button from the next frame.</summary>
-        public static void SetMouse(Vector3 position, bool leftButton)
-        {
-            if (_mouseFrame <= Time.frameCount) _mouseBefore = _mouse;
-            _mouse = position;
-            _mouseFrame = Time.frameCount + 1;
-            bool held = GetKey(KeyCode.Mouse0) || (Down.TryGetValue(KeyCode.Mouse0, out var d) && d > Time.frameCount);
-            if (leftButton && !held) { Down[KeyCode.Mouse0] = Time.frameCount + 1; Up[KeyCode.Mouse0] = int.MaxValue; }
-            if (!leftButton && held) Up[KeyCode.Mouse0] = Time.frameCount + 1;
-        }
-
-        /// <summary>The host sets the touches seen from now on.</summary>
-        public static void SetTouches(params Touch[] touches) { _touches = touches ?? new Touch[0]; }
-
         public static bool GetKeyDown(KeyCode key) { return Down.TryGetValue(key, out var f) && f == Time.frameCount; }
         public static bool GetKeyUp(KeyCode key) { return Up.TryGetValue(key, out var f) && f == Time.frameCount; }
         public static bool GetKey(KeyCode key) { return Down.TryGetValue(key, out var d) && d <= Time.frameCount && Up[key] > Time.frameCount; }
@@ -63,7 +49,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return _mouseFrame <= Time.frameCount ? _mouse : _mouseBefore; } }
 
         public static int touchCount { get { return _touches.Length; } }
-        public static Touch GetTouch(int index) { return _touches[index]; }
         public static bool touchSupported { get { return true; } }
 
         /// <summary>"Mouse X"/"Mouse Y": the pointer's move during this frame, in the engine's default sensitivity of 0.1 per pixel.</summary>

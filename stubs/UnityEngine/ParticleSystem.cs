@@ -107,18 +107,5 @@ namespace UnityEngine
         {
             return Family(withChildren).Any(ps => { ps.Sync(); return ps.Emitting || ps.HasParticles; });
         }
-
-        /// <summary>Runs the system forward by t seconds and leaves it paused, as the engine does.</summary>
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            foreach (var ps in Family(withChildren))
-            {
-                ps.Sync();
-                if (restart) { ps._time = 0f; ps._emitted = ps._stopping = false; }
-                ps._playing = true;
-                ps.Step(t);
-                ps._paused = ps._playing;
-            }
-        }
     }
 }

@@ -44,14 +44,6 @@ namespace UnityEngine
         {
             return RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
         }
-
-        /// <summary>The nearest hit.</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = RaycastAll(ray, maxDistance, layerMask);
-            hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
-            return hits.Length > 0;
-        }
     }
 
     public abstract class Collider : Component

@@ -12,13 +12,6 @@ namespace EVVONEX.PELMEVEL.RPG
 		public int Wins;
 		public int BestRoom;
 
-		public void Record(RPGSim.BattleResult.DungeonStats run_)
-		{
-			Runs++;
-			if (run_.Completed) Wins++;
-			BestRoom = Math.Max(BestRoom, run_.RoomsCompleted);
-		}
-
 		public byte VERSION { get { return 0; } }
 
 		public void Serialize(IBFMemberSerializer serializer_)

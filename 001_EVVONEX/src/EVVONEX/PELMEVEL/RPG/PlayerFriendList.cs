@@ -69,11 +69,6 @@ namespace EVVONEX.PELMEVEL.RPG
             if (!HasPendingInvite(name_)) PendingInviteNames.Add(name_.ToLowerInvariant());
         }
 
-        public void SetCooldown(long bfid_, DateTime end_)
-        {
-            Meta[bfid_] = new FriendMeta { CooldownEnd = end_ };
-        }
-
         /// <summary>DateTime.MinValue when the friend has never been used.</summary>
         public DateTime CooldownEndTime(long bfid_)
         {

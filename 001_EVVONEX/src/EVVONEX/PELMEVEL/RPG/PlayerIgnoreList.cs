@@ -33,8 +33,6 @@ namespace EVVONEX.PELMEVEL.RPG
 
         public Dictionary<long, IgnoreInfo> Ignored = new Dictionary<long, IgnoreInfo>();
 
-        public bool IsIgnored(long bfid_) { return Ignored.ContainsKey(bfid_); }
-
         public void Add(long bfid_, string name_, DateTime since_)
         {
             Ignored[bfid_] = new IgnoreInfo { Name = name_, Since = since_ };
