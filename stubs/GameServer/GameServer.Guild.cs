@@ -1,5 +1,5 @@
 // Stand-in for the game server's guild, profile and chat services (not rebuilt): guilds (created when a player's guild_create
-// command arrives, read with the game's own serializer), their members, ranks and invites; guild mail counted as unread mail;
+// command arrives, read with the game's own serializer), their members, ranks and invites; guild mail, invites and kicks delivered as mail;
 // the extended profile of each account; chat messages per channel. It keeps these records and runs no game rule.
 using System;
 using System.Collections.Generic;
@@ -109,7 +109,7 @@ namespace GameServer
                     if (mine.Members.ContainsKey(invited.Bfid))
                         return Error("already_member");
                     mine.Invites[invited.Bfid] = new Dictionary<string, object> { { "fromBfid", me.Bfid }, { "sent", Millis(DateTime.UtcNow) } };
-                    Deliver(invited.Bfid, new Dictionary<string, object> { { "type", "guild_invite" }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } });
+                    Deliver(invited.Bfid, new Dictionary<string, object> { { "type", "guild_invite" }, { "name", mine.Options.GetValueOrDefault("name") }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } });
                     break;
                 case "uninvite":
                     mine.Invites.Remove(bfid);
@@ -117,7 +117,7 @@ namespace GameServer
                 case "remove":
                     if (!mine.Members.Remove(bfid))
                         return Error("notfound");
-                    Deliver(bfid, new Dictionary<string, object> { { "type", "guild_kick" }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } });
+                    Deliver(bfid, new Dictionary<string, object> { { "type", "guild_kick" }, { "name", mine.Options.GetValueOrDefault("name") }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } });
                     break;
                 case "setrank":
                     if (!mine.Members.ContainsKey(bfid))

@@ -24,6 +24,9 @@ namespace EVVONEX.Tests
     // the crown scoreboard event is on.
     static GameObject StartGame(string url, long gold)
     {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog); // another test's town would poll this server
+      foreach (var town in Object.FindObjectsOfType<TownDialogAlt>()) Object.Destroy(town.gameObject);
+      PlayerLoop.RunFrame();
       RPGData.LoadedData = new RPGData { ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), PlayerRanks = new List<ProtoRank> { new ProtoRank() },
         Strings = new Dictionary<string, LocalizedString> { { "guild_create_with_price", new LocalizedString("Create for {0}") }, { "guild_sort_by", new LocalizedString("By {0}") } },
         GlobalFunctions = new ProtoValueCollection { Values = new Dictionary<string, IProtoValue>(new[] { F("elapsed_string", L(new LocalizedString("1h"))) }) },

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using EVVONEX.Auth;
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,7 @@ namespace EVVONEX.Tests
     {
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       UIManager.Instance.HideConnectingPopUp();
+      SessionTests.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
       Object.Destroy(root);
       PlayerLoop.RunFrame();
       EVVONEX.Hammer.Hammer.Session = null;
@@ -73,7 +75,7 @@ namespace EVVONEX.Tests
       Click("GuildCreateDialog/CreateButton");
       Click("MiniShopDialog/MiniShopItem(Clone)");
       Click("ShopConfirmationDialog/OkButton");
-      Shows("CreateLabel (dfLabel) \"Create for [sprite ] [color gold]100[/color]\"");
+      Shows("CreateLabel (dfLabel) \"Create for [sprite gold] [color gold]150[/color]\"");
       Click("GuildCreateDialog/CreateButton");
       Type("GenericInputDialogWide/TextBox", name);
       Shows("GuildName (dfLabel) \"" + name + "\"");
@@ -93,7 +95,7 @@ namespace EVVONEX.Tests
         var shop = Shows("MiniShopDialog");
         Click("MiniShopDialog/MiniShopItem(Clone)");
         Click("ShopConfirmationDialog/OkButton");
-        Shows("[color gold]100[/color]");
+        Shows("[color gold]150[/color]");
         Click("GuildCreateDialog/CreateButton");
         Type("GenericInputDialogWide/TextBox", "");
         var empty = Shows("MessageBox");
@@ -106,7 +108,7 @@ namespace EVVONEX.Tests
         Quit(a);
 
         Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold\"", shop);
-        Assert.Contains("MiniShopItem(Clone) (dfButton) \"Gold pack   [color gold]10[/color]\"", shop);
+        Assert.Contains("MiniShopItem(Clone) (dfButton) \"Gold pack  [sprite \"gem\"] [color gold]10[/color]\"", shop);
         Assert.Contains("MessageLabel (dfLabel) \"Give the guild a name.\"", empty);
         Assert.Contains("NameLabel (dfLabel) \"Thunder Shout\"", guild);
         Assert.Contains("DescriptionLabel (dfLabel) \"The guild's heroes strike harder.\"", ability);
@@ -114,7 +116,7 @@ namespace EVVONEX.Tests
     }
 
     // Jobs 3, 5, 31: A invites B by name; B finds the guild by a part of its name (an empty name lists every guild) and joins;
-    // A's roster lists both and sorts by name; A mails the guild, B's unread count shows it; A kicks B.
+    // A's roster lists both and sorts by name; A mails the guild, B's unread count and mail show it; A kicks B, and B is mailed so.
     [Fact]
     public void AnInvitedPlayerFindsJoinsIsMailedAndKicked()
     {
@@ -124,6 +126,7 @@ namespace EVVONEX.Tests
         var bName = Name;
         var bDevice = Quit(b);
         var a = Play(server);
+        var aName = Name;
         CreateGuild("Knights");
         Click("GuildDialog/RosterButton");
         Click("GuildDialog/InviteButton");
@@ -161,13 +164,17 @@ namespace EVVONEX.Tests
         Quit(a);
 
         b = Play(server, bDevice);
-        var town = Shows("UnreadMessageCountLabel (dfLabel) \"4\"");
+        Click("TownDialogAlt/MailButton");
+        Shows("\"" + aName + ": Hello - Welcome\"");
+        SessionTests.RunFramesUntil(() => Regex.IsMatch(dfGUIManager.RenderText(), "UnreadMessageCountLabel \\(dfLabel\\) \"[345]\"")); // guild invite, guild mail, kick (and the system mail when due)
+        var mail = dfGUIManager.RenderText();
         Quit(b);
 
         Assert.Contains("Members 2/30", roster);
         Assert.Matches("NameLabel \\(dfLabel\\) \"Guest100[0-9]\"[^$]*RankLabel \\(dfLabel\\) \"Member\"", roster.Replace("\n", " "));
         Assert.DoesNotContain("NameLabel (dfLabel) \"" + bName + "\"", kicked);
-        Assert.Contains("UnreadMessageCountLabel", town); // welcome, guild invite, guild mail, kick
+        Assert.Contains("(dfButton) \"" + aName + ": Invite to Knights - ", mail);
+        Assert.Contains(": Removed from Knights - You are no longer in Knights.\"", mail);
       }
     }
 

@@ -19,6 +19,9 @@ namespace EVVONEX.Tests
       string url;
       using (SessionTests.Serve(seen, path => "{\"error\":\"notfound\"}", out url))
       {
+        while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog); // another test's town would poll this server
+        foreach (var town in Object.FindObjectsOfType<TownDialogAlt>()) Object.Destroy(town.gameObject);
+        PlayerLoop.RunFrame();
         Hammer.Hammer.Session = new RPGSession(url);
         var guilds = new OnlineGuildManager();
         int known = 0;
