@@ -153,6 +153,26 @@ namespace EVVONEX.Tests
       Assert.Equal(2L, tickets);
     }
 
+    // The PvP screen holds the league widgets (job 19): the season's icon and numeral for the player's league, and the
+    // trophies to the next rank.
+    [Fact]
+    public void ThePvPScreenShowsTheLeagueAndItsProgress()
+    {
+      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+      var root = StartTown();
+      Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
+      Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
+      var shown = dfGUIManager.RenderText();
+      End(root);
+      Object.Destroy(camera);
+
+      Assert.Contains("AtlasSprite (dfSprite) [League_1]", shown);
+      Assert.Contains("Text (dfLabel) \"I\"", shown);
+      Assert.Contains("Trophies (dfLabel) \"9 / 10 trophies\"", shown);
+    }
+
     // A "generate" effect read back from the data keeps its proto and makes its object (job 32).
     [Fact]
     public void AGenerateEffectKeepsItsProtoThroughTheData()

@@ -178,11 +178,23 @@ namespace EVVONEX.Tools
                 data.PvpTournaments["league"] = new ProtoTournament { Name = "league", ProtoID = 3701, Divisions = new List<ProtoDivision> { new ProtoDivision { Name = "league_1", ProtoID = 3702,
                     Ranks = new List<ProtoDivisionRank> { new ProtoDivisionRank { Name = "bronze", FriendlyName = new LocalizedString("Bronze") },
                         new ProtoDivisionRank { Name = "silver", Index = 1, FriendlyName = new LocalizedString("Silver"), Trophies = (FixedPointNumber)10L },
-                        new ProtoDivisionRank { Name = "gold", Index = 2, FriendlyName = new LocalizedString("Gold"), Trophies = (FixedPointNumber)20L } } } } };
+                        new ProtoDivisionRank { Name = "gold", Index = 2, FriendlyName = new LocalizedString("Gold"), Trophies = (FixedPointNumber)20L } } } },
+                    // League n (the season's division) is in group n, whose icon is League_<n+1>; its numeral counts from I.
+                    GetGroupFunc = Function("get_group", new MapExpression(new Dictionary<Expression, Expression> { { L("icon"), Call("add", L("League_"), Call("add", P("league"), L(1))) } }), "league"),
+                    GetLeagueNumeralFunc = Function("get_league_numeral", Call("if", Call("equal_to", P("league"), L(0)), L("I"), Call("if", Call("equal_to", P("league"), L(1)), L("II"), L("III"))), "league") };
 
                 // My Dungeon's Raid button opens the opponents; the one scouted and attacked is raided.
                 data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
-                data.Dialogs["choose_pvp_dungeon"] = new ProtoDialog { Name = "choose_pvp_dungeon", Values = Values() };
+                // Above the opponents, the player's league (icon and numeral) and the trophies to the next rank.
+                data.UXWidgets = data.UXWidgets ?? new Dictionary<string, ProtoUX>();
+                data.UXWidgets["pvp_league_progress"] = new ProtoUX { Name = "pvp_league_progress", Values = Values(), Effects = new Dictionary<string, ProtoEffect>() };
+                data.Dialogs["choose_pvp_dungeon"] = new ProtoDialog { Name = "choose_pvp_dungeon", Values = Values(), Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
+                    new ProtoWidget { Name = "LeagueIcon", Prefab = L("UI/Prefabs/PVPLeagueIcon"),
+                        Params = new Dictionary<string, Expression> { { "season", P("proto.pvp_tournaments.league") }, { "league", P("player.pvp_season.division") } } },
+                    new ProtoWidget { Name = "LeagueProgress", Prefab = L("UI/Prefabs/PvPLeagueProgress"), WidgetName = "pvp_league_progress",
+                        Children = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> { new ProtoLabel { Name = "Trophies",
+                            Text = new LocalizedStringExpression(new LocalizedString("{0} / {1} trophies"), P("player.trophies"),
+                                Call("if", Call("less_than", P("player.trophies"), L(10L)), L(10L), L(20L))) } } } } } } };
                 data.Dialogs["rpg_dungeon_room_view"] = new ProtoDialog { Name = "rpg_dungeon_room_view", Values = Values(), Controls = new ProtoControl.ProtoControlList {
                     Controls = new List<ProtoControl> { new ProtoButton { Name = "RaidButton", Text = Text("Raid"), ClickEffects = new List<Effect> {
                         new DialogEffect { Dialog = L("choose_pvp_dungeon"), Params = new Dictionary<string, Expression> { { "opponents", P("player.pvp_season.opponents") } },

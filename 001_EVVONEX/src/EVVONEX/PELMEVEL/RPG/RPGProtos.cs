@@ -100,16 +100,39 @@ namespace EVVONEX.PELMEVEL.RPG
 		[ProtoSchema(".divisions.*", Parse.As.Type)]
 		public List<ProtoDivision> Divisions = new List<ProtoDivision>();
 
+		/// <summary>
+		/// Hooks the league widget calls with a league number: its group (which has the icon) and its numeral.
+		/// </summary>
+		[ProtoSchema("get_group", Parse.As.Type)]
+		public ProtoFunc GetGroupFunc;
+
+		[ProtoSchema("get_league_numeral", Parse.As.Type)]
+		public ProtoFunc GetLeagueNumeralFunc;
+
 		public override void Serialize(IBFMemberSerializer serializer_)
 		{
 			base.Serialize(serializer_);
 			serializer_.SerializeMember("Divisions", Divisions);
+			if (GetGroupFunc != null) serializer_.SerializeMember("GetGroupFunc", GetGroupFunc);
+			if (GetLeagueNumeralFunc != null) serializer_.SerializeMember("GetLeagueNumeralFunc", GetLeagueNumeralFunc);
 		}
 
 		public override void Deserialize(byte version_, string member_, object value_)
 		{
 			if (member_ == "Divisions") Divisions = (List<ProtoDivision>)value_;
+			else if (member_ == "GetGroupFunc") GetGroupFunc = (ProtoFunc)value_;
+			else if (member_ == "GetLeagueNumeralFunc") GetLeagueNumeralFunc = (ProtoFunc)value_;
 			else base.Deserialize(version_, member_, value_);
+		}
+
+		public override bool ScriptTryGet(object key_, out object result_)
+		{
+			switch (key_?.ToString())
+			{
+				case "get_group": result_ = GetGroupFunc?.CreateValueInstance(EVVONEX.Core.BFScript.ScriptFunctions.Context, null, null); return true;
+				case "get_league_numeral": result_ = GetLeagueNumeralFunc?.CreateValueInstance(EVVONEX.Core.BFScript.ScriptFunctions.Context, null, null); return true;
+				default: return base.ScriptTryGet(key_, out result_);
+			}
 		}
 	}
 
