@@ -47,7 +47,8 @@ namespace EVVONEX.Tests
       var sim = StartGame(new ProtoCommand { Name = "refresh_pvp_opponents", Effects = new List<Effect> { refresh } }, new ProtoCommand { Name = "refill_pvp_raids", Effects = new List<Effect> { refill } });
       var tickets = new VarValue<int>(3);
       sim.Player.Values.Add("raid_tickets", tickets);
-      sim.Player.Values.Add("pvp_season", new Getter(() => new Dictionary<string, object> {
+      sim.Player.Values.Add("trophies", new VarValue<int>(9)); // the shipped screen's league widgets read the league and trophies
+      sim.Player.Values.Add("pvp_season", new Getter(() => new Dictionary<string, object> { { "division", 0 },
         { "rewards", new Dictionary<string, object> { { "attack_gold", 50 }, { "attack_honor", 1 } } }, { "get_attack_trophies", F((Func<int, int>)(i => 10 - i)) } }));
       var opponent = new RPGSim.PVPDungeonInfo { Name = "Rival", Rank = 4, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { new RPGSim.PVPDungeonRoomInfo() } };
       var dialog = UIManager.Instance.PushDialog<ChoosePvPDungeon>(new ChoosePvPDungeon.SetupState { Opponents = new List<RPGSim.PVPDungeonInfo> { opponent }, OnSelect = o => { } });
