@@ -34,8 +34,8 @@ namespace EVVONEX.Tests
     }
 
     // Collection -> Knight: the card shows the hero, its power, and the data's tier bar and element sprite; the fire slot lists the fire runes; the first
-    // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused with
-    // the cost's message), then removed; equipped again from the list, it is broken.
+    // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused: the
+    // gold's offers), then removed; equipped again from the list, it is broken.
     [Fact]
     public void HeroCardEquipsUpgradesUnequipsAndBreaksARune()
     {
@@ -58,10 +58,11 @@ namespace EVVONEX.Tests
       var worn = knight.Runes[0];
       var shown = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/UpgradeRuneButton");
-      for (int i = 0; i < 5; i++) Tap("RuneUpgradeDialog/UpgradeButton"); // the fifth is short of gold
+      var gold = player.ScriptGetAs("gold", 0L); // the data's starting gold: one level for each 50
+      for (long i = 0; i <= gold / 50; i++) Tap("RuneUpgradeDialog/UpgradeButton"); // the last is short of gold
       var upgraded = new object[] { worn.Level, player.ScriptGetAs("gold", 0L), card.Runes.RuneStatsBox.LevelLabel.Text };
-      var refused = ((MessageBox)UIManager.Instance.TopDialog).MessageLabel.Text;
-      Tap("MessageBox/OkButton");
+      var refused = ((MiniShopDialog)UIManager.Instance.TopDialog).MessageLabel.Text; // the gold's offers
+      Tap("MiniShopDialog/CloseButton");
       Tap("RuneUpgradeDialog/CloseButton");
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
       Tap("MessageBox/OkButton");
@@ -83,15 +84,15 @@ namespace EVVONEX.Tests
       Assert.Contains("AtlasSprite (dfSprite) [fire]", shownCard);
       Assert.Equal("blaze", worn.Proto.Name);
       Assert.Same(worn, shown);
-      Assert.Equal(new object[] { 5, 0L, "Level 5" }, upgraded);
-      Assert.Equal("Not enough gold.", refused);
+      Assert.Equal(new object[] { 1 + (int)(gold / 50), 0L, "Level " + (1 + gold / 50) }, upgraded);
+      Assert.Equal("Not enough Gold", refused);
       Assert.Equal(new object[] { null, "Equip Rune" }, removed);
       Assert.Equal(new[] { "ember", "tide" }, left);
       Assert.Null(knight.Runes[0]);
       Assert.False(slot != null && slot.Panel.IsVisible);
     }
 
-    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 100 gold) and the hero it promotes; Combine pays them and the
+    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 50 gold) and the hero it promotes; Combine pays them and the
     // collection holds one more Fire Evo; held down, the button combines again.
     [Fact]
     public void CraftingCombinesAnEvo()
@@ -113,7 +114,7 @@ namespace EVVONEX.Tests
       Stop(root);
 
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
-      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]100[/color]\"", before);
+      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite gold] [color gold]50[/color]\"", before);
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
       Assert.Equal(new[] { 1, 3 }, counts);
       Assert.Equal(new[] { 2, 0 }, held);
@@ -146,8 +147,10 @@ namespace EVVONEX.Tests
     {
       var root = Start();
       var square = Object.FindObjectOfType<TownSquareView>();
-      var heroes = Enumerable.Range(0, square.transform.childCount)
+      System.Collections.Generic.List<ScriptableUXObject> Walkers() => Enumerable.Range(0, square.transform.childCount)
         .Select(i => EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(square.transform.GetChild(i).gameObject)).Where(ux => ux != null).ToList();
+      var heroes = Walkers();
+      for (int i = 0; i < 80 && heroes.Count < 2; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); heroes = Walkers(); } // their models load on real time
       var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
       for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
       var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
