@@ -26,6 +26,13 @@ namespace EVVONEX.Tests
       for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
     }
 
+    static void TapBox(bool ok_) // the button of the box on top, as a user taps it
+    {
+      var box = UIManager.Instance.GetTopDialog<MessageBox>();
+      Assert.True((ok_ ? box.OkButton : box.CancelButton).DoClick(), dfGUIManager.RenderText());
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+    }
+
     static void Stop(GameObject root)
     {
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
@@ -51,7 +58,7 @@ namespace EVVONEX.Tests
       {
         Tap("RPGCharacterCard/Runes/RuneScrollPanel/CategoryItem(Clone)");
         Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
-        Tap("MessageBox/OkButton");
+        TapBox(true);
       }
       Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
       Equip();
@@ -65,13 +72,12 @@ namespace EVVONEX.Tests
       Tap("MiniShopDialog/CloseButton");
       Tap("RuneUpgradeDialog/CloseButton");
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
-      Tap("MessageBox/OkButton");
+      TapBox(true);
       var removed = new object[] { knight.Runes[0], card.Runes.EquipRuneLabel.Text };
       Equip();
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
-      Tap("MessageBox/CancelButton");
-      Assert.True(((MessageBox)UIManager.Instance.TopDialog).OkButton.DoClick()); // the warning's OK
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TapBox(false);
+      TapBox(true); // the warning's OK
       var left = player.Runes.Values.Select(r => r.Proto.Name).ToList();
       var slot = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>();
       Stop(root);
@@ -145,8 +151,9 @@ namespace EVVONEX.Tests
     [Fact]
     public void TownSquareWalksThePlayersHeroes()
     {
+      var others = Object.FindObjectsOfType<TownSquareView>(); // squares of towns that other tests left behind
       var root = Start();
-      var square = Object.FindObjectOfType<TownSquareView>();
+      var square = Object.FindObjectsOfType<TownSquareView>().Except(others).Single();
       System.Collections.Generic.List<ScriptableUXObject> Walkers() => Enumerable.Range(0, square.transform.childCount)
         .Select(i => EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(square.transform.GetChild(i).gameObject)).Where(ux => ux != null).ToList();
       var heroes = Walkers();
@@ -159,7 +166,7 @@ namespace EVVONEX.Tests
 
       Assert.Equal(2, heroes.Count);
       Assert.NotEqual(before, after);
-      Assert.Null(Object.FindObjectOfType<TownSquareView>());
+      Assert.True(square == null);
     }
 
     // Tower: a section per floor, top first, each with its chest; a tap on the top chest lists that floor's loot.
