@@ -91,7 +91,7 @@ namespace EVVONEX.Tests
       Assert.Equal("blaze", worn.Proto.Name);
       Assert.Same(worn, shown);
       Assert.Equal(new object[] { 1 + (int)(gold / 50), 0L, "Level " + (1 + gold / 50) }, upgraded);
-      Assert.Equal("Not enough Gold", refused);
+      Assert.Equal(RPGData.LocStringFormat("shop_insufficient_resource", "Gold"), refused); // the shop's message, as the data words it
       Assert.Equal(new object[] { null, "Equip Rune" }, removed);
       Assert.Equal(new[] { "ember", "tide" }, left);
       Assert.Null(knight.Runes[0]);
