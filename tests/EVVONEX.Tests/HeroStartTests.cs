@@ -26,6 +26,13 @@ namespace EVVONEX.Tests
       for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
     }
 
+    static void TapBox(bool ok_) // the button of the box on top, as a user taps it
+    {
+      var box = UIManager.Instance.GetTopDialog<MessageBox>();
+      Assert.True((ok_ ? box.OkButton : box.CancelButton).DoClick(), dfGUIManager.RenderText());
+      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+    }
+
     static void Stop(GameObject root)
     {
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
@@ -34,8 +41,8 @@ namespace EVVONEX.Tests
     }
 
     // Collection -> Knight: the card shows the hero, its power, and the data's tier bar and element sprite; the fire slot lists the fire runes; the first
-    // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused with
-    // the cost's message), then removed; equipped again from the list, it is broken.
+    // (Blaze) is equipped (OK on the box), upgraded for 50 gold a level until the gold runs out (then refused: the
+    // gold's offers), then removed; equipped again from the list, it is broken.
     [Fact]
     public void HeroCardEquipsUpgradesUnequipsAndBreaksARune()
     {
@@ -51,26 +58,26 @@ namespace EVVONEX.Tests
       {
         Tap("RPGCharacterCard/Runes/RuneScrollPanel/CategoryItem(Clone)");
         Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
-        Tap("MessageBox/OkButton");
+        TapBox(true);
       }
       Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
       Equip();
       var worn = knight.Runes[0];
       var shown = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/UpgradeRuneButton");
-      for (int i = 0; i < 5; i++) Tap("RuneUpgradeDialog/UpgradeButton"); // the fifth is short of gold
+      var gold = player.ScriptGetAs("gold", 0L); // the data's starting gold: one level for each 50
+      for (long i = 0; i <= gold / 50; i++) Tap("RuneUpgradeDialog/UpgradeButton"); // the last is short of gold
       var upgraded = new object[] { worn.Level, player.ScriptGetAs("gold", 0L), card.Runes.RuneStatsBox.LevelLabel.Text };
-      var refused = ((MessageBox)UIManager.Instance.TopDialog).MessageLabel.Text;
-      Tap("MessageBox/OkButton");
+      var refused = ((MiniShopDialog)UIManager.Instance.TopDialog).MessageLabel.Text; // the gold's offers
+      Tap("MiniShopDialog/CloseButton");
       Tap("RuneUpgradeDialog/CloseButton");
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
-      Tap("MessageBox/OkButton");
+      TapBox(true);
       var removed = new object[] { knight.Runes[0], card.Runes.EquipRuneLabel.Text };
       Equip();
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
-      Tap("MessageBox/CancelButton");
-      Assert.True(((MessageBox)UIManager.Instance.TopDialog).OkButton.DoClick()); // the warning's OK
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TapBox(false);
+      TapBox(true); // the warning's OK
       var left = player.Runes.Values.Select(r => r.Proto.Name).ToList();
       var slot = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>();
       Stop(root);
@@ -83,15 +90,15 @@ namespace EVVONEX.Tests
       Assert.Contains("AtlasSprite (dfSprite) [fire]", shownCard);
       Assert.Equal("blaze", worn.Proto.Name);
       Assert.Same(worn, shown);
-      Assert.Equal(new object[] { 5, 0L, "Level 5" }, upgraded);
-      Assert.Equal("Not enough gold.", refused);
+      Assert.Equal(new object[] { 1 + (int)(gold / 50), 0L, "Level " + (1 + gold / 50) }, upgraded);
+      Assert.Equal(RPGData.LocStringFormat("shop_insufficient_resource", "Gold"), refused); // the shop's message, as the data words it
       Assert.Equal(new object[] { null, "Equip Rune" }, removed);
       Assert.Equal(new[] { "ember", "tide" }, left);
       Assert.Null(knight.Runes[0]);
       Assert.False(slot != null && slot.Panel.IsVisible);
     }
 
-    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 100 gold) and the hero it promotes; Combine pays them and the
+    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 50 gold) and the hero it promotes; Combine pays them and the
     // collection holds one more Fire Evo; held down, the button combines again.
     [Fact]
     public void CraftingCombinesAnEvo()
@@ -113,7 +120,7 @@ namespace EVVONEX.Tests
       Stop(root);
 
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
-      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]100[/color]\"", before);
+      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite gold] [color gold]50[/color]\"", before);
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
       Assert.Equal(new[] { 1, 3 }, counts);
       Assert.Equal(new[] { 2, 0 }, held);
@@ -144,10 +151,13 @@ namespace EVVONEX.Tests
     [Fact]
     public void TownSquareWalksThePlayersHeroes()
     {
+      var others = Object.FindObjectsOfType<TownSquareView>(); // squares of towns that other tests left behind
       var root = Start();
-      var square = Object.FindObjectOfType<TownSquareView>();
-      var heroes = Enumerable.Range(0, square.transform.childCount)
+      var square = Object.FindObjectsOfType<TownSquareView>().Except(others).Single();
+      System.Collections.Generic.List<ScriptableUXObject> Walkers() => Enumerable.Range(0, square.transform.childCount)
         .Select(i => EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(square.transform.GetChild(i).gameObject)).Where(ux => ux != null).ToList();
+      var heroes = Walkers();
+      for (int i = 0; i < 80 && heroes.Count < 2; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); heroes = Walkers(); } // their models load on real time
       var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
       for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
       var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
@@ -156,7 +166,7 @@ namespace EVVONEX.Tests
 
       Assert.Equal(2, heroes.Count);
       Assert.NotEqual(before, after);
-      Assert.Null(Object.FindObjectOfType<TownSquareView>());
+      Assert.True(square == null);
     }
 
     // Tower: a section per floor, top first, each with its chest; a tap on the top chest lists that floor's loot.
