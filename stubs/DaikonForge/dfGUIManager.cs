@@ -61,11 +61,11 @@ public class dfGUIManager : MonoBehaviour, IDFControlHost
 
 	/// <summary>
 	/// The visible control at a path of GameObject names, "town_dialog/ShopButton": each name is looked for
-	/// anywhere below the previous match (the first among the roots), a "(Clone)" suffix ignored. Null if none.
+	/// anywhere below the previous match (the first among the roots, the uppermost first, as a tap meets them), a "(Clone)" suffix ignored. Null if none.
 	/// </summary>
 	public static dfControl Find(string path)
 	{
-		IEnumerable<dfControl> scope = Roots();
+		IEnumerable<dfControl> scope = Roots().OrderByDescending(c => c.ZOrder).ToArray();
 		dfControl found = null;
 		foreach (var part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
 		{

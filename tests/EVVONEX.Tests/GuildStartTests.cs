@@ -107,7 +107,7 @@ namespace EVVONEX.Tests
         Click("AbilityInfoDialog/CloseButton");
         Quit(a);
 
-        Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold\"", shop);
+        Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold.\"", shop);
         Assert.Contains("MiniShopItem(Clone) (dfButton) \"Gold pack  [sprite \"gem\"] [color gold]10[/color]\"", shop);
         Assert.Contains("MessageLabel (dfLabel) \"Give the guild a name.\"", empty);
         Assert.Contains("NameLabel (dfLabel) \"Thunder Shout\"", guild);

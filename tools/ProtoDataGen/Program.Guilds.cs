@@ -90,7 +90,7 @@ namespace EVVONEX.Tools
             player.Values.Values["chat_enabled"] = new ProtoBoolValue { Name = "chat_enabled", Value = new LiteralExpression(true) };
 
             foreach (var pair in new Dictionary<string, string> {
-                { "guild_create_with_price", "Create for {0}" }, { "shop_insufficient_resource", "Not enough {0}" }, { "guild_error_creating", "The guild could not be created." },
+                { "guild_create_with_price", "Create for {0}" }, { "guild_error_creating", "The guild could not be created." },
                 { "guild_request_title", "Guild" }, { "guild_request_updating", "Updating..." }, { "guild_dialog_default_name", "New guild" },
                 { "guild_rename_initial", "Name your guild" }, { "guild_update", "Save" }, { "guild_summary", "Summary" }, { "guild_roster", "Roster" }, { "guild_pending", "Pending" },
                 { "guild_sort_by", "Sort: {0}" }, { "guild_sort_rank", "Rank" }, { "guild_sort_name", "Name" }, { "guild_sort_level", "Level" }, { "guild_sort_active", "Active" },
