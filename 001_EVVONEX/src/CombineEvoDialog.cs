@@ -294,8 +294,8 @@ public class CombineEvoDialog : DialogBase
             {
                 // After a successful combine, counts, costs and the button are rebuilt for the
                 // same evo. SetupCosts calls itself here to re-evaluate costs against the new
-                // inventory.
-                new Action(() =>
+                // inventory, once the UX has played the command.
+                Hammer.Hammer.UX.Manager.QueueAction(() =>
                 {
                     SetupEvos(_type);
 
@@ -304,7 +304,7 @@ public class CombineEvoDialog : DialogBase
                     SetupCosts(action, evo);
 
                     AnimateEvo(evo);
-                }).Invoke();
+                });
             },
             LeaveText = true,
             StayEnabledIfCostsNotMet = true,

@@ -349,9 +349,9 @@ public class RPGCharacterCardRunes : MonoBehaviour
 
             ClearSelectedRune();
             PopulateRunes(slot);
-            Hammer.UX.Manager.Publish(new NamedEvent("RPGCharacterCardRunes_RuneSlotSelected", NamedValues.Create(
+            Hammer.UX.Manager.Publish(new NamedEvent("RPGCharacterCardRunes_RuneSlotSelected",
                 "slot", RuneSlots.IndexOf(source),
-                "slot_type", slot.Name)));
+                "slot_type", slot.Name));
         }
     }
 
@@ -563,7 +563,8 @@ public class RPGCharacterCardRunes : MonoBehaviour
         // If the upgrade command is not loaded, the button keeps whatever enabled state it had.
         if (levelUpCmd != null)
         {
-            bool meetsLevelReqs = ProtoActionHelpers.RequirementsMet(levelUpCmd.Evaluate(Hammer.Sim.Context, NamedValues.Create("rune_id", selectedRune.Id)));
+            bool meetsLevelReqs = levelUpCmd.Evaluate(Hammer.Sim.Context, NamedValues.Create("rune_id", selectedRune.Id))
+                .RequirementsMet();
             GuiHelper.SetEnabled(UpgradeRuneButton, meetsLevelReqs);
         }
     }

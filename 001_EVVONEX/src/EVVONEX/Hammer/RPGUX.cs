@@ -173,11 +173,6 @@ namespace EVVONEX.Hammer
             }, "command", BFSerializer.SerializeAndBase64Encode(SerializableTypes.Instance, command_));
         }
 
-        public void ProcessCommandFromProtoAction(ProtoCommand proto_, Dictionary<string, object> params_, Action onProcessed_ = null)
-        {
-            ProcessUserCommand(CommandFor(proto_, params_), onProcessed_);
-        }
-
         /// <summary>A data command is found by its name when it is one of the RPG sim's named commands, otherwise by ID.</summary>
         private SimCommand CommandFor(ProtoCommand proto_, Dictionary<string, object> params_)
         {

@@ -83,6 +83,9 @@ namespace EVVONEX.Core.Events
 
 		public NamedEvent( string name_, string key_, object value_ ) : this( name_, new Dictionary<string, object> { { key_, value_ } } ) { }
 
+		/// <summary>Parameters as name/value pairs.</summary>
+		public NamedEvent( string name_, params object[] pairs_ ) : this( name_, NamedValues.Create( pairs_ ) ) { }
+
 		public NamedEvent( string[] names_, Dictionary<string, object> params_ = null )
 		{
 			_names = names_ ?? new string[0];
