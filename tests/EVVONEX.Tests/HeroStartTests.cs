@@ -98,7 +98,7 @@ namespace EVVONEX.Tests
       Assert.False(slot != null && slot.Panel.IsVisible);
     }
 
-    // Craft -> Evos -> Fire Evo: its costs (3 larvae, 50 gold) and the hero it promotes; Combine pays them and the
+    // Craft -> Evos -> Fire Evo: its costs (3 larvae on an evo card, 50 gold) and the hero it promotes; Combine pays them and the
     // collection holds one more Fire Evo; held down, the button combines again.
     [Fact]
     public void CraftingCombinesAnEvo()
@@ -119,7 +119,8 @@ namespace EVVONEX.Tests
       var held = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
       Stop(root);
 
-      Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
+      Assert.Contains("EvoCostItem(Clone) (dfPanel)\n      Card (dfPanel)\n        Portrait (dfTextureSprite) []\n        NameLabel (dfLabel) \"Fire Larva\"", before);
+      Assert.Contains("CostLabel (dfLabel) \"6/3\"", before);
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite gold] [color gold]50[/color]\"", before);
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
       Assert.Equal(new[] { 1, 3 }, counts);

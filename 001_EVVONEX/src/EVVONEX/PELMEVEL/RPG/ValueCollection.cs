@@ -195,6 +195,11 @@ namespace EVVONEX.PELMEVEL.RPG
 			IGettable value = null;
 			var found = key_ != null && TryGetValue(key_.ToString(), out value);
 			result_ = value;
+			if (!found && key_ != null && key_.ToString() == "values")
+			{
+				result_ = new List<IGettable>(Values); // the values themselves, for scripts and screens that look one up
+				return true;
+			}
 			return found || (_fallback != null && _fallback.ScriptTryGet(key_, out result_));
 		}
 		#endregion IScriptInspectable
