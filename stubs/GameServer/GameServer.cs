@@ -177,7 +177,7 @@ namespace GameServer
                 long me;
                 if (!_sessions.TryGetValue(form.GetValueOrDefault("sid") ?? "", out me))
                     return Error("invalid_session");
-                return Mail(path, _accounts[me], form) ?? Events(path, _accounts[me], form) ?? Game(path, _accounts[me], form) ?? new Dictionary<string, object> { { "server_time", Millis(Now) } };
+                return Mail(path, _accounts[me], form) ?? Events(path, _accounts[me], form) ?? Shared(path, _accounts[me], form) ?? Game(path, _accounts[me], form) ?? new Dictionary<string, object> { { "server_time", Millis(Now) } };
             }
             return new Dictionary<string, object> { { "error", "notfound" }, { "code", 404L } };
         }

@@ -63,12 +63,6 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Stands in for the data's write: value -= amount, as a cost pays.
-    class Take : Effect
-    {
-      public Expression From, Amount;
-      public override void Execute(IScriptInspectable context_) => ((ISettable)From.Evaluate(context_)).Set(ScriptFunctions.Sub(From.Evaluate(context_), Amount.Evaluate(context_)));
-    }
 
     // The client decodes "modify_shared_values" into the locked key, then the operation runs on the stored base64 record:
     // it writes the record back when its requirement holds, and reports the requirement's message when it does not.
@@ -79,7 +73,7 @@ namespace EVVONEX.Tests
         Values = new Dictionary<string, IProtoValue> { { "gold", new ProtoIntValue { Name = "gold", Value = L(0L) } } } };
       var op = new ProtoSharedValueOperation { ID = 1, Name = "withdraw", Lock = new Dictionary<string, Expression> { { "bank", P("bank") } },
         Requirements = new List<Requirement> { new Requirement { Expression = new FunctionExpression(P("greater_than_or_equal_to"), new[] { P("bank.gold"), P("amount") }), Message = new EVVONEX.Core.Localization.LocalizedString("short") } },
-        Effects = new List<Effect> { new Take { From = P("bank.gold"), Amount = P("amount") } } };
+        Effects = new List<Effect> { new AddEffect { Value = P("bank.gold"), Amount = new FunctionExpression(P("neg"), new[] { P("amount") }) } } };
       var sim = NewSim(new RPGData { SharedValueCollections = new ProtoValueCollectionsByID { { 5, schema } } });
       var bank = new ValueCollection();
       bank.Initialize(schema, sim.Context);

@@ -86,6 +86,22 @@ namespace EVVONEX.Tests
       });
     }
 
+    // Shared values: the town well's button runs the operation toss_coin on the stand-in's shared record (a gold paid each
+    // time); the record keeps the coins across tosses and the popup shows the coins the reply left.
+    [Fact]
+    public void TownWellTossModifiesTheSharedRecord()
+    {
+      FromTheTown(server =>
+      {
+        Click("TownDialogAlt/WellButton");
+        SessionTests.RunFramesUntil(() => Gold == 99);
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 1\""));
+        Click("TutorialPopUp/Button");
+        Click("TownDialogAlt/WellButton");
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 2\""));
+      });
+    }
+
     // The town's ad offer is the data's ad item: a tap plays the ad and pays its gold (and the first purchase quest's 10).
     [Fact]
     public void TownAdOfferPlaysTheAd()

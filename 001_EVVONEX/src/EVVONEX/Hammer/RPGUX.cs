@@ -57,6 +57,8 @@ namespace EVVONEX.Hammer
                 UIManager.Instance.PushDialog<DungeonHUD>();
             }).Subscribe("StartDungeon");
             new EventAction(Manager, (scopes_, event_) => EndDungeon()).Subscribe("dungeon_complete");
+            // A shared-value operation the sim decoded runs on the server; the records it changed load into the collections it named.
+            new EventAction(Manager, (scopes_, event_) => Session?.ExecuteSharedValueOperation(((Core.Events.NamedEvent)event_).Params, res_ => LoadSharedValues(((Core.Events.NamedEvent)event_).Params, res_))).Subscribe("modify_shared_state");
             if (sim_.Player != null)
             {
                 PlayerUX = new UXObject(Manager, sim_.Player);
@@ -90,6 +92,19 @@ namespace EVVONEX.Hammer
         void StartDungeonEffect.Handler.StartDungeon(ProtoDungeon proto_, Dictionary<string, object> params_)
         {
             StartDungeon(proto_, null, params_);
+        }
+
+        static void LoadSharedValues(Dictionary<string, object> operation_, Response response_)
+        {
+            var names = operation_.GetOrDefaultAs<Dictionary<string, string>>("names", null);
+            var parameters = operation_.GetOrDefaultAs<Dictionary<string, object>>("params", null);
+            var modified = response_.IsError ? null : response_.JSONObject.GetOrDefaultAs<Dictionary<string, object>>("modified", null);
+            if (modified == null || names == null || parameters == null) return;
+            foreach (var record in modified)
+            {
+                var values = parameters.GetOrDefault(names.GetOrDefault(record.Key, record.Key), null) as ValueCollection;
+                if (values != null) values.LoadSerializedValues(BFDeserializer.Base64DecodeAndDeserialize<Dictionary<string, object>>(SerializableTypes.Instance, (string)record.Value));
+            }
         }
 
         /// <summary>Leaves the running dungeon: its twin and HUD go and its sim stops.</summary>

@@ -226,6 +226,12 @@ namespace EVVONEX.Session
 			}, "bfid", bfid_.ToString());
 		}
 
+		/// <summary>Runs on the server a shared-value operation the sim decoded; the reply is its result ("modified": the records it changed, by shared key).</summary>
+		public void ExecuteSharedValueOperation(Dictionary<string, object> operation_, Action<Response> callback_)
+		{
+			UserRequest(UserRequestType.Queued, "/game/shared/execute", callback_, "payload", MiniJSON.Json.Serialize(operation_, PELMEVEL.RPG.RPGJson.CustomSerializer), "user", "true");
+		}
+
 		/// <summary>Which of the given battle replays the server still holds, by key.</summary>
 		public void CheckForReplays(List<string> keys_, Action<Dictionary<string, bool>> onDone_)
 		{
