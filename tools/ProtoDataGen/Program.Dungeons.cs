@@ -226,6 +226,17 @@ namespace EVVONEX.Tools
                     data.ProtoSimObjects[proto.ProtoID] = proto;
 
                 var player = data.ProtoSimObjects[1];
+                // The forest's loot table holds the Fire Larva; the player's get_evo_drop_dungeons(evo) lists the campaign's
+                // dungeons whose loot holds the evo, as the evos screen asks when its cost card is tapped.
+                forest.Tables = new Dictionary<string, RandomItem> { { "loot", new RandomTable { Items = new List<RandomItem> {
+                    new RandomItem { Proto = data.Characters["fire_larva"], Weight = L(1) } } } } };
+                data.Dungeons = data.Dungeons ?? new Dictionary<string, ProtoDungeon>();
+                data.Dungeons[forest.Name] = forest;
+                Expression drops = new ArrayExpression();
+                foreach (var dungeon in new[] { forest })
+                    drops = Call("add", drops, Call("if", Call("proto_data.dungeons." + dungeon.Name + ".tables.loot.items.any", Call("equal_to", P("_.proto.name"), P("evo.name"))),
+                        new ArrayExpression(L(dungeon)), new ArrayExpression()));
+                player.Values.Values["get_evo_drop_dungeons"] = Function("get_evo_drop_dungeons", drops, "evo");
                 // The reward of a finished run: a negative cost adds to the player's gold.
                 OwnDungeon(data, (ProtoPlayer)player);
                 Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight);

@@ -151,7 +151,7 @@ namespace EVVONEX.Tools
                 { "upgrade", "Upgrade" }, { "ability_level", "Level {0}" },
                 { "aether_conversion_title", "Aether Conversion" }, { "aether_conversion_blurb", "Your heroes' excess tier points can become Aether." },
                 { "aether_conversion_notokens", "No excess tier points to convert." }, { "aether_convert_ok", "Convert all" },
-                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" } })
+                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" }, { "shop_inventory", "You have {0}" } })
                 data.Strings[text.Key] = new LocalizedString(text.Value);
         }
     }
