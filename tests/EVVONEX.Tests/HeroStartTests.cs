@@ -128,6 +128,25 @@ namespace EVVONEX.Tests
       Assert.Contains("LevelLabel (dfLabel) \"3\"", after);
     }
 
+    // Craft -> Evos -> Fire Evo -> its cost's card (the larva): the selector lists the dungeons whose loot holds the larva, the forest.
+    [Fact]
+    public void EvoCostCardListsTheDungeonsThatDropIt()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CraftButton");
+      Tap("CraftingDialog/ItemsPanel/Evos", 5);
+      Tap("CombineEvoDialog/EvosScrollPanel/RPGCharacterInfoCard(Clone)");
+      Tap("CombineEvoDialog/EvoCostScrollPanel/EvoCostItem(Clone)");
+      var selector = UIManager.Instance.GetTopDialog<EvoDungeonSelector>();
+      var shown = dfGUIManager.RenderText();
+      var dungeons = selector?.EvoDungeonList.MiniCardsScrollPanel.GetComponentsInChildren<DungeonMiniCard>().Select(c => c.Dungeon.Name).ToList();
+      Stop(root);
+
+      Assert.Equal(new[] { "forest" }, dungeons);
+      Assert.Contains("EvoNameLabel (dfLabel) \"Fire Larva\"", shown);
+      Assert.Contains("NameLabel (dfLabel) \"Dark Forest\"", shown);
+    }
+
     // Collection -> Aether Conversion: a card per hero with its excess tier points' aether and the total; OK converts
     // them all (the player's aether grows, the points are spent) and closes the screen.
     [Fact]
