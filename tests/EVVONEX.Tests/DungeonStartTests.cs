@@ -25,9 +25,9 @@ namespace EVVONEX.Tests
       server = new GameServer.LocalGameServer();
       var root = new GameObject("Hammer");
       root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
       Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
+      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
       return root;
     }
 
@@ -48,11 +48,11 @@ namespace EVVONEX.Tests
       var root = StartTown();
       var before = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
       Assert.True(dfGUIManager.Find("TownDialogAlt/PVEButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
       Assert.True(dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest").DoClick());
       var rooms = new List<string>();
       var screens = new List<string>();
-      SessionTests.RunFramesUntil(() =>
+      TestGame.RunFramesUntil(() =>
       {
         var room = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon.CurrentRoom;
         if (room != null && !rooms.Contains(room.Proto.Name)) rooms.Add(room.Proto.Name);
@@ -84,7 +84,7 @@ namespace EVVONEX.Tests
       new EventAction(manager, (scopes, e) => heard.Add(e.Names[1])).Subscribe("end_action_ux");
       EVVONEX.Hammer.Hammer.UX.StartDungeon((ProtoDungeon)RPGData.LoadedData.ProtoSimObjects[3301]);
       var twins = new List<UXObject>();
-      SessionTests.RunFramesUntil(() =>
+      TestGame.RunFramesUntil(() =>
       {
         var run = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon;
         if (run != null) twins.AddRange(new SimObject[] { run, run.CurrentRoom }.Concat(run.Children.OfType<Character>()).Concat(run.CurrentRoom?.CurrentEncounter?.Children.OfType<Character>() ?? new Character[0])
@@ -108,7 +108,7 @@ namespace EVVONEX.Tests
       var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGDungeonRoomView view && view.ScriptGetAs<ScriptableUXObject>("chest") != null);
+      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGDungeonRoomView view && view.ScriptGetAs<ScriptableUXObject>("chest") != null);
       var shown = (RPGDungeonRoomView)UIManager.Instance.TopDialog;
       var chest = shown.ScriptGetAs<ScriptableUXObject>("chest");
       var defenders = shown.ScriptGetAs<IEnumerable<ScriptableUXObject>>("characters").Select(c => c.Params.GetOrDefaultAs<int>("rpg_char_id")).ToList();
@@ -127,17 +127,17 @@ namespace EVVONEX.Tests
       var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
       Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null);
       var listed = dfGUIManager.RenderText();
       Assert.True(dfGUIManager.Find("ChoosePvPDungeon/RefreshOpponents").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Shade\""));
+      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Shade\""));
       Assert.True(dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton") != null);
       var scouted = dfGUIManager.RenderText();
       Assert.True(dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
       for (int i = 0; i < 8; i++) { PlayerLoop.RunFrame(); dfGUIManager.Find("PVPResultsDialog").DoClick(); }
       PlayerLoop.RunFrame();
       var results = dfGUIManager.RenderText();
@@ -161,9 +161,9 @@ namespace EVVONEX.Tests
       var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
       var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
       Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
       var shown = dfGUIManager.RenderText();
       End(root);
       Object.Destroy(camera);

@@ -23,10 +23,10 @@ namespace EVVONEX.Tests
       UIManager.Instance.HideAndUnloadTitleDialog();
       var root = new GameObject("Hammer");
       root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
       Click("TitleDialog/TapToPlayLabel");
       Shows("TownDialogAlt");
-      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
         && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
       return root;
     }
@@ -35,7 +35,7 @@ namespace EVVONEX.Tests
     {
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       UIManager.Instance.HideConnectingPopUp();
-      SessionTests.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
+      TestGame.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
       Object.Destroy(root);
       PlayerLoop.RunFrame();
       EVVONEX.Hammer.Hammer.Session = null;
@@ -44,14 +44,14 @@ namespace EVVONEX.Tests
 
     static void Click(string path)
     {
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
       Assert.True(dfGUIManager.Find(path).DoClick());
       PlayerLoop.RunFrame();
     }
 
     static void Type(string path, string text)
     {
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
       ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
       PlayerLoop.RunFrame();
     }
@@ -166,7 +166,7 @@ namespace EVVONEX.Tests
         b = Play(server, bDevice);
         Click("TownDialogAlt/MailButton");
         Shows("\"" + aName + ": Hello - Welcome\"");
-        SessionTests.RunFramesUntil(() => Regex.IsMatch(dfGUIManager.RenderText(), "UnreadMessageCountLabel \\(dfLabel\\) \"[345]\"")); // guild invite, guild mail, kick (and the system mail when due)
+        TestGame.RunFramesUntil(() => Regex.IsMatch(dfGUIManager.RenderText(), "UnreadMessageCountLabel \\(dfLabel\\) \"[345]\"")); // guild invite, guild mail, kick (and the system mail when due)
         var mail = dfGUIManager.RenderText();
         Quit(b);
 
@@ -204,7 +204,7 @@ namespace EVVONEX.Tests
         Click("FriendItemDialog/InviteButton");
         Click("SocialDialog/CloseButton");
         Click("TownDialogAlt/FriendsButton");
-        SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
         Click("SocialDialog/Friend" + aName.Substring(5));
         var aProfile = Shows("FriendLabel (dfLabel) \"Remove friend\"");
         Quit(b);
@@ -237,7 +237,7 @@ namespace EVVONEX.Tests
         var titles = Shows("TitleSelectDialog");
         Click("TitleSelectDialog/ListItemProtoSimObject(Clone)");
         Click("TitleSelectDialog/CloseButton");
-        SessionTests.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TitleSelectDialog>() == null);
+        TestGame.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TitleSelectDialog>() == null);
         Quit(a);
 
         Assert.Contains("NameLabel (dfLabel) \"" + name + "\"", profile);
@@ -255,7 +255,7 @@ namespace EVVONEX.Tests
         var a = Play(server);
         var session = EVVONEX.Hammer.Hammer.Session.SessionID;
         Click("TownDialogAlt/LinkAccountButton");
-        SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
         var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
         Quit(a);
 
@@ -271,7 +271,7 @@ namespace EVVONEX.Tests
       {
         var a = Play(server);
         var aName = Name;
-        SessionTests.RunFramesUntil(() => EVVONEX.Chat.ChatManager.Instance.Primary.ChannelDesc.IsValid);
+        TestGame.RunFramesUntil(() => EVVONEX.Chat.ChatManager.Instance.Primary.ChannelDesc.IsValid);
         Type("TownDialogAlt/InputBox", "Hello from A");
         Shows("MessageLabel (dfLabel) \"" + aName + ": Hello from A\"");
         Quit(a);

@@ -15,20 +15,17 @@ namespace EVVONEX.Tests
     [Fact]
     public void NotFoundSyncMeansNoGuildAndBlankNameIsRefusedLocally()
     {
-      var seen = new ConcurrentQueue<string>();
-      string url;
-      using (SessionTests.Serve(seen, path => "{\"error\":\"notfound\"}", out url))
+      using (var server = new TestGame.LoopbackServer(path => "{\"error\":\"notfound\"}"))
       {
-        while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog); // another test's town would poll this server
-        foreach (var town in Object.FindObjectsOfType<TownDialogAlt>()) Object.Destroy(town.gameObject);
-        PlayerLoop.RunFrame();
-        Hammer.Hammer.Session = new RPGSession(url);
+        var seen = server.Requests;
+        TestGame.End();
+        Hammer.Hammer.Session = new RPGSession(server.Url);
         var guilds = new OnlineGuildManager();
         int known = 0;
         bool synced = false;
         guilds.AddInitialGuildStateListener(() => known++);
         guilds.SyncGuild(() => synced = true, e => Assert.Fail(e));
-        SessionTests.RunFramesUntil(() => synced);
+        TestGame.RunFramesUntil(() => synced);
         Assert.Null(guilds.Guild);
         Assert.Equal(1, known);
         Assert.False(guilds.AttemptThrottledSync(null, null));

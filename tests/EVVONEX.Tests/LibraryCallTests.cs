@@ -103,7 +103,7 @@ namespace EVVONEX.Tests
       var ux = EVVONEX.Hammer.Hammer.UX;
       var root = new GameObject("Hammer");
       root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.UX != ux && dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null && AssetManager.Manifest != null);
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.UX != ux && dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null && AssetManager.Manifest != null);
       beforeTown();
       Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
       return root;
@@ -113,7 +113,7 @@ namespace EVVONEX.Tests
     {
       Texture2D texture = null;
       AssetManager.RequestAsset<Texture2D>(name, r => texture = r.asset);
-      SessionTests.RunFramesUntil(() => texture != null);
+      TestGame.RunFramesUntil(() => texture != null);
       return texture;
     }
 
@@ -142,12 +142,12 @@ namespace EVVONEX.Tests
           foreach (var key in new[] { AssetManager.GetCacheKey(town, true), AssetManager.GetCacheKey(town, false), "meta/unpacked/" + town.hash, AssetManager.GetCacheKey(icons, true) })
             File.Delete(AssetManager.GetCachePath(key));
         });
-        SessionTests.RunFramesUntil(() => AssetManager.IsUnpacked(town) && AssetManager.IsCached(AssetManager.GetCacheKey(icons, true), true));
+        TestGame.RunFramesUntil(() => AssetManager.IsUnpacked(town) && AssetManager.IsCached(AssetManager.GetCacheKey(icons, true), true));
         Assert.Equal("TownBackground", LoadAsset("UI/Textures/Town/TownBackground.png").name);
         AssetManager.Manifest.bundles.Add(new AssetManifest.BundleEntry { name = "missing", hash = "0123", packed = true });
         IAssetRequest<AssetBundle> missing = null;
         AssetManager.LoadAssetBundle("missing", r => missing = r);
-        SessionTests.RunFramesUntil(() => missing != null);
+        TestGame.RunFramesUntil(() => missing != null);
         Leave(root);
 
         Assert.Equal(new[] { icons.hash, town.hash }.OrderBy(h => h), server.ContentServed.OrderBy(h => h));

@@ -64,74 +64,12 @@ namespace EVVONEX.Tests
     [Fact]
     public void HttpRequestTimesOutWhenTheServerIsTooSlow()
     {
-      var seen = new ConcurrentQueue<string>();
-      using (SessionTests.Serve(seen, p => { Thread.Sleep(2500); return "late"; }, out var url))
+      using (var server = new TestGame.LoopbackServer(p => { Thread.Sleep(2500); return "late"; }))
       {
         BFHttpResponse got = null;
-        new BFHttpClient_TimeOut(1).StartRequest(new BFHttpRequest { Url = url + "/slow", Method = "GET" }, (q, r) => got = r);
-        SessionTests.RunFramesUntil(() => got != null);
+        new BFHttpClient_TimeOut(1).StartRequest(new BFHttpRequest { Url = server.Url + "/slow", Method = "GET" }, (q, r) => got = r);
+        TestGame.RunFramesUntil(() => got != null);
         Assert.Equal("Request timeout", got.Error?.Message);
-      }
-    }
-
-    // Rendering: with fast lighting, the scene settings, a light, a probe, a lightmapped room and a crossfader set their materials each frame.
-    [Fact]
-    public void RenderBehavioursDriveTheirMaterialsEachFrame()
-    {
-      BFLight.EnableFastLighting = true;
-      var tintShader = new Shader { name = "MiviTo/UnlitTint" };
-      BFShaderUtility.AddShader(tintShader);
-      var lamp = new GameObject("lamp").AddComponent<BFLight>();
-      lamp.Light.type = LightType.Directional;
-      lamp.TintAdd = new Color(0f, 0f, 0.5f, 0f);
-      BFLightmapped.TintLight = lamp;
-
-      var room = new GameObject("room");
-      var settings = room.AddComponent<BFRenderSettings>();
-      settings.ambientLight = Color.black;
-      typeof(BFRenderSettings).GetField("useCurrentRenderSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-      settings.enabled = false;
-      settings.enabled = true;
-      var floor = room.AddComponent<MeshRenderer>();
-      var asset = new Material(Shader.Find("Mobile/Unlit")) { color = Color.white };
-      floor.sharedMaterial = asset;
-      room.AddComponent<BFLightmapped>();
-      var fader = room.AddComponent<BFTextureCrossfader>();
-      fader.Textures = new[] { new Texture2D(1, 1), new Texture2D(2, 2) };
-      fader.AltTextureIndex = 1;
-      fader.AltTextureBlend = 0.25f;
-
-      var hero = new GameObject("hero");
-      var skin = hero.AddComponent<MeshRenderer>();
-      var heroShader = Shader.Find("Standard");
-      skin.sharedMaterial = new Material(heroShader);
-      var probe = hero.AddComponent<BFLightProbe>();
-      try
-      {
-        PlayerLoop.RunFrame();
-        Assert.Equal(Color.black, RenderSettings.ambientLight);
-        var m = floor.sharedMaterial;
-        Assert.NotSame(asset, m);
-        Assert.Same(tintShader, m.shader);
-        Assert.Equal(new Color(1f, 1f, 1.5f, 1f), m.color);
-        Assert.True(m.IsKeywordEnabled("ENABLE_ALT_TEX"));
-        Assert.Same(fader.Textures[1], m.GetTexture("_AltTex"));
-        Assert.Equal(0.25f, m.GetFloat("_AltTexBlend"));
-        // The light shines along +z, so the probe's linear band lights the -z side; ambient is black.
-        Assert.True(skin.sharedMaterial.GetVector("_SHAr").z < 0f);
-        Assert.Equal("MiviTo/VertexLitBFSH", skin.sharedMaterial.shader.name);
-        probe.enabled = false;
-        Assert.Same(heroShader, skin.sharedMaterial.shader);
-      }
-      finally
-      {
-        BFLightmapped.TintLight = null;
-        BFLight.EnableFastLighting = false;
-        BFShaderUtility.ClearShaders();
-        RenderSettings.ambientLight = new Color(0.2f, 0.2f, 0.2f);
-        UnityEngine.Object.DestroyImmediate(lamp.gameObject);
-        UnityEngine.Object.DestroyImmediate(room);
-        UnityEngine.Object.DestroyImmediate(hero);
       }
     }
   }

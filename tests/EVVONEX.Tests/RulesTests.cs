@@ -51,15 +51,14 @@ namespace EVVONEX.Tests
       Assert.Throws<InvalidOperationException>(() => sim.ProcessCommand(new AnonymousActionCommand(8)));
       Assert.Single(seen);
 
-      string url;
-      using (SessionTests.Serve(new ConcurrentQueue<string>(), path => "{}", out url))
+      using (var server = new TestGame.LoopbackServer(path => "{}"))
       {
-        var ux = new RPGUX(sim, new EVVONEX.Session.RPGSession(url));
+        var ux = new RPGUX(sim, new EVVONEX.Session.RPGSession(server.Url));
         new SimActionEffect { ID = 7, Params = new Dictionary<string, Expression> { { "ok", L(true) }, { "n", L(5) }, { "first", L(true) } } }.Execute(ux.Context);
         ux.Manager.Update();
         Assert.Single(seen);
         ux.Session.FlushQueuedCommands();
-        SessionTests.RunFramesUntil(() => seen.Count == 2);
+        TestGame.RunFramesUntil(() => seen.Count == 2);
       }
     }
 

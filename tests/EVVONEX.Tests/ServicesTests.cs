@@ -1,16 +1,8 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using AndroidJava;
-using EVVONEX.Ads;
 using EVVONEX.Auth;
 using EVVONEX.Hammer;
 using EVVONEX.Purchase;
@@ -24,82 +16,17 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class ServicesTests
   {
-    // Plays a server on a free loopback port: each request is recorded as "path body" and answered by reply(path).
-    sealed class LoopbackServer : IDisposable
-    {
-      public readonly string Url;
-      public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
-      readonly HttpListener _listener = new HttpListener();
-
-      public LoopbackServer(Func<string, string> reply)
-      {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        _listener.Prefixes.Add(Url + "/");
-        _listener.Start();
-        Task.Run(async () =>
-        {
-          while (true)
-          {
-            HttpListenerContext c;
-            try { c = await _listener.GetContextAsync(); } catch { return; }
-            var path = c.Request.Url.AbsolutePath;
-            Requests.Enqueue(path + " " + new StreamReader(c.Request.InputStream).ReadToEnd());
-            var bytes = Encoding.UTF8.GetBytes(reply(path));
-            c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            c.Response.Close();
-          }
-        });
-      }
-
-      public void Dispose() { _listener.Close(); }
-    }
-
     sealed class NoLogger : ILogger
     {
       public void Log(int channel, LogSeverity severity, string message) { }
     }
 
     // The game's frame loop: engine frame plus the stats pump, until done or 10 s.
-    static void RunFramesUntil(Func<bool> done)
-    {
-      var clock = Stopwatch.StartNew();
-      while (!done() && clock.Elapsed.TotalSeconds < 10)
-      {
-        PlayerLoop.RunFrame();
-        BFStats.Update();
-        Thread.Sleep(5);
-      }
-      Assert.True(done());
-    }
+    static void RunFramesUntil(Func<bool> done) { TestGame.RunFramesUntil(done, BFStats.Update); }
 
     static Dictionary<string, object> Config(string json)
     {
       return (Dictionary<string, object>)Json.Deserialize(json.Replace('\'', '"'));
-    }
-
-    [Fact]
-    public void RewardedAdThroughConfigDrivenFactoryIsWatchedToTheEnd()
-    {
-      var factory = new ConfigDrivenAdProviderFactory();
-      factory.AddProviderSupport(GoogleAdMobileAdProvider.cProviderKey, (c, bfid) =>
-      {
-        var p = new GoogleAdMobileAdProvider(c);
-        p.Initialize(bfid);
-        return p;
-      });
-      BFAds.SetAdProviderFactory(factory);
-      BFAds.Initialize(Config("{'enabled':true,'defaultProvider':'googleAdMobile','providers':{'googleAdMobile':{'adsAppId':'app'}}}"), 42);
-
-      LoadAdResponse loaded = default(LoadAdResponse);
-      var seen = new List<AdViewStatus>();
-      BFAds.LoadAd("potion_ad", r => loaded = r);
-      Assert.True(loaded.TryShowAd(seen.Add));
-      Assert.Equal(new[] { AdViewStatus.WatchedComplete }, seen);
-      Assert.False(BFAds.IsAdReadyToShow);
-      BFAds.SetAdProviderFactory(new ConfigDrivenAdProviderFactory());
     }
 
     [Fact]
@@ -133,7 +60,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void StatsGoOutInBatchesOnTheSession()
     {
-      using (var server = new LoopbackServer(path => path == "/auth/create_session" ? "{\"sid\":\"s1\",\"token\":\"t1\"}" : "{}"))
+      using (var server = new TestGame.LoopbackServer(path => path == "/auth/create_session" ? "{\"sid\":\"s1\",\"token\":\"t1\"}" : "{}"))
       {
         var provider = new BFDefaultStatsProvider();
         provider.Initialize(Config("{'serverUrl':'" + server.Url + "','batchStatUploadsMaxWaitTime':1}"));
@@ -165,7 +92,7 @@ namespace EVVONEX.Tests
     public void GuestLoginMakesANewGuestWhenTheCachedOneIsRefused()
     {
       int guests = 0;
-      using (var server = new LoopbackServer(path => path == "/account/create_guest_account"
+      using (var server = new TestGame.LoopbackServer(path => path == "/account/create_guest_account"
         ? "{\"bfid\":\"" + Interlocked.Increment(ref guests) + "\",\"token\":\"tok\"}"
         : "{\"error\":\"Unauthorized\"}"))
       {

@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace EVVONEX.Tests
@@ -7,46 +6,31 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class StartTests
   {
-    // The start, offline: Hammer loads the shipped proto data, starts a game on it and shows the title; a tap opens the town.
+    // Job 1 as run: Hammer on the game server's stand-in makes this device's guest and opens the session with it, shows the
+    // title from the shipped data; a tap opens the town, whose "main menu shown" stat goes out under the game session.
     [Fact]
-    public void StartShowsTheTitleAndATapOpensTheTown()
-    {
-      EVVONEX.Hammer.Hammer.Session = null;
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>();
-      PlayerLoop.RunFrame();
-      PlayerLoop.RunFrame();
-      var title = dfGUIManager.RenderText();
-      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
-      var screen = dfGUIManager.RenderText();
-      UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<TownDialogAlt>());
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
-
-      Assert.Contains("TapToPlayLabel (dfLabel) \"Tap to play\"", title);
-      Assert.Contains("  ShopButton (dfButton)", screen);
-      Assert.DoesNotContain("TitleDialog", screen);
-    }
-
-    // Online: the town's "main menu shown" stat goes out on the stats session, under the game session, to the server's stand-in.
-    [Fact]
-    public void TownShownStatReachesTheServer()
+    public void StartSignsInAsGuestShowsTheTitleAndATapOpensTheTown()
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        EVVONEX.Hammer.Hammer.Session = null;
-        var root = new GameObject("Hammer");
-        root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-        SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+        EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
+        var root = TestGame.StartOn(server.Url);
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+        var title = dfGUIManager.RenderText();
         Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-        SessionTests.RunFramesUntil(() => server.Stats.Any(s => (string)s["n"] == "main_menu"));
-        UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<TownDialogAlt>());
-        Object.Destroy(root);
-        PlayerLoop.RunFrame();
+        TestGame.RunFramesUntil(() => server.Stats.Any(s => (string)s["n"] == "main_menu"));
+        var screen = dfGUIManager.RenderText();
+        var session = EVVONEX.Hammer.Hammer.Session.SessionID;
+        var guest = EVVONEX.Auth.BFAuth.GetCachedAuthData("bfguest");
+        TestGame.End(root);
 
-        Assert.Equal(EVVONEX.Hammer.Hammer.Session.SessionID, server.Stats.First(s => (string)s["n"] == "main_menu")["server_sid"]);
-        EVVONEX.Hammer.Hammer.Session = null;
+        Assert.Contains("TapToPlayLabel (dfLabel) \"Tap to play\"", title);
+        Assert.Contains("  ShopButton (dfButton)", screen);
+        Assert.DoesNotContain("TitleDialog", screen);
+        Assert.Equal("bfguest", guest.provider);
+        Assert.NotNull(guest.bfid);
+        Assert.NotNull(session);
+        Assert.Equal(session, server.Stats.First(s => (string)s["n"] == "main_menu")["server_sid"]);
       }
     }
   }

@@ -22,9 +22,9 @@ namespace EVVONEX.Tests
     static GameObject StartTown(GameServer.LocalGameServer server)
     {
       var root = StartOn(server.Url);
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
       Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
+      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
       return root;
     }
 
@@ -44,16 +44,16 @@ namespace EVVONEX.Tests
       using (var server = new GameServer.LocalGameServer())
       {
         var root = StartTown(server);
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferButton"));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferButton"));
         var town = dfGUIManager.RenderText();
         var seen = new System.Collections.Generic.List<string>();
         foreach (var button in new[] { "ShopButton", "MailButton", "DailyRewardsButton", "FriendsButton", "PVEButton", "CraftButton", "CollectionButton", "TowerButton" })
         {
           Assert.True(dfGUIManager.Find("TownDialogAlt/" + button).DoClick());
-          SessionTests.RunFramesUntil(() => !(UIManager.Instance.TopDialog is TownDialogAlt) && UIManager.Instance.TopDialog.IsShowing);
+          TestGame.RunFramesUntil(() => !(UIManager.Instance.TopDialog is TownDialogAlt) && UIManager.Instance.TopDialog.IsShowing);
           seen.Add(dfGUIManager.RenderText().Split('\n').First(l => l.StartsWith("  TitleLabel")).Trim());
           UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
-          SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt);
+          TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt);
         }
         End(root);
 
@@ -72,7 +72,7 @@ namespace EVVONEX.Tests
       using (var server = new GameServer.LocalGameServer()) url = server.Url;
       EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
       var root = StartOn(url);
-      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is MessageBox && UIManager.Instance.TopDialog.IsShowing);
+      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is MessageBox && UIManager.Instance.TopDialog.IsShowing);
       var screen = dfGUIManager.RenderText();
       End(root);
 
@@ -93,12 +93,12 @@ namespace EVVONEX.Tests
         var stranger = new EVVONEX.Session.RPGSession(server.Url);
         bool answered = false;
         stranger.UserRequest(EVVONEX.Session.RPGSession.UserRequestType.Send, "/game/mail/unread_count", r => answered = true);
-        SessionTests.RunFramesUntil(() => answered);
+        TestGame.RunFramesUntil(() => answered);
         session.NewSessionRequested = true;
         Assert.True(dfGUIManager.Find("TownDialogAlt/MailButton").DoClick());
-        SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is MailDialog);
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is MailDialog);
         UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
-        SessionTests.RunFramesUntil(() => session.SessionID != old);
+        TestGame.RunFramesUntil(() => session.SessionID != old);
         End(root);
 
         Assert.True(stranger.NewSessionRequested);

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using EVVONEX.Core.BFScript;
+using EVVONEX.PELMEVEL.ProtoData;
+using EVVONEX.PELMEVEL.RPG;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // What the tests share: the frame loop, a server on loopback, effects that count or record, the game started and ended.
+  static class TestGame
+  {
+    // A server on a free loopback port: each request is recorded as "path body" and answered by reply(path).
+    internal sealed class LoopbackServer : IDisposable
+    {
+      public readonly string Url;
+      public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+      readonly HttpListener _listener = new HttpListener();
+
+      public LoopbackServer(Func<string, string> reply)
+      {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        _listener.Prefixes.Add(Url + "/");
+        _listener.Start();
+        Task.Run(async () =>
+        {
+          while (true)
+          {
+            HttpListenerContext c;
+            try { c = await _listener.GetContextAsync(); } catch { return; }
+            var path = c.Request.Url.AbsolutePath;
+            Requests.Enqueue(path + " " + new StreamReader(c.Request.InputStream).ReadToEnd());
+            var bytes = Encoding.UTF8.GetBytes(reply(path));
+            c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            c.Response.Close();
+          }
+        });
+      }
+
+      public void Dispose() { _listener.Close(); }
+    }
+
+    // The engine's frames (each followed by pump) until done, for 10 s at the most.
+    internal static void RunFramesUntil(Func<bool> done, System.Action pump = null)
+    {
+      var clock = Stopwatch.StartNew();
+      while (!done() && clock.Elapsed.TotalSeconds < 10)
+      {
+        PlayerLoop.RunFrame();
+        pump?.Invoke();
+        Thread.Sleep(5);
+      }
+      Assert.True(done());
+    }
+
+    internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
+
+    internal class Count : Effect
+    {
+      public int N;
+      public override void Execute(IScriptInspectable context_) => N++;
+    }
+
+    internal class Record : Effect
+    {
+      public List<object> Seen;
+      public Expression What;
+      public override void Execute(IScriptInspectable context_) => Seen.Add(What.Evaluate(context_));
+    }
+
+    // The start: Hammer on the game server at url.
+    internal static GameObject StartOn(string url)
+    {
+      EVVONEX.Hammer.Hammer.Session = null;
+      var root = new GameObject("Hammer");
+      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = url;
+      return root;
+    }
+
+    // The start on the server's stand-in, the title tapped, the town on top and taking taps.
+    internal static GameObject StartTown(GameServer.LocalGameServer server)
+    {
+      var root = StartOn(server.Url);
+      RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
+      RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
+      return root;
+    }
+
+    // A player playing on data (null: the shipped data, its functions given to the sim as the start gives them), with no
+    // server behind it; booted, Hammer boots first and its title is put away. before sees the sim before the game starts.
+    internal static RPGSim StartGame(RPGData data = null, bool boot = false, Dictionary<string, IProtoValue> values = null, System.Action<RPGSim> before = null)
+    {
+      if (boot)
+      {
+        new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
+        PlayerLoop.RunFrame();
+        UIManager.Instance.HideAndUnloadTitleDialog();
+      }
+      RPGData.LoadedData = data ?? Core.Serialization.BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, Resources.Load<TextAsset>("ProtoData").bytes);
+      RPGData.LoadedData.ProtoSimObjects ??= new Dictionary<int, ProtoSimObject>();
+      RPGData.LoadedData.PlayerRanks ??= new List<ProtoRank> { new ProtoRank() };
+      RPGData.LoadedData.RPGSimCommands ??= new Dictionary<string, ProtoCommand>();
+      var sim = new RPGSim();
+      new Player(new ProtoPlayer { Name = "player", Values = new ProtoValueCollection { Values = values }, UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
+      if (data == null)
+      {
+        var functions = new ValueCollection();
+        functions.Initialize(RPGData.LoadedData.GlobalFunctions, sim.Context, sim);
+        sim.Context.Import(functions);
+      }
+      before?.Invoke(sim);
+      EVVONEX.Hammer.Hammer.StartGame(sim);
+      return sim;
+    }
+
+    // Leaves nothing for the next test: every dialog popped, Hammer and any town gone (a town left would poll its server,
+    // a sign-in left would go on against it), a frame run.
+    internal static void End(GameObject root = null)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      UIManager.Instance.HideConnectingPopUp();
+      foreach (var town in UnityEngine.Object.FindObjectsOfType<TownDialogAlt>()) UnityEngine.Object.Destroy(town.gameObject);
+      if (root != null) UnityEngine.Object.Destroy(root);
+      if (EVVONEX.Hammer.Hammer.Instance != null) UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      PlayerLoop.RunFrame();
+      EVVONEX.Hammer.Hammer.Session = null;
+    }
+  }
+}
