@@ -21,22 +21,15 @@ namespace EVVONEX.Tests
 
     static GameObject StartTown()
     {
-      EVVONEX.Hammer.Hammer.Session = null;
       server = new GameServer.LocalGameServer();
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-      TestGame.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
-      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
+      var root = TestGame.StartTown(server);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
       return root;
     }
 
     static void End(GameObject root)
     {
-      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
-      EVVONEX.Hammer.Hammer.Session = null;
+      TestGame.End(root);
       server.Dispose();
     }
 

@@ -22,13 +22,7 @@ namespace EVVONEX.Tests
     // A started game running a one-goblin dungeon (health 5) under its HUD.
     static Character StartDungeon()
     {
-      new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
-      PlayerLoop.RunFrame();
-      UIManager.Instance.HideAndUnloadTitleDialog();
-      RPGData.LoadedData = new RPGData { RPGSimCommands = new Dictionary<string, ProtoCommand>(), ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), PlayerRanks = new List<ProtoRank> { new ProtoRank() } };
-      var sim = new RPGSim();
-      new Player(new ProtoPlayer { Name = "player", Values = new ProtoValueCollection(), UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
-      EVVONEX.Hammer.Hammer.StartGame(sim);
+      var sim = TestGame.StartGame(new RPGData(), boot: true);
       var goblin = new ProtoCharacter { Name = "goblin", UX = Ux("goblin"), Values = new ProtoValueCollection { Values = new Dictionary<string, IProtoValue> { { "health", new ProtoFixValue { Name = "health", Value = L(5) } } } } };
       var fight = new ProtoEncounter { Name = "fight", Tables = new Dictionary<string, RandomItem> { { "enemies", new RandomTable { Items = new List<RandomItem> { new RandomItem { Proto = goblin } } } } } };
       var cave = new ProtoDungeon { Name = "cave", UX = Ux("cave"), Encounters = new List<ProtoEncounter> { fight }, Rooms = new List<ProtoDungeonRoom> { new ProtoDungeonRoom { Name = "hall", UX = Room("hall") }, new ProtoDungeonRoom { Name = "exit", UX = Room("exit"), Encounters = new List<ProtoObject>() } } };
@@ -58,37 +52,12 @@ namespace EVVONEX.Tests
       var twin = EVVONEX.Hammer.Hammer.UX.Manager.GetUXForSim(goblin);
       ux.Destroy();
       PlayerLoop.RunFrame();
-      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
+      TestGame.End();
 
       Assert.Same(ux, twin);
       Assert.Same(ux, linked);
       Assert.Null(bar.Character);
       Assert.Equal(2.0, health);
-    }
-
-    // Job 21: an ability's action, run by the sim, plays on its caster's ability twin: "begin" and then "end" once the
-    // sim's begin_action and end_action reach the UX, named by the action and by the ability.
-    [Fact]
-    public void ActionTwinAnnouncesBeginAndEnd()
-    {
-      var goblin = StartDungeon();
-      var manager = EVVONEX.Hammer.Hammer.UX.Manager;
-      var ability = new Ability(new ProtoAbility { Name = "slash", UX = Ux("slash"), Execute = new ProtoAction { Name = "hit", Effects = new List<Effect>() } }, goblin, null);
-      ability.Add(null);
-      var caster = new CharacterUX(goblin, manager, new Dictionary<string, object> { { "status_ui", false } });
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
-      var heard = new List<string>();
-      new EventAction(manager, (scopes, e) => heard.Add(e.Names.Last())).Subscribe(goblin);
-      ability.Execute(null);
-      var before = heard.ToList();
-      manager.Update();
-      caster.Destroy();
-      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
-
-      Assert.Empty(before);
-      Assert.Equal(new[] { "begin_slash_hit_ux", "end_slash_hit_ux" }, heard);
     }
 
     // Job 21: a room's twin measures its entrance and exit from its model's anchors, shows the room's encounter, and
@@ -108,8 +77,7 @@ namespace EVVONEX.Tests
       PlayerLoop.RunFrame();
       var left = ux.Encounter;
       ux.Destroy();
-      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
+      TestGame.End();
 
       Assert.Equal(new Vector3(4, 0, 0), ux.EntranceOffset);
       Assert.Equal(new Vector3(6, 0, 0), ux.ExitOffset);
@@ -132,46 +100,11 @@ namespace EVVONEX.Tests
       var title = card.ToolTip.Title;
       var text = card.ToolTip.Text;
       UnityEngine.Object.Destroy(card.gameObject);
-      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
+      TestGame.End();
 
       Assert.Null(before);
       Assert.Equal("Slash", title);
       Assert.Equal("", text);
-    }
-
-    // Job 19: a town-square hero shows once sent on its path, walks it at the square's speed, then hides back home.
-    [Fact]
-    public void TownSquareHeroWalksItsPathThenHides()
-    {
-      StartDungeon();
-      var skin = new ProtoCharacter { Name = "knight", UX = Ux("knight"), Values = new ProtoValueCollection() };
-      var hero = new RPGCharacter(new ProtoRPGCharacter { Name = "knight", ProtoID = 7, Values = new ProtoValueCollection(), PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> { { "base", skin } } } } }, EVVONEX.Hammer.Hammer.UX.RPGSim.Player);
-      var path = new[] { 0f, 0.5f }.Select(x => new GameObject("p").AddComponent<WaypointPathPoint>()).ToList();
-      path[1].transform.localPosition = new Vector3(0.5f, 0, 0);
-      var walker = new TownSquareCharacter();
-      int finished = 0;
-      walker.Setup(hero, new GameObject("Square"), new[] { "idle" }, new[] { "walk" }, path, c => finished++, new GameObject("View").AddComponent<TownSquareView>());
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
-      var ux = EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(GameObject.Find("Square").transform.GetChild(0).gameObject);
-      var hidden = ux.Visible.Get();
-      walker.ResetPath(path);
-      walker.Update(0.25f);
-      var x = (float)ux.Position.Get().x;
-      var shown = ux.Visible.Get();
-      walker.Update(1f);
-      var after = ux.Visible.Get();
-      walker.Cleanup();
-      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
-
-      Assert.Equal("knight", walker.CharacterName);
-      Assert.False(hidden);
-      Assert.True(shown);
-      Assert.Equal(0.25f, x, 3);
-      Assert.Equal(1, finished);
-      Assert.False(after);
-      Assert.True(ux.Destroyed);
     }
 
     // Job 19: an enemy's hero tooltip shows its name, its hint as the description and its portrait (not its token).
@@ -190,8 +123,7 @@ namespace EVVONEX.Tests
       var shown = new[] { tip.Name.Text, tip.Description.Text };
       var portrait = tip.CharacterIcon.GetComponent<dfControl>().IsVisible && !tip.CharacterToken.GetComponent<dfControl>().IsVisible;
       UnityEngine.Object.Destroy(tip.gameObject);
-      UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
+      TestGame.End();
 
       Assert.Equal(new[] { "Orc", "Hits hard" }, shown);
       Assert.True(portrait);

@@ -36,9 +36,7 @@ namespace EVVONEX.Tests
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       UIManager.Instance.HideConnectingPopUp();
       TestGame.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
-      EVVONEX.Hammer.Hammer.Session = null;
+      TestGame.End(root);
       return BFAuth.GetCachedAuthData("bfguest");
     }
 
@@ -218,6 +216,7 @@ namespace EVVONEX.Tests
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", card);
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", aProfile.Substring(aProfile.IndexOf("PlayerProfileDialog")));
         Assert.Contains("PlayerProfileDialog", aProfile);
+        Assert.DoesNotContain("Tab_currency", aProfile); // another player's profile: no currencies
         Assert.Contains("FriendLabel (dfLabel) \"Remove friend\"", bProfile);
       }
     }

@@ -12,10 +12,8 @@ namespace EVVONEX.Tests
   {
     static GameObject Start()
     {
-      EVVONEX.Hammer.Hammer.Session = null;
-      var root = new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
-      PlayerLoop.RunFrame();
-      PlayerLoop.RunFrame();
+      var root = TestGame.StartOn(null);
+      TestGame.Frames(2);
       Tap("TitleDialog/TapToPlayLabel");
       return root;
     }
@@ -31,13 +29,6 @@ namespace EVVONEX.Tests
       var box = UIManager.Instance.GetTopDialog<MessageBox>();
       Assert.True((ok_ ? box.OkButton : box.CancelButton).DoClick(), dfGUIManager.RenderText());
       for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
-    }
-
-    static void Stop(GameObject root)
-    {
-      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
     }
 
     // Collection -> Knight: the card shows the hero, its power, and the data's tier bar and element sprite; the fire slot lists the fire runes; the first
@@ -80,7 +71,7 @@ namespace EVVONEX.Tests
       TapBox(true); // the warning's OK
       var left = player.Runes.Values.Select(r => r.Proto.Name).ToList();
       var slot = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>();
-      Stop(root);
+      TestGame.End(root);
 
       Assert.Contains("Hero (dfButton) \"Knight\"", heroes);
       Assert.Contains("Hero (dfButton) \"Mage\"", heroes);
@@ -117,7 +108,7 @@ namespace EVVONEX.Tests
       for (int i = 0; i < 40 && evos.ScriptGetAs("fire_evo", 0) < 2; i++) { button.SendMouseEvent("OnMouseHover"); PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); } // the repeat runs on real time
       button.SendMouseEvent("OnMouseUp");
       var held = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
-      Stop(root);
+      TestGame.End(root);
 
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite ] [color gold]3[/color]\"", before);
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite gold] [color gold]50[/color]\"", before);
@@ -139,7 +130,7 @@ namespace EVVONEX.Tests
       Tap("AetherConversionDialog/ActionButton");
       var player = EVVONEX.Hammer.Hammer.Sim.Player;
       var after = new object[] { player.ScriptGetAs("aether", 0L), player.ScriptGetAs<object>("excess_tier_points", null).ScriptGetAs("knight", -1L), UIManager.Instance.TopDialog.GetType().Name };
-      Stop(root);
+      TestGame.End(root);
 
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", screen);
       Assert.Contains("QuantityLabel (dfLabel) \"1,200 Aether\"", screen);
@@ -161,7 +152,7 @@ namespace EVVONEX.Tests
       var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
       for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
       var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
-      Stop(root);
+      TestGame.End(root);
       PlayerLoop.RunFrame(); // the square goes with the town
 
       Assert.Equal(2, heroes.Count);
@@ -178,7 +169,7 @@ namespace EVVONEX.Tests
       var floors = UIManager.Instance.GetTopDialog<TowerDialog>().ItemsPanel.GetComponentsInChildren<TowerSection>().Select(s => s.ChestSprite.SpriteName).ToList();
       Tap("TowerDialog/ItemsPanel/TowerSection(Clone)/LevelPanel/ChestSprite");
       var loot = dfGUIManager.RenderText();
-      Stop(root);
+      TestGame.End(root);
 
       Assert.Equal(new[] { "chestGoldIcon", "chestSilverIcon", "chestWoodIcon" }, floors);
       Assert.Contains("TitleLabel (dfLabel) \"Floor 3\"", loot);

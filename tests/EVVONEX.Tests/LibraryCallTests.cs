@@ -119,9 +119,7 @@ namespace EVVONEX.Tests
 
     static void Leave(GameObject root)
     {
-      UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<TownDialogAlt>());
-      UnityEngine.Object.Destroy(root);
-      PlayerLoop.RunFrame();
+      TestGame.End(root);
       AssetManager.Cleanup(); // as a new run of the program
     }
 
@@ -159,7 +157,6 @@ namespace EVVONEX.Tests
         Assert.Equal("TownBanner", LoadAsset("UI/Textures/Town/TownBanner.png").name);
         Leave(root);
         Assert.Equal(2, server.ContentServed.Count);
-        EVVONEX.Hammer.Hammer.Session = null;
         AssetManager.Manifest = null;
       }
     }

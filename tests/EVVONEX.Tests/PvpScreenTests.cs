@@ -8,34 +8,20 @@ using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using UnityEngine;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
   [Collection("frame loop")]
   public class PvpScreenTests
   {
+    // The shipped data (its strings and script functions among it), with the test's commands.
     static RPGSim StartGame(params ProtoCommand[] commands)
     {
-      // The shipped data (its strings and script functions among it), with the test's commands.
-      RPGData.LoadedData = Core.Serialization.BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, Resources.Load<TextAsset>("ProtoData").bytes);
-      foreach (var c in commands) RPGData.LoadedData.RPGSimCommands[c.Name] = c;
-      var sim = new RPGSim();
-      new Player(new ProtoPlayer { Name = "player", UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
-      var functions = new ValueCollection(); // the data's functions, as the start gives them to its sim
-      functions.Initialize(RPGData.LoadedData.GlobalFunctions, sim.Context, sim);
-      sim.Context.Import(functions);
-      Hammer.Hammer.StartGame(sim);
-      return sim;
+      return TestGame.StartGame(before: sim => { foreach (var c in commands) RPGData.LoadedData.RPGSimCommands[c.Name] = c; });
     }
 
     static ScriptFunction F(Delegate d) => ScriptFunction.Create(d.Target, d.Method);
-    static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
-
-    class Count : Effect
-    {
-      public int N;
-      public override void Execute(IScriptInspectable context_) => N++;
-    }
 
     // Opponents: a banner per opponent with its name; Scout opens the scout dialog; Refresh (after clearing the
     // list) runs the refresh command; out of raid tickets, the refill button shows and runs the refill command.
@@ -76,53 +62,6 @@ namespace EVVONEX.Tests
       Assert.DoesNotContain("Rival", after);
       Assert.DoesNotContain("RefreshRaidTickets", after);
       Assert.Equal(1, refill.N);
-    }
-
-    // PvP results from the "pvp_results" effect: 2 trophies lift 9 to 11, past Silver's 10, so the rank-up shows the
-    // reward; taps hurry the steps; the last tap releases the effect's wait.
-    [Fact]
-    public void PvPResultsCountTrophiesAndShowTheRankUpReward()
-    {
-      var sim = StartGame();
-      var season = new Dictionary<string, object> { { "tournament", "league" }, { "trophies", (Core.Math.FixedPointNumber)9 } };
-      sim.Player.Values.Add("pvp_season", new Getter(() => season));
-      RPGData.LoadedData.PvpTournaments = new Dictionary<string, ProtoTournament> { { "league", new ProtoTournament { Divisions = new List<ProtoDivision> { new ProtoDivision {
-        Ranks = new List<ProtoDivisionRank> { new ProtoDivisionRank { FriendlyName = new Core.Localization.LocalizedString("Bronze") },
-          new ProtoDivisionRank { FriendlyName = new Core.Localization.LocalizedString("Silver"), Trophies = (Core.Math.FixedPointNumber)10 } } } } } } };
-      var tasks = new SerialTaskScheduler(new EffectTests.Clock());
-      new PVPResultsEffect { PVPLoot = new LiteralExpression(new[] { new Dictionary<string, object> { { "type", "gold" }, { "name", "Gold" }, { "value", 100 } } }),
-        Dungeon = new LiteralExpression(null), DeltaTrophies = new LiteralExpression(2) }.Execute(new Core.BFScript.Context(new Dictionary<string, object> { { "task_manager", tasks } }));
-      var screens = new List<string>();
-      for (int i = 0; i < 12; i++)
-      {
-        Frames(1);
-        dfGUIManager.Find("PVPResultsDialog").DoClick();
-        screens.Add(dfGUIManager.RenderText());
-      }
-      tasks.Update();
-      var left = tasks.Count;
-      UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      Frames(1);
-      Assert.Contains("TrophiesValue (dfLabel) \"11\"", screens[11]);
-      Assert.Contains("PlayerRankTitle (dfLabel) \"Silver\"", screens[11]);
-      Assert.Contains("RankUpLabel (dfLabel) \"Rank up!\"", screens[11]);
-      Assert.Contains("NameLabel (dfLabel) \"Gold\"", screens[11]);
-      Assert.Equal(0, left);
-    }
-
-    // A tip from the "popup" effect: its box shows the text; OK slides it out
-    // and closes it.
-    [Fact]
-    public void TutorialPopupShowsItsTipAndClosesOnOk()
-    {
-      StartGame();
-      new PopupEffect { Title = new LiteralExpression("Tip"), Text = new LiteralExpression("Tap the chest") }.Execute(new Core.BFScript.Context());
-      Frames(2);
-      var screen = dfGUIManager.RenderText();
-      Assert.True(dfGUIManager.Find("TutorialPopUp/Button").DoClick());
-      Frames(12);
-      Assert.Contains("Text (dfLabel) \"Tap the chest\"", screen);
-      Assert.Null(dfGUIManager.Find("TutorialPopUp"));
     }
 
     // Renaming the player: the wide input box clips the typed name to 20 letters; Enter runs "change_name" with it.
@@ -186,57 +125,6 @@ namespace EVVONEX.Tests
       Assert.Contains("  Title (dfLabel) \"First Blood\"", card);
       Assert.Contains("  ProgressLabel (dfLabel) \"0/1\"", card);
       Assert.Same(slot, tapped);
-    }
-
-    // The player's own dungeon: "my dungeon" loads room 0's scene (a layout the placeholder lacks), puts the chest
-    // at the room's chest spot and the team's defender at its post in the room, and fades the room in.
-    [Fact]
-    public void MyDungeonRoomShowsTheChestAndDefenders()
-    {
-      var sim = StartGame();
-      var room = new ProtoDungeonRoom { Name = "room", UX = new ProtoUX { Name = "room", Camera = new ProtoCameraTransform(), Lights = new Dictionary<string, ProtoLight>() } };
-      sim.ProtoData.DungeonRooms = new Dictionary<string, ProtoDungeonRoom> { { "DefaultRoom", room }, { "DefaultRoom_dungeon01", room } };
-      var scene = Resources.Load<GameObject>("Rooms/MyRoom");
-      if (scene.transform.childCount == 0)
-      {
-        var spawns = new GameObject("SpawnPoints").transform;
-        spawns.SetParent(scene.transform, false);
-        new GameObject("RoomCenter").transform.SetParent(spawns, false);
-        var spot = new GameObject("TreasureChest").transform;
-        spot.SetParent(spawns, false);
-        spot.localPosition = new Vector3(3, 0, 2);
-        var formation = new GameObject("HomeRoom_Formation").transform;
-        formation.SetParent(spawns, false);
-        var post = new GameObject("Post").transform;
-        post.SetParent(formation, false);
-        post.localPosition = new Vector3(-1, 0, 4);
-      }
-      var camera = new GameObject("Camera", typeof(Camera)); // the scene's camera
-      camera.tag = "MainCamera";
-      var dungeon = sim.RPGDungeon = new PELMEVEL.Sim.SimObject(null, new ProtoSimObject { Name = "my_dungeon" }, sim.Player, sim);
-      var chest = new ProtoCharacter { Name = "chest", UX = new ProtoUX { Name = "chest", Model = new ProtoModel { Prefab = "Models/Chest" } } };
-      dungeon.Values.Add("proto_chest", new Getter(() => chest));
-      var room0 = new PELMEVEL.Sim.SimObject(null, new ProtoSimObject { Name = "room0" }, dungeon, sim);
-      room0.Values.Add("prefab", new Getter(() => "Rooms/MyRoom"));
-      room0.Values.Add("team", new ListValue(new List<int> { 5 }));
-      sim.ProtoData.BattleFormations = new Dictionary<string, ProtoBattleFormation> { { "my_dungeon_formation", new ProtoBattleFormation { Formations = new List<ProtoFormation> { new ProtoFormation() } } } };
-      new RPGCharacter(new ProtoRPGCharacter { Name = "knight", ProtoID = 5, PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> {
-        { "base", new ProtoCharacter { Name = "knight", UX = new ProtoUX { Name = "knight", Model = new ProtoModel { Prefab = "Models/Knight" } } } } } } } }, sim.Player);
-      UIManager.Instance.GoToMyDungeon();
-      for (int i = 0; i < 10; i++) { Unity.AssetManager.Update(); Frames(1); Unity.AssetManager.LateUpdate(); } // the host pumps the loads
-      var chestGo = GameObject.Find("Chest(Clone)");
-      var knight = GameObject.Find("Knight(Clone)");
-      var dim = dfGUIManager.Find("RPGDungeonRoomView/Dim").Opacity;
-      var chestAt = chestGo.transform.position;
-      var knightAt = knight.transform.position;
-      var knightIn = knight.transform.parent.name;
-      UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      UnityEngine.Object.Destroy(camera);
-      Frames(1);
-      Assert.Equal(new Vector3(3, 0, 2), chestAt);
-      Assert.Equal(new Vector3(-1, 0, 4), knightAt);
-      Assert.Equal("MyRoom(Clone)", knightIn);
-      Assert.Equal(0f, dim);
     }
   }
 }

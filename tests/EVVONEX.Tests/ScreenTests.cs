@@ -15,11 +15,7 @@ namespace EVVONEX.Tests
     // A player in a started game, with no server behind it.
     static void StartGame(Dictionary<int, ProtoSimObject> protos)
     {
-      RPGData.LoadedData = new RPGData { ProtoSimObjects = protos, PlayerRanks = new List<ProtoRank> { new ProtoRank() },
-        Strings = new Dictionary<string, LocalizedString> { { "ability_level", new LocalizedString("Level {0}") } } };
-      var sim = new RPGSim();
-      new Player(new ProtoPlayer { Name = "player", UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
-      EVVONEX.Hammer.Hammer.StartGame(sim);
+      TestGame.StartGame(new RPGData { ProtoSimObjects = protos, Strings = new Dictionary<string, LocalizedString> { { "ability_level", new LocalizedString("Level {0}") } } });
     }
 
     // Loot on a reward panel: members of a display group fold into the group's item (listed in its tip),

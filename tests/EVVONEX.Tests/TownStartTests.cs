@@ -11,31 +11,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class TownStartTests
   {
-    static GameObject StartOn(string url)
-    {
-      EVVONEX.Hammer.Hammer.Session = null;
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = url;
-      return root;
-    }
-
-    static GameObject StartTown(GameServer.LocalGameServer server)
-    {
-      var root = StartOn(server.Url);
-      TestGame.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
-      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
-      return root;
-    }
-
-    static void End(GameObject root)
-    {
-      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
-      EVVONEX.Hammer.Hammer.Session = null;
-    }
-
     // Town hub: each button opens its screen under its title, and back leaves the town taking taps again; the ad
     // offer shows in its box, with its button and label; the events button hides with no event to show.
     [Fact]
@@ -43,7 +18,7 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var root = StartTown(server);
+        var root = TestGame.StartTown(server);
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferButton"));
         var town = dfGUIManager.RenderText();
         var seen = new System.Collections.Generic.List<string>();
@@ -55,7 +30,7 @@ namespace EVVONEX.Tests
           UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
           TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt);
         }
-        End(root);
+        TestGame.End(root);
 
         Assert.Contains("  PlayerPanel (dfPanel)", town);
         Assert.Contains("  AdOfferIconBox (dfPanel)\n    AdOfferIcon (dfTextureSprite) []\n    AdOfferButton (dfButton)\n    AdOfferLabel (dfLabel) \"50 free gold\"", town);
@@ -71,10 +46,10 @@ namespace EVVONEX.Tests
       string url;
       using (var server = new GameServer.LocalGameServer()) url = server.Url;
       EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
-      var root = StartOn(url);
+      var root = TestGame.StartOn(url);
       TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is MessageBox && UIManager.Instance.TopDialog.IsShowing);
       var screen = dfGUIManager.RenderText();
-      End(root);
+      TestGame.End(root);
 
       Assert.Contains("TitleLabel (dfLabel) \"Error\"", screen);
       Assert.Contains("MessageLabel (dfLabel) \"Could not reach the game server.", screen);
@@ -87,7 +62,7 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var root = StartTown(server);
+        var root = TestGame.StartTown(server);
         var session = EVVONEX.Hammer.Hammer.Session;
         var old = session.SessionID;
         var stranger = new EVVONEX.Session.RPGSession(server.Url);
@@ -99,7 +74,7 @@ namespace EVVONEX.Tests
         TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is MailDialog);
         UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
         TestGame.RunFramesUntil(() => session.SessionID != old);
-        End(root);
+        TestGame.End(root);
 
         Assert.True(stranger.NewSessionRequested);
         Assert.False(session.NewSessionRequested);
@@ -112,10 +87,10 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var root = StartTown(server);
+        var root = TestGame.StartTown(server);
         Response answer = null;
         EVVONEX.Hammer.Hammer.UX.ProcessUserCommand(new NamedCommand("no_such_command") { ServerFirst = true }, null, r => answer = r);
-        End(root);
+        TestGame.End(root);
 
         Assert.Equal(Response.ErrorType.ClientError, answer.Error);
       }

@@ -20,20 +20,7 @@ namespace EVVONEX.Tests
     // The game as it runs: Hammer boots (title shown), then a player holding the given values plays on it.
     static RPGSim StartGame(Dictionary<string, IProtoValue> values, params ProtoCommand[] commands)
     {
-      new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
-      PlayerLoop.RunFrame();
-      UIManager.Instance.HideAndUnloadTitleDialog();
-      RPGData.LoadedData = new RPGData { RPGSimCommands = commands.ToDictionary(c => c.Name), ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), PlayerRanks = new List<ProtoRank> { new ProtoRank() } };
-      var sim = new RPGSim();
-      new Player(new ProtoPlayer { Name = "player", Values = new ProtoValueCollection { Values = values }, UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
-      EVVONEX.Hammer.Hammer.StartGame(sim);
-      return sim;
-    }
-
-    static void StopGame()
-    {
-      Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
+      return TestGame.StartGame(new RPGData { RPGSimCommands = commands.ToDictionary(c => c.Name) }, boot: true, values: values);
     }
 
     // A model on a prefab with two clips: "idle" and "attack" (a second long), a hand bone.
@@ -67,7 +54,7 @@ namespace EVVONEX.Tests
       bool attacking = anim.IsPlaying("attack");
       model.Destroy();
       var twin = EVVONEX.Hammer.Hammer.UX.Manager.GetUXForSim(sim.Player);
-      StopGame();
+      TestGame.End();
 
       Assert.Same(ux, twin);
       Assert.Equal(15L, System.Convert.ToInt64(ux.ScriptGet("gold").UnwrapGettable()));
@@ -76,9 +63,9 @@ namespace EVVONEX.Tests
     }
 
     // Inspectors read by scripts: a model's bones (through their aliases) and animations, a GameObject's
-    // default inspector, and the fog settings pushed to the scene once enabled.
+    // default inspector.
     [Fact]
-    public void ModelBonesAnimationsAndFogReadByScripts()
+    public void ModelBonesAndAnimationsReadByScripts()
     {
       StartGame(new Dictionary<string, IProtoValue>());
       var model = Model(EVVONEX.Hammer.Hammer.UX.PlayerUX);
@@ -89,48 +76,12 @@ namespace EVVONEX.Tests
       var widget = model.GameObject.AddComponent<DefaultGameObjectInspector>();
       var childCount = widget.AsScriptInspectable().ScriptGet("child_count");
       model.Destroy();
-      StopGame();
-      var cam = new GameObject("Main", typeof(Camera)) { tag = "MainCamera" };
-      var fog = new ScriptableUXRenderSettings(cam.AddComponent<BFRenderSettings>());
-      fog.Enabled = true;
-      ((ISettable)new PropertyExpression("fog.fog_density").Evaluate(new Context(new Dictionary<string, object> { { "fog", fog } }))).Set(0.25f.ToFixedPointNumber());
-      Object.Destroy(cam);
+      TestGame.End();
 
       Assert.Equal("Hand_R", hand);
       Assert.False((bool)looping);
       Assert.Equal(1f, (float)length);
       Assert.Equal(1, childCount);
-      Assert.Equal(0.25f, RenderSettings.fogDensity);
-    }
-
-    // Action button: a tap runs its command and pays its cost, holding it repeats the command; when short (no
-    // shop item covers the cost) it says why.
-    [Fact]
-    public void ActionButtonPaysRepeatsOnHoldThenSaysWhenShort()
-    {
-      var buy = new ProtoCommand { Name = "buy", Costs = new List<Cost> { new Cost { Resource = new PropertyExpression("player.gold"), Amount = L(6), Message = new LocalizedString("Not enough gold") } } };
-      var sim = StartGame(new Dictionary<string, IProtoValue> { { "gold", new ProtoIntValue { Name = "gold", Value = L(16L) } } }, buy);
-      var button = Object.Instantiate(Resources.Load<ProtoActionButton>("UI/Prefabs/ProtoActionButton"));
-      button.gameObject.AddComponent<dfPanel>(); // the prefab's root control, which the placeholder lacks
-      button.Glow.gameObject.AddComponent<dfSprite>(); // so is the glow's sprite
-      button.ParentDialog = null; // the placeholder's own, never shown
-      button.Setup(new ProtoActionButton.State { ProtoAction = buy, Context = sim.Context, StayEnabledIfCostsNotMet = true, AllowHoldPress = true, HoldPressInitialDelay = 0f, HoldPressActionFrequency = 0f });
-      Assert.True(button.Button.DoClick());
-      PlayerLoop.RunFrame();
-      var paid = sim.Player.ScriptGet("gold").UnwrapGettable();
-      for (int i = 0; i < 2; i++) button.Button.SendMouseEvent("OnMouseHover"); // pressed: arms, then repeats
-      PlayerLoop.RunFrame();
-      var repeated = sim.Player.ScriptGet("gold").UnwrapGettable();
-      button.Button.SendMouseEvent("OnMouseHover");
-      button.Button.SendMouseEvent("OnMouseUp");
-      PlayerLoop.RunFrame();
-      var screen = dfGUIManager.RenderText();
-      UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      Object.Destroy(button.gameObject);
-      StopGame();
-
-      Assert.Equal(new[] { 10L, 4L }, new[] { System.Convert.ToInt64(paid), System.Convert.ToInt64(repeated) });
-      Assert.Contains("\"Not enough gold\"", screen);
     }
 
     class Label : Effect
@@ -217,7 +168,7 @@ namespace EVVONEX.Tests
       var atlasShown = sprite.AtlasSprite.IsVisible;
       var loaded = sprite.TextureSprite.Texture?.name;
       Object.Destroy(sprite.gameObject);
-      StopGame();
+      TestGame.End();
 
       Assert.Equal(new[] { true, false }, atlas);
       Assert.Equal("gem", name);

@@ -20,20 +20,7 @@ namespace EVVONEX.Tests
 
     static RPGSim StartGame(params ProtoCommand[] commands)
     {
-      new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
-      PlayerLoop.RunFrame();
-      UIManager.Instance.HideAndUnloadTitleDialog();
-      RPGData.LoadedData = new RPGData { RPGSimCommands = commands.ToDictionary(c => c.Name), ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), PlayerRanks = new List<ProtoRank> { new ProtoRank() }, Strings = new Dictionary<string, LocalizedString>() };
-      var sim = new RPGSim();
-      new Player(new ProtoPlayer { Name = "player", UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
-      EVVONEX.Hammer.Hammer.StartGame(sim);
-      return sim;
-    }
-
-    static void StopGame()
-    {
-      Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      PlayerLoop.RunFrame();
+      return TestGame.StartGame(new RPGData { RPGSimCommands = commands.ToDictionary(c => c.Name), Strings = new Dictionary<string, LocalizedString>() }, boot: true);
     }
 
     class Record : Effect
@@ -73,7 +60,7 @@ namespace EVVONEX.Tests
       Assert.True(potion.PurchaseButton.DoClick());
       for (int i = 0; i < 10 && seen.Count == 0; i++) PlayerLoop.RunFrame();
       Object.Destroy(potion.gameObject);
-      StopGame();
+      TestGame.End();
 
       Assert.Equal(new[] { "x3", "Watch ad", "potion" }, shown);
       Assert.Equal(new object[] { 9 }, seen);
@@ -98,7 +85,7 @@ namespace EVVONEX.Tests
       var after = box.Level.Text;
       box.GetComponent<dfControl>().DoClick();
       Object.Destroy(box.gameObject);
-      StopGame();
+      TestGame.End();
 
       Assert.Equal(new object[] { "2", false }, before);
       Assert.Equal("5", after);
@@ -127,7 +114,7 @@ namespace EVVONEX.Tests
       var left = mods.ModifierPanel.Controls.Count;
       Object.Destroy(mods.gameObject);
       Object.Destroy(mods.ModifierTemplate);
-      StopGame();
+      TestGame.End();
 
       Assert.Equal(new[] { "gold", "x3" }, shown);
       Assert.Equal(0, left);
@@ -156,7 +143,7 @@ namespace EVVONEX.Tests
       Assert.True(row.AddOneButton.DoClick());
       for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
       UIManager.Instance.PopDialog(dialog);
-      StopGame();
+      TestGame.End();
 
       Assert.Equal("7", shown);
       Assert.Equal(new object[] { "gold", 1 }, seen);
@@ -176,7 +163,7 @@ namespace EVVONEX.Tests
       PlayerLoop.RunFrame();
       Assert.True(league.GetComponent<dfPanel>().DoClick());
       Object.Destroy(league.gameObject);
-      StopGame();
+      TestGame.End();
 
       Assert.Equal(new object[] { league, league }, seen);
     }
