@@ -10,6 +10,7 @@ using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
 using Xunit;
+using Record = EVVONEX.Tests.TestGame.Record;
 
 namespace EVVONEX.Tests
 {
@@ -17,13 +18,6 @@ namespace EVVONEX.Tests
   {
     static Expression L(object v) => new LiteralExpression(v);
     static Expression P(string path) => new PropertyExpression(path);
-
-    class Record : Effect
-    {
-      public List<object> Seen;
-      public Expression What;
-      public override void Execute(IScriptInspectable context_) => Seen.Add(What.Evaluate(context_));
-    }
 
     internal class Clock : ITimeProvider
     {

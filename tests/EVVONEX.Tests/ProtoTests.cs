@@ -16,9 +16,9 @@ namespace EVVONEX.Tests
   {
     static Expression L(object v) => new LiteralExpression(v);
 
-    // A weighted table never rolls an excluded item; listing what could drop shows every item with its share of the weight.
+    // A weighted table never rolls an excluded item (the chances of what could drop: RpgTests.PotentialDungeonListsItsLootWithChances).
     [Fact]
-    public void RandomTableRollsIncludedItemsAndListsChances()
+    public void RandomTableRollsOnlyIncludedItems()
     {
       var table = new RandomTable { Items = new List<RandomItem> {
         new RandomItem { Name = "a", Weight = L((FixedPointNumber)1L) },
@@ -29,9 +29,6 @@ namespace EVVONEX.Tests
       Assert.DoesNotContain("c", rolled);
       Assert.Contains("a", rolled);
       Assert.Contains("b", rolled);
-
-      var chances = table.Roll(null, new Context()).ToDictionary(r => (string)r["name"], r => (double)r[RandomItem.CHANCE]);
-      Assert.Equal(new Dictionary<string, double> { { "a", 20.0 }, { "b", 60.0 }, { "c", 20.0 } }, chances);
     }
   
     // A panel builds its children under the host with the list's default width, is named in the caller's context, runs its init effects after its children and wires clicks.
@@ -57,15 +54,13 @@ namespace EVVONEX.Tests
       Assert.Equal(new object[] { label, "clicked" }, seen);
     }
 
-    // An action is refused while a requirement fails or a cost is short; run, it pays its cost and runs its effects with its owner.
+    // An action is refused while a requirement fails; run, it runs its effects with its owner (costs: RpgTests.NamedCommandPaysItsCostOrIsRefusedWhenShort).
     [Fact]
-    public void ActionChecksRequirementsAndPaysCosts()
+    public void ActionChecksRequirementsAndRunsWithItsOwner()
     {
-      int gold = 5;
       var ran = new List<object>();
       var action = new ProtoAction {
         Requirements = new List<Requirement> { new Requirement { Expression = new PropertyExpression("ready") } },
-        Costs = new List<Cost> { new Cost { Resource = L(new GetterSetter<int>(() => gold, v => gold = v)), Amount = L(3) } },
         Effects = new List<Effect> { new DelegateEffect(c => ran.Add(c.ScriptGet("owner"))) } };
       var context = new Context(new Dictionary<string, object> { { "ready", false } });
       Assert.Equal(ProtoAction.EvalResult.RequirementsFailed, action.Evaluate(context, null));
@@ -73,9 +68,7 @@ namespace EVVONEX.Tests
       context.Set("ready", true);
       Assert.True(action.CanExecute(context));
       action.Execute("hero", context);
-      Assert.Equal(2, gold);
       Assert.Equal(new object[] { "hero" }, ran);
-      Assert.Equal(ProtoAction.EvalResult.CostsFailed, action.Evaluate(context, null));
     }
 
     // Proto data survives the binary round trip: a set of tags, a typed value's expressions, a number the writer packs small, the look's nested protos, shared schemas by ID.

@@ -10,6 +10,7 @@ using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Generated;
 using EVVONEX.PELMEVEL.Sim;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
@@ -17,12 +18,6 @@ namespace EVVONEX.Tests
   {
     static Expression L(object v) => new LiteralExpression(v);
     static Expression P(string path) => new PropertyExpression(path);
-
-    class Count : Effect
-    {
-      public int N;
-      public override void Execute(IScriptInspectable context_) => N++;
-    }
 
     static RPGSim NewSim(params ProtoCommand[] commands)
     {

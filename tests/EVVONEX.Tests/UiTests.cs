@@ -5,14 +5,13 @@ using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
 using UnityEngine;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
   [Collection("frame loop")]
   public class UiTests
   {
-    static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
-
     // A pushed box shows on the screen; the back button closes the top dialog and runs its OK callback.
     [Fact]
     public void PushedDialogShowsAndBackPopsIt()
