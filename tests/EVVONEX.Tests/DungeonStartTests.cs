@@ -112,8 +112,9 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 3501, 3502 }, defenders);
     }
 
-    // PvP from My Dungeon's Raid button: the opponents listed, a refresh brings the other set, one is scouted and
-    // attacked; the arena's battle is won and the results count the trophies up to Silver with the reward.
+    // PvP from My Dungeon's Raid button: the opponents listed under the league widgets (job 19: the season's icon and numeral
+    // for the player's league, the trophies to the next rank), a refresh brings the other set, one is scouted and attacked;
+    // the arena's battle is won and the results count the trophies up to Silver with the reward.
     [Fact]
     public void ARaidFromMyDungeonScoutsBattlesAndShowsTheTrophies()
     {
@@ -122,7 +123,8 @@ namespace EVVONEX.Tests
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
       TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
       Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
-      TestGame.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null
+        && dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
       var listed = dfGUIManager.RenderText();
       Assert.True(dfGUIManager.Find("ChoosePvPDungeon/RefreshOpponents").DoClick());
       TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Shade\""));
@@ -139,31 +141,14 @@ namespace EVVONEX.Tests
       Object.Destroy(camera);
 
       Assert.Contains("OpponentName (dfLabel) \"Rival\"", listed);
+      Assert.Contains("AtlasSprite (dfSprite) [League_1]", listed);
+      Assert.Contains("Text (dfLabel) \"I\"", listed);
+      Assert.Contains("Trophies (dfLabel) \"9 / 10 trophies\"", listed);
       Assert.Contains("TitleLabel (dfLabel) \"Shade\"", scouted);
       Assert.Contains("TrophiesValue (dfLabel) \"11\"", results);
       Assert.Contains("PlayerRankTitle (dfLabel) \"Silver\"", results);
       Assert.Contains("NameLabel (dfLabel) \"Gold\"", results);
       Assert.Equal(2L, tickets);
-    }
-
-    // The PvP screen holds the league widgets (job 19): the season's icon and numeral for the player's league, and the
-    // trophies to the next rank.
-    [Fact]
-    public void ThePvPScreenShowsTheLeagueAndItsProgress()
-    {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-      var root = StartTown();
-      Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
-      Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
-      TestGame.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
-      var shown = dfGUIManager.RenderText();
-      End(root);
-      Object.Destroy(camera);
-
-      Assert.Contains("AtlasSprite (dfSprite) [League_1]", shown);
-      Assert.Contains("Text (dfLabel) \"I\"", shown);
-      Assert.Contains("Trophies (dfLabel) \"9 / 10 trophies\"", shown);
     }
 
     // A "generate" effect read back from the data keeps its proto and makes its object (job 32).

@@ -79,6 +79,20 @@ namespace EVVONEX.Tests
       Shows("GuildName (dfLabel) \"" + name + "\"");
     }
 
+    // Two new players on their devices: B plays and leaves; A plays, opens the invite box (open) and invites B by name.
+    static void Invite(GameServer.LocalGameServer server, out string aName, out BFLocalAuthData aDevice, out string bName, out BFLocalAuthData bDevice, System.Action open)
+    {
+      var b = Play(server);
+      bName = Name;
+      bDevice = Quit(b);
+      var a = Play(server);
+      aName = Name;
+      open();
+      Type("GenericInputDialog/TextBox", bName);
+      Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+      aDevice = Quit(a);
+    }
+
     // Jobs 3, 4, 14: short of the cost, the mini shop sells gold for gems; with enough, the guild is created; an empty name is refused
     // and asked again; the named guild shows its bonus ability, whose info opens.
     [Fact]
@@ -120,19 +134,11 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var b = Play(server);
-        var bName = Name;
-        var bDevice = Quit(b);
-        var a = Play(server);
-        var aName = Name;
-        CreateGuild("Knights");
-        Click("GuildDialog/RosterButton");
-        Click("GuildDialog/InviteButton");
-        Type("GenericInputDialog/TextBox", bName);
-        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-        var aDevice = Quit(a);
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () => { CreateGuild("Knights"); Click("GuildDialog/RosterButton"); Click("GuildDialog/InviteButton"); });
 
-        b = Play(server, bDevice);
+        var b = Play(server, bDevice);
         Click("TownDialogAlt/GuildButton");
         Click("GuildCreateOrSearchDialog/SearchButton");
         Type("GuildSearchDialog/SearchBox", "");
@@ -146,7 +152,7 @@ namespace EVVONEX.Tests
         Shows("PendingButton");
         Quit(b);
 
-        a = Play(server, aDevice);
+        var a = Play(server, aDevice);
         Click("TownDialogAlt/GuildButton");
         Click("GuildDialog/RosterButton");
         Click("GuildDialog/SortButton");
@@ -183,18 +189,11 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var b = Play(server);
-        var bName = Name;
-        var bDevice = Quit(b);
-        var a = Play(server);
-        var aName = Name;
-        Click("TownDialogAlt/FriendsButton");
-        Click("SocialDialog/InviteButton");
-        Type("GenericInputDialog/TextBox", bName);
-        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-        var aDevice = Quit(a);
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () => { Click("TownDialogAlt/FriendsButton"); Click("SocialDialog/InviteButton"); });
 
-        b = Play(server, bDevice);
+        var b = Play(server, bDevice);
         Click("TownDialogAlt/FriendsButton");
         Shows("\"" + aName + "\"");
         Click("SocialDialog/Friend" + aName.Substring(5));
@@ -207,7 +206,7 @@ namespace EVVONEX.Tests
         var aProfile = Shows("FriendLabel (dfLabel) \"Remove friend\"");
         Quit(b);
 
-        a = Play(server, aDevice);
+        var a = Play(server, aDevice);
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + bName.Substring(5));
         var bProfile = Shows("  NameLabel (dfLabel) \"" + bName + "\"");
