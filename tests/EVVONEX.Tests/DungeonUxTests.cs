@@ -43,7 +43,7 @@ namespace EVVONEX.Tests
     {
       var goblin = StartDungeon();
       var ux = new CharacterUX(goblin, EVVONEX.Hammer.Hammer.UX.Manager);
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
       goblin.ApplyDamage(new Damage((FixedPointNumber)3L), FixedPointNumber.Zero, FixedPointNumber.MaxValue, null, null, Damage.Modifiers.None, null, null);
       PlayerLoop.RunFrame();
       var health = Convert.ToDouble(ux.ScriptGet("health").UnwrapGettable());
@@ -68,7 +68,7 @@ namespace EVVONEX.Tests
       var goblin = StartDungeon();
       var room = (DungeonRoom)goblin.Parent.Parent;
       var ux = new DungeonRoomUX(EVVONEX.Hammer.Hammer.UX.Dungeon, Room("hall"), null);
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
       ux.SetDungeonRoom(room, true);
       var shown = ux.Encounter?.SimObject;
       var fight = room.CurrentEncounter;

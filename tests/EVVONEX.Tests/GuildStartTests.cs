@@ -56,11 +56,8 @@ namespace EVVONEX.Tests
 
     static string Shows(string text)
     {
-      var clock = System.Diagnostics.Stopwatch.StartNew();
-      while (!dfGUIManager.RenderText().Contains(text) && clock.Elapsed.TotalSeconds < 10) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(5); }
-      var screen = dfGUIManager.RenderText();
-      Assert.True(screen.Contains(text), text + " not in:\n" + screen);
-      return screen;
+      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains(text), failure: () => text + " not in:\n" + dfGUIManager.RenderText());
+      return dfGUIManager.RenderText();
     }
 
     static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;

@@ -28,7 +28,7 @@ namespace EVVONEX.Tests
     {
       var box = UIManager.Instance.GetTopDialog<MessageBox>();
       Assert.True((ok_ ? box.OkButton : box.CancelButton).DoClick(), dfGUIManager.RenderText());
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
     }
 
     // Collection -> Knight: the card shows the hero, its power, and the data's tier bar and element sprite; the fire slot lists the fire runes; the first
@@ -150,7 +150,7 @@ namespace EVVONEX.Tests
       var heroes = Walkers();
       for (int i = 0; i < 80 && heroes.Count < 2; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); heroes = Walkers(); } // their models load on real time
       var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
-      for (int i = 0; i < 30; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(30);
       var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
       TestGame.End(root);
       PlayerLoop.RunFrame(); // the square goes with the town

@@ -52,8 +52,8 @@ namespace EVVONEX.Tests
       public void Dispose() { _listener.Close(); }
     }
 
-    // The engine's frames (each followed by pump) until done, for 10 s at the most.
-    internal static void RunFramesUntil(Func<bool> done, System.Action pump = null)
+    // The engine's frames (each followed by pump) until done, for 10 s at the most; failing, it says what failure tells.
+    internal static void RunFramesUntil(Func<bool> done, System.Action pump = null, Func<string> failure = null)
     {
       var clock = Stopwatch.StartNew();
       while (!done() && clock.Elapsed.TotalSeconds < 10)
@@ -62,7 +62,7 @@ namespace EVVONEX.Tests
         pump?.Invoke();
         Thread.Sleep(5);
       }
-      Assert.True(done());
+      Assert.True(done(), failure?.Invoke());
     }
 
     internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }

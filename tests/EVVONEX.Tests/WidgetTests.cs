@@ -34,7 +34,7 @@ namespace EVVONEX.Tests
         Bones = new Dictionary<string, string> { { "hand", "Hand_R" } },
         Animations = new Dictionary<string, ProtoAnimInfo> { { "idle", new ProtoAnimInfo { Name = "idle" } }, { "attack", new ProtoAnimInfo { Name = "attack" } } } } };
       var ux = new ScriptableUXObject(parent, proto);
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
       return ux;
     }
 
@@ -123,7 +123,7 @@ namespace EVVONEX.Tests
       PlayerLoop.RunFrame();
       bar.CurrentValue = 20f;
       bar.TargetValue = 60f;
-      for (int i = 0; i < 5; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(5);
       var midway = new[] { bar.BackBar.Value, bar.FrontBar.Value };
       var up = bar.BackBar.ProgressColor;
       for (int i = 0; i < 120 && bar.Animating; i++) PlayerLoop.RunFrame();
@@ -164,7 +164,7 @@ namespace EVVONEX.Tests
       var atlas = new[] { sprite.AtlasSprite.IsVisible, sprite.TextureSprite.IsVisible };
       var name = sprite.AtlasSprite.SpriteName;
       sprite.SetSprite("UI/Textures/gem");
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
       var atlasShown = sprite.AtlasSprite.IsVisible;
       var loaded = sprite.TextureSprite.Texture?.name;
       Object.Destroy(sprite.gameObject);

@@ -55,7 +55,7 @@ namespace EVVONEX.Tests
       var potion = Object.Instantiate(Resources.Load<AdPotionItem>("UI/Prefabs/AdPotionItem"));
       potion.gameObject.AddComponent<dfPanel>(); // the prefab's root control, which the placeholder lacks
       potion.Init(item);
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
       var shown = new[] { potion.QuantityLabel.Text, potion.CostLabel.Text, potion.PotionTexture.Texture?.name };
       Assert.True(potion.PurchaseButton.DoClick());
       for (int i = 0; i < 10 && seen.Count == 0; i++) PlayerLoop.RunFrame();
@@ -141,7 +141,7 @@ namespace EVVONEX.Tests
       gold.Set(7L);
       var shown = row.ValueLabel.Text;
       Assert.True(row.AddOneButton.DoClick());
-      for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+      TestGame.Frames(3);
       UIManager.Instance.PopDialog(dialog);
       TestGame.End();
 
