@@ -24,9 +24,9 @@ namespace EVVONEX.Tests
         root.AddComponent<Hammer.Hammer>().ServerUrl = server.Url;
         try
         {
-          TestGame.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
+          SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
           Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-          TestGame.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TownDialogAlt>() != null);
+          SessionTests.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TownDialogAlt>() != null);
           run_(server);
         }
         finally
@@ -42,7 +42,7 @@ namespace EVVONEX.Tests
 
     static void Click(string path_)
     {
-      TestGame.RunFramesUntil(() => dfGUIManager.Find(path_) != null);
+      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path_) != null);
       Assert.True(dfGUIManager.Find(path_).DoClick());
       PlayerLoop.RunFrame();
     }
@@ -61,10 +61,10 @@ namespace EVVONEX.Tests
         Assert.Contains("Balance_gold (dfButton) \"Gold 100\"", dfGUIManager.RenderText());
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
-        TestGame.RunFramesUntil(() => Gold == 50);
+        SessionTests.RunFramesUntil(() => Gold == 50);
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.Find("MiniShopDialog/MessageLabel") != null);
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("MiniShopDialog/MessageLabel") != null);
         Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold", dfGUIManager.RenderText());
         Assert.Contains("MiniShopItem(Clone) (dfButton) \"50 free gold  Watch ad\"", dfGUIManager.RenderText());
         Click("MiniShopDialog/CloseButton");
@@ -77,12 +77,12 @@ namespace EVVONEX.Tests
         Click("ShopDialog/gem_pouch");
         Click("ShopConfirmationDialog/OkButton");
         Assert.True(Hammer.Hammer.PurchaseInProgress);
-        TestGame.RunFramesUntil(() => !Hammer.Hammer.PurchaseInProgress);
+        SessionTests.RunFramesUntil(() => !Hammer.Hammer.PurchaseInProgress);
         Assert.Equal(gems, Value("gems"));
 
         Click("ShopDialog/ad_gold");
-        TestGame.RunFramesUntil(() => Gold == 100);
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 100\""));
+        SessionTests.RunFramesUntil(() => Gold == 100);
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 100\""));
       });
     }
 
@@ -92,9 +92,9 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
         Click("TownDialogAlt/AdOfferButton");
-        TestGame.RunFramesUntil(() => Gold == 160);
+        SessionTests.RunFramesUntil(() => Gold == 160);
       });
     }
 
@@ -104,17 +104,17 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.Children.OfType<Quest>().Any());
+        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.Children.OfType<Quest>().Any());
         Click("TownDialogAlt/QuestsButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 0/1\""));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 0/1\""));
         Assert.Contains("Category_campaign (dfButton) \"> Campaign\"", dfGUIManager.RenderText());
         Click("QuestsDialog/CloseButton");
         Click("TownDialogAlt/ShopButton");
         Click("ShopDialog/ad_gold");
-        TestGame.RunFramesUntil(() => Gold == 160);
+        SessionTests.RunFramesUntil(() => Gold == 160);
         Click("ShopDialog/CloseButton");
         Click("TownDialogAlt/QuestsButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 1/1\""));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 1/1\""));
         for (int i = 0; i < 10; i++) PlayerLoop.RunFrame();
         Assert.Equal(160L, Gold);
       });
@@ -126,13 +126,13 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
         Click("TownDialogAlt/DailyRewardsButton");
         Assert.Contains("TitleLabel (dfLabel) \"Daily rewards\"", dfGUIManager.RenderText());
         Assert.Contains("Reward1 (dfButton) \"Day 1: 25 gold\"", dfGUIManager.RenderText());
         Assert.Contains("ClaimButton (dfButton) \"Claim\"", dfGUIManager.RenderText());
         Click("DailyRewardDialog/ClaimButton");
-        TestGame.RunFramesUntil(() => Gold == 125);
+        SessionTests.RunFramesUntil(() => Gold == 125);
         Click("TownDialogAlt/DailyRewardsButton");
         Assert.Contains("ClaimButton (dfButton) \"Claim\" disabled", dfGUIManager.RenderText());
       });
@@ -145,15 +145,15 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
         Click("TownDialogAlt/AdOfferButton");
-        TestGame.RunFramesUntil(() => Value("ads_watched_today") == 1);
+        SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 1);
         Click("TownDialogAlt/DailyRewardsButton");
         Click("DailyRewardDialog/ClaimButton");
-        TestGame.RunFramesUntil(() => !Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        SessionTests.RunFramesUntil(() => !Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
         var day = Hammer.Hammer.Sim.CurrentServerDay;
-        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.CurrentServerDay == day + 1);
-        TestGame.RunFramesUntil(() => Value("ads_watched_today") == 0 && Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.CurrentServerDay == day + 1);
+        SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 0 && Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
       }, DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow - TimeSpan.FromSeconds(6));
     }
 
@@ -166,24 +166,24 @@ namespace EVVONEX.Tests
       FromTheTown(server =>
       {
         Click("TownDialogAlt/GuideButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
         Click("TutorialPopUp/Button");
-        TestGame.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
         Assert.Contains("TitleLabel (dfLabel) \"What is your name?\"", dfGUIManager.RenderText());
         ((dfTextbox)dfGUIManager.Find("GenericInputDialogWide/TextBox")).EnterText("");
-        TestGame.RunFramesUntil(() => dfGUIManager.Find("guild_hall_welcome/OkButton") != null);
+        SessionTests.RunFramesUntil(() => dfGUIManager.Find("guild_hall_welcome/OkButton") != null);
         Assert.False(Hammer.Hammer.Sim.Player.HasName);
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementToaster (dfPanel)"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementToaster (dfPanel)"));
         var screen = dfGUIManager.RenderText();
         Assert.Contains("Greeting (dfLabel) \"Welcome to the Guild Hall!\"", screen);
         Assert.Contains("AchievementNameLabel (dfLabel) \"Town visitor\"", screen);
         Assert.Contains("TitleLabel (dfLabel) \"Achievement unlocked\"", screen);
         Click("guild_hall_welcome/OkButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
         Assert.NotNull(UIManager.Instance.GetTopDialog<TutorialMiniPopUp>());
-        TestGame.RunFramesUntil(() => Gold == 105); // the welcome gift, an anonymous action
+        SessionTests.RunFramesUntil(() => Gold == 105); // the welcome gift, an anonymous action
         Assert.Equal(0L, Value("stamina"));
-        TestGame.RunFramesUntil(() => Value("stamina") == 10); // its queued rest, a second later
+        SessionTests.RunFramesUntil(() => Value("stamina") == 10); // its queued rest, a second later
       });
     }
 
@@ -194,7 +194,7 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        TestGame.RunFramesUntil(() => Value("festival_tokens") == 1);
+        SessionTests.RunFramesUntil(() => Value("festival_tokens") == 1);
         var end = Hammer.Hammer.LocalNotifications["gold_festival_end"];
         Assert.Equal("The gold festival ends in an hour!", end.Value);
         Assert.InRange(end.Key - DateTime.UtcNow, TimeSpan.FromHours(46), TimeSpan.FromHours(47));
@@ -209,16 +209,16 @@ namespace EVVONEX.Tests
       FromTheTown(server =>
       {
         Click("TownDialogAlt/MailButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Empty (dfButton) \"No messages\""));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Empty (dfButton) \"No messages\""));
         Assert.Contains("Unread: 0", dfGUIManager.RenderText());
         Click("MailDialog/CloseButton");
         server.ClockOffset = TimeSpan.FromMinutes(1);
         Click("TownDialogAlt/MailButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 2"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 2"));
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\"", dfGUIManager.RenderText());
         Assert.Contains("Mail_system1 (dfButton) \"The Guild Hall: Guild Cup: your guild placed #2 - Here is your share of the loot.\"", dfGUIManager.RenderText());
         Click("MailDialog/Mail_system0");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
+        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
         Assert.Equal(130L, Gold);
         Assert.Contains("UnreadMessageCountLabel (dfLabel) \"1\"", dfGUIManager.RenderText());
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\" disabled", dfGUIManager.RenderText());
