@@ -18,11 +18,9 @@ namespace EVVONEX.Tests
       EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
       BFAuth.DeleteCachedAuthData();
       if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
-      EVVONEX.Hammer.Hammer.Session = null;
       EVVONEX.Hammer.Hammer.Sim = null;
       UIManager.Instance.HideAndUnloadTitleDialog();
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
+      var root = TestGame.StartOn(server.Url);
       TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
       Click("TitleDialog/TapToPlayLabel");
       Shows("TownDialogAlt");
