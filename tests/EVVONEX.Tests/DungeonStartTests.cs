@@ -21,22 +21,15 @@ namespace EVVONEX.Tests
 
     static GameObject StartTown()
     {
-      EVVONEX.Hammer.Hammer.Session = null;
       server = new GameServer.LocalGameServer();
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
-      Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
+      var root = TestGame.StartTown(server);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("TownDialogAlt/PVEButton") != null);
       return root;
     }
 
     static void End(GameObject root)
     {
-      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
-      EVVONEX.Hammer.Hammer.Session = null;
+      TestGame.End(root);
       server.Dispose();
     }
 
@@ -48,11 +41,11 @@ namespace EVVONEX.Tests
       var root = StartTown();
       var before = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
       Assert.True(dfGUIManager.Find("TownDialogAlt/PVEButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
       Assert.True(dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest").DoClick());
       var rooms = new List<string>();
       var screens = new List<string>();
-      SessionTests.RunFramesUntil(() =>
+      TestGame.RunFramesUntil(() =>
       {
         var room = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon.CurrentRoom;
         if (room != null && !rooms.Contains(room.Proto.Name)) rooms.Add(room.Proto.Name);
@@ -84,7 +77,7 @@ namespace EVVONEX.Tests
       new EventAction(manager, (scopes, e) => heard.Add(e.Names[1])).Subscribe("end_action_ux");
       EVVONEX.Hammer.Hammer.UX.StartDungeon((ProtoDungeon)RPGData.LoadedData.ProtoSimObjects[3301]);
       var twins = new List<UXObject>();
-      SessionTests.RunFramesUntil(() =>
+      TestGame.RunFramesUntil(() =>
       {
         var run = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon;
         if (run != null) twins.AddRange(new SimObject[] { run, run.CurrentRoom }.Concat(run.Children.OfType<Character>()).Concat(run.CurrentRoom?.CurrentEncounter?.Children.OfType<Character>() ?? new Character[0])
@@ -108,7 +101,7 @@ namespace EVVONEX.Tests
       var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      SessionTests.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGDungeonRoomView view && view.ScriptGetAs<ScriptableUXObject>("chest") != null);
+      TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGDungeonRoomView view && view.ScriptGetAs<ScriptableUXObject>("chest") != null);
       var shown = (RPGDungeonRoomView)UIManager.Instance.TopDialog;
       var chest = shown.ScriptGetAs<ScriptableUXObject>("chest");
       var defenders = shown.ScriptGetAs<IEnumerable<ScriptableUXObject>>("characters").Select(c => c.Params.GetOrDefaultAs<int>("rpg_char_id")).ToList();
@@ -119,25 +112,27 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 3501, 3502 }, defenders);
     }
 
-    // PvP from My Dungeon's Raid button: the opponents listed, a refresh brings the other set, one is scouted and
-    // attacked; the arena's battle is won and the results count the trophies up to Silver with the reward.
+    // PvP from My Dungeon's Raid button: the opponents listed under the league widgets (job 19: the season's icon and numeral
+    // for the player's league, the trophies to the next rank), a refresh brings the other set, one is scouted and attacked;
+    // the arena's battle is won and the results count the trophies up to Silver with the reward.
     [Fact]
     public void ARaidFromMyDungeonScoutsBattlesAndShowsTheTrophies()
     {
       var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
       Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton") != null
+        && dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
       var listed = dfGUIManager.RenderText();
       Assert.True(dfGUIManager.Find("ChoosePvPDungeon/RefreshOpponents").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Shade\""));
+      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Shade\""));
       Assert.True(dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton") != null);
       var scouted = dfGUIManager.RenderText();
       Assert.True(dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
       for (int i = 0; i < 8; i++) { PlayerLoop.RunFrame(); dfGUIManager.Find("PVPResultsDialog").DoClick(); }
       PlayerLoop.RunFrame();
       var results = dfGUIManager.RenderText();
@@ -146,31 +141,14 @@ namespace EVVONEX.Tests
       Object.Destroy(camera);
 
       Assert.Contains("OpponentName (dfLabel) \"Rival\"", listed);
+      Assert.Contains("AtlasSprite (dfSprite) [League_1]", listed);
+      Assert.Contains("Text (dfLabel) \"I\"", listed);
+      Assert.Contains("Trophies (dfLabel) \"9 / 10 trophies\"", listed);
       Assert.Contains("TitleLabel (dfLabel) \"Shade\"", scouted);
       Assert.Contains("TrophiesValue (dfLabel) \"11\"", results);
       Assert.Contains("PlayerRankTitle (dfLabel) \"Silver\"", results);
       Assert.Contains("NameLabel (dfLabel) \"Gold\"", results);
       Assert.Equal(2L, tickets);
-    }
-
-    // The PvP screen holds the league widgets (job 19): the season's icon and numeral for the player's league, and the
-    // trophies to the next rank.
-    [Fact]
-    public void ThePvPScreenShowsTheLeagueAndItsProgress()
-    {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-      var root = StartTown();
-      Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
-      Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find("ChoosePvPDungeon/LeagueProgress/Trophies") != null);
-      var shown = dfGUIManager.RenderText();
-      End(root);
-      Object.Destroy(camera);
-
-      Assert.Contains("AtlasSprite (dfSprite) [League_1]", shown);
-      Assert.Contains("Text (dfLabel) \"I\"", shown);
-      Assert.Contains("Trophies (dfLabel) \"9 / 10 trophies\"", shown);
     }
 
     // A "generate" effect read back from the data keeps its proto and makes its object (job 32).

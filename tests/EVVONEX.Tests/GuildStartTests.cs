@@ -18,15 +18,13 @@ namespace EVVONEX.Tests
       EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
       BFAuth.DeleteCachedAuthData();
       if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
-      EVVONEX.Hammer.Hammer.Session = null;
       EVVONEX.Hammer.Hammer.Sim = null;
       UIManager.Instance.HideAndUnloadTitleDialog();
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
-      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
+      var root = TestGame.StartOn(server.Url);
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
       Click("TitleDialog/TapToPlayLabel");
       Shows("TownDialogAlt");
-      SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
         && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
       return root;
     }
@@ -35,34 +33,29 @@ namespace EVVONEX.Tests
     {
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       UIManager.Instance.HideConnectingPopUp();
-      SessionTests.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
-      EVVONEX.Hammer.Hammer.Session = null;
+      TestGame.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
+      TestGame.End(root);
       return BFAuth.GetCachedAuthData("bfguest");
     }
 
     static void Click(string path)
     {
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
       Assert.True(dfGUIManager.Find(path).DoClick());
       PlayerLoop.RunFrame();
     }
 
     static void Type(string path, string text)
     {
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
       ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
       PlayerLoop.RunFrame();
     }
 
     static string Shows(string text)
     {
-      var clock = System.Diagnostics.Stopwatch.StartNew();
-      while (!dfGUIManager.RenderText().Contains(text) && clock.Elapsed.TotalSeconds < 10) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(5); }
-      var screen = dfGUIManager.RenderText();
-      Assert.True(screen.Contains(text), text + " not in:\n" + screen);
-      return screen;
+      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains(text), failure: () => text + " not in:\n" + dfGUIManager.RenderText());
+      return dfGUIManager.RenderText();
     }
 
     static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
@@ -79,6 +72,20 @@ namespace EVVONEX.Tests
       Click("GuildCreateDialog/CreateButton");
       Type("GenericInputDialogWide/TextBox", name);
       Shows("GuildName (dfLabel) \"" + name + "\"");
+    }
+
+    // Two new players on their devices: B plays and leaves; A plays, opens the invite box (open) and invites B by name.
+    static void Invite(GameServer.LocalGameServer server, out string aName, out BFLocalAuthData aDevice, out string bName, out BFLocalAuthData bDevice, System.Action open)
+    {
+      var b = Play(server);
+      bName = Name;
+      bDevice = Quit(b);
+      var a = Play(server);
+      aName = Name;
+      open();
+      Type("GenericInputDialog/TextBox", bName);
+      Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+      aDevice = Quit(a);
     }
 
     // Jobs 3, 4, 14: short of the cost, the mini shop sells gold for gems; with enough, the guild is created; an empty name is refused
@@ -122,19 +129,11 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var b = Play(server);
-        var bName = Name;
-        var bDevice = Quit(b);
-        var a = Play(server);
-        var aName = Name;
-        CreateGuild("Knights");
-        Click("GuildDialog/RosterButton");
-        Click("GuildDialog/InviteButton");
-        Type("GenericInputDialog/TextBox", bName);
-        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-        var aDevice = Quit(a);
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () => { CreateGuild("Knights"); Click("GuildDialog/RosterButton"); Click("GuildDialog/InviteButton"); });
 
-        b = Play(server, bDevice);
+        var b = Play(server, bDevice);
         Click("TownDialogAlt/GuildButton");
         Click("GuildCreateOrSearchDialog/SearchButton");
         Type("GuildSearchDialog/SearchBox", "");
@@ -148,7 +147,7 @@ namespace EVVONEX.Tests
         Shows("PendingButton");
         Quit(b);
 
-        a = Play(server, aDevice);
+        var a = Play(server, aDevice);
         Click("TownDialogAlt/GuildButton");
         Click("GuildDialog/RosterButton");
         Click("GuildDialog/SortButton");
@@ -166,7 +165,7 @@ namespace EVVONEX.Tests
         b = Play(server, bDevice);
         Click("TownDialogAlt/MailButton");
         Shows("\"" + aName + ": Hello - Welcome\"");
-        SessionTests.RunFramesUntil(() => Regex.IsMatch(dfGUIManager.RenderText(), "UnreadMessageCountLabel \\(dfLabel\\) \"[345]\"")); // guild invite, guild mail, kick (and the system mail when due)
+        TestGame.RunFramesUntil(() => Regex.IsMatch(dfGUIManager.RenderText(), "UnreadMessageCountLabel \\(dfLabel\\) \"[345]\"")); // guild invite, guild mail, kick (and the system mail when due)
         var mail = dfGUIManager.RenderText();
         Quit(b);
 
@@ -185,18 +184,11 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var b = Play(server);
-        var bName = Name;
-        var bDevice = Quit(b);
-        var a = Play(server);
-        var aName = Name;
-        Click("TownDialogAlt/FriendsButton");
-        Click("SocialDialog/InviteButton");
-        Type("GenericInputDialog/TextBox", bName);
-        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-        var aDevice = Quit(a);
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () => { Click("TownDialogAlt/FriendsButton"); Click("SocialDialog/InviteButton"); });
 
-        b = Play(server, bDevice);
+        var b = Play(server, bDevice);
         Click("TownDialogAlt/FriendsButton");
         Shows("\"" + aName + "\"");
         Click("SocialDialog/Friend" + aName.Substring(5));
@@ -204,12 +196,12 @@ namespace EVVONEX.Tests
         Click("FriendItemDialog/InviteButton");
         Click("SocialDialog/CloseButton");
         Click("TownDialogAlt/FriendsButton");
-        SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
         Click("SocialDialog/Friend" + aName.Substring(5));
         var aProfile = Shows("FriendLabel (dfLabel) \"Remove friend\"");
         Quit(b);
 
-        a = Play(server, aDevice);
+        var a = Play(server, aDevice);
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + bName.Substring(5));
         var bProfile = Shows("  NameLabel (dfLabel) \"" + bName + "\"");
@@ -218,6 +210,7 @@ namespace EVVONEX.Tests
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", card);
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", aProfile.Substring(aProfile.IndexOf("PlayerProfileDialog")));
         Assert.Contains("PlayerProfileDialog", aProfile);
+        Assert.DoesNotContain("Tab_currency", aProfile); // another player's profile: no currencies
         Assert.Contains("FriendLabel (dfLabel) \"Remove friend\"", bProfile);
       }
     }
@@ -237,7 +230,7 @@ namespace EVVONEX.Tests
         var titles = Shows("TitleSelectDialog");
         Click("TitleSelectDialog/ListItemProtoSimObject(Clone)");
         Click("TitleSelectDialog/CloseButton");
-        SessionTests.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TitleSelectDialog>() == null);
+        TestGame.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TitleSelectDialog>() == null);
         Quit(a);
 
         Assert.Contains("NameLabel (dfLabel) \"" + name + "\"", profile);
@@ -255,7 +248,7 @@ namespace EVVONEX.Tests
         var a = Play(server);
         var session = EVVONEX.Hammer.Hammer.Session.SessionID;
         Click("TownDialogAlt/LinkAccountButton");
-        SessionTests.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
         var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
         Quit(a);
 
@@ -271,7 +264,7 @@ namespace EVVONEX.Tests
       {
         var a = Play(server);
         var aName = Name;
-        SessionTests.RunFramesUntil(() => EVVONEX.Chat.ChatManager.Instance.Primary.ChannelDesc.IsValid);
+        TestGame.RunFramesUntil(() => EVVONEX.Chat.ChatManager.Instance.Primary.ChannelDesc.IsValid);
         Type("TownDialogAlt/InputBox", "Hello from A");
         Shows("MessageLabel (dfLabel) \"" + aName + ": Hello from A\"");
         Quit(a);

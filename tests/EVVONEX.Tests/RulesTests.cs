@@ -16,6 +16,7 @@ using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
 using EVVONEX.Purchase;
 using Xunit;
+using Record = EVVONEX.Tests.TestGame.Record;
 
 namespace EVVONEX.Tests
 {
@@ -24,13 +25,6 @@ namespace EVVONEX.Tests
   {
     static Expression L(object v) => new LiteralExpression(v);
     static Expression P(string path) => new PropertyExpression(path);
-
-    class Record : Effect
-    {
-      public List<object> Seen;
-      public Expression What;
-      public override void Execute(IScriptInspectable context_) => Seen.Add(What.Evaluate(context_));
-    }
 
     static RPGSim NewSim(RPGData data)
     {
@@ -51,15 +45,14 @@ namespace EVVONEX.Tests
       Assert.Throws<InvalidOperationException>(() => sim.ProcessCommand(new AnonymousActionCommand(8)));
       Assert.Single(seen);
 
-      string url;
-      using (SessionTests.Serve(new ConcurrentQueue<string>(), path => "{}", out url))
+      using (var server = new TestGame.LoopbackServer(path => "{}"))
       {
-        var ux = new RPGUX(sim, new EVVONEX.Session.RPGSession(url));
+        var ux = new RPGUX(sim, new EVVONEX.Session.RPGSession(server.Url));
         new SimActionEffect { ID = 7, Params = new Dictionary<string, Expression> { { "ok", L(true) }, { "n", L(5) }, { "first", L(true) } } }.Execute(ux.Context);
         ux.Manager.Update();
         Assert.Single(seen);
         ux.Session.FlushQueuedCommands();
-        SessionTests.RunFramesUntil(() => seen.Count == 2);
+        TestGame.RunFramesUntil(() => seen.Count == 2);
       }
     }
 
