@@ -131,7 +131,7 @@ namespace EVVONEX.Tests
       var selector = UIManager.Instance.GetTopDialog<EvoDungeonSelector>();
       var shown = dfGUIManager.RenderText();
       var dungeons = selector?.EvoDungeonList.MiniCardsScrollPanel.GetComponentsInChildren<DungeonMiniCard>().Select(c => c.Dungeon.Name).ToList();
-      Stop(root);
+      TestGame.End(root);
 
       Assert.Equal(new[] { "forest" }, dungeons);
       Assert.Contains("EvoNameLabel (dfLabel) \"Fire Larva\"", shown);

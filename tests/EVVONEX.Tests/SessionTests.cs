@@ -10,8 +10,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class SessionTests
   {
-    // ShopStartTests' name for TestGame.RunFramesUntil, while that file is edited elsewhere; goes once it calls TestGame's.
-    internal static void RunFramesUntil(Func<bool> done) => TestGame.RunFramesUntil(done);
 
     // Queued requests wait for the flush and go out one after another with the session id; an {"error"} reply is an error.
     [Fact]

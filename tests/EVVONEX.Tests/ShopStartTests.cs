@@ -19,30 +19,15 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer { ClockOffset = clock_ })
       {
-        Hammer.Hammer.Session = null;
-        var root = new GameObject("Hammer");
-        root.AddComponent<Hammer.Hammer>().ServerUrl = server.Url;
-        try
-        {
-          SessionTests.RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
-          Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
-          SessionTests.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TownDialogAlt>() != null);
-          run_(server);
-        }
-        finally
-        {
-          while (UIManager.Instance.GetTopDialog<DialogBase>() != null)
-            UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<DialogBase>());
-          UnityEngine.Object.Destroy(root);
-          PlayerLoop.RunFrame();
-          Hammer.Hammer.Session = null;
-        }
+        var root = TestGame.StartTown(server);
+        try { run_(server); }
+        finally { TestGame.End(root); }
       }
     }
 
     static void Click(string path_)
     {
-      SessionTests.RunFramesUntil(() => dfGUIManager.Find(path_) != null);
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path_) != null);
       Assert.True(dfGUIManager.Find(path_).DoClick());
       PlayerLoop.RunFrame();
     }
@@ -61,10 +46,10 @@ namespace EVVONEX.Tests
         Assert.Contains("Balance_gold (dfButton) \"Gold 100\"", dfGUIManager.RenderText());
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
-        SessionTests.RunFramesUntil(() => Gold == 50);
+        TestGame.RunFramesUntil(() => Gold == 50);
         Click("ShopDialog/stamina_pack");
         Click("ShopConfirmationDialog/OkButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.Find("MiniShopDialog/MessageLabel") != null);
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("MiniShopDialog/MessageLabel") != null);
         Assert.Contains("MessageLabel (dfLabel) \"Not enough Gold", dfGUIManager.RenderText());
         Assert.Contains("MiniShopItem(Clone) (dfButton) \"50 free gold  Watch ad\"", dfGUIManager.RenderText());
         Click("MiniShopDialog/CloseButton");
@@ -77,12 +62,12 @@ namespace EVVONEX.Tests
         Click("ShopDialog/gem_pouch");
         Click("ShopConfirmationDialog/OkButton");
         Assert.True(Hammer.Hammer.PurchaseInProgress);
-        SessionTests.RunFramesUntil(() => !Hammer.Hammer.PurchaseInProgress);
+        TestGame.RunFramesUntil(() => !Hammer.Hammer.PurchaseInProgress);
         Assert.Equal(gems, Value("gems"));
 
         Click("ShopDialog/ad_gold");
-        SessionTests.RunFramesUntil(() => Gold == 100);
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 100\""));
+        TestGame.RunFramesUntil(() => Gold == 100);
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Gold 100\""));
       });
     }
 
@@ -94,11 +79,11 @@ namespace EVVONEX.Tests
       FromTheTown(server =>
       {
         Click("TownDialogAlt/WellButton");
-        SessionTests.RunFramesUntil(() => Gold == 99);
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 1\""));
+        TestGame.RunFramesUntil(() => Gold == 99);
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 1\""));
         Click("TutorialPopUp/Button");
         Click("TownDialogAlt/WellButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 2\""));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 2\""));
       });
     }
 
@@ -108,9 +93,9 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
         Click("TownDialogAlt/AdOfferButton");
-        SessionTests.RunFramesUntil(() => Gold == 160);
+        TestGame.RunFramesUntil(() => Gold == 160);
       });
     }
 
@@ -120,17 +105,17 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.Children.OfType<Quest>().Any());
+        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.Children.OfType<Quest>().Any());
         Click("TownDialogAlt/QuestsButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 0/1\""));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 0/1\""));
         Assert.Contains("Category_campaign (dfButton) \"> Campaign\"", dfGUIManager.RenderText());
         Click("QuestsDialog/CloseButton");
         Click("TownDialogAlt/ShopButton");
         Click("ShopDialog/ad_gold");
-        SessionTests.RunFramesUntil(() => Gold == 160);
+        TestGame.RunFramesUntil(() => Gold == 160);
         Click("ShopDialog/CloseButton");
         Click("TownDialogAlt/QuestsButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 1/1\""));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Buy something in the shop 1/1\""));
         for (int i = 0; i < 10; i++) PlayerLoop.RunFrame();
         Assert.Equal(160L, Gold);
       });
@@ -142,13 +127,13 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
         Click("TownDialogAlt/DailyRewardsButton");
         Assert.Contains("TitleLabel (dfLabel) \"Daily rewards\"", dfGUIManager.RenderText());
         Assert.Contains("Reward1 (dfButton) \"Day 1: 25 gold\"", dfGUIManager.RenderText());
         Assert.Contains("ClaimButton (dfButton) \"Claim\"", dfGUIManager.RenderText());
         Click("DailyRewardDialog/ClaimButton");
-        SessionTests.RunFramesUntil(() => Gold == 125);
+        TestGame.RunFramesUntil(() => Gold == 125);
         Click("TownDialogAlt/DailyRewardsButton");
         Assert.Contains("ClaimButton (dfButton) \"Claim\" disabled", dfGUIManager.RenderText());
       });
@@ -161,15 +146,15 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
         Click("TownDialogAlt/AdOfferButton");
-        SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 1);
+        TestGame.RunFramesUntil(() => Value("ads_watched_today") == 1);
         Click("TownDialogAlt/DailyRewardsButton");
         Click("DailyRewardDialog/ClaimButton");
-        SessionTests.RunFramesUntil(() => !Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.RunFramesUntil(() => !Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
         var day = Hammer.Hammer.Sim.CurrentServerDay;
-        SessionTests.RunFramesUntil(() => Hammer.Hammer.Sim.CurrentServerDay == day + 1);
-        SessionTests.RunFramesUntil(() => Value("ads_watched_today") == 0 && Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.CurrentServerDay == day + 1);
+        TestGame.RunFramesUntil(() => Value("ads_watched_today") == 0 && Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
       }, DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow - TimeSpan.FromSeconds(6));
     }
 
@@ -182,24 +167,24 @@ namespace EVVONEX.Tests
       FromTheTown(server =>
       {
         Click("TownDialogAlt/GuideButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
         Click("TutorialPopUp/Button");
-        SessionTests.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
         Assert.Contains("TitleLabel (dfLabel) \"What is your name?\"", dfGUIManager.RenderText());
         ((dfTextbox)dfGUIManager.Find("GenericInputDialogWide/TextBox")).EnterText("");
-        SessionTests.RunFramesUntil(() => dfGUIManager.Find("guild_hall_welcome/OkButton") != null);
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("guild_hall_welcome/OkButton") != null);
         Assert.False(Hammer.Hammer.Sim.Player.HasName);
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementToaster (dfPanel)"));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementToaster (dfPanel)"));
         var screen = dfGUIManager.RenderText();
         Assert.Contains("Greeting (dfLabel) \"Welcome to the Guild Hall!\"", screen);
         Assert.Contains("AchievementNameLabel (dfLabel) \"Town visitor\"", screen);
         Assert.Contains("TitleLabel (dfLabel) \"Achievement unlocked\"", screen);
         Click("guild_hall_welcome/OkButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
         Assert.NotNull(UIManager.Instance.GetTopDialog<TutorialMiniPopUp>());
-        SessionTests.RunFramesUntil(() => Gold == 105); // the welcome gift, an anonymous action
+        TestGame.RunFramesUntil(() => Gold == 105); // the welcome gift, an anonymous action
         Assert.Equal(0L, Value("stamina"));
-        SessionTests.RunFramesUntil(() => Value("stamina") == 10); // its queued rest, a second later
+        TestGame.RunFramesUntil(() => Value("stamina") == 10); // its queued rest, a second later
       });
     }
 
@@ -210,7 +195,7 @@ namespace EVVONEX.Tests
     {
       FromTheTown(server =>
       {
-        SessionTests.RunFramesUntil(() => Value("festival_tokens") == 1);
+        TestGame.RunFramesUntil(() => Value("festival_tokens") == 1);
         var end = Hammer.Hammer.LocalNotifications["gold_festival_end"];
         Assert.Equal("The gold festival ends in an hour!", end.Value);
         Assert.InRange(end.Key - DateTime.UtcNow, TimeSpan.FromHours(46), TimeSpan.FromHours(47));
@@ -225,16 +210,16 @@ namespace EVVONEX.Tests
       FromTheTown(server =>
       {
         Click("TownDialogAlt/MailButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Empty (dfButton) \"No messages\""));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Empty (dfButton) \"No messages\""));
         Assert.Contains("Unread: 0", dfGUIManager.RenderText());
         Click("MailDialog/CloseButton");
         server.ClockOffset = TimeSpan.FromMinutes(1);
         Click("TownDialogAlt/MailButton");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 2"));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 2"));
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\"", dfGUIManager.RenderText());
         Assert.Contains("Mail_system1 (dfButton) \"The Guild Hall: Guild Cup: your guild placed #2 - Here is your share of the loot.\"", dfGUIManager.RenderText());
         Click("MailDialog/Mail_system0");
-        SessionTests.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
         Assert.Equal(130L, Gold);
         Assert.Contains("UnreadMessageCountLabel (dfLabel) \"1\"", dfGUIManager.RenderText());
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\" disabled", dfGUIManager.RenderText());
