@@ -65,40 +65,46 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         /// <summary>
         /// One test with the effects it guards.
         /// </summary>
-        public class Branch : ProtoObject, IBFSerializable, IBFSerializablePackageID
+        public class Branch : Guarded
         {
             [ProtoSchema("@test", Parse.As.Type)]
             public Expression Test;
 
+            protected override string GuardName { get { return "Test"; } }
+            protected override Expression Guard { get { return Test; } set { Test = value; } }
+        }
+
+        /// <summary>
+        /// Effects behind one expression (a branch's test, a switch case's value), written under
+        /// GuardName before the effects.
+        /// </summary>
+        public abstract class Guarded : ProtoObject, IBFSerializable, IBFSerializablePackageID
+        {
             [ProtoSchema(".*", Parse.As.Type)]
             public List<Effect> Effects;
 
-            public byte VERSION { get { return 0; } }
+            protected abstract string GuardName { get; }
+            protected abstract Expression Guard { get; set; }
+
             string IBFSerializablePackageID.PackageID { get { return null; } }
 
             public void Serialize(IBFMemberSerializer serializer_)
             {
                 base.Serialize(serializer_);
-                if (Test != null)
-                    serializer_.SerializeMember("Test", Test);
+                if (Guard != null)
+                    serializer_.SerializeMember(GuardName, Guard);
                 if (Effects != null)
                     serializer_.SerializeMember("Effects", Effects);
             }
 
             public void Deserialize(byte version_, string member_, object value_)
             {
-                switch (member_)
-                {
-                    case "Test":
-                        Test = (Expression)value_;
-                        break;
-                    case "Effects":
-                        Effects = (List<Effect>)value_;
-                        break;
-                    default:
-                        base.Deserialize(version_, member_, value_);
-                        break;
-                }
+                if (member_ == GuardName)
+                    Guard = (Expression)value_;
+                else if (member_ == "Effects")
+                    Effects = (List<Effect>)value_;
+                else
+                    base.Deserialize(version_, member_, value_);
             }
         }
     }

@@ -74,41 +74,13 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         /// <summary>
         /// One value with the effects run when the switch value equals it.
         /// </summary>
-        public class Case : ProtoObject, IBFSerializable, IBFSerializablePackageID
+        public class Case : IfEffect.Guarded
         {
             [ProtoSchema("@value", Parse.As.Type)]
             public Expression Value;
 
-            [ProtoSchema(".*", Parse.As.Type)]
-            public List<Effect> Effects;
-
-            public byte VERSION { get { return 0; } }
-            string IBFSerializablePackageID.PackageID { get { return null; } }
-
-            public void Serialize(IBFMemberSerializer serializer_)
-            {
-                base.Serialize(serializer_);
-                if (Value != null)
-                    serializer_.SerializeMember("Value", Value);
-                if (Effects != null)
-                    serializer_.SerializeMember("Effects", Effects);
-            }
-
-            public void Deserialize(byte version_, string member_, object value_)
-            {
-                switch (member_)
-                {
-                    case "Value":
-                        Value = (Expression)value_;
-                        break;
-                    case "Effects":
-                        Effects = (List<Effect>)value_;
-                        break;
-                    default:
-                        base.Deserialize(version_, member_, value_);
-                        break;
-                }
-            }
+            protected override string GuardName { get { return "Value"; } }
+            protected override Expression Guard { get { return Value; } set { Value = value; } }
         }
     }
 }
