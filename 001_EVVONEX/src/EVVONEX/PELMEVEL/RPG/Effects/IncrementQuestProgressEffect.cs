@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
@@ -41,8 +43,18 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         {
             base.Execute(context_);
 
-            var quest = Quest.EvaluateAs<Quest>(context_) ?? context_.ScriptGetAs<Quest>("quest");
-            quest.IncrementProgress(Amount.EvaluateAs(context_, 1));
+            var quests = Quests(context_);
+            int amount = Amount.EvaluateAs(context_, 1);
+            foreach (var quest in quests)
+                quest.IncrementProgress(amount);
+        }
+
+        /// <summary>
+        /// The quests the amount goes to.
+        /// </summary>
+        protected virtual IEnumerable<Quest> Quests(IScriptInspectable context_)
+        {
+            return new[] { Quest.EvaluateAs<Quest>(context_) ?? context_.ScriptGetAs<Quest>("quest") };
         }
     }
 }
