@@ -75,10 +75,10 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         }
 
         /// <summary>
-        /// Effects behind one expression (a branch's test, a switch case's value), written under
-        /// GuardName before the effects.
+        /// Effects behind one expression (a branch's test, a switch case's value, a while's test),
+        /// written under GuardName before the effects.
         /// </summary>
-        public abstract class Guarded : ProtoObject, IBFSerializable, IBFSerializablePackageID
+        public abstract class Guarded : Effect, IBFSerializable, IBFSerializablePackageID
         {
             [ProtoSchema(".*", Parse.As.Type)]
             public List<Effect> Effects;

@@ -1,7 +1,4 @@
-using System.Collections.Generic;
-
 using EVVONEX.Core.BFScript;
-using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
@@ -11,33 +8,13 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     /// testing before each round.
     /// </summary>
     [ProtoName("while")]
-    public class WhileEffect : Effect, IBFSerializable, IBFSerializablePackageID
+    public class WhileEffect : IfEffect.Guarded
     {
         [ProtoSchema("@test", Parse.As.Type)]
         public Expression Test;
 
-        [ProtoSchema(".*", Parse.As.Type)]
-        public List<Effect> Effects;
-
-        public byte VERSION { get { return 0; } }
-        string IBFSerializablePackageID.PackageID { get { return null; } }
-
-        public void Serialize(IBFMemberSerializer serializer_)
-        {
-            base.Serialize(serializer_);
-            if (Test != null) serializer_.SerializeMember("Test", Test);
-            if (Effects != null) serializer_.SerializeMember("Effects", Effects);
-        }
-
-        public void Deserialize(byte version_, string member_, object value_)
-        {
-            switch (member_)
-            {
-                case "Test": Test = (Expression)value_; break;
-                case "Effects": Effects = (List<Effect>)value_; break;
-                default: base.Deserialize(version_, member_, value_); break;
-            }
-        }
+        protected override string GuardName { get { return "Test"; } }
+        protected override Expression Guard { get { return Test; } set { Test = value; } }
 
         public override void Execute(IScriptInspectable context_)
         {
