@@ -51,15 +51,23 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         {
             base.Execute(context_);
 
-            for (int i = 0; Branches != null && i < Branches.Count; ++i)
+            RunFirst(Branches, branch => branch.Test.EvaluateAs(context_, true), Else, context_);
+        }
+
+        /// <summary>
+        /// Runs the effects of the first entry that passes, else the other effects.
+        /// </summary>
+        internal static void RunFirst<T>(List<T> entries_, System.Func<T, bool> passes_, List<Effect> else_, IScriptInspectable context_) where T : Guarded
+        {
+            for (int i = 0; entries_ != null && i < entries_.Count; ++i)
             {
-                if (Branches[i].Test.EvaluateAs(context_, true))
+                if (passes_(entries_[i]))
                 {
-                    Branches[i].Effects.ExecuteAll(context_);
+                    entries_[i].Effects.ExecuteAll(context_);
                     return;
                 }
             }
-            Else.ExecuteAll(context_);
+            else_.ExecuteAll(context_);
         }
 
         /// <summary>

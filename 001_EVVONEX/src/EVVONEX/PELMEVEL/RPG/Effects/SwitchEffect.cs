@@ -60,15 +60,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
             base.Execute(context_);
 
             var value = Value.Evaluate(context_);
-            for (int i = 0; Cases != null && i < Cases.Count; ++i)
-            {
-                if (ScriptFunctions.EqualTo(value, Cases[i].Value.Evaluate(context_)))
-                {
-                    Cases[i].Effects.ExecuteAll(context_);
-                    return;
-                }
-            }
-            Default.ExecuteAll(context_);
+            IfEffect.RunFirst(Cases, entry => ScriptFunctions.EqualTo(value, entry.Value.Evaluate(context_)), Default, context_);
         }
 
         /// <summary>
