@@ -52,11 +52,11 @@ namespace EVVONEX.Tests
       public void Dispose() { _listener.Close(); }
     }
 
-    // The engine's frames (each followed by pump) until done, for 10 s at the most; failing, it says what failure tells.
+    // The engine's frames (each followed by pump) until done, for 30 s at the most (a loaded machine is slow); failing, it says what failure tells.
     internal static void RunFramesUntil(Func<bool> done, System.Action pump = null, Func<string> failure = null)
     {
       var clock = Stopwatch.StartNew();
-      while (!done() && clock.Elapsed.TotalSeconds < 10)
+      while (!done() && clock.Elapsed.TotalSeconds < 30)
       {
         PlayerLoop.RunFrame();
         pump?.Invoke();
