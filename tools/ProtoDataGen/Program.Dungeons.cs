@@ -18,8 +18,6 @@ namespace EVVONEX.Tools
         // This area's helpers, apart from the other areas' of the same names.
         static class DungeonArea
         {
-            static Expression L(object value_) => new LiteralExpression(value_);
-            static Expression P(string path_) => new PropertyExpression(path_);
             static Expression Text(string text_) => new LocalizedStringExpression(new LocalizedString(text_));
 
             // A twin's proto: its shown name and, for what is drawn, its model.
@@ -112,7 +110,6 @@ namespace EVVONEX.Tools
                     new ProtoFormation { Name = "defenders", Coordinates = new[] { Spot(-1, 0), Spot(1, 0), Spot(-1, 2), Spot(1, 2) } } } };
             }
 
-            static Expression Call(string function_, params Expression[] args_) => new FunctionExpression(P(function_), args_);
             static ProtoFunc Function(string name_, Expression exp_, params string[] args_)
             {
                 var args = new Dictionary<string, Expression>();
@@ -120,7 +117,7 @@ namespace EVVONEX.Tools
                 return new ProtoFunc { Name = name_, Args = args, Exp = exp_ };
             }
             // A cost that adds amount_ (an expression) to the resource: a negative cost.
-            static Cost Gain(string resource_, Expression amount_) => new Cost { Resource = P(resource_), Amount = Call("sub", L(0L), amount_) };
+            static Cost Gain(string resource_, Expression amount_) => new Cost { Resource = P(resource_), Amount = F("sub", L(0L), amount_) };
             static RPGSim.PVPDungeonInfo Opponent(long bfid_, string name_, int rank_) => new RPGSim.PVPDungeonInfo {
                 BFID = bfid_, Name = name_, Rank = rank_, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { new RPGSim.PVPDungeonRoomInfo() } };
 
@@ -137,23 +134,23 @@ namespace EVVONEX.Tools
                 var second = new List<RPGSim.PVPDungeonInfo> { Opponent(9003, "Shade", 5), Opponent(9004, "Warden", 7) };
                 player.Values.Values["pvp_season"] = new ProtoFunc { Name = "pvp_season", Exp = new MapExpression(new Dictionary<Expression, Expression> {
                     { L("tournament"), L("league") }, { L("trophies"), P("player.trophies") }, { L("division"), L(0) }, { L("win_streak"), L(0) },
-                    { L("opponents"), Call("if", Call("equal_to", P("player.pvp_round"), L(0L)), L(first), L(second)) },
+                    { L("opponents"), F("if", F("equal_to", P("player.pvp_round"), L(0L)), L(first), L(second)) },
                     { L("rewards"), P("player") }, // a raid's rewards: the player's attack_gold and attack_honor
                     { L("get_attack_trophies"), P("get_attack_trophies") } }) };
                 foreach (var function in new[] {
-                    Function("format_timespan", Call("t.format", L(@"h\hmm\m")), "t"),
-                    Function("format_delta", Call("if", Call("less_than", P("n"), L(0)), Call("add", L(""), P("n")), Call("add", L("+"), P("n"))), "n"),
-                    Function("team_power", Call("mul", P("team.count"), L(100)), "team"),
+                    Function("format_timespan", F("t.format", L(@"h\hmm\m")), "t"),
+                    Function("format_delta", F("if", F("less_than", P("n"), L(0)), F("add", L(""), P("n")), F("add", L("+"), P("n"))), "n"),
+                    Function("team_power", F("mul", P("team.count"), L(100)), "team"),
                     Function("generated_char_power", L(100L), "character"),
-                    Function("get_attack_trophies", Call("sub", L(3), P("index")), "index") })
+                    Function("get_attack_trophies", F("sub", L(3), P("index")), "index") })
                     data.GlobalFunctions.Values[function.Name] = function;
 
                 data.RPGSimCommands["refresh_pvp_opponents"] = new ProtoCommand { Name = "refresh_pvp_opponents",
                     Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(0L) }, // free; the button shows "Free"
-                        new Cost { Resource = P("player.pvp_round"), Amount = Call("sub", Call("mul", L(2L), P("player.pvp_round")), L(1L)) } } };
+                        new Cost { Resource = P("player.pvp_round"), Amount = F("sub", F("mul", L(2L), P("player.pvp_round")), L(1L)) } } };
                 data.RPGSimCommands["refill_pvp_raids"] = new ProtoCommand { Name = "refill_pvp_raids",
                     Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(20L) },
-                        new Cost { Resource = P("player.raid_tickets"), Amount = Call("sub", P("player.raid_tickets"), L(3L)) } } };
+                        new Cost { Resource = P("player.raid_tickets"), Amount = F("sub", P("player.raid_tickets"), L(3L)) } } };
                 data.RPGSimCommands["pvp_attack"] = new ProtoCommand { Name = "pvp_attack", Costs = new List<Cost> { new Cost { Resource = P("player.raid_tickets"), Amount = L(1L) } } };
                 data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
                     Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
@@ -180,8 +177,8 @@ namespace EVVONEX.Tools
                         new ProtoDivisionRank { Name = "silver", Index = 1, FriendlyName = new LocalizedString("Silver"), Trophies = (FixedPointNumber)10L },
                         new ProtoDivisionRank { Name = "gold", Index = 2, FriendlyName = new LocalizedString("Gold"), Trophies = (FixedPointNumber)20L } } } },
                     // League n (the season's division) is in group n, whose icon is League_<n+1>; its numeral counts from I.
-                    GetGroupFunc = Function("get_group", new MapExpression(new Dictionary<Expression, Expression> { { L("icon"), Call("add", L("League_"), Call("add", P("league"), L(1))) } }), "league"),
-                    GetLeagueNumeralFunc = Function("get_league_numeral", Call("if", Call("equal_to", P("league"), L(0)), L("I"), Call("if", Call("equal_to", P("league"), L(1)), L("II"), L("III"))), "league") };
+                    GetGroupFunc = Function("get_group", new MapExpression(new Dictionary<Expression, Expression> { { L("icon"), F("add", L("League_"), F("add", P("league"), L(1))) } }), "league"),
+                    GetLeagueNumeralFunc = Function("get_league_numeral", F("if", F("equal_to", P("league"), L(0)), L("I"), F("if", F("equal_to", P("league"), L(1)), L("II"), L("III"))), "league") };
 
                 // My Dungeon's Raid button opens the opponents; the one scouted and attacked is raided.
                 data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
@@ -194,7 +191,7 @@ namespace EVVONEX.Tools
                     new ProtoWidget { Name = "LeagueProgress", Prefab = L("UI/Prefabs/PvPLeagueProgress"), WidgetName = "pvp_league_progress",
                         Children = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> { new ProtoLabel { Name = "Trophies",
                             Text = new LocalizedStringExpression(new LocalizedString("{0} / {1} trophies"), P("player.trophies"),
-                                Call("if", Call("less_than", P("player.trophies"), L(10L)), L(10L), L(20L))) } } } } } } };
+                                F("if", F("less_than", P("player.trophies"), L(10L)), L(10L), L(20L))) } } } } } } };
                 data.Dialogs["rpg_dungeon_room_view"] = new ProtoDialog { Name = "rpg_dungeon_room_view", Values = Values(), Controls = new ProtoControl.ProtoControlList {
                     Controls = new List<ProtoControl> { new ProtoButton { Name = "RaidButton", Text = Text("Raid"), ClickEffects = new List<Effect> {
                         new DialogEffect { Dialog = L("choose_pvp_dungeon"), Params = new Dictionary<string, Expression> { { "opponents", P("player.pvp_season.opponents") } },
@@ -234,7 +231,7 @@ namespace EVVONEX.Tools
                 data.Dungeons[forest.Name] = forest;
                 Expression drops = new ArrayExpression();
                 foreach (var dungeon in new[] { forest })
-                    drops = Call("add", drops, Call("if", Call("proto_data.dungeons." + dungeon.Name + ".tables.loot.items.any", Call("equal_to", P("_.proto.name"), P("evo.name"))),
+                    drops = F("add", drops, F("if", F("proto_data.dungeons." + dungeon.Name + ".tables.loot.items.any", F("equal_to", P("_.proto.name"), P("evo.name"))),
                         new ArrayExpression(L(dungeon)), new ArrayExpression()));
                 player.Values.Values["get_evo_drop_dungeons"] = Function("get_evo_drop_dungeons", drops, "evo");
                 // The reward of a finished run: a negative cost adds to the player's gold.

@@ -11,8 +11,6 @@ namespace EVVONEX.Tools
 {
     public static partial class ProtoDataGen
     {
-        static Expression L(object value_) { return new LiteralExpression(value_); }
-        static Expression P(string path_) { return new PropertyExpression(path_); }
         static ProtoUX UX(string name_, string friendlyName_, string description_ = null)
         {
             return new ProtoUX { Name = name_, FriendlyName = new LocalizedString(friendlyName_), Description = description_ != null ? new LocalizedString(description_) : null };

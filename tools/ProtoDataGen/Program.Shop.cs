@@ -11,8 +11,6 @@ namespace EVVONEX.Tools
 {
     public static partial class ProtoDataGen
     {
-        static Expression F(string function_, params Expression[] args_) { return new FunctionExpression(P(function_), args_); }
-
         // Adds amount (a script over the action's params) to the player's gold: a cost paid backwards, through the sim's own action.
         static Effect GrantGold(Expression amount_)
         {

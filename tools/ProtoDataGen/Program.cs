@@ -13,6 +13,11 @@ namespace EVVONEX.Tools
 {
     public static partial class ProtoDataGen
     {
+        // Script pieces every area writes: a literal, a path, a call of the function at a path.
+        static Expression L(object value_) { return new LiteralExpression(value_); }
+        static Expression P(string path_) { return new PropertyExpression(path_); }
+        static Expression F(string function_, params Expression[] args_) { return new FunctionExpression(P(function_), args_); }
+
         // A value collection of the values, each under its name.
         static ProtoValueCollection Values(params ProtoValue[] values)
         {
