@@ -31,7 +31,7 @@ namespace EVVONEX.Example
                 Console.WriteLine("> " + line.Trim());
                 if (!Run(words))
                 {
-                    Console.WriteLine("usage: click PATH | type PATH TEXT | back | wait N");
+                    Console.WriteLine("usage: click PATH | hold PATH N | type PATH TEXT | back | wait N");
                 }
                 PlayerLoop.RunFrame();
                 Console.Write(dfGUIManager.RenderText());
@@ -42,17 +42,42 @@ namespace EVVONEX.Example
             return 0;
         }
 
+        // Frames at the engine's pace, so that network replies arrive between them as on a device.
+        private static void Wait(int frames)
+        {
+            for (int i = 0; i < frames && PlayerLoop.RunFrame(); i++)
+            {
+                System.Threading.Thread.Sleep((int)(PlayerLoop.FrameTime * 1000));
+            }
+        }
+
         private static bool Run(string[] words)
         {
             switch (words[0])
             {
                 case "wait":
-                    // Frames at the engine's pace, so that network replies arrive between them as on a device.
                     int frames;
                     frames = words.Length > 1 && int.TryParse(words[1], out frames) ? frames : 1;
-                    for (int i = 0; i < frames && PlayerLoop.RunFrame(); i++)
+                    Wait(frames);
+                    return true;
+                case "hold":
+                    // A finger on the control for N frames (the screen printed while it is held), then lifted.
+                    if (words.Length < 2)
                     {
-                        System.Threading.Thread.Sleep((int)(PlayerLoop.FrameTime * 1000));
+                        return false;
+                    }
+                    dfControl held = dfGUIManager.Find(words[1]);
+                    if (held == null || !held.Press())
+                    {
+                        Console.WriteLine("no visible control at " + words[1]);
+                        return true;
+                    }
+                    Wait(words.Length > 2 && int.TryParse(words[2], out frames) ? frames : 1);
+                    Console.WriteLine("(held)");
+                    Console.Write(dfGUIManager.RenderText());
+                    if (held != null)
+                    {
+                        held.Release();
                     }
                     return true;
                 case "back":

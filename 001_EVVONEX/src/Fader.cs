@@ -40,9 +40,10 @@ public class Fader : MonoBehaviour
 		if (c != null) c.Opacity = opacity_;
 	}
 
-	public static void FadeIn(dfControl control_, float duration_ = 0.3f) { Set(control_, true); }
+	/// <summary>A control's own fade, with no Fader: its opacity only, the control stays shown.</summary>
+	public static void FadeIn(dfControl control_, float duration_ = 0.3f) { if (control_ != null) control_.Opacity = 1f; }
 
-	public static void FadeOut(dfControl control_, float duration_) { Set(control_, false); }
+	public static void FadeOut(dfControl control_, float duration_) { if (control_ != null) control_.Opacity = 0f; }
 
 	static void Set(dfControl control_, bool in_)
 	{

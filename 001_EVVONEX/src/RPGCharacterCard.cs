@@ -35,7 +35,7 @@ public class RPGCharacterCard : ListDialog
         {
             var tapped = slot;
             foreach (var control in new[] { slot, slot.GetNamedChild<dfButton>("AddRuneButton") })
-                control.Click += (control_, args_) => { if (InputEnabled) Runes.RuneSlotSelected(tapped); };
+                control.Click += (control_, args_) => { if (InputEnabled && args_.Source == control_) Runes.RuneSlotSelected(tapped); }; // not a tap of the rune in it
         }
     }
 

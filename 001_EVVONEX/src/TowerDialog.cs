@@ -17,7 +17,7 @@ public class TowerDialog : ListDialog
     public GameObject TowerSectionPrefab;
 
     /// <summary>
-    /// One section per floor of the data's "tower_floors" (each its chest and its loot), top floor first;
+    /// One section per floor of the data's "tower_floors" (each its chest, its loot and its enemies), top floor first;
     /// the player's "tower_floor" (the first when unset) is lit, those below it are complete.
     /// </summary>
     protected override void Fill(object state_)
@@ -31,7 +31,9 @@ public class TowerDialog : ListDialog
             var loot = ((IEnumerable)floor["loot"]).Cast<IDictionary>()
                 .Select(item => item.Keys.Cast<object>().ToDictionary(k => k.ToString(), k => item[k])).ToList();
             var section = ItemsPanel.AddPrefab(TowerSectionPrefab).GetComponent<TowerSection>();
-            section.Init(this, level, new List<GeneratedCharacter>(), level == floors.Count, level == current, level < current, null, (string)floor["chest"], loot, null);
+            var enemies = ((IEnumerable)floor["enemies"]).Cast<ProtoCharacter>()
+                .Select(enemy => (GeneratedCharacter)enemy.Generate(EVVONEX.Hammer.Hammer.Sim.Context, null, null)).ToList();
+            section.Init(this, level, enemies, level == floors.Count, level == current, level < current, null, (string)floor["chest"], loot, null);
         }
     }
 }

@@ -45,15 +45,21 @@ public class TownSquareView : MonoBehaviour
         return points;
     }
 
+    readonly List<TownSquareCharacter> _finished = new List<TownSquareCharacter>();
+
+    // The character puts itself away after this returns, so its next walk starts after its update.
     void OnPathFinished(TownSquareCharacter character_)
     {
-        character_.ResetPath(PathFor(Random.Range(0, Paths.Length)));
+        _finished.Add(character_);
     }
 
     void Update()
     {
         foreach (var character in _characters)
             character.Update(Time.deltaTime);
+        foreach (var character in _finished)
+            character.ResetPath(PathFor(Random.Range(0, Paths.Length)));
+        _finished.Clear();
     }
 
     void OnDestroy()

@@ -1,4 +1,4 @@
-// Stands in for Daikon Forge GUI's control base (the game's modified form): a control tree on GameObjects, plain layout, clicks sent by reflection.
+// Stands in for Daikon Forge GUI's control base (the game's modified form): a control tree on GameObjects, plain layout, clicks and held presses sent by reflection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -331,6 +331,27 @@ public abstract class dfControl : MonoBehaviour, IComparable<dfControl>, IDFCont
 	}
 
 	/// <summary>
+	/// A finger put down and held on this control, as the library's input manager delivers it: OnMouseDown now, then
+	/// OnMouseHover each frame while held, until Release. False when the control cannot be tapped.
+	/// </summary>
+	public bool Press()
+	{
+		if (!gameObject.activeInHierarchy || !IsVisible) return false;
+		SendMouseEvent("OnMouseDown");
+		(GetComponent<dfPress>() ?? gameObject.AddComponent<dfPress>()).enabled = true;
+		return true;
+	}
+
+	/// <summary>The held finger lifted: OnMouseUp, then OnClick, as a tap ends, while the control still shows.</summary>
+	public void Release()
+	{
+		var press = GetComponent<dfPress>();
+		if (press != null) { press.enabled = false; Destroy(press); }
+		SendMouseEvent("OnMouseUp");
+		if (gameObject.activeInHierarchy && IsVisible) SendMouseEvent("OnClick");
+	}
+
+	/// <summary>
 	/// Delivers one mouse message ("OnClick", "OnMouseDown", "OnMouseUp", "OnMouseHover") as the library does:
 	/// at this control and then each ancestor, the Click event (for clicks) and then every enabled component's
 	/// method of that name taking (dfControl, dfMouseEventArgs), until a handler calls args.Use().
@@ -373,4 +394,10 @@ public abstract class dfControl : MonoBehaviour, IComparable<dfControl>, IDFCont
 
 	/// <summary>What the text screen shows after the name and kind.</summary>
 	protected internal virtual string Describe() { return ""; }
+}
+
+/// <summary>A press held on its control (dfControl.Press): the control gets OnMouseHover every frame.</summary>
+public sealed class dfPress : MonoBehaviour
+{
+	void Update() { GetComponent<dfControl>()?.SendMouseEvent("OnMouseHover"); }
 }

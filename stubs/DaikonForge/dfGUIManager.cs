@@ -61,15 +61,20 @@ public class dfGUIManager : MonoBehaviour, IDFControlHost
 
 	/// <summary>
 	/// The visible control at a path of GameObject names, "town_dialog/ShopButton": each name is looked for
-	/// anywhere below the previous match (the first among the roots, the uppermost first, as a tap meets them), a "(Clone)" suffix ignored. Null if none.
+	/// anywhere below the previous match (the first among the roots, the uppermost first, as a tap meets them), a "(Clone)" suffix ignored;
+	/// "NAME[N]" is the Nth of that name (from 1), as "Row[2]" for the second of several rows. Null if none.
 	/// </summary>
 	public static dfControl Find(string path)
 	{
 		IEnumerable<dfControl> scope = Roots().OrderByDescending(c => c.ZOrder).ToArray();
 		dfControl found = null;
-		foreach (var part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+		foreach (var step in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
 		{
-			found = Descendants(scope).FirstOrDefault(c => c.name == part || c.name == part + "(Clone)");
+			var part = step;
+			int nth = 1, open = step.LastIndexOf('[');
+			if (open > 0 && step.EndsWith("]") && int.TryParse(step.Substring(open + 1, step.Length - open - 2), out nth)) part = step.Substring(0, open);
+			else nth = 1;
+			found = Descendants(scope).Where(c => c.name == part || c.name == part + "(Clone)").Skip(nth - 1).FirstOrDefault();
 			if (found == null) return null;
 			scope = found.Controls.ToArray();
 		}

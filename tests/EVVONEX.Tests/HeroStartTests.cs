@@ -24,6 +24,17 @@ namespace EVVONEX.Tests
       for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
     }
 
+    static string Hold(string path) // a finger held on the control for a few frames: the screen while held
+    {
+      var control = dfGUIManager.Find(path);
+      Assert.True(control?.Press() == true, path + "\n" + dfGUIManager.RenderText());
+      TestGame.Frames(3);
+      var held = dfGUIManager.RenderText();
+      control.Release();
+      PlayerLoop.RunFrame();
+      return held;
+    }
+
     static void TapBox(bool ok_) // the button of the box on top, as a user taps it
     {
       var box = UIManager.Instance.GetTopDialog<MessageBox>();
@@ -53,6 +64,7 @@ namespace EVVONEX.Tests
       }
       Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
       Equip();
+      var slotShown = dfGUIManager.Find("RPGCharacterCard/Runes/RuneSlots/Slot1") != null; // faded, not hidden
       var worn = knight.Runes[0];
       var shown = card.Runes.RuneMiniSlots[0].GetComponentInChildren<RuneIconBox>().Rune;
       Tap("RPGCharacterCard/Runes/RuneInfoPanel/UpgradeRuneButton");
@@ -79,6 +91,7 @@ namespace EVVONEX.Tests
       Assert.Equal("Flame Strike", card.Power.ToolTip.Title);
       Assert.Contains("FrontBar (dfProgressBar) = 60/100", shownCard); // the data's controls: tier progress, element
       Assert.Contains("AtlasSprite (dfSprite) [fire]", shownCard);
+      Assert.True(slotShown);
       Assert.Equal("blaze", worn.Proto.Name);
       Assert.Same(worn, shown);
       Assert.Equal(new object[] { 1 + (int)(gold / 50), 0L, "Level " + (1 + gold / 50) }, upgraded);
@@ -172,11 +185,14 @@ namespace EVVONEX.Tests
       var before = heroes.Select(h => h.Position.Get().ToString()).ToList();
       TestGame.Frames(30);
       var after = heroes.Select(h => h.Position.Get().ToString()).ToList();
+      TestGame.Frames(150); // past the end of the first walk (4 units at 1 a second)
+      var walking = heroes.Select(h => h.Visible.Get()).ToList();
       TestGame.End(root);
       PlayerLoop.RunFrame(); // the square goes with the town
 
       Assert.Equal(2, heroes.Count);
       Assert.NotEqual(before, after);
+      Assert.Equal(new[] { true, true }, walking);
       Assert.True(square == null);
     }
 
@@ -196,6 +212,58 @@ namespace EVVONEX.Tests
       Assert.Contains("Loot (dfButton) \"Gold 250\"", loot);
       Assert.Contains("Loot (dfButton) \"Ember Rune 1\"", loot);
       Assert.Contains("NameLabel (dfLabel) \"Ember Rune\"", loot); // its reward icon
+    }
+
+    // The card's slot holding a rune: after another slot's list, a tap on the slotted rune shows its box (info panel, its stats).
+    [Fact]
+    public void ATappedSlottedRuneShowsItsBox()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/Hero");
+      var card = UIManager.Instance.GetTopDialog<RPGCharacterCard>();
+      Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
+      Tap("RPGCharacterCard/Runes/RuneScrollPanel/CategoryItem(Clone)");
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      TapBox(true);
+      Tap("RPGCharacterCard/Runes/RuneSlots/Slot2/AddRuneButton");
+      Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/RuneIconBox(Clone)");
+      var shown = new object[] { card.Runes.RuneInfoPanel.Opacity, card.Runes.ThaliaPanel.Opacity, card.Runes.RuneStatsBox.NameLabel.Text, card.Runes.EquipRuneLabel.Text };
+      TestGame.End(root);
+
+      Assert.Equal(new object[] { 1f, 0f, "Blaze Rune", "Remove" }, shown);
+    }
+
+    // The card's power, held: its tip shows the power's name and text, and goes when let go.
+    [Fact]
+    public void HoldingThePowerShowsItsNameAndText()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/Hero");
+      var held = Hold("RPGCharacterCard/Power/Icon");
+      var after = dfGUIManager.RenderText();
+      TestGame.End(root);
+
+      Assert.Contains("ToolTip (dfLabel) \"Flame Strike\nStrikes one enemy with fire.\"", held);
+      Assert.DoesNotContain("Flame Strike", after);
+    }
+
+    // Tower: each floor's enemy slots show the enemies the data names; holding one shows its hero tip (name, power, text).
+    [Fact]
+    public void TowerFloorsShowTheirEnemiesAndHoldingOneItsTip()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/TowerButton");
+      var floors = UIManager.Instance.GetTopDialog<TowerDialog>().ItemsPanel.GetComponentsInChildren<TowerSection>()
+        .Select(s => string.Join(",", s.EnemiesPanel.GetComponentsInChildren<RPGCharacterInfoCard>().Select(c => c.NameLabel.Text))).ToList();
+      var held = Hold("TowerDialog/ItemsPanel/TowerSection[2]/EnemiesPanel/EnemyGameObject[2]");
+      TestGame.End(root);
+
+      Assert.Equal(new[] { "Lich", "Skeleton,Wraith", "Skeleton,Skeleton" }, floors);
+      Assert.Contains("RPGHeroTooltip(Clone) (dfPanel)\n  Name (dfLabel) \"Wraith\"", held);
+      Assert.Contains("Chill", held);
+      Assert.Contains("Description (dfLabel) \"Slows all heroes.\"", held);
     }
   }
 }

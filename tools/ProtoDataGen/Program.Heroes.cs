@@ -1,6 +1,7 @@
 // The heroes' area: the player's heroes (with their power and rune slots), runes and their commands, the evos and their
-// combine commands, the tower's floors and the strings these screens show. ProtoIDs 2000-2999.
+// combine commands, the tower's floors (with their enemies) and the strings these screens show. ProtoIDs 2000-2999.
 using System.Collections.Generic;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
@@ -15,6 +16,7 @@ namespace EVVONEX.Tools
         {
             return new ProtoUX { Name = name_, FriendlyName = new LocalizedString(friendlyName_), Description = description_ != null ? new LocalizedString(description_) : null };
         }
+        static ProtoUX Icon(ProtoUX ux_, string icon_) { ux_.Icon = icon_; return ux_; }
         static Dictionary<string, Expression> Element(string element_) { return new Dictionary<string, Expression> { { "element", L(element_) } }; }
         static Cost Cost(string resource_, long amount_, string message_ = null)
         {
@@ -45,7 +47,7 @@ namespace EVVONEX.Tools
                 look.Model = new ProtoModel { Prefab = "Models/" + name_ }; // its model in the town square and on screens
                 look.Values = new ProtoValueCollection();
                 var skin = new ProtoCharacter { Name = name_, UX = look, Params = Element(evo_.Substring(0, evo_.IndexOf('_'))),
-                    ActiveAbilities = new List<ProtoAbility> { new ProtoAbility { Name = power_, UX = UX(power_, power_ == "flame_strike" ? "Flame Strike" : "Tidal Wave", powerText_) } } };
+                    ActiveAbilities = new List<ProtoAbility> { new ProtoAbility { Name = power_, UX = Icon(UX(power_, power_ == "flame_strike" ? "Flame Strike" : "Tidal Wave", powerText_), power_) } } };
                 return new ProtoRPGCharacter { Name = name_, ProtoID = id_, RuneSlots = slots_, UX = UX(name_, friendlyName_),
                     PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage {
                         Skins = new Dictionary<string, ProtoCharacter> { { "base", skin } },
@@ -131,14 +133,28 @@ namespace EVVONEX.Tools
                     items.Add(new MapExpression(new Dictionary<Expression, Expression> { { L("type"), L("item") }, { L("name"), L(item.name) }, { L("value"), L(item.value) } }));
                 return new ArrayExpression(items.ToArray());
             }
-            MapExpression Floor(string chest_, ArrayExpression loot_)
+            // A floor's enemies: characters with their power (the tower's enemy slots show them, the power in their tip).
+            ProtoCharacter Enemy(int id_, string name_, string friendlyName_, string element_, string power_, string powerText_)
             {
-                return new MapExpression(new Dictionary<Expression, Expression> { { L("chest"), L(chest_) }, { L("loot"), loot_ } });
+                var enemy = new ProtoCharacter { Name = name_, ProtoID = id_, UX = Icon(UX(name_, friendlyName_), name_), Params = Element(element_), Tags = new TagCollection { "undead" },
+                    ActiveAbilities = new List<ProtoAbility> { new ProtoAbility { Name = power_.ToLower().Replace(' ', '_'), UX = UX(power_.ToLower().Replace(' ', '_'), power_, powerText_) } } };
+                data.ProtoSimObjects[id_] = enemy;
+                return enemy;
+            }
+            var skeleton = Enemy(2300, "skeleton", "Skeleton", "fire", "Bone Toss", "Throws a bone at one hero.");
+            var wraith = Enemy(2301, "wraith", "Wraith", "water", "Chill", "Slows all heroes.");
+            var lich = Enemy(2302, "lich", "Lich", "water", "Frost Nova", "Freezes all heroes.");
+            MapExpression Floor(string chest_, ArrayExpression loot_, params ProtoCharacter[] enemies_)
+            {
+                var enemies = new List<Expression>();
+                foreach (var enemy in enemies_) enemies.Add(L(enemy));
+                return new MapExpression(new Dictionary<Expression, Expression> { { L("chest"), L(chest_) }, { L("loot"), loot_ }, { L("enemies"), new ArrayExpression(enemies.ToArray()) } });
             }
             // A character's element, by which its name is coloured: its "element" param.
             data.GlobalFunctions.Values["element_name"] = new ProtoFunc { Name = "element_name", Args = new Dictionary<string, Expression> { { "character", null } }, Exp = P("character.element") };
             data.GlobalFunctions.Values["tower_floors"] = new ProtoFunc { Name = "tower_floors", Exp = new ArrayExpression(
-                Floor("Wood", Loot(("Gold", 50L))), Floor("Silver", Loot(("Gold", 100L), ("Fire Larva", 1L))), Floor("Gold", Loot(("Gold", 250L), ("Ember Rune", 1L)))) };
+                Floor("Wood", Loot(("Gold", 50L)), skeleton, skeleton), Floor("Silver", Loot(("Gold", 100L), ("Fire Larva", 1L)), skeleton, wraith),
+                Floor("Gold", Loot(("Gold", 250L), ("Ember Rune", 1L)), lich)) };
 
             foreach (var text in new Dictionary<string, string> {
                 { "tower_floor", "Floor {0}" }, { "tower_level", "{0}" },
