@@ -94,6 +94,8 @@ namespace UnityEngine
             RemoveClip(newName);
             _states.Add(new AnimationState(this, clip, newName) { wrapMode = clip.wrapMode != WrapMode.Default ? clip.wrapMode : wrapMode });
         }
+        /// <summary>The clips listed under the component in the editor (its serialized m_Animations), as a prefab's layout sets them.</summary>
+        AnimationClip[] m_Animations { get { return _states.Select(s => s.clip).ToArray(); } set { foreach (var c in value) AddClip(c, c.name); } }
         public void RemoveClip(string clipName) { foreach (var s in _states.Where(s => s.name == clipName).ToArray()) { s._removed = true; _states.Remove(s); } }
 
         public bool Play(PlayMode mode = PlayMode.StopSameLayer) { return clip != null && Play(clip.name, mode); }

@@ -63,7 +63,7 @@ namespace UnityEngine
         // (a missing child is made, or moved there from the prefab's top level; "." is the prefab) and the names of the components it gets,
         // whose empty serialized fields are filled as a placeholder's are;
         // or "PATH MEMBER = VALUE..." (or COMPONENT.MEMBER): a field or property of a component at PATH set, as the editor sets it, to a child's path,
-        // a prefab's Resources path after "@", or a literal (a number, text, or numbers for a vector); several values make an array or list.
+        // a prefab's Resources path after "@", or a literal (a number, text, numbers for a vector, the name of a blank animation clip); several values make an array or list.
         static GameObject Layout(string path, GameObject go)
         {
             var layout = Path.Combine(Folder, path + ".layout");
@@ -120,6 +120,7 @@ namespace UnityEngine
         static object Value(GameObject root, string text, Type type)
         {
             Object found = null;
+            if (type == typeof(AnimationClip)) return new AnimationClip { name = text }; // a blank clip of that name
             if (text.StartsWith("@")) found = Load(text.Substring(1), typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) ? type : typeof(GameObject));
             else if (typeof(Object).IsAssignableFrom(type))
             {

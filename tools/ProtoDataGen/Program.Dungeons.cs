@@ -25,6 +25,17 @@ namespace EVVONEX.Tools
                 Name = name_, FriendlyName = new LocalizedString(friendly_), Values = Values(),
                 Model = prefab_ != null ? new ProtoModel { Prefab = prefab_ } : null };
 
+            // A fighter's twin plays its ability: the attack animation, the hit's effect and the ability's sound as the
+            // action's twin begins; an ended action's twin is removed.
+            static ProtoEffectHandlers Plays(string ability_) => new ProtoEffectHandlers { EventHandlers = new Dictionary<string, ProtoEffectHandler> {
+                { "begin_" + ability_ + "_ux", new ProtoEffectHandler { Effects = new List<Effect> { new AnimationEffect { Name = L("attack") },
+                    new StartFXEffect { FX = L("FX/Hit"), Duration = L("00:00:00.5") }, new PlaySoundEffect { Name = L(ability_) } } } },
+                { "end_action_ux", new ProtoEffectHandler { Effects = new List<Effect> { new RemoveEffect { Target = P("event.action") } } } } } };
+
+            // A named effect of a twin (UXObject.Execute) playing an animation and a sound of that name.
+            static Dictionary<string, ProtoEffect> Named(string name_, string animation_) => new Dictionary<string, ProtoEffect> {
+                { name_, new ProtoEffect { Effects = new List<Effect> { new AnimationEffect { Name = L(animation_) }, new PlaySoundEffect { Name = L(name_) } } } } };
+
             // An ability whose action hits its "targets" for amount_, the character using it attacking.
             static ProtoAbility Hit(int id_, string name_, string friendly_, int amount_) => new ProtoAbility {
                 Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
@@ -35,6 +46,7 @@ namespace EVVONEX.Tools
             {
                 var ux = Twin(name_, friendly_, "Models/Character");
                 ux.Values = Values(new ProtoFunc { Name = "health", Exp = new FunctionExpression(P("div"), P("this.sim_object.health"), P("this.sim_object.max_health")) });
+                ux.EventHandlers = Plays(ability_.Name);
                 return new ProtoCharacter { Name = name_, ProtoID = id_, UX = ux,
                     Values = Values(new ProtoFixValue { Name = "health", Value = L(health_) }, new ProtoFixValue { Name = "max_health", Value = L(health_) }),
                     Abilities = new List<ProtoAbility> { ability_ } };
@@ -81,7 +93,10 @@ namespace EVVONEX.Tools
             static ProtoRPGCharacter Hero(int id_, string name_, string friendly_) => new ProtoRPGCharacter {
                 Name = name_, ProtoID = id_, UX = Twin(name_, friendly_), Values = Values(),
                 PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { Skins = new Dictionary<string, ProtoCharacter> {
-                    { "base", new ProtoCharacter { Name = name_, UX = Twin(name_, friendly_, "Models/Character"), Values = Values() } } } } } };
+                    { "base", new ProtoCharacter { Name = name_, UX = Spawned(Twin(name_, friendly_, "Models/Character")), Values = Values() } } } } } };
+
+            // A defender standing in the own dungeon's room plays its spawn (RPGDungeonRoomView's defender_spawned).
+            static ProtoUX Spawned(ProtoUX ux_) { ux_.Effects = Named("defender_spawned", "spawn"); return ux_; }
 
             // The player's own dungeon: its guard room defended by the player's two defenders (their heroes, by ProtoID),
             // drawn in its room prefab with the chest; the defenders stand on my_dungeon_formation.
@@ -94,6 +109,7 @@ namespace EVVONEX.Tools
                 player.Children["defenders"] = new ProtoSimObject.ProtoChildList { Children = defenders };
                 foreach (var hero in defenders) data.ProtoSimObjects[hero.ProtoID] = hero;
                 var chest = new ProtoCharacter { Name = "chest", ProtoID = 3503, UX = Twin("chest", "Treasure Chest", "Models/Chest"), Values = Values() };
+                chest.UX.Effects = Named("full", "full"); // RPGDungeonRoomView's chest, while season rewards can be claimed
                 data.ProtoSimObjects[chest.ProtoID] = chest;
                 var room = new ProtoSimObject { Name = "guard_room", ProtoID = 3602, Values = Values(
                     new ProtoList { Name = "team", Value = new ArrayExpression(L(3501), L(3502)) },
