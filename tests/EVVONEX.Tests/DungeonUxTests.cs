@@ -29,14 +29,17 @@ namespace EVVONEX.Tests
     }
 
     // Item 6 (job 21): the knight's strike plays on its twin (its begin_strike_ux in the data): the attack clip of its
-    // model's Animation, the hit's particles at the twin and the strike's sound.
+    // model's Animation, the hit's particles at the twin and the strike's sound; the room's twin measures its entrance
+    // and exit from its model's anchors (Models/DungeonRoom.layout).
     [Fact]
     public void AFightersStrikePlaysItsAnimationEffectAndSound()
     {
       bool attack = false, particles = false, sound = false;
       var before = AudioController.Playing.ToList();
+      var offsets = new List<Vector3>();
       RunForest(twin =>
       {
+        if (EVVONEX.Hammer.Hammer.UX.Manager.GetUXForSim(EVVONEX.Hammer.Hammer.UX.DungeonSim.Dungeon.CurrentRoom) is DungeonRoomUX room) offsets.Add(room.ExitOffset - room.EntranceOffset);
         attack |= twin.Model != null && twin.Model.GetComponent<Animation>().IsPlaying("attack");
         particles |= twin.GameObject != null && twin.GameObject.GetComponentsInChildren<ParticleSystem>().Any(p => p.name == "Hit(Clone)" && p.isPlaying);
         sound |= AudioController.Playing.Except(before).Any(s => s.audioID == "strike");
@@ -45,6 +48,7 @@ namespace EVVONEX.Tests
       Assert.True(attack);
       Assert.True(particles);
       Assert.True(sound);
+      Assert.Contains(new Vector3(2, 0, 0), offsets);
     }
 
     // Item 5 (jobs 21, 32): an ended action's twin is removed by the data's remove (end_action_ux) while its fighter fights on.
