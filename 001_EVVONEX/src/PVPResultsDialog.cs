@@ -346,7 +346,8 @@ public class PVPResultsDialog : DialogBase {
     }
 
     public override void Cleanup() {
-        
+        // A dialog closed before its last tap (back) releases the task, so the queue it holds goes on.
+        mWaitTask?.Callback();
     }
 
     protected override void PostShow() {

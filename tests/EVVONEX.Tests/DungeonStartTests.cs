@@ -34,12 +34,14 @@ namespace EVVONEX.Tests
     }
 
     // PVE, then the map's Dark Forest: its rooms run one after the other, each room's fight rolled from its table;
-    // the knight's strikes and the enemies' blows wear health down, the last enemy dies and the end pays the reward.
+    // the knight's strikes and the enemies' blows wear health down, the last enemy dies and the end pays the reward and
+    // each drop of the rolled loot (the Fire Larva: 6 -> 7), whose id (its place in the loot) the run claims.
     [Fact]
     public void AMapEntryRunsItsDungeonRoomByRoomToItsReward()
     {
       var root = StartTown();
       var before = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
+      Dungeon run = null;
       Assert.True(dfGUIManager.Find("TownDialogAlt/PVEButton").DoClick());
       TestGame.RunFramesUntil(() => dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest") != null);
       Assert.True(dfGUIManager.Find("WorldMapDialog/ItemsPanel/forest").DoClick());
@@ -47,6 +49,7 @@ namespace EVVONEX.Tests
       var screens = new List<string>();
       TestGame.RunFramesUntil(() =>
       {
+        run = run ?? EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon;
         var room = EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon.CurrentRoom;
         if (room != null && !rooms.Contains(room.Proto.Name)) rooms.Add(room.Proto.Name);
         screens.Add(dfGUIManager.RenderText());
@@ -55,13 +58,16 @@ namespace EVVONEX.Tests
       var result = dfGUIManager.RenderText();
       var gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
       var over = EVVONEX.Hammer.Hammer.UX.DungeonSim == null && EVVONEX.Hammer.Hammer.UX.Dungeon == null;
+      var larvae = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<object>("evos").ScriptGetAs("fire_larva", 0);
       End(root);
 
       Assert.Equal(new[] { "forest_path", "forest_den" }, rooms);
       Assert.Contains(screens, s => s.Contains("NameLabel (dfLabel) \"Knight\"") && (s.Contains("\"Wolf\"") || s.Contains("\"Goblin\"")));
       Assert.Contains(screens, s => s.Contains("NameLabel (dfLabel) \"Orc\"") && s.Contains("HealthBar (dfProgressBar) = 0.33"));
-      Assert.Contains("MessageLabel (dfLabel) \"Dark Forest cleared: +50 gold\"", result);
+      Assert.Contains("MessageLabel (dfLabel) \"Dark Forest cleared: +50 gold, Fire Larva\"", result);
       Assert.Equal(before + 50L, gold);
+      Assert.Equal(7, larvae);
+      Assert.Equal(new[] { 0 }, run.ClaimedLootIDs);
       Assert.True(over);
     }
 
@@ -112,14 +118,10 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 3501, 3502 }, defenders);
     }
 
-    // PvP from My Dungeon's Raid button: the opponents listed under the league widgets (job 19: the season's icon and numeral
-    // for the player's league, the trophies to the next rank), a refresh brings the other set, one is scouted and attacked;
-    // the arena's battle is won and the results count the trophies up to Silver with the reward.
-    [Fact]
-    public void ARaidFromMyDungeonScoutsBattlesAndShowsTheTrophies()
+    // My Dungeon -> Raid -> Refresh -> the first opponent (Shade) scouted -> Attack: the screens on the way, and the enemies
+    // the arena's battle fights, until the results show.
+    static (string listed, string scouted, HashSet<string> fought) RaidToResults()
     {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
-      var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
       TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGDungeonRoomView/RaidButton") != null);
       Assert.True(dfGUIManager.Find("RPGDungeonRoomView/RaidButton").DoClick());
@@ -132,23 +134,90 @@ namespace EVVONEX.Tests
       TestGame.RunFramesUntil(() => dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton") != null);
       var scouted = dfGUIManager.RenderText();
       Assert.True(dfGUIManager.Find("ScoutPvPDungeonDialog/ItemsPanel/AttackButton").DoClick());
-      TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
-      for (int i = 0; i < 8; i++) { PlayerLoop.RunFrame(); dfGUIManager.Find("PVPResultsDialog").DoClick(); }
-      PlayerLoop.RunFrame();
-      var results = dfGUIManager.RenderText();
+      var fought = new HashSet<string>();
+      TestGame.RunFramesUntil(() =>
+      {
+        foreach (var enemy in EVVONEX.Hammer.Hammer.UX.DungeonSim?.Dungeon.CurrentRoom?.CurrentEncounter?.Children.OfType<Character>() ?? new Character[0]) fought.Add(enemy.Proto.Name);
+        return dfGUIManager.Find("PVPResultsDialog") != null;
+      });
+      return (listed, scouted, fought);
+    }
+
+    // PvP from My Dungeon's Raid button: the opponents listed under the league widgets (job 19: the season's icon and numeral
+    // for the player's league, the trophies to the next rank), each with its defenders' power and the trophies it pays; a
+    // refresh brings the other set, the first (+3) is scouted and attacked: its defenders are fought, the win pays its
+    // trophies and gold, and the results count the trophies up to Silver with the reward; their last tap closes them and
+    // frees the sim's queue.
+    [Fact]
+    public void ARaidFromMyDungeonScoutsBattlesAndShowsTheTrophies()
+    {
+      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
+      var root = StartTown();
+      var gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
+      var (listed, scouted, fought) = RaidToResults();
+      string results = null;
+      TestGame.RunFramesUntil(() => // a tap a frame, until the last one closes the results
+      {
+        var dialog = dfGUIManager.Find("PVPResultsDialog");
+        if (dialog == null) return true;
+        results = dfGUIManager.RenderText();
+        dialog.DoClick();
+        return false;
+      });
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Tasks.Count == 0);
       var tickets = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("raid_tickets");
+      var trophies = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("trophies");
+      gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold") - gold;
       End(root);
       Object.Destroy(camera);
 
       Assert.Contains("OpponentName (dfLabel) \"Rival\"", listed);
+      Assert.Contains("PowerLabel (dfLabel) \"100\"", listed);
       Assert.Contains("AtlasSprite (dfSprite) [League_1]", listed);
       Assert.Contains("Text (dfLabel) \"I\"", listed);
       Assert.Contains("Trophies (dfLabel) \"9 / 10 trophies\"", listed);
       Assert.Contains("TitleLabel (dfLabel) \"Shade\"", scouted);
-      Assert.Contains("TrophiesValue (dfLabel) \"11\"", results);
+      Assert.Contains("Trophies (dfButton) \"3\"", scouted);
+      Assert.Equal(new HashSet<string> { "wolf", "goblin" }, fought);
+      Assert.Equal(12L, trophies);
+      Assert.Equal(30L, gold);
+      Assert.Contains("TrophiesValue (dfLabel) \"12\"", results);
       Assert.Contains("PlayerRankTitle (dfLabel) \"Silver\"", results);
       Assert.Contains("NameLabel (dfLabel) \"Gold\"", results);
       Assert.Equal(2L, tickets);
+    }
+
+    // The raid's results closed with back before their last tap: the dialog goes and releases its wait task, so the sim's queue goes on.
+    [Fact]
+    public void ResultsClosedWithBackReleaseTheirTask()
+    {
+      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+      var root = StartTown();
+      RaidToResults();
+      Input.PressKey(KeyCode.Escape);
+      PlayerLoop.RunFrame();
+      var open = dfGUIManager.Find("PVPResultsDialog") != null;
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Tasks.Count == 0);
+      End(root);
+      Object.Destroy(camera);
+
+      Assert.False(open);
+    }
+
+    // The dungeons that drop an evo (the player's get_evo_drop_dungeons, which the evos screen lists) come from each loot
+    // table's potential: the forest, whose table can drop the larva (at 100%), for the larva; none for the water evo.
+    [Fact]
+    public void AnEvosDropDungeonsComeFromTheLootTablesPotential()
+    {
+      var root = StartTown();
+      var player = EVVONEX.Hammer.Hammer.Sim.Player;
+      var drops = new[] { "fire_larva", "water_evo" }.Select(e => player.ScriptInvoke<List<ProtoDungeon>>("get_evo_drop_dungeons", RPGData.LoadedData.Characters[e]).Select(d => d.Name).ToList()).ToList();
+      var potential = new FunctionExpression(new PropertyExpression("proto_data.dungeons.forest.tables.loot.potential")).EvaluateAs<List<Dictionary<string, object>>>(EVVONEX.Hammer.Hammer.Sim.Context);
+      End(root);
+
+      Assert.Equal(new[] { "forest" }, drops[0]);
+      Assert.Empty(drops[1]);
+      Assert.Equal(100.0, potential.Single().GetOrDefaultAs("chance", 0.0));
     }
 
     // A "generate" effect read back from the data keeps its proto and makes its object (job 32).

@@ -8,6 +8,7 @@ using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Effects;
+using EVVONEX.PELMEVEL.RPG.Generated;
 
 namespace EVVONEX.Tools
 {
@@ -73,8 +74,10 @@ namespace EVVONEX.Tools
                 Actions = new Dictionary<string, ProtoAction> {
                     { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
                         new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
+                    // Each drop of the rolled loot is claimed (its index in the loot kept in claimed_loot_ids) and paid with the reward.
                     { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
-                        new SimCommandEffect { Name = L("complete_dungeon"), Params = new Dictionary<string, Expression> { { "reward", L((long)reward_) }, { "dungeon_name", L(friendly_) } } },
+                        new ForEachEffect { In = P("dungeon.generated.loot"), Var = "drop", Effects = new List<Effect> { new AddEffect { Value = P("dungeon.claimed_loot_ids"), Amount = P("index") } } },
+                        new SimCommandEffect { Name = L("complete_dungeon"), Params = new Dictionary<string, Expression> { { "reward", L((long)reward_) }, { "dungeon_name", L(friendly_) }, { "loot", P("dungeon.generated.loot") } } },
                         new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
 
             // A hero the player owns, drawn as its base skin.
@@ -110,6 +113,15 @@ namespace EVVONEX.Tools
                     new ProtoFormation { Name = "defenders", Coordinates = new[] { Spot(-1, 0), Spot(1, 0), Spot(-1, 2), Spot(1, 2) } } } };
             }
 
+            // A drop of rolled loot paid to the player: its proto's evo (one of the player's "evos") gains one.
+            static Effect Grant(ProtoSimObject player_, string drop_)
+            {
+                var cases = new List<SwitchEffect.Case>();
+                foreach (var evo in ((ProtoValueCollection)player_.Values.Values["evos"]).Values.Keys)
+                    cases.Add(new SwitchEffect.Case { Value = L(evo), Effects = new List<Effect> { new AddEffect { Value = P("player.evos." + evo), Amount = L(1L) } } });
+                return new SwitchEffect { Value = P(drop_ + ".proto.name"), Cases = cases };
+            }
+
             static ProtoFunc Function(string name_, Expression exp_, params string[] args_)
             {
                 var args = new Dictionary<string, Expression>();
@@ -118,20 +130,27 @@ namespace EVVONEX.Tools
             }
             // A cost that adds amount_ (an expression) to the resource: a negative cost.
             static Cost Gain(string resource_, Expression amount_) => new Cost { Resource = P(resource_), Amount = F("sub", L(0L), amount_) };
-            static RPGSim.PVPDungeonInfo Opponent(long bfid_, string name_, int rank_) => new RPGSim.PVPDungeonInfo {
-                BFID = bfid_, Name = name_, Rank = rank_, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { new RPGSim.PVPDungeonRoomInfo() } };
+            // An opponent's dungeon: one room held by its defenders (as the server sends them), whom a raid on it fights.
+            static RPGSim.PVPDungeonInfo Opponent(long bfid_, string name_, int rank_, params ProtoCharacter[] defenders_)
+            {
+                var room = new RPGSim.PVPDungeonRoomInfo();
+                foreach (var defender in defenders_) room.Defenders.Add(new GeneratedCharacter { Proto = defender });
+                return new RPGSim.PVPDungeonInfo { BFID = bfid_, Name = name_, Rank = rank_, Rooms = new List<RPGSim.PVPDungeonRoomInfo> { room } };
+            }
 
             // PvP: from My Dungeon's Raid button, the opponents (two sets, swapped by a refresh) to scout; a raid costs a
-            // ticket and runs the arena against the opponent's guard; a win pays gold and trophies and shows the results,
+            // ticket and runs the arena against the opponent's defenders; a win pays its gold and trophies and shows the results,
             // a rank-up (Silver at 10 trophies) with its reward. Out of tickets, a refill costs gold.
-            static void Pvp(RPGData data, ProtoPlayer player, ProtoCharacter guard_, ProtoCharacter hero_)
+            static void Pvp(RPGData data, ProtoPlayer player, ProtoCharacter guard_, ProtoCharacter hero_, ProtoCharacter orc_, ProtoCharacter wolf_, ProtoCharacter goblin_)
             {
                 foreach (var value in new ProtoValue[] { new ProtoIntValue { Name = "trophies", Value = L(9L) },
                     new ProtoIntValue { Name = "raid_tickets", Value = L(3L) }, new ProtoIntValue { Name = "pvp_round", Value = L(0L) },
                     new ProtoIntValue { Name = "attack_gold", Value = L(30L) }, new ProtoIntValue { Name = "attack_honor", Value = L(1L) } })
                     player.Values.Values[value.Name] = value;
-                var first = new List<RPGSim.PVPDungeonInfo> { Opponent(9001, "Rival", 4), Opponent(9002, "Brute", 6) };
-                var second = new List<RPGSim.PVPDungeonInfo> { Opponent(9003, "Shade", 5), Opponent(9004, "Warden", 7) };
+                foreach (var defender in new[] { guard_, orc_, wolf_, goblin_ }) // an opponent's portrait names its best defender in its element's colour
+                    defender.Params = new Dictionary<string, Expression> { { "element", L("dark") } };
+                var first = new List<RPGSim.PVPDungeonInfo> { Opponent(9001, "Rival", 4, guard_), Opponent(9002, "Brute", 6, orc_) };
+                var second = new List<RPGSim.PVPDungeonInfo> { Opponent(9003, "Shade", 5, wolf_, goblin_), Opponent(9004, "Warden", 7, guard_, orc_) };
                 player.Values.Values["pvp_season"] = new ProtoFunc { Name = "pvp_season", Exp = new MapExpression(new Dictionary<Expression, Expression> {
                     { L("tournament"), L("league") }, { L("trophies"), P("player.trophies") }, { L("division"), L(0) }, { L("win_streak"), L(0) },
                     { L("opponents"), F("if", F("equal_to", P("player.pvp_round"), L(0L)), L(first), L(second)) },
@@ -154,19 +173,23 @@ namespace EVVONEX.Tools
                 data.RPGSimCommands["pvp_attack"] = new ProtoCommand { Name = "pvp_attack", Costs = new List<Cost> { new Cost { Resource = P("player.raid_tickets"), Amount = L(1L) } } };
                 data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
                     Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
-                        PVPLoot = L(new[] { new Dictionary<string, object> { { "type", "gold" }, { "name", "Gold" }, { "value", 30 } } }) } } };
+                        PVPLoot = new ArrayExpression(new MapExpression(new Dictionary<Expression, Expression> { { L("type"), L("gold") }, { L("name"), L("Gold") }, { L("value"), P("gold") } })) } } };
                 data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")) } };
 
+                // The duel's enemies: the raided opponent's defenders (the run's "defenders"), one a roll.
+                var duel = Fight(3203, "duel");
+                duel.Tables["enemies"] = new RandomTable { Count = P("generated_dungeon.params.defenders.count"), Items = new List<RandomItem> { new RandomItem {
+                    Params = new Dictionary<string, Expression> { { "proto", new PropertyExpression("proto", F("generated_dungeon.params.defenders.clamp", P("roll_count"))) } } } } };
                 var arena = new ProtoDungeon { Name = "arena", ProtoID = 3303, UX = Twin("arena", "Arena", "Models/Dungeon"), Hidden = L(true), Unlocked = L(false),
                     Params = new Dictionary<string, Expression> { { "is_pvp", L(true) } },
-                    Rooms = new List<ProtoDungeonRoom> { Room(3403, "arena_floor", "Arena", Fight(3203, "duel", guard_)) },
+                    Rooms = new List<ProtoDungeonRoom> { Room(3403, "arena_floor", "Arena", duel) },
                     Values = Values(new ProtoFunc { Name = "allies", Exp = L(new List<Character>()) }, new ProtoFunc { Name = "characters", Exp = L(new List<Character>()) }),
                     Actions = new Dictionary<string, ProtoAction> {
                         { "spawn_allies", new ProtoAction { Name = "spawn_allies", Effects = new List<Effect> {
                             new SpawnEffect { Proto = L(hero_), Params = new Dictionary<string, Expression> { { "is_ally", L(true) } } } } } },
                         { "dungeon_finish", new ProtoAction { Name = "dungeon_finish", Effects = new List<Effect> {
-                            new SimCommandEffect { Name = L("pvp_win"), Params = new Dictionary<string, Expression> { { "trophies", L(2) }, { "gold", L(30L) } } },
-                            new SimCommandEffect { Name = L("pvp_trophies"), Params = new Dictionary<string, Expression> { { "trophies", L(2L) } } },
+                            new SimCommandEffect { Name = L("pvp_win"), Params = new Dictionary<string, Expression> { { "trophies", P("dungeon.generated.params.trophies") }, { "gold", P("dungeon.generated.params.gold") } } },
+                            new SimCommandEffect { Name = L("pvp_trophies"), Params = new Dictionary<string, Expression> { { "trophies", P("dungeon.generated.params.trophies") } } },
                             new EventEffect { EventName = L("dungeon_complete"), Scope = P("dungeon") } } } } } };
                 data.ProtoSimObjects[arena.ProtoID] = arena;
                 data.ProtoSimObjects[guard_.ProtoID] = guard_;
@@ -180,7 +203,8 @@ namespace EVVONEX.Tools
                     GetGroupFunc = Function("get_group", new MapExpression(new Dictionary<Expression, Expression> { { L("icon"), F("add", L("League_"), F("add", P("league"), L(1))) } }), "league"),
                     GetLeagueNumeralFunc = Function("get_league_numeral", F("if", F("equal_to", P("league"), L(0)), L("I"), F("if", F("equal_to", P("league"), L(1)), L("II"), L("III"))), "league") };
 
-                // My Dungeon's Raid button opens the opponents; the one scouted and attacked is raided.
+                // My Dungeon's Raid button opens the opponents; the one scouted and attacked is raided: its defenders fought, its
+                // trophies (the season's get_attack_trophies of its place in the list, as the screen shows) and gold paid.
                 data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
                 // Above the opponents, the player's league (icon and numeral) and the trophies to the next rank.
                 data.UXWidgets = data.UXWidgets ?? new Dictionary<string, ProtoUX>();
@@ -196,7 +220,9 @@ namespace EVVONEX.Tools
                     Controls = new List<ProtoControl> { new ProtoButton { Name = "RaidButton", Text = Text("Raid"), ClickEffects = new List<Effect> {
                         new DialogEffect { Dialog = L("choose_pvp_dungeon"), Params = new Dictionary<string, Expression> { { "opponents", P("player.pvp_season.opponents") } },
                             Callbacks = new Dictionary<string, ProtoEffect> { { "select", new ProtoEffect { Effects = new List<Effect> {
-                                new SimCommandEffect { Name = L("pvp_attack"), Effects = new List<Effect> { new StartDungeonEffect { Dungeon = L(arena) } } } } } } } } } } } } };
+                                new SimCommandEffect { Name = L("pvp_attack"), Effects = new List<Effect> { new StartDungeonEffect { Dungeon = L(arena), Params = new Dictionary<string, Expression> {
+                                    { "defenders", P("opponent.rooms.0.defenders") }, { "gold", P("player.pvp_season.rewards.attack_gold") },
+                                    { "trophies", F("player.pvp_season.get_attack_trophies", F("player.pvp_season.opponents.index_of", P("opponent"))) } } } } } } } } } } } } } } };
 
                 foreach (var text in new Dictionary<string, string> {
                     { "attack", "Attack" }, { "refresh", "Refresh" }, { "pvp_free_refresh", "Free" }, { "cost_reset", "Resets in {0}" },
@@ -224,24 +250,27 @@ namespace EVVONEX.Tools
 
                 var player = data.ProtoSimObjects[1];
                 // The forest's loot table holds the Fire Larva; the player's get_evo_drop_dungeons(evo) lists the campaign's
-                // dungeons whose loot holds the evo, as the evos screen asks when its cost card is tapped.
+                // dungeons whose loot table's potential (what it can drop) holds the evo, as the evos screen asks when its cost card is tapped.
                 forest.Tables = new Dictionary<string, RandomItem> { { "loot", new RandomTable { Items = new List<RandomItem> {
                     new RandomItem { Proto = data.Characters["fire_larva"], Weight = L(1) } } } } };
                 data.Dungeons = data.Dungeons ?? new Dictionary<string, ProtoDungeon>();
                 data.Dungeons[forest.Name] = forest;
                 Expression drops = new ArrayExpression();
                 foreach (var dungeon in new[] { forest })
-                    drops = F("add", drops, F("if", F("proto_data.dungeons." + dungeon.Name + ".tables.loot.items.any", F("equal_to", P("_.proto.name"), P("evo.name"))),
+                    drops = F("add", drops, F("if", new FunctionExpression(new PropertyExpression("any", F("proto_data.dungeons." + dungeon.Name + ".tables.loot.potential")), F("equal_to", P("_.proto.name"), P("evo.name"))),
                         new ArrayExpression(L(dungeon)), new ArrayExpression()));
                 player.Values.Values["get_evo_drop_dungeons"] = Function("get_evo_drop_dungeons", drops, "evo");
                 // The reward of a finished run: a negative cost adds to the player's gold.
                 OwnDungeon(data, (ProtoPlayer)player);
-                Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight);
+                Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight, orc, wolf, goblin);
 
                 data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
                     Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },
-                    Effects = new List<Effect> { new MessageBoxEffect { Title = Text("Victory!"),
-                        Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold"), P("dungeon_name"), P("reward")) } } };
+                    Effects = new List<Effect> { new ForEachEffect { In = P("loot"), Var = "drop", Effects = new List<Effect> { Grant(player, "drop") } },
+                        new MessageBoxEffect { Title = Text("Victory!"),
+                        Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold{2}"), P("dungeon_name"), P("reward"),
+                            F("if", P("loot.any"), F("add", L(", "), new FunctionExpression(new PropertyExpression("join", new PropertyExpression("keys",
+                                F("loot.aggregate", P("_.proto.ux.friendly_name"), L(1)))), L(", "))), L(""))) } } };
             }
         }
     }

@@ -312,7 +312,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		/// <summary>
 		/// An opponent's dungeon offered for a PvP raid.
 		/// </summary>
-		public class PVPDungeonInfo : IBFSerializable
+		public class PVPDungeonInfo : IBFSerializable, IScriptInspectable
 		{
 			public long BFID;
 			public string Name;
@@ -340,25 +340,59 @@ namespace EVVONEX.PELMEVEL.RPG
 				}
 			}
 
+			// Scripts read the raided opponent (a raid's select callback): "name", "rank", "rooms".
+			public object ScriptGet(object key_) { object result; if (!ScriptTryGet(key_, out result)) throw new ArgumentException(key_?.ToString() ?? "<null>"); return result; }
+			public bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+			public bool ScriptTryGet(object key_, out object result_)
+			{
+				switch (key_?.ToString())
+				{
+					case "name": result_ = Name; return true;
+					case "rank": result_ = Rank; return true;
+					case "rooms": result_ = Rooms; return true;
+				}
+				result_ = null;
+				return false;
+			}
+
 			public void PreObjectSerialize() { }
 			public void PostObjectDeserialize() { }
 			public bool MemberDeserializationError(string member_, Exception exception_) { return false; }
 		}
 
-		public class PVPDungeonRoomInfo : IBFSerializable
+		public class PVPDungeonRoomInfo : IBFSerializable, IScriptInspectable
 		{
-			public List<GeneratedCharacter> Defenders = new List<GeneratedCharacter>();
+			List<GeneratedCharacter> _defenders;
+			List<Dictionary<string, object>> _defenderData;
+
+			/// <summary>
+			/// Kept in the server's form (GeneratedCharacter.ToDictionary) and made on first read, when the data
+			/// holding their protos is loaded (an opponent in the proto data is read before RPGData.LoadedData is set).
+			/// </summary>
+			public List<GeneratedCharacter> Defenders
+			{
+				get { return _defenders ?? (_defenders = (_defenderData ?? new List<Dictionary<string, object>>()).Select(GeneratedCharacter.FromDictionary).Where(d => d != null).ToList()); }
+				set { _defenders = value; }
+			}
 
 			public byte VERSION { get { return 0; } }
 
 			public void Serialize(IBFMemberSerializer serializer_)
 			{
-				serializer_.SerializeMember("Defenders", Defenders);
+				serializer_.SerializeMember("Defenders", _defenders != null ? _defenders.Select(d => d.ToDictionary()).ToList() : _defenderData ?? new List<Dictionary<string, object>>());
 			}
 
 			public void Deserialize(byte version_, string member_, object value_)
 			{
-				if (member_ == "Defenders") Defenders = (List<GeneratedCharacter>)value_;
+				if (member_ == "Defenders") { _defenderData = value_.CastToType<List<Dictionary<string, object>>>(); _defenders = null; }
+			}
+
+			public object ScriptGet(object key_) { object result; if (!ScriptTryGet(key_, out result)) throw new ArgumentException(key_?.ToString() ?? "<null>"); return result; }
+			public bool ScriptIsSet(object key_) { object result; return ScriptTryGet(key_, out result); }
+			public bool ScriptTryGet(object key_, out object result_)
+			{
+				result_ = key_?.ToString() == "defenders" ? Defenders : null;
+				return result_ != null;
 			}
 
 			public void PreObjectSerialize() { }

@@ -50,7 +50,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
     /// <summary>
     /// Shows the PvP results dialog and keeps the task queue blocked until the dialog completes the
-    /// wait task.
+    /// wait task, which then closes the dialog.
     /// </summary>
     [ProtoName("pvp_results")]
     public class PVPResultsEffect : Effect, IBFSerializable
@@ -112,7 +112,9 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
                 dungeon             = playerDungeon,
                 deltaTrophies       = deltaTrophies,
             };
-            UIManager.Instance.PushDialog<PVPResultsDialog>(setup);
+            var dialog = UIManager.Instance.PushDialog<PVPResultsDialog>(setup);
+            // Released (the results' last tap, or the dialog closed otherwise), the task closes the dialog.
+            task.OnComplete = () => UIManager.Instance.PopDialog(dialog);
         }
     }
 }

@@ -97,7 +97,8 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     }
 
     /// <summary>
-    /// Script effect "add": Amount added to the value Value names (a reward: an evo, a material, a currency).
+    /// Script effect "add": Amount added to the value Value names (a reward: an evo, a material, a currency);
+    /// a plain list (a dungeon's claimed_loot_ids) gets Amount appended.
     /// </summary>
     [ProtoName("add")]
     public class AddEffect : Effect, IBFSerializable, IBFSerializablePackageID
@@ -132,6 +133,12 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         {
             base.Execute(context_);
 
+            var list = Value.Evaluate(context_) as System.Collections.IList;
+            if (list != null && !list.IsFixedSize && list.GetType().IsGenericType)
+            {
+                list.Add(Amount.Evaluate(context_).CastToType(list.GetType().GetGenericArguments()[0]));
+                return;
+            }
             var value = Value.EvaluateAs<IValue>(context_);
             value.Set(ScriptFunctions.Add(value, Amount.Evaluate(context_)));
         }
