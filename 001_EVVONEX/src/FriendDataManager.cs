@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using EVVONEX.PELMEVEL.RPG;
 
 /// <summary>
-/// Other players' social data and profiles, cached by id for CacheLifetime. A cached null entry
-/// records a failed lookup, so it is not asked for again.
+/// Other players' social data and profiles, cached by id for CacheLifetime on the game's clock (the
+/// server's, while there is a session). A cached null entry records a failed lookup, so it is not asked for again.
 /// </summary>
 public abstract class FriendDataManager
 {
@@ -20,7 +20,7 @@ public abstract class FriendDataManager
     protected class CacheEntry<T>
     {
         public readonly T Data;
-        public readonly DateTime Time = DateTime.UtcNow;
+        public readonly DateTime Time = Now;
 
         public CacheEntry(T data_) { Data = data_; }
     }
@@ -39,11 +39,22 @@ public abstract class FriendDataManager
         return data;
     }
 
+    /// <summary>The cached profile, or null when none is cached; an expired one is fetched again, and answered meanwhile.</summary>
     public ExternalProfileData GetExtendedProfileDataImmediate(long bfid_)
     {
+        CacheEntry<ExternalProfileData> entry;
         ExternalProfileData data;
-        GetExtendedProfileDataInternal(bfid_, out data);
-        return data;
+        if (!_cachedProfileData.TryGetValue(bfid_, out entry) || GetExtendedProfileDataInternal(bfid_, out data))
+        {
+            return entry != null ? entry.Data : null;
+        }
+        GetExtendedProfileData(bfid_, null, null);
+        return entry.Data;
+    }
+
+    static DateTime Now
+    {
+        get { return EVVONEX.Hammer.Hammer.Session != null ? EVVONEX.Hammer.Hammer.Session.Now() : DateTime.UtcNow; }
     }
 
     public void AddOrUpdateFriendData(long bfid_, Dictionary<string, object> data_)
@@ -70,7 +81,7 @@ public abstract class FriendDataManager
         {
             return false;
         }
-        if (entry != null && DateTime.UtcNow - entry.Time > CacheLifetime)
+        if (entry != null && Now - entry.Time > CacheLifetime)
         {
             cache_.Remove(bfid_);
             return false;

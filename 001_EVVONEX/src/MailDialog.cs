@@ -1,4 +1,5 @@
 using EVVONEX.Core.BFScript;
+using EVVONEX.Guilds;
 using EVVONEX.PELMEVEL.Mail;
 using EVVONEX.PELMEVEL.RPG;
 
@@ -6,6 +7,7 @@ using EVVONEX.PELMEVEL.RPG;
 /// The mailbox: how many messages are unread, then the player's messages from the server, each
 /// formatted for the screen (sender, subject, body); a tap on one processes it (its gifts are
 /// claimed) through RPGUX.ProcessMail, and the box is read again once the server has it; the town's unread count follows.
+/// A guild invite's tap accepts it (GuildManager.AcceptGuildInvite) and opens the joined guild.
 /// </summary>
 public class MailDialog : ListDialog
 {
@@ -36,6 +38,11 @@ public class MailDialog : ListDialog
                 var text = mail.From.User + ": " + mail.Subject + (string.IsNullOrEmpty(mail.Body) ? "" : " - " + mail.Body);
                 var row = AddItem("Mail_" + mail.ID, text, () =>
                 {
+                    if (mail.Type == MailMessage.GuildInviteType)
+                    {
+                        AcceptGuildInvite(mail);
+                        return;
+                    }
                     ux.ProcessMail(mail);
                     ux.Manager.QueueAction(Refresh);
                 });
@@ -48,5 +55,24 @@ public class MailDialog : ListDialog
                 if (town != null) town.RefreshUnreadMessageToaster();
             });
         }, error_ => UnityEngine.Debug.LogWarning("MailDialog: " + error_));
+    }
+
+    /// <summary>A guild invite is accepted through the guild manager: the player joins, the invite is processed and the guild opens.</summary>
+    private void AcceptGuildInvite(MailMessage mail_)
+    {
+        GuildDialog.ShowGuildConnectingPopUp();
+        GuildManager.Instance.AcceptGuildInvite(mail_, () =>
+        {
+            GuildDialog.HideGuildConnectingPopUp();
+            EVVONEX.Hammer.Hammer.UX.ProcessMail(mail_);
+            EVVONEX.Hammer.Hammer.UX.Manager.QueueAction(Refresh);
+            var guild = new GuildData(GuildManager.Instance.Guild.ExternalValues);
+            EVVONEX.Stats.StatsTracking.LogGuildJoin(guild.GuildId);
+            UIManager.Instance.PushDialog<GuildDialog>(new GuildDialog.SetupState(guild));
+        }, error_ =>
+        {
+            GuildDialog.HideGuildConnectingPopUp();
+            GuildUXUtil.MessageBoxForError("guild_join", error_);
+        });
     }
 }

@@ -81,9 +81,13 @@ public class UIManager : MonoBehaviour
 		ReleaseDialog(dialog_);
 	}
 
+	/// <summary>Pops the uppermost dialog of that class and every dialog above it, so that none of them is returned to.</summary>
 	public void PopDialog<T>() where T : DialogBase
 	{
-		PopDialog(GetTopDialog<T>());
+		var dialog = GetTopDialog<T>();
+		if (dialog == null) return;
+		int index = _stack.IndexOf(dialog);
+		foreach (var popped in _stack.GetRange(index, _stack.Count - index)) PopDialog(popped);
 	}
 
 	/// <summary>

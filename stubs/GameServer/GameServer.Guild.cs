@@ -51,6 +51,13 @@ namespace GameServer
             }
         }
 
+        /// <summary>A guild_create command of a player already in a guild, which the server refuses.</summary>
+        bool SecondGuild(Account me, string command)
+        {
+            var named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, command) as NamedCommand;
+            return named != null && named.Name == "guild_create" && GuildOf(me.Bfid) != null;
+        }
+
         /// <summary>The extended profile of an account: its social entry (with its guild), and no heroes, powers, campaign or defenders recorded.</summary>
         Dictionary<string, object> Profile(Account a)
         {
@@ -69,7 +76,7 @@ namespace GameServer
             return new Dictionary<string, object> { { "friends", me.Friends.Select(f => (object)Entry(_accounts[f])).Concat(inviters).ToList() } };
         }
 
-        /// <summary>/game/guild/OP: the guild records of player me.</summary>
+        /// <summary>/game/guild/OP: the guild records of player me; invite/accept joins the guild of an invite mail (msgid).</summary>
         object Guild(string op, Account me, Dictionary<string, string> form)
         {
             var mine = GuildOf(me.Bfid);
@@ -86,6 +93,13 @@ namespace GameServer
                     var name = form.GetValueOrDefault("name") ?? "";
                     return _guilds.Values.Where(g => ((string)g.Options["name"]).Contains(name, StringComparison.OrdinalIgnoreCase))
                         .Select(g => (object)new Dictionary<string, object>(g.Options) { { "gid", g.Gid }, { "size", (long)g.Members.Count } }).ToList();
+                case "invite/accept":
+                    // The invite mail names its guild; the player joins it as an invited player does.
+                    var invite = Inbox(me.Bfid).FirstOrDefault(m => (string)m["msgid"] == form.GetValueOrDefault("msgid") && (string)m["type"] == "guild_invite");
+                    if (invite == null)
+                        return Error("notfound");
+                    gid = Convert.ToInt64(invite.GetValueOrDefault("gid") ?? -1L);
+                    goto case "join";
                 case "join":
                     if (mine != null || !_guilds.TryGetValue(gid, out target) || !(target.Invites.Remove(me.Bfid) || Equals(target.Options.GetValueOrDefault("open"), true)))
                         return Error("notfound");
@@ -109,7 +123,7 @@ namespace GameServer
                     if (mine.Members.ContainsKey(invited.Bfid))
                         return Error("already_member");
                     mine.Invites[invited.Bfid] = new Dictionary<string, object> { { "fromBfid", me.Bfid }, { "sent", Millis(DateTime.UtcNow) } };
-                    Deliver(invited.Bfid, new Dictionary<string, object> { { "type", "guild_invite" }, { "name", mine.Options.GetValueOrDefault("name") }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } });
+                    Deliver(invited.Bfid, new Dictionary<string, object> { { "type", "guild_invite" }, { "name", mine.Options.GetValueOrDefault("name") }, { "gid", mine.Gid }, { "from", new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name } } } });
                     break;
                 case "uninvite":
                     mine.Invites.Remove(bfid);
@@ -135,9 +149,11 @@ namespace GameServer
             return GuildJson(mine);
         }
 
-        /// <summary>/game/chat/OP: a channel per language; each message numbered in its channel, polled after the last one seen.</summary>
+        /// <summary>/game/chat/OP: a channel per language (languages lists them); each message numbered in its channel, polled after the last one seen.</summary>
         object Chat(string op, Account me, Dictionary<string, string> form)
         {
+            if (op == "languages") // each language of the channels, with its number of channels
+                return new Dictionary<string, object> { { "languages", _chat.Keys.Where(c => c.StartsWith("primary_")).GroupBy(c => c.Substring(8)).ToDictionary(l => l.Key, l => (object)(long)l.Count()) } };
             var channel = op == "channel" ? "primary_" + (form.GetValueOrDefault("language") ?? "en") : form.GetValueOrDefault("channel") ?? "";
             if (!_chat.TryGetValue(channel, out var messages))
                 _chat[channel] = messages = new List<Dictionary<string, object>>();

@@ -192,6 +192,8 @@ namespace GameServer
             {
                 case "/game/command":
                     MailCommand(me, form.GetValueOrDefault("command") ?? "");
+                    if (SecondGuild(me, form.GetValueOrDefault("command")))
+                        return Error("already_in_guild");
                     Command(me, form.GetValueOrDefault("command"));
                     return null;
                 case "/game/client_exception":

@@ -7,7 +7,8 @@ namespace EVVONEX.Chat
 {
     /// <summary>
     /// The chat client over the game session: a channel per language ("/game/chat/channel"), its messages polled after the
-    /// last one received ("/game/chat/poll"), a message sent to it ("/game/chat/send"). One query per channel at a time.
+    /// last one received ("/game/chat/poll"), a message sent to it ("/game/chat/send"), the languages ("/game/chat/languages").
+    /// One query per channel at a time.
     /// </summary>
     public class SessionChatClient : IChatClient
     {
@@ -29,9 +30,15 @@ namespace EVVONEX.Chat
             }, "channel", channelDesc.ChannelID, "message", msgData.GetOrDefaultAs<string>("message"));
         }
 
+        /// <summary>The server's chat languages ("/game/chat/languages"), each with its number of channels.</summary>
         public void RequestLanguages(Action<Dictionary<string, int>> onSuccess, Action<string> onError)
         {
-            onSuccess.SafeInvoke(new Dictionary<string, int> { { "en", 0 } });
+            _session.UserRequest(RPGSession.UserRequestType.Send, "/game/chat/languages", res =>
+            {
+                var languages = res.IsError || res.JSONObject == null ? null : res.JSONObject.GetOrDefaultAs<Dictionary<string, int>>("languages");
+                if (languages == null) onError.SafeInvoke(res.IsError ? res.ErrorMessage : "chat: unexpected response");
+                else onSuccess.SafeInvoke(languages);
+            });
         }
 
         public void RequestChannel(string language, Action<ChannelPollResult> onSuccess, Action<string> onError)

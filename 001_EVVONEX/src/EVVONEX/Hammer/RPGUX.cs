@@ -110,7 +110,7 @@ namespace EVVONEX.Hammer
         /// <summary>Leaves the running dungeon: its twin and HUD go and its sim stops.</summary>
         public void EndDungeon()
         {
-            UIManager.Instance.PopDialog<DungeonHUD>();
+            UIManager.Instance.PopDialog(UIManager.Instance.GetTopDialog<DungeonHUD>()); // the HUD only: its reward stays on top
             if (Dungeon != null) Dungeon.Destroy();
             Dungeon = null;
             DungeonSim = null;

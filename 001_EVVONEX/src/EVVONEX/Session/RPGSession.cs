@@ -205,9 +205,15 @@ namespace EVVONEX.Session
 			Request("/game/friends/invite", "SendFriendInvite", onSuccess_, onError_, "name", name_);
 		}
 
+		/// <summary>Once the server has removed the friend, so does the player's local friend list (the player can be invited again).</summary>
 		public void RemoveFriend(long bfid_, Action onSuccess_, Action<Error> onError_)
 		{
-			Request("/game/friends/remove", "RemoveFriend", onSuccess_, onError_, "bfid", bfid_.ToString());
+			Request("/game/friends/remove", "RemoveFriend", () =>
+			{
+				var friends = EVVONEX.Hammer.Hammer.Sim?.PlayerFriendList;
+				if (friends != null) friends.Friends.Remove(bfid_);
+				onSuccess_?.Invoke();
+			}, onError_, "bfid", bfid_.ToString());
 		}
 
 		/// <summary>Another player's public profile, as the parsed JSON object.</summary>

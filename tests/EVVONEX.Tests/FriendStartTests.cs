@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Auth;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // Issue 19 from the start, on the shipped data and views, with players on one game-server stand-in: the guild create screen
+  // goes, the own profile after its cache expires, a guild invite accepted from Mail, a removed friend invited again, chat languages.
+  [Collection("frame loop")]
+  public class FriendStartTests
+  {
+    // A player on this device (null: a new guest), each a process of its own; the town shown and the own profile fetched.
+    static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
+    {
+      if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject);
+      FriendDataManager.Instance = new OnlineFriendDataManager();
+      EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
+      BFAuth.DeleteCachedAuthData();
+      if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
+      EVVONEX.Hammer.Hammer.Sim = null;
+      UIManager.Instance.HideAndUnloadTitleDialog();
+      var root = TestGame.StartOn(server.Url);
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
+      Click("TitleDialog/TapToPlayLabel");
+      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.Name != null
+        && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
+      Shows("TownDialogAlt");
+      return root;
+    }
+
+    static BFLocalAuthData Quit(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      TestGame.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<TownDialogAlt>() == null);
+      TestGame.End(root);
+      return BFAuth.GetCachedAuthData("bfguest");
+    }
+
+    static void Click(string path)
+    {
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null, failure: () => path + " not in:\n" + dfGUIManager.RenderText());
+      Assert.True(dfGUIManager.Find(path).DoClick());
+      PlayerLoop.RunFrame();
+    }
+
+    static void Type(string path, string text)
+    {
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
+      PlayerLoop.RunFrame();
+    }
+
+    static string Shows(string text)
+    {
+      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains(text), failure: () => text + " not in:\n" + dfGUIManager.RenderText());
+      return dfGUIManager.RenderText();
+    }
+
+    static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
+
+    // Guild -> Create: the gold pack bought from the mini shop, Create pays and opens the new guild, named.
+    static void CreateGuild()
+    {
+      Click("TownDialogAlt/GuildButton");
+      Click("GuildCreateOrSearchDialog/CreateButton");
+      Click("GuildCreateDialog/CreateButton");
+      Click("MiniShopDialog/MiniShopItem(Clone)");
+      Click("ShopConfirmationDialog/OkButton");
+      Shows("[color gold]150[/color]");
+      Click("GuildCreateDialog/CreateButton");
+      Type("GenericInputDialogWide/TextBox", "Knights");
+      Shows("GuildName (dfLabel) \"Knights\"");
+    }
+
+    // Jobs 3, 4: the guild made, the create screens are gone: closing the guild returns to the town.
+    [Fact]
+    public void AMadeGuildClosesToTheTown()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        CreateGuild();
+        Click("GuildDialog/CloseButton");
+        TestGame.RunFramesUntil(() => UIManager.Instance.GetTopDialog<GuildDialog>() == null);
+        var top = UIManager.Instance.TopDialog;
+        Quit(a);
+
+        Assert.IsType<TownDialogAlt>(top);
+      }
+    }
+
+    // Job 6: the own profile opens once its cached copy has expired (the server's clock 6 minutes on), and is fetched again.
+    [Fact]
+    public void TheOwnProfileOpensAfterItsCacheExpires()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
+        var first = FriendDataManager.Instance.GetExtendedProfileDataImmediate(bfid);
+        server.ClockOffset = TimeSpan.FromMinutes(6);
+        Click("TownDialogAlt/WellButton"); // a command, whose reply tells the server's time
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.Now() > DateTime.UtcNow.AddMinutes(5));
+        Click("TownDialogAlt/PlayerPanel");
+        var profile = Shows("PlayerProfileDialog");
+        var name = Name;
+        TestGame.RunFramesUntil(() => FriendDataManager.Instance.GetExtendedProfileDataImmediate(bfid) != first);
+        Quit(a);
+
+        Assert.Contains("  NameLabel (dfLabel) \"" + name + "\"", profile);
+      }
+    }
+
+    // Jobs 5, 29: A invites B to the guild; B taps the invite in Mail and joins: the guild opens with both in its roster.
+    [Fact]
+    public void AGuildInviteIsAcceptedFromMail()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var b = Play(server);
+        var bName = Name;
+        var bDevice = Quit(b);
+        var a = Play(server);
+        CreateGuild();
+        Click("GuildDialog/RosterButton");
+        Click("GuildDialog/InviteButton");
+        Type("GenericInputDialog/TextBox", bName);
+        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+        Quit(a);
+
+        b = Play(server, bDevice);
+        Click("TownDialogAlt/MailButton");
+        Shows("Invite to Knights");
+        Click("MailDialog/Mail_m1");
+        Shows("GuildName (dfLabel) \"Knights\"");
+        Click("GuildDialog/RosterButton");
+        var roster = Shows("Members 2/30");
+        Quit(b);
+
+        Assert.Contains("NameLabel (dfLabel) \"" + bName + "\"", roster);
+      }
+    }
+
+    // Job 15: B removes friend A from A's profile; the button offers Add friend, and A is invited again.
+    [Fact]
+    public void ARemovedFriendIsInvitedAgain()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var b = Play(server);
+        var bName = Name;
+        var bDevice = Quit(b);
+        var a = Play(server);
+        var aName = Name;
+        Click("TownDialogAlt/FriendsButton");
+        Click("SocialDialog/InviteButton");
+        Type("GenericInputDialog/TextBox", bName);
+        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+        Quit(a);
+
+        b = Play(server, bDevice);
+        Click("TownDialogAlt/FriendsButton");
+        Click("SocialDialog/Friend" + aName.Substring(5));
+        Click("FriendItemDialog/InviteButton");
+        Click("SocialDialog/CloseButton");
+        Click("TownDialogAlt/FriendsButton");
+        var friends = EVVONEX.Hammer.Hammer.Sim.PlayerFriendList;
+        TestGame.RunFramesUntil(() => friends.IsFriend(aName, false));
+        Click("SocialDialog/Friend" + aName.Substring(5));
+        Shows("FriendLabel (dfLabel) \"Remove friend\"");
+        Click("PlayerProfileDialog/InfoPage/FriendButtonGroup/FriendButton");
+        Click("MessageBox/OkButton");
+        Shows("FriendLabel (dfLabel) \"Add friend\"");
+        Click("PlayerProfileDialog/InfoPage/FriendButtonGroup/FriendButton");
+        TestGame.RunFramesUntil(() => friends.PendingInviteIDs.Count > 0 || UIManager.Instance.TopDialog is MessageBox);
+        var invited = dfGUIManager.RenderText();
+        Quit(b);
+
+        Assert.False(friends.IsFriend(aName, false));
+        Assert.DoesNotContain("MessageBox", invited);
+        Assert.Contains("FriendLabel (dfLabel) \"Invited\"", invited);
+      }
+    }
+
+    // Job 37: the chat client asks the server for its languages: the town's channel is English.
+    [Fact]
+    public void ChatLanguagesComeFromTheServersChannels()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        TestGame.RunFramesUntil(() => EVVONEX.Chat.ChatManager.Instance.Primary.ChannelDesc.IsValid);
+        Dictionary<string, int> languages = null;
+        EVVONEX.Chat.ChatManager.Instance.Client.RequestLanguages(l => languages = l, e => Assert.Fail(e));
+        TestGame.RunFramesUntil(() => languages != null);
+        Quit(a);
+
+        Assert.Equal(new Dictionary<string, int> { { "en", 1 } }, languages);
+      }
+    }
+  }
+}
