@@ -165,10 +165,11 @@ namespace EVVONEX.Tests
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + aName.Substring(5));
         Click("FriendItemDialog/InviteButton");
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.PendingInviteIDs.Count > 0); // the accept answered
         Click("SocialDialog/CloseButton");
         Click("TownDialogAlt/FriendsButton");
         var friends = EVVONEX.Hammer.Hammer.Sim.PlayerFriendList;
-        TestGame.RunFramesUntil(() => friends.IsFriend(aName, false));
+        TestGame.RunFramesUntil(() => friends.IsFriend(aName, false) && friends.PendingInviteIDs.Count == 0);
         Click("SocialDialog/Friend" + aName.Substring(5));
         Shows("FriendLabel (dfLabel) \"Remove friend\"");
         Click("PlayerProfileDialog/InfoPage/FriendButtonGroup/FriendButton");
