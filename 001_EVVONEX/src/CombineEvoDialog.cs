@@ -203,6 +203,7 @@ public class CombineEvoDialog : DialogBase
         {
             EvosScrollPanel.Init(EvoGameObject, evos, (obj, data) =>
             {
+                obj.name = data.Name; // each card named after its evo, so that a tap finds it
                 var infoCard = obj.GetComponent<RPGCharacterInfoCard>();
                 if (infoCard != null)
                 {

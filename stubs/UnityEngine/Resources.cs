@@ -63,7 +63,8 @@ namespace UnityEngine
         // (a missing child is made, or moved there from the prefab's top level; "." is the prefab) and the names of the components it gets,
         // whose empty serialized fields are filled as a placeholder's are;
         // or "PATH MEMBER = VALUE..." (or COMPONENT.MEMBER): a field or property of a component at PATH set, as the editor sets it, to a child's path,
-        // a prefab's Resources path after "@", or a literal (a number, text, or numbers for a vector); several values make an array or list.
+        // a prefab's Resources path after "@", or a literal (a number, text, numbers for a vector, or "Field:value,Field:value" for a plain
+        // serialized object); several values make an array or list.
         static GameObject Layout(string path, GameObject go)
         {
             var layout = Path.Combine(Folder, path + ".layout");
@@ -126,6 +127,13 @@ namespace UnityEngine
                 var child = text == "." ? root.transform : root.transform.Find(text);
                 if (child == null) throw new ArgumentException("layout: no child " + text);
                 found = child.gameObject;
+            }
+            else if (type.IsClass && type != typeof(string) && text.Contains(":")) // a plain serialized object: "Field:value,Field:value"
+            {
+                var made = Activator.CreateInstance(type);
+                foreach (var pair in text.Split(',').Select(p => p.Split(new[] { ':' }, 2)))
+                    type.GetField(pair[0]).SetValue(made, Value(root, pair[1], type.GetField(pair[0]).FieldType));
+                return made;
             }
             else return type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
             if (type == typeof(GameObject)) return (found as Component)?.gameObject ?? found;

@@ -97,7 +97,7 @@ namespace EVVONEX.Tests
       var root = Start();
       Tap("TownDialogAlt/CraftButton");
       Tap("CraftingDialog/ItemsPanel/Evos", 5);
-      Tap("CombineEvoDialog/EvosScrollPanel/RPGCharacterInfoCard(Clone)");
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
       var before = dfGUIManager.RenderText();
       Tap("CombineEvoDialog/CombineActionButton");
       var after = dfGUIManager.RenderText();
@@ -110,8 +110,7 @@ namespace EVVONEX.Tests
       var held = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
       TestGame.End(root);
 
-      Assert.Contains("EvoCostItem(Clone) (dfPanel)\n      Card (dfPanel)\n        Portrait (dfTextureSprite) []\n        NameLabel (dfLabel) \"Fire Larva\"", before);
-      Assert.Contains("CostLabel (dfLabel) \"6/3\"", before);
+      Assert.Contains("EvoCostItem(Clone) (dfPanel)\n        Icon (dfTextureSprite) [fire_larva]\n        Label (dfLabel) \"6/3\"", before);
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite gold] [color gold]50[/color]\"", before);
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
       Assert.Equal(new[] { 1, 3 }, counts);
@@ -126,7 +125,7 @@ namespace EVVONEX.Tests
       var root = Start();
       Tap("TownDialogAlt/CraftButton");
       Tap("CraftingDialog/ItemsPanel/Evos", 5);
-      Tap("CombineEvoDialog/EvosScrollPanel/RPGCharacterInfoCard(Clone)");
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
       Tap("CombineEvoDialog/EvoCostScrollPanel/EvoCostItem(Clone)");
       var selector = UIManager.Instance.GetTopDialog<EvoDungeonSelector>();
       var shown = dfGUIManager.RenderText();

@@ -32,11 +32,19 @@ namespace EVVONEX.Tools
             data.Runes = new Dictionary<string, ProtoRune>();
             foreach (var rune in runes) { data.Runes[rune.Name] = rune; data.ProtoSimObjects[rune.ProtoID] = rune; }
 
-            // The evos: materials combined into greater evos, which the heroes' promotions cost.
+            // The evos: materials combined into greater evos, which the heroes' promotions cost; each has its model, which the combine screen shows.
+            ProtoUX Evo(string name_, string friendlyName_)
+            {
+                var look = UX(name_, friendlyName_);
+                look.Model = new ProtoModel { Prefab = "Models/" + name_ };
+                look.Values = new ProtoValueCollection();
+                return look;
+            }
             data.Characters = new Dictionary<string, ProtoCharacter> {
-                { "fire_larva", new ProtoCharacter { Name = "fire_larva", UX = UX("fire_larva", "Fire Larva"), Params = Element("fire") } },
-                { "fire_evo", new ProtoCharacter { Name = "fire_evo", UX = UX("fire_evo", "Fire Evo"), Params = Element("fire") } },
-                { "water_evo", new ProtoCharacter { Name = "water_evo", UX = UX("water_evo", "Water Evo"), Params = Element("water") } } };
+                { "fire_larva", new ProtoCharacter { Name = "fire_larva", UX = Evo("fire_larva", "Fire Larva"), Params = Element("fire") } },
+                { "fire_evo", new ProtoCharacter { Name = "fire_evo", UX = Evo("fire_evo", "Fire Evo"), Params = Element("fire") } },
+                { "water_evo", new ProtoCharacter { Name = "water_evo", UX = Evo("water_evo", "Water Evo"), Params = Element("water") } },
+                { "water_larva", new ProtoCharacter { Name = "water_larva", UX = Evo("water_larva", "Water Larva"), Params = Element("water") } } };
 
             // The heroes, each with its power (the skin's first active ability) and its rune slots.
             ProtoRPGCharacter Hero(int id_, string name_, string friendlyName_, string power_, string powerText_, string evo_, params RuneSlot[] slots_)
@@ -76,10 +84,11 @@ namespace EVVONEX.Tools
                 new ProtoIntValue { Name = "aether", Value = L(0L) },
                 new ProtoValueCollection { Name = "excess_tier_points", Values = Values(
                     new ProtoIntValue { Name = "knight", Value = L(30L) }, new ProtoIntValue { Name = "mage", Value = L(12L) }).Values },
-                new ProtoValueCollection { Name = "evos", Values = Values(
-                    new ProtoIntValue { Name = "fire_evo", Value = L(0L) },
-                    new ProtoIntValue { Name = "fire_larva", Value = L(6L) },
-                    new ProtoIntValue { Name = "water_evo", Value = L(1L) }).Values } })
+                new ProtoValueCollection { Name = "evos", Values = Values( // each with its icon, which a cost's card shows
+                    new ProtoIntValue { Name = "fire_evo", Value = L(0L), Icon = "fire_evo" },
+                    new ProtoIntValue { Name = "fire_larva", Value = L(6L), Icon = "fire_larva" },
+                    new ProtoIntValue { Name = "water_evo", Value = L(1L), Icon = "water_evo" },
+                    new ProtoIntValue { Name = "water_larva", Value = L(3L), Icon = "water_larva" }).Values } })
                 player.Values.Values[value.Name] = value;
 
             // The rune commands the hero card runs, and the evos' combine commands, each named after the evo it makes.
@@ -93,7 +102,9 @@ namespace EVVONEX.Tools
                 Command("break_rune", null, new RuneEffect { Op = "break" }),
                 Command("upgrade_rune_level", new List<Cost> { Cost("player.gold", 50L, "Not enough gold.") }, new RuneEffect { Op = "upgrade" }),
                 Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L, "Not enough Fire Larvae."), Cost("player.gold", 50L, "Not enough gold.") },
-                    new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }) })
+                    new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }),
+                Command("water_evo", new List<Cost> { Cost("player.evos.water_larva", 3L, "Not enough Water Larvae."), Cost("player.gold", 50L, "Not enough gold.") },
+                    new AddEffect { Value = P("player.evos.water_evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
             // Held, the combine button combines again and again.
             data.RPGSimCommands["fire_evo"].UX = new ProtoUX { Name = "fire_evo", Params = new Dictionary<string, Expression> { { "repeat", L(true) } } };
@@ -102,15 +113,16 @@ namespace EVVONEX.Tools
             // command that converts them all.
             Expression Points(string hero_) { return P("player.excess_tier_points." + hero_); }
             Expression Aether(string hero_) { return new FunctionExpression(P("mul"), Points(hero_), L(40L)); }
-            var excess = new Dictionary<Expression, Expression>();
+            Expression excess = new MapExpression(new Dictionary<Expression, Expression>()); // only the heroes with points
             var convert = new List<Effect>();
             foreach (ProtoRPGCharacter hero in heroes)
             {
-                excess[L(hero.ProtoID)] = new ArrayExpression(Points(hero.Name), Aether(hero.Name));
+                excess = new FunctionExpression(P("add"), excess, new FunctionExpression(P("if"), new FunctionExpression(P("greater_than"), Points(hero.Name), L(0L)),
+                    new MapExpression(new Dictionary<Expression, Expression> { { L(hero.ProtoID), new ArrayExpression(Points(hero.Name), Aether(hero.Name)) } })));
                 convert.Add(new AddEffect { Value = P("player.aether"), Amount = Aether(hero.Name) });
                 convert.Add(new AddEffect { Value = Points(hero.Name), Amount = new FunctionExpression(P("neg"), Points(hero.Name)) });
             }
-            data.GlobalFunctions.Values["excess_tier_points"] = new ProtoFunc { Name = "excess_tier_points", Exp = new MapExpression(excess) };
+            data.GlobalFunctions.Values["excess_tier_points"] = new ProtoFunc { Name = "excess_tier_points", Exp = excess };
             data.RPGSimCommands["aether_conversion"] = new ProtoCommand { Name = "aether_conversion", Effects = convert };
 
             // The hero card's own controls: the hero's tier progress and its element.
@@ -149,7 +161,7 @@ namespace EVVONEX.Tools
                 { "upgrade", "Upgrade" }, { "ability_level", "Level {0}" },
                 { "aether_conversion_title", "Aether Conversion" }, { "aether_conversion_blurb", "Your heroes' excess tier points can become Aether." },
                 { "aether_conversion_notokens", "No excess tier points to convert." }, { "aether_convert_ok", "Convert all" },
-                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" }, { "shop_inventory", "You have {0}" } })
+                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" }, { "shop_inventory", "You have {0}" }, { "ratio", "{0}/{1}" } })
                 data.Strings[text.Key] = new LocalizedString(text.Value);
         }
     }

@@ -240,7 +240,16 @@ namespace EVVONEX.PELMEVEL.RPG
 		public override object ScriptGet(object key_)
 		{
 			object result;
-			return TryGetMember(key_?.ToString(), out result) ? result : _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+			return TryGetMember(key_?.ToString(), out result) ? result : ParamValue(_scriptDefault.AsScriptInspectable().ScriptGet(key_));
+		}
+
+		/// <summary>
+		/// A param read by a script gives its value, as Param gives it (evaluated on this proto).
+		/// </summary>
+		object ParamValue(object param_)
+		{
+			var exp = param_ as Expression;
+			return exp != null ? exp.Evaluate(this) : param_;
 		}
 
 		public override bool ScriptIsSet(object key_)
@@ -253,7 +262,9 @@ namespace EVVONEX.PELMEVEL.RPG
 		{
 			if (TryGetMember(key_?.ToString(), out result_)) return true;
 			var script = _scriptDefault.AsScriptInspectable();
-			return script != null && script.ScriptTryGet(key_, out result_);
+			if (script == null || !script.ScriptTryGet(key_, out result_)) return false;
+			result_ = ParamValue(result_);
+			return true;
 		}
 	}
 }

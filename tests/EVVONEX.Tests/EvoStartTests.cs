@@ -1,0 +1,128 @@
+using System.Linq;
+using EVVONEX.Core.BFScript;
+using UnityEngine;
+using Xunit;
+
+namespace EVVONEX.Tests
+{
+  // The evos' combine screen, aether and the rune box from the start, offline, on the shipped data and views.
+  [Collection("frame loop")]
+  public class EvoStartTests
+  {
+    static GameObject Start()
+    {
+      var root = TestGame.StartOn(null);
+      TestGame.Frames(2);
+      Tap("TitleDialog/TapToPlayLabel");
+      return root;
+    }
+
+    static void Tap(string path, int frames = 3)
+    {
+      Assert.True(dfGUIManager.Find(path)?.DoClick() == true, path + "\n" + dfGUIManager.RenderText());
+      for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
+    }
+
+    static CombineEvoDialog OpenCombine()
+    {
+      Tap("TownDialogAlt/CraftButton");
+      Tap("CraftingDialog/ItemsPanel/Evos", 5);
+      return UIManager.Instance.GetTopDialog<CombineEvoDialog>();
+    }
+
+    static int Held(string evo_) => EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<object>("evos", null).ScriptGetAs(evo_, -1);
+
+    // Fire Evo, then the Fire Larva (no combine: its hint, no costs or button), then Water Evo: Combine makes a Water Evo.
+    [Fact]
+    public void CombiningTheChosenEvoMakesIt()
+    {
+      var root = Start();
+      OpenCombine();
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_larva");
+      var larva = dfGUIManager.RenderText();
+      Tap("CombineEvoDialog/EvosScrollPanel/water_evo");
+      Tap("CombineEvoDialog/CombineActionButton");
+      var made = new[] { Held("water_evo"), Held("fire_evo"), Held("water_larva") };
+      TestGame.End(root);
+
+      Assert.Contains("HintLabel (dfLabel) \"Larvae are not combined: they drop in dungeons.\"", larva);
+      Assert.DoesNotContain("CombineActionButton", larva);
+      Assert.DoesNotContain("EvoCostItem", larva);
+      Assert.Equal(new[] { 2, 0, 0 }, made);
+    }
+
+    // The chosen evo's model stands at the background scene's anchor.
+    [Fact]
+    public void TheChosenEvosModelStandsAtTheAnchor()
+    {
+      var root = Start();
+      var dialog = OpenCombine();
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
+      GameObject Model() => dialog.CharacterModel.mCharacterModel?.GameObject;
+      for (int i = 0; i < 80 && Model()?.transform.parent == null; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(25); } // the model loads on real time
+      var scene = dialog.CharacterModel.CharacterParent?.GetComponent<CharacterCardEnvironment>();
+      var placed = new object[] { Model()?.transform.parent, Model()?.transform.position };
+      var anchor = new object[] { scene?.transform, scene?.CharacterAnchor?.transform.position };
+      TestGame.End(root);
+
+      Assert.NotNull(scene?.CharacterAnchor);
+      Assert.Equal(anchor, placed);
+    }
+
+    // Aether: the points show (not the empty state's text); converted, the screen reopened lists no hero and shows the empty state.
+    [Fact]
+    public void AetherShowsItsPointsThenTheEmptyState()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
+      var before = dfGUIManager.RenderText();
+      Tap("AetherConversionDialog/ActionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
+      var after = dfGUIManager.RenderText();
+      TestGame.End(root);
+
+      Assert.Contains("ConvertAllQuantityLabel (dfLabel) \"1,680 Aether\"", before);
+      Assert.DoesNotContain("NoTokensLabel", before);
+      Assert.Contains("NoTokensLabel (dfLabel) \"No excess tier points to convert.\"", after);
+      Assert.DoesNotContain("AetherConversionCard", after);
+      Assert.DoesNotContain("ActionButton", after);
+    }
+
+    // Knight's equipped rune, tapped to remove: the box names the hero in its element's colour.
+    [Fact]
+    public void TheRemoveRuneBoxColoursTheHerosName()
+    {
+      var root = Start();
+      Tap("TownDialogAlt/CollectionButton");
+      Tap("RPGCharacterCollection/ItemsPanel/Hero");
+      Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
+      Tap("RPGCharacterCard/Runes/RuneScrollPanel/CategoryItem(Clone)");
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      Tap("MessageBox/OkButton");
+      Tap("RPGCharacterCard/Runes/RuneInfoPanel/EquipRuneButton");
+      var box = UIManager.Instance.GetTopDialog<MessageBox>().MessageLabel.Text;
+      TestGame.End(root);
+
+      Assert.Equal("Remove Blaze Rune from [color #fb5353]Knight[/color], or break it?", box);
+    }
+
+    // Fire Evo's evo cost is a CostItem (its icon, held against needed); its tap, run by CostItem, opens the larva's dungeons.
+    [Fact]
+    public void TheCombinesEvoCostIsACostItem()
+    {
+      var root = Start();
+      var dialog = OpenCombine();
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
+      var cost = dialog.EvoCostScrollPanel.GetComponentsInChildren<CostItem>().Single();
+      var shown = new object[] { cost.Label.Text, cost.Icon.Texture?.name, cost.Dialog };
+      Tap("CombineEvoDialog/EvoCostScrollPanel/EvoCostItem");
+      var top = UIManager.Instance.TopDialog;
+      TestGame.End(root);
+
+      Assert.Equal(new object[] { "6/3", "fire_larva", dialog }, shown);
+      Assert.IsType<EvoDungeonSelector>(top);
+    }
+  }
+}
