@@ -37,18 +37,18 @@ namespace EVVONEX.Tests
     public void CombiningTheChosenEvoMakesIt()
     {
       var root = Start();
-      OpenCombine();
+      var dialog = OpenCombine();
       Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
       Tap("CombineEvoDialog/EvosScrollPanel/fire_larva");
       var larva = dfGUIManager.RenderText();
+      var faded = new[] { dialog.CombineEvosFader.GetComponent<dfControl>().Opacity, dialog.ThaliaLarvaFader.GetComponent<dfControl>().Opacity };
       Tap("CombineEvoDialog/EvosScrollPanel/water_evo");
       Tap("CombineEvoDialog/CombineActionButton");
       var made = new[] { Held("water_evo"), Held("fire_evo"), Held("water_larva") };
       TestGame.End(root);
 
       Assert.Contains("HintLabel (dfLabel) \"Larvae are not combined: they drop in dungeons.\"", larva);
-      Assert.DoesNotContain("CombineActionButton", larva);
-      Assert.DoesNotContain("EvoCostItem", larva);
+      Assert.Equal(new[] { 0f, 1f }, faded); // the costs and the button faded out
       Assert.Equal(new[] { 2, 0, 0 }, made);
     }
 
