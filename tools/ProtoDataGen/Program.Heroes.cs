@@ -106,6 +106,7 @@ namespace EVVONEX.Tools
                 Command("water_evo", new List<Cost> { Cost("player.evos.water_larva", 3L, "Not enough Water Larvae."), Cost("player.gold", 50L, "Not enough gold.") },
                     new AddEffect { Value = P("player.evos.water_evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
+            data.Strings["ratio"] = new LocalizedString("{0}/{1}"); // a cost's card: held/needed
             // Held, the combine button combines again and again.
             data.RPGSimCommands["fire_evo"].UX = new ProtoUX { Name = "fire_evo", Params = new Dictionary<string, Expression> { { "repeat", L(true) } } };
 
@@ -161,7 +162,7 @@ namespace EVVONEX.Tools
                 { "upgrade", "Upgrade" }, { "ability_level", "Level {0}" },
                 { "aether_conversion_title", "Aether Conversion" }, { "aether_conversion_blurb", "Your heroes' excess tier points can become Aether." },
                 { "aether_conversion_notokens", "No excess tier points to convert." }, { "aether_convert_ok", "Convert all" },
-                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" }, { "shop_inventory", "You have {0}" }, { "ratio", "{0}/{1}" } })
+                { "aether_total_quantity", "{0} Aether" }, { "aether_card_quantity", "{0} Aether" }, { "tower", "Tower" }, { "crafting", "Crafting" }, { "collection", "Collection" }, { "craft_rune_slot", "Craft {0} rune" }, { "shop_inventory", "You have {0}" } })
                 data.Strings[text.Key] = new LocalizedString(text.Value);
         }
     }
