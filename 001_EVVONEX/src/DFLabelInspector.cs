@@ -10,7 +10,7 @@ using BF.NGUI;
 /// Exposes a dfLabel's text styling to scripts; each property pairs a getter and a setter on the
 /// wrapped label.
 /// </summary>
-public class DFLabelInspector : DFControlInspector
+public class DFLabelInspector : DFControlInspector, IScriptInspectable
 {
     public DFLabelInspector( object obj_ )
         : base( obj_ )
@@ -201,6 +201,55 @@ public class DFLabelInspector : DFControlInspector
     }
 
     #endregion //DFLabel
+
+    #region IScriptInspectable
+
+    // The label's own keys (its members' names in the keys' form); any other key is the control's.
+    private System.Func<object> Own( object key_ )
+    {
+        switch ( key_ != null ? key_.ToString() : null )
+        {
+            case "bgcolor": return () => BGColor;
+            case "bottom_color": return () => BottomColor;
+            case "char_spacing": return () => CharSpacing;
+            case "color": return () => Color;
+            case "font": return () => Font;
+            case "font_size": return () => FontSize;
+            case "gradient": return () => Gradient;
+            case "line_spacing": return () => LineSpacing;
+            case "outline": return () => Outline;
+            case "outline_color": return () => OutLineColor;
+            case "outline_size": return () => OutlineSize;
+            case "shadow": return () => Shadow;
+            case "shadow_color": return () => ShadowColor;
+            case "shadow_offset": return () => ShadowOffset;
+            case "text": return () => Text;
+            case "text_scale": return () => TextScale;
+        }
+        return null;
+    }
+
+    public new object ScriptGet( object key_ )
+    {
+        var own = Own( key_ );
+        return own != null ? own() : base.ScriptGet( key_ );
+    }
+
+    public new bool ScriptIsSet( object key_ )
+    {
+        return Own( key_ ) != null || base.ScriptIsSet( key_ );
+    }
+
+    public new bool ScriptTryGet( object key_, out object result_ )
+    {
+        var own = Own( key_ );
+        if ( own == null )
+            return base.ScriptTryGet( key_, out result_ );
+        result_ = own();
+        return true;
+    }
+
+    #endregion
 
     public static IScriptInspectable Create( object object_ )
     {

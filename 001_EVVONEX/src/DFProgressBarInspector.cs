@@ -9,7 +9,7 @@ using BF.NGUI;
 /// <summary>
 /// Exposes a dfProgressBar's range, value, colour and fill fraction to scripts.
 /// </summary>
-public class DFProgressBarInspector : DFControlInspector
+public class DFProgressBarInspector : DFControlInspector, IScriptInspectable
 {
     public DFProgressBarInspector( object obj_ )
         : base( obj_ )
@@ -58,6 +58,40 @@ public class DFProgressBarInspector : DFControlInspector
             Vector3.Distance( camera_.transform.position, _bar.transform.position ) );
 
         return position.ToFVector3();
+    }
+
+    // The bar's own keys (its members' names in the keys' form); any other key is the control's.
+    private System.Func<object> Own( object key_ )
+    {
+        switch ( key_ != null ? key_.ToString() : null )
+        {
+            case "color": return () => Color;
+            case "max_value": return () => MaxValue;
+            case "min_value": return () => MinValue;
+            case "percent": return () => Percent;
+            case "value": return () => Value;
+        }
+        return null;
+    }
+
+    public new object ScriptGet( object key_ )
+    {
+        var own = Own( key_ );
+        return own != null ? own() : base.ScriptGet( key_ );
+    }
+
+    public new bool ScriptIsSet( object key_ )
+    {
+        return Own( key_ ) != null || base.ScriptIsSet( key_ );
+    }
+
+    public new bool ScriptTryGet( object key_, out object result_ )
+    {
+        var own = Own( key_ );
+        if ( own == null )
+            return base.ScriptTryGet( key_, out result_ );
+        result_ = own();
+        return true;
     }
 
     public static IScriptInspectable Create( object object_ )

@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Slides its control in from off screen and out again. No frames are drawn between updates here, so a slide
-/// lands at once; OnSlideInComplete and OnSlideOutComplete run when a slide ends.
+/// Slides its control in from off screen and out again. No frames are drawn between updates here, so a slide in
+/// lands on the next frame and a slide out at once; OnSlideInComplete and OnSlideOutComplete run when a slide ends.
 /// </summary>
 public class SlideIn : MonoBehaviour
 {
@@ -14,6 +14,7 @@ public class SlideIn : MonoBehaviour
 
 	Vector3 _inPosition;
 	bool _initialized;
+	bool _landing;
 
 	dfControl Control { get { return GetComponent<dfControl>(); } }
 
@@ -33,7 +34,14 @@ public class SlideIn : MonoBehaviour
 		if (c == null) return;
 		c.RelativePosition = _inPosition;
 		c.IsVisible = true;
-		if (OnSlideInComplete != null) OnSlideInComplete();
+		_landing = true;
+	}
+
+	void Update()
+	{
+		if (!_landing) return;
+		_landing = false;
+		if (IsCurrentlyInOrSlidingIn && OnSlideInComplete != null) OnSlideInComplete();
 	}
 
 	public void PlayOut()

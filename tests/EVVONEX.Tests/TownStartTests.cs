@@ -96,6 +96,86 @@ namespace EVVONEX.Tests
       }
     }
 
+    static void Tap(string path_)
+    {
+      TestGame.RunFramesUntil(() => dfGUIManager.Find(path_) != null, null, () => path_ + "\n" + dfGUIManager.RenderText());
+      Assert.True(dfGUIManager.Find(path_).DoClick());
+      PlayerLoop.RunFrame();
+    }
+
+    // Specials: the data's timed offer shows under Specials with its count and time left; the accordion lists it, and a
+    // tap on it displays it (display_offer), whose OK opens the shop.
+    [Fact]
+    public void SpecialsShowTheTimedOfferAndATapDisplaysIt()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        var town = dfGUIManager.RenderText();
+        Tap("TownDialogAlt/SpecialsButton");
+        Tap("LeftAccordionScroll/SpecialOfferIcon/Button");
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Stamina at a weekend price"));
+        Tap("TutorialPopUp/Button");
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is ShopDialog);
+        TestGame.End(root);
+
+        Assert.Contains("SpecialsButton (dfButton)\n    SpecialsCountLabel (dfLabel) \"1\"\n    SpecialsTimerLabel (dfLabel) \"1h59m\"", town);
+      }
+    }
+
+    // The day's three ads watched from the town's ad offer: each purchase's end reaches the town, which then hides the offer.
+    [Fact]
+    public void TheAdOfferHidesAfterTheDaysAds()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        for (long ads = 1; ads <= 3; ads++)
+        {
+          Tap("TownDialogAlt/AdOfferButton");
+          TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.ScriptGetAs("ads_watched_today", 0L) == ads);
+        }
+        TestGame.RunFramesUntil(() => !dfGUIManager.RenderText().Contains("AdOfferIconBox"));
+        TestGame.End(root);
+      }
+    }
+
+    // A tip shows no account button unless asked to: the button sits in its sprite, hidden with it.
+    [Fact]
+    public void ATipHasNoDeadAccountButton()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        Tap("TownDialogAlt/GuideButton");
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
+        var tip = dfGUIManager.RenderText();
+        TestGame.End(root);
+
+        Assert.DoesNotContain("I have an account", tip);
+      }
+    }
+
+    // A script reads a label's text and a progress bar's value on the hero card (its title, the data's tier bar).
+    [Fact]
+    public void ScriptsReadALabelsTextAndABarsValue()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        Tap("TownDialogAlt/CollectionButton");
+        Tap("RPGCharacterCollection/ItemsPanel/Hero");
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGCharacterCard/FrontBar") != null);
+        var context = new Context();
+        context.Set("label", dfGUIManager.Find("RPGCharacterCard/TitleLabel"));
+        context.Set("bar", dfGUIManager.Find("RPGCharacterCard/FrontBar"));
+        var read = new object[] { new PropertyExpression("label.text").Evaluate(context), new PropertyExpression("bar.value").EvaluateAs<float>(context) };
+        TestGame.End(root);
+
+        Assert.Equal(new object[] { "Knight", 60f }, read);
+      }
+    }
+
     // Scripts reach a sprite's colour, sprite and atlas and a text box's text and font size.
     [Fact]
     public void SpriteAndTextboxInspectorsExposeTheirKeys()

@@ -1,8 +1,10 @@
 // The town's own content beyond the start: the player values its buttons read, and the strings of the screens and messages it opens.
+using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
 
 namespace EVVONEX.Tools
 {
@@ -26,6 +28,25 @@ namespace EVVONEX.Tools
                 new[] { "dialog_profile_request_title", "Profile" }, new[] { "dialog_profile_request_updating", "Updating..." },
                 new[] { "error", "Error" }, new[] { "generic_error_login", "Could not reach the game server. Check the connection and start again." } })
                 data.Strings[pair[0]] = new LocalizedString(pair[1]);
+
+            // Specials: one timed offer (ProtoIDs 5100-5199), an ability the player starts with whose add gives it two hours;
+            // the town lists the player's offers (its abilities) under Specials, with their count and the time left, marks them
+            // viewed (mark_offers_as_viewed, counted), and a tap on one shows it (display_offer): OK opens the shop.
+            var offer = new ProtoAbility { Name = "weekend_bundle", ProtoID = 5100,
+                UX = new ProtoUX { Name = "weekend_bundle", FriendlyName = new LocalizedString("Weekend bundle"),
+                    Description = new LocalizedString("Stamina at a weekend price, for two hours only.") },
+                Add = new ProtoAction { Effects = new List<Effect> { new AddEffect { Value = P("this.remaining_time"), Amount = L(System.TimeSpan.FromHours(2)) } } } };
+            player.Abilities = player.Abilities ?? new List<ProtoAbility>();
+            player.Abilities.Add(offer);
+            player.UX.Values.Values["determine_town_visible_offers"] = new ProtoFunc { Name = "determine_town_visible_offers", Exp = P("player.abilities") };
+            player.Values.Values["offers_viewed"] = new ProtoIntValue { Name = "offers_viewed", Value = L(0L) };
+            player.Values.Values["has_offer_been_viewed_pending"] = new ProtoFunc { Name = "has_offer_been_viewed_pending",
+                Exp = F("less_than", L(0L), P("player.offers_viewed")), Args = new Dictionary<string, Expression> { { "offer", null } } };
+            data.RPGSimCommands["mark_offers_as_viewed"] = new ProtoCommand { Name = "mark_offers_as_viewed",
+                Costs = new List<Cost> { new Cost { Resource = P("player.offers_viewed"), Amount = L(-1L) } } };
+            player.UX.Effects = player.UX.Effects ?? new Dictionary<string, ProtoEffect>();
+            player.UX.Effects["display_offer"] = new ProtoEffect { Effects = new List<Effect> { new PopupEffect { ID = L("offer"),
+                Title = P("offer.ux.friendly_name"), Text = P("offer.ux.description"), Effects = new List<Effect> { new OpenShopDialogEffect { Shop = L("town") } } } } };
         }
     }
 }

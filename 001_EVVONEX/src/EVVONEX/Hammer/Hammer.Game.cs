@@ -79,7 +79,8 @@ namespace EVVONEX.Hammer
         /// <summary>
         /// Buys a shop item: real money through the store (a server purchase ticket, the store
         /// payment, the server's grant, then the store purchase is consumed), an advert by watching
-        /// it to the end, anything else by the item's own purchase command.
+        /// it to the end, anything else by the item's own purchase command. Its end, however it ends,
+        /// publishes "end_shop_purchase" (item, status) to the UX.
         /// </summary>
         public static void ExecuteShopItemPurchase(ProtoShopItem item_, Action<ProtoShopItem.PurchaseStatus> callback_)
         {
@@ -88,6 +89,12 @@ namespace EVVONEX.Hammer
                 callback_.SafeInvoke(ProtoShopItem.PurchaseStatus.Failed);
                 return;
             }
+            var caller = callback_;
+            callback_ = status_ =>
+            {
+                caller.SafeInvoke(status_);
+                UX?.Manager.Publish(new Core.Events.NamedEvent("end_shop_purchase", new Dictionary<string, object> { { "item", item_ }, { "status", status_ } }));
+            };
             if (!string.IsNullOrEmpty(item_.AdIdentifier))
             {
                 // The data maps the item's ad to the running provider's own ad unit.
