@@ -28,7 +28,7 @@ public class AchievementsDialog : ListDialog
         {
             ExternalProfileData.ProfileAchievementData done;
             state.Profile.AchievementData.TryGetValue(pair.Key, out done);
-            AddItem("Achievement" + pair.Key, (pair.Value == state.ShowAchievement ? "> " : "") + pair.Value.GetDisplayName() + (done != null ? " " + done.SatisfiedDate.ToShortDateString() : ""));
+            AddItem("Achievement" + pair.Key, (pair.Value == state.ShowAchievement ? "> " : "") + pair.Value.GetTitleString() + (done != null ? " " + done.SatisfiedDate.ToShortDateString() : ""));
         }
     }
 }

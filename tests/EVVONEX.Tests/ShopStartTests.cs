@@ -159,8 +159,8 @@ namespace EVVONEX.Tests
     }
 
     // The town's guide: a tip; OK, then the name input, where an empty name is taken as the code takes it (the player
-    // stays without a name); the Guild Hall's scripted dialog greets with an achievement's toaster; its OK leaves a mini tip and runs the welcome
-    // gift (an anonymous action that queues another).
+    // stays without a name); the Guild Hall's scripted dialog greets; its OK leaves a mini tip and runs the welcome gift (an
+    // anonymous action that queues another).
     [Fact]
     public void TownTipNameInputScriptedDialogAndAchievementToasterShowOnTheirRoute()
     {
@@ -174,11 +174,7 @@ namespace EVVONEX.Tests
         ((dfTextbox)dfGUIManager.Find("GenericInputDialogWide/TextBox")).EnterText("");
         TestGame.RunFramesUntil(() => dfGUIManager.Find("guild_hall_welcome/OkButton") != null);
         Assert.False(Hammer.Hammer.Sim.Player.HasName);
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementToaster (dfPanel)"));
-        var screen = dfGUIManager.RenderText();
-        Assert.Contains("Greeting (dfLabel) \"Welcome to the Guild Hall!\"", screen);
-        Assert.Contains("AchievementNameLabel (dfLabel) \"Town visitor\"", screen);
-        Assert.Contains("TitleLabel (dfLabel) \"Achievement unlocked\"", screen);
+        Assert.Contains("Greeting (dfLabel) \"Welcome to the Guild Hall!\"", dfGUIManager.RenderText());
         Click("guild_hall_welcome/OkButton");
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Gold buys stamina in the shop.\""));
         Assert.NotNull(UIManager.Instance.GetTopDialog<TutorialMiniPopUp>());

@@ -176,6 +176,48 @@ namespace EVVONEX.Tests
       }
     }
 
+    // Achievements: claiming the Guild Hall's welcome gift unlocks "Town visitor" (its points and toaster); a card of the
+    // profile's awards opens the list of the data's achievements.
+    [Fact]
+    public void AnActionUnlocksAnAchievementThatTheProfileLists()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        Tap("TownDialogAlt/GuideButton");
+        Tap("TutorialPopUp/Button");
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
+        ((dfTextbox)dfGUIManager.Find("GenericInputDialogWide/TextBox")).EnterText("Ann");
+        Tap("guild_hall_welcome/OkButton");
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementNameLabel (dfLabel) \"Town visitor\""));
+        var points = Hammer.Hammer.Sim.Player.ScriptGetAs("achievement_points", 0L);
+        Tap("TownDialogAlt/PlayerPanel");
+        Tap("PlayerProfileDialog/Achievement1");
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is AchievementsDialog && UIManager.Instance.TopDialog.IsShowing);
+        var list = dfGUIManager.RenderText();
+        TestGame.End(root);
+
+        Assert.Equal(10L, points);
+        Assert.Contains("Achievement4200 (dfButton) \"Town visitor\"", list);
+      }
+    }
+
+    // The heroes the player gains as a game starts each show their token toaster.
+    [Fact]
+    public void AGainedHeroShowsItsTokenToaster()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartOn(server.Url);
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("TokenToaster"));
+        var screen = dfGUIManager.RenderText();
+        TestGame.End(root);
+
+        Assert.Contains("NameLabel (dfLabel) \"Knight\"", screen);
+        Assert.Contains("NameLabel (dfLabel) \"Mage\"", screen);
+      }
+    }
+
     // Scripts reach a sprite's colour, sprite and atlas and a text box's text and font size.
     [Fact]
     public void SpriteAndTextboxInspectorsExposeTheirKeys()

@@ -85,7 +85,7 @@ namespace EVVONEX.Tools
             // The profile: bumped when it changes; no achievements in this data; no title active at first; choosing one is kept by the server.
             player.Values.Values["profile"] = new ProtoIntValue { Name = "profile", Value = new LiteralExpression(0L) };
             player.Values.Values["active_title"] = new ProtoVarValue { Name = "active_title", Value = new LiteralExpression(null) };
-            data.GlobalFunctions.Values["get_all_achievements"] = new ProtoFunc { Name = "get_all_achievements", Exp = new LiteralExpression(null) };
+            data.GlobalFunctions.Values["get_all_achievements"] = new ProtoFunc { Name = "get_all_achievements", Exp = new MapExpression(System.Linq.Enumerable.ToDictionary(System.Linq.Enumerable.OfType<ProtoAchievement>(data.ProtoSimObjects.Values), a => L(a.ProtoID), a => F("proto.get_by_id", L(a.ProtoID)))) }; // every achievement of the data, by ProtoID
             data.RPGSimCommands["set_active_title"] = new ProtoCommand { Name = "set_active_title" };
             player.Values.Values["chat_enabled"] = new ProtoBoolValue { Name = "chat_enabled", Value = new LiteralExpression(true) };
 

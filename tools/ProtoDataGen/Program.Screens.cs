@@ -47,6 +47,36 @@ namespace EVVONEX.Tools
             player.UX.Effects = player.UX.Effects ?? new Dictionary<string, ProtoEffect>();
             player.UX.Effects["display_offer"] = new ProtoEffect { Effects = new List<Effect> { new PopupEffect { ID = L("offer"),
                 Title = P("offer.ux.friendly_name"), Text = P("offer.ux.description"), Effects = new List<Effect> { new OpenShopDialogEffect { Shop = L("town") } } } } };
+
+            // Toasts (the data's controls the token_toaster effect shows for a while): a hero's token, and an achievement's.
+            data.Controls = data.Controls ?? new Dictionary<string, ProtoControl>();
+            data.Controls["token_toaster"] = new ProtoWidget { Prefab = L("UI/Prefabs/TokenToaster"), Params = new Dictionary<string, Expression> { { "rpg_char", P("rpg_char") } } };
+            data.Controls["achievement_toaster"] = new ProtoWidget { Prefab = L("UI/Prefabs/AchievementToaster"),
+                Params = new Dictionary<string, Expression> { { "achievement", P("achievement") }, { "message", L("Achievement unlocked") } } };
+            // A hero the player gains (a hero child added) shows its token.
+            player.ChildAdded = new ProtoEffect { Effects = new List<Effect> { new IfEffect { Branches = new List<IfEffect.Branch> { new IfEffect.Branch {
+                Test = F("equal_to", P("child.class_name"), L("RPGCharacter")), Effects = new List<Effect> { new TokenToasterEffect { Character = P("child") } } } } } } };
+            // An achievement is unlocked by the action 5200 (its param achievement): its points are the player's, and its toaster shows.
+            player.Values.Values["achievement_points"] = new ProtoIntValue { Name = "achievement_points", Value = L(0L) };
+            data.ProtoSimObjects[5200] = new ProtoAction { Name = "unlock_achievement", ProtoID = 5200,
+                Costs = new List<Cost> { new Cost { Resource = P("player.achievement_points"), Amount = F("neg", P("points")) } },
+                Effects = new List<Effect> { new TokenToasterEffect { Control = L("achievement_toaster") } } };
+        }
+
+        // Unlocks the achievement id_, worth points_ (run by the action that earns it).
+        static Effect UnlockAchievement(int id_, long points_)
+        {
+            return new PerformActionEffect { Action = F("proto.get_by_id", L(5200)),
+                Params = new Dictionary<string, Expression> { { "achievement", F("proto.get_by_id", L(id_)) }, { "points", L(points_) } } };
+        }
+
+        // An achievement's card values (its title, objective, points, and its progress from done_, a script over the player).
+        static ProtoValueCollection AchievementValues(string title_, string objective_, long points_, Expression done_)
+        {
+            return Values(new ProtoFunc { Name = "title_string", Exp = L(title_) }, new ProtoFunc { Name = "objective_string", Exp = L(objective_) },
+                new ProtoFunc { Name = "achievement_points", Exp = L(points_) }, new ProtoFunc { Name = "display_image", Exp = L("") },
+                new ProtoFunc { Name = "display_proto", Exp = L(null) }, new ProtoFunc { Name = "progress_percentage", Exp = F("if", done_, L(1f), L(0f)) },
+                new ProtoFunc { Name = "progress_string", Exp = F("if", done_, L("1/1"), L("0/1")) });
         }
     }
 }

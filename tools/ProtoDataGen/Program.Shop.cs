@@ -108,9 +108,11 @@ namespace EVVONEX.Tools
                 new ForEachEffect { In = P("message.gifts"), Var = "gift", Effects = new List<Effect> { GrantGold(P("gift.gold")) } } } };
 
             // The town's guide (a button its UX layer, town_dialog, adds): a tip, then the name input; a name given, the Guild Hall
-            // greets the player in a scripted dialog that shows an achievement's toaster, and its OK leaves a mini tip.
+            // greets the player in a scripted dialog, and its OK leaves a mini tip and runs the welcome gift, whose claim unlocks
+            // the achievement "Town visitor" (its toaster).
             data.RPGSimCommands["change_name"] = new ProtoCommand { Name = "change_name", Effects = new List<Effect> { new SetPlayerNameEffect { Name = P("name") } } };
-            var achievement = new ProtoAchievement { Name = "town_visitor", ProtoID = 4200, Params = new Dictionary<string, Expression> { { "title", L("Town visitor") } } };
+            var achievement = new ProtoAchievement { Name = "town_visitor", ProtoID = 4200, Params = new Dictionary<string, Expression> { { "title", L("Town visitor") } },
+                Values = AchievementValues("Town visitor", "Claim the Guild Hall's welcome gift.", 10L, F("less_than", P("player.welcome_gift_unclaimed"), L(1L))) };
             data.ProtoSimObjects[achievement.ProtoID] = achievement;
             // The Guild Hall's welcome gift, an anonymous action run by its ID: 5 gold once, and a queued rest that gives 10
             // stamina a second later.
@@ -118,7 +120,7 @@ namespace EVVONEX.Tools
             data.AnonymousSimActions = data.AnonymousSimActions ?? new Dictionary<int, ProtoCommand>();
             data.AnonymousSimActions[4400] = new ProtoCommand { Name = "welcome_gift",
                 Costs = new List<Cost> { new Cost { Resource = P("player.welcome_gift_unclaimed"), Amount = L(1L) } },
-                Effects = new List<Effect> { GrantGold(L(5L)), new PerformActionEffect { In = L(1), Action = F("proto.get_by_id", L(4401)) } } };
+                Effects = new List<Effect> { GrantGold(L(5L)), UnlockAchievement(achievement.ProtoID, 10L), new PerformActionEffect { In = L(1), Action = F("proto.get_by_id", L(4401)) } } };
             data.ProtoSimObjects[4401] = new ProtoAction { Name = "rest", ProtoID = 4401,
                 Costs = new List<Cost> { new Cost { Resource = P("player.stamina"), Amount = L(-10L) } } };
             data.Dialogs = data.Dialogs ?? new Dictionary<string, ProtoDialog>();
@@ -126,10 +128,7 @@ namespace EVVONEX.Tools
                 Controls = new ProtoControl.ProtoControlList { Controls = new List<ProtoControl> {
                     new ProtoLabel { Name = "Greeting", Text = L("Welcome to the Guild Hall!") },
                     new ProtoButton { Name = "OkButton", Text = L("OK"), ClickEffects = new List<Effect> { new PopDialogEffect(), new SimActionEffect { ID = 4400 },
-                        new PopupEffect { ID = L("shop_tip"), Text = L("Gold buys stamina in the shop."), Mini = L(true), ClickToClose = L(true) } } } } },
-                Show = new ProtoEffect { Effects = new List<Effect> { new AddControlEffect { To = P("this.game_object"), ControlExp = L(new ProtoWidget {
-                    Name = "AchievementToaster", Prefab = L("UI/Prefabs/AchievementToaster"),
-                    Params = new Dictionary<string, Expression> { { "achievement", F("proto.get_by_id", L(achievement.ProtoID)) }, { "message", L("Achievement unlocked") } } }) } } } };
+                        new PopupEffect { ID = L("shop_tip"), Text = L("Gold buys stamina in the shop."), Mini = L(true), ClickToClose = L(true) } } } } } };
             // A scheduled event the stand-in's schedule names: the town fetches the schedule when it shows; while the festival
             // runs, the player holds a festival token, and a local notification is set for an hour before its end.
             player.Values.Values["festival_tokens"] = new ProtoIntValue { Name = "festival_tokens", Value = L(0L) };
