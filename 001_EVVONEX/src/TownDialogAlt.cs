@@ -646,6 +646,8 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 		base.OnFocused();
 		SetPlayerVIPLabel();
 		UpdatePlayerName();
+		// Back on top: the raid count as spent or refilled on the screens above.
+		UpdateMyDungeonButton();
 		UpdateDailyRewards();
 		CheckQuestRewards();
 		GuiHelper.SetVisible(CollectionNoticeSprite, Hammer.Sim.Player.HasUpgradeableCharacter());

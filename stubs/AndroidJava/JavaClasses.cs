@@ -24,6 +24,7 @@ namespace AndroidJava
             { "java.io.File", typeof(JavaFile) },
             { "java.util.ArrayList", typeof(ArrayList) },
             { "com.zalvilia.purchase.PurchaseManager", typeof(PurchaseManager) },
+            { "com.zalvilia.notification.LocalNotificationManager", typeof(LocalNotificationManager) },
         };
 
         public static Type Find(string className)

@@ -60,24 +60,33 @@ namespace GameServer
             {
                 HttpListenerContext c;
                 try { c = await _listener.GetContextAsync(); } catch { return; }
-                if (ServeContent(c)) continue;
-                var form = new Dictionary<string, string>();
-                var body = new StreamReader(c.Request.InputStream).ReadToEnd();
-                foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
+                // One request's failure (a client gone with its reply in flight) ends that request only.
+                try
                 {
-                    int eq = pair.IndexOf('=');
-                    form[Uri.UnescapeDataString(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1));
+                    if (ServeContent(c)) continue;
+                    var form = new Dictionary<string, string>();
+                    var body = new StreamReader(c.Request.InputStream).ReadToEnd();
+                    foreach (var pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        int eq = pair.IndexOf('=');
+                        form[Uri.UnescapeDataString(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : Uri.UnescapeDataString(pair.Substring(eq + 1));
+                    }
+                    object reply;
+                    lock (_accounts)
+                    {
+                        try { reply = c.Request.Url.AbsolutePath == "/stat" ? Stat(body) : Answer(c.Request.Url.AbsolutePath, form); }
+                        catch (Exception e) { reply = Error("bad_request: " + e.Message); }
+                    }
+                    var bytes = Encoding.UTF8.GetBytes(Json.Serialize(reply));
+                    c.Response.ContentType = "application/json";
+                    c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    c.Response.Close();
                 }
-                object reply;
-                lock (_accounts)
+                catch (Exception e)
                 {
-                    try { reply = c.Request.Url.AbsolutePath == "/stat" ? Stat(body) : Answer(c.Request.Url.AbsolutePath, form); }
-                    catch (Exception e) { reply = Error("bad_request: " + e.Message); }
+                    Console.Error.WriteLine("GameServer: " + c.Request.Url.AbsolutePath + ": " + e.Message);
+                    c.Response.Abort();
                 }
-                var bytes = Encoding.UTF8.GetBytes(Json.Serialize(reply));
-                c.Response.ContentType = "application/json";
-                c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                c.Response.Close();
             }
         }
 

@@ -6,17 +6,13 @@ using Xunit;
 
 namespace EVVONEX.Tests
 {
-  // The heroes' screens from the start, offline, on the shipped data and views.
+  // The heroes' screens from the start, on the game server's stand-in, on the shipped data and views.
   [Collection("frame loop")]
   public class HeroStartTests
   {
-    static GameObject Start()
-    {
-      var root = TestGame.StartOn(null);
-      TestGame.Frames(2);
-      Tap("TitleDialog/TapToPlayLabel");
-      return root;
-    }
+    static readonly GameServer.LocalGameServer Server = new GameServer.LocalGameServer();
+
+    static GameObject Start() { return TestGame.StartTown(Server); }
 
     static void Tap(string path, int frames = 3)
     {

@@ -33,5 +33,86 @@ namespace EVVONEX.Tests
         Assert.Equal(session, server.Stats.First(s => (string)s["n"] == "main_menu")["server_sid"]);
       }
     }
+
+    // Issue 17.2: the town's Link account signs in to the account already playing: the session reopens, the game and its one town stay.
+    [Fact]
+    public void LinkAccountKeepsTheGameAndItsTown()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
+        var root = TestGame.StartTown(server);
+        var sim = EVVONEX.Hammer.Hammer.Sim;
+        var session = EVVONEX.Hammer.Hammer.Session.SessionID;
+        Assert.True(dfGUIManager.Find("TownDialogAlt/LinkAccountButton").DoClick());
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
+        TestGame.Frames(5);
+        var towns = UnityEngine.Object.FindObjectsOfType<TownDialogAlt>().Length;
+        var top = UIManager.Instance.TopDialog;
+        TestGame.End(root);
+
+        Assert.Same(sim, EVVONEX.Hammer.Hammer.Sim);
+        Assert.Equal(1, towns);
+        Assert.IsType<TownDialogAlt>(top);
+      }
+    }
+
+    // Issue 17.3: with no game server named, the start fails to sign in as against an unreachable one, and no game starts.
+    [Fact]
+    public void NoServerNamedShowsTheConnectionError()
+    {
+      EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
+      var root = TestGame.StartOn(null);
+      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Could not reach the game server"));
+      var screen = dfGUIManager.RenderText();
+      TestGame.End(root);
+
+      Assert.DoesNotContain("TitleDialog", screen);
+    }
+
+    // Issue 17.11: the gold festival's notice goes to the device's notification centre, whose stand-in logs it.
+    [Fact]
+    public void AScheduledNoticeIsLogged()
+    {
+      var log = new System.IO.StringWriter();
+      var stdout = System.Console.Out;
+      System.Console.SetOut(log);
+      try
+      {
+        using (var server = new GameServer.LocalGameServer())
+        {
+          var root = TestGame.StartTown(server);
+          TestGame.RunFramesUntil(() => log.ToString().Contains("[Notifications] scheduled gold_festival_end"));
+          TestGame.End(root);
+        }
+      }
+      finally { System.Console.SetOut(stdout); }
+
+      Assert.Contains(": The gold festival ends in an hour!", log.ToString());
+    }
+
+    // Issue 17.12: back in the town after a raid, its raid count shows the ticket spent.
+    [Fact]
+    public void TheTownCountsTheRaidSpentWhenBackOnTop()
+    {
+      var camera = new UnityEngine.GameObject("Main Camera", typeof(UnityEngine.Camera)) { tag = "MainCamera" }; // the scene's camera
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        foreach (var path in new[] { "TownDialogAlt/MyDungeonButton", "RPGDungeonRoomView/RaidButton", "ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton", "ScoutPvPDungeonDialog/ItemsPanel/AttackButton" })
+        {
+          TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
+          Assert.True(dfGUIManager.Find(path).DoClick());
+        }
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
+        while (!(UIManager.Instance.TopDialog is TownDialogAlt)) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+        UnityEngine.PlayerLoop.RunFrame();
+        var town = dfGUIManager.RenderText();
+        TestGame.End(root);
+        UnityEngine.Object.Destroy(camera);
+
+        Assert.Contains("MyDungeonRaidsLabel (dfLabel) \"2\"", town);
+      }
+    }
   }
 }

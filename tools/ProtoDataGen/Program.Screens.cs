@@ -1,8 +1,10 @@
-// The town's own content beyond the start: the player values its buttons read, and the strings of the screens and messages it opens.
+// The title at the start, and the town's own content beyond it: the player values its buttons read, and the strings of the screens and messages it opens.
+using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
 
 namespace EVVONEX.Tools
 {
@@ -11,6 +13,10 @@ namespace EVVONEX.Tools
         static partial void Screens(RPGData data)
         {
             var player = (ProtoPlayer)data.ProtoSimObjects[1];
+            // The title: shown (tap to play) as the player's UX is made at the start; a tap on it (title_tapped) hides it and opens the town.
+            player.UX.CreateEffect = new ProtoEffect { Effects = new List<Effect> { new ShowTitleDialogEffect { TapToPlay = L(true) } } };
+            player.UX.EventHandlers = new ProtoEffectHandlers { DefaultScope = P("global"), EventHandlers = new Dictionary<string, ProtoEffectHandler> {
+                { "title_tapped", new ProtoEffectHandler { Effects = new List<Effect> { new ShowTitleDialogEffect { HideAndUnload = true }, new DialogEffect { Dialog = L("town_dialog") } } } } } };
             // No event messages of the day in this data: the town hides its events button.
             player.Values.Values["event_motds_available"] = new ProtoValueCollection { Name = "event_motds_available",
                 Values = Values(new ProtoBoolValue { Name = "active", Value = new LiteralExpression(false) }).Values };

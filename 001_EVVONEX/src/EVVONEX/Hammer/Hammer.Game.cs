@@ -51,7 +51,7 @@ namespace EVVONEX.Hammer
             BuiltInStrings.Instance = BFDeserializer.Deserialize<BuiltInStrings>(SerializableTypes.Instance, UnityEngine.Resources.Load<UnityEngine.TextAsset>("BuiltInStrings").bytes);
         }
 
-        /// <summary>A new game on the loaded data, whose global functions the sim's scripts call; then the title, where a tap opens the town.</summary>
+        /// <summary>A new game on the loaded data, whose global functions the sim's scripts call; its player's UX shows the data's title, whose tap opens the town.</summary>
         private static void StartPlay()
         {
             var data = RPGData.LoadedData;
@@ -60,12 +60,6 @@ namespace EVVONEX.Hammer
             functions.Initialize(data.GlobalFunctions, sim.Context, sim);
             sim.Context.Import(functions);
             StartGame(sim);
-            new EventAction(UX.Manager, (scopes_, event_) =>
-            {
-                UIManager.Instance.HideAndUnloadTitleDialog();
-                UIManager.Instance.PushDialog<TownDialogAlt>();
-            }).Subscribe("title_tapped");
-            UIManager.Instance.ShowTitleDialog(true);
         }
 
         partial void UpdateGame()
