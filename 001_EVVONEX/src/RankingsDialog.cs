@@ -15,6 +15,8 @@ public class RankingsDialog : ListDialog
         public Data Open;
     }
 
+    protected override string TitleKey { get { return "rankings"; } }
+
     protected override void Fill(object state_)
     {
         var open = state_ as Data ?? (state_ is SetupState ? ((SetupState)state_).Open : null);

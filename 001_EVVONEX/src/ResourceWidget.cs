@@ -16,7 +16,7 @@ public class ResourceWidget : MonoBehaviour
     public void SetResource(IBindable resource_)
     {
         Resource = resource_;
-        GuiHelper.BindText(AmountLabel, resource_, null, "text");
+        GuiHelper.BindText(AmountLabel, resource_);
         var value = resource_ as BaseValue;
         if (value != null && value.Proto != null)
         {

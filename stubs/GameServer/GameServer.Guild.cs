@@ -51,14 +51,11 @@ namespace GameServer
             }
         }
 
-        /// <summary>The extended profile of an account: its social entry (with its guild), and no heroes, powers, campaign or defenders recorded.</summary>
+        /// <summary>The extended profile of an account: its social entry (with its guild), and its game's xp, heroes, powers, campaign and defenders.</summary>
         Dictionary<string, object> Profile(Account a)
         {
             var profile = Entry(a);
-            profile["characters"] = new List<object>();
-            profile["elem_power_levels"] = new Dictionary<string, object>();
-            profile["campaign_info"] = new Dictionary<string, object>();
-            profile["my_dungeon_defenders"] = new List<object>();
+            GameProfile(a, profile);
             return profile;
         }
 

@@ -106,10 +106,10 @@ namespace GameServer
 
         Dictionary<string, object> Entry(Account a)
         {
-            return new Dictionary<string, object>
+            return Social(a, new Dictionary<string, object>
             {
                 { "bfid", a.Bfid }, { "user", new Dictionary<string, object> { { "name", a.Name } } }, { "last_login", Millis(a.LastLogin) }, { "gid", GuildOf(a.Bfid)?.Gid ?? -1L },
-            };
+            });
         }
 
         /// <summary>A batch of stats (JSON) on a stats session: kept, or refused when the session is unknown.</summary>
@@ -177,7 +177,8 @@ namespace GameServer
                 long me;
                 if (!_sessions.TryGetValue(form.GetValueOrDefault("sid") ?? "", out me))
                     return Error("invalid_session");
-                return Mail(path, _accounts[me], form) ?? Events(path, _accounts[me], form) ?? Shared(path, _accounts[me], form) ?? Game(path, _accounts[me], form) ?? new Dictionary<string, object> { { "server_time", Millis(Now) } };
+                CupsEnded();
+                return Mail(path, _accounts[me], form) ?? Events(path, _accounts[me], form) ?? Shared(path, _accounts[me], form) ?? Boards(path, _accounts[me], form) ?? Game(path, _accounts[me], form) ?? new Dictionary<string, object> { { "server_time", Millis(Now) } };
             }
             return new Dictionary<string, object> { { "error", "notfound" }, { "code", 404L } };
         }
@@ -193,6 +194,7 @@ namespace GameServer
                 case "/game/command":
                     MailCommand(me, form.GetValueOrDefault("command") ?? "");
                     Command(me, form.GetValueOrDefault("command"));
+                    Played(me, form.GetValueOrDefault("command"));
                     return null;
                 case "/game/client_exception":
                     return null;

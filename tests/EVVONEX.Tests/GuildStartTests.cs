@@ -31,11 +31,21 @@ namespace EVVONEX.Tests
 
     static BFLocalAuthData Quit(GameObject root)
     {
+      TestGame.RunFramesUntil(Sent); // the game's commands reach the stand-in before it quits
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       UIManager.Instance.HideConnectingPopUp();
       TestGame.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
       TestGame.End(root);
       return BFAuth.GetCachedAuthData("bfguest");
+    }
+
+    // The session's queued requests (the game's commands) all sent and answered.
+    static bool Sent()
+    {
+      var session = EVVONEX.Hammer.Hammer.Session;
+      var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+      return session == null || ((System.Collections.ICollection)typeof(EVVONEX.Session.RPGSession).GetField("_queued", flags).GetValue(session)).Count == 0
+        && !(bool)typeof(EVVONEX.Session.RPGSession).GetField("_queueBusy", flags).GetValue(session);
     }
 
     static void Click(string path)
@@ -273,6 +283,177 @@ namespace EVVONEX.Tests
         Quit(b);
 
         Assert.Contains("InputBox (dfTextbox)", town);
+      }
+    }
+  
+
+    // My Dungeon -> Raid -> scout -> attack: the arena won, the results tapped through (the game reports trophies and crowns), back to the town.
+    static void Raid()
+    {
+      Click("TownDialogAlt/MyDungeonButton");
+      Click("RPGDungeonRoomView/RaidButton");
+      Click("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton");
+      Click("ScoutPvPDungeonDialog/ItemsPanel/AttackButton");
+      TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
+      for (int i = 0; i < 8; i++) { PlayerLoop.RunFrame(); dfGUIManager.Find("PVPResultsDialog")?.DoClick(); }
+      while (!(UIManager.Instance.TopDialog is TownDialogAlt)) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      TestGame.RunFramesUntil(Sent);
+    }
+
+    // Issue 19 item 2 (job 6): a run cleared, the player's profile (served from the player's game on the stand-in) shows the
+    // campaign, the heroes by colour and the currencies.
+    [Fact]
+    public void TheProfileShowsThePlayersHeroesCampaignAndCurrencies()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        Click("TownDialogAlt/PVEButton");
+        Click("WorldMapDialog/ItemsPanel/forest");
+        Click("MessageBox/OkButton");
+        var device = Quit(a);
+        a = Play(server, device);
+        Click("TownDialogAlt/PlayerPanel");
+        var profile = Shows("PlayerProfileDialog");
+        Click("PlayerProfileDialog/Tab_currency");
+        var currencies = Shows("NameLabel (dfLabel) \"Gold\"");
+        Quit(a);
+
+        Assert.Contains("NormalProgressLabel (dfLabel) \"1/1\"", profile);
+        Assert.Contains("TotalPowerLabel (dfLabel) \"2/2\"", profile);
+        Assert.Contains("Fire (dfLabel) \"1/1\"", profile);
+        Assert.Matches("NameLabel \\(dfLabel\\) \"Gold\"\\s*AmountLabel \\(dfLabel\\) \"100\"", currencies);
+      }
+    }
+
+    // Issue 19 item 4 (job 7): founding a guild unlocks Founder; A chooses it, and B, A's friend, sees it on A's profile.
+    [Fact]
+    public void AFounderChoosesTheTitleAndAFriendSeesIt()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () =>
+        {
+          CreateGuild("Founders");
+          while (!(UIManager.Instance.TopDialog is TownDialogAlt)) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+          Click("TownDialogAlt/PlayerPanel");
+          Click("PlayerProfileDialog/ChangeTitleButton");
+          Shows("\"Founder\"");
+          Assert.True(dfGUIManager.Find("TitleSelectDialog").GetComponentsInChildren<dfLabel>().First(l => l.Text == "Founder").DoClick());
+          Click("TitleSelectDialog/CloseButton");
+          TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is PlayerProfileDialog p && p.IsFocused, failure: () => "" + UIManager.Instance.TopDialog);
+          Click("PlayerProfileDialog/CloseButton");
+          TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt t && t.IsFocused);
+          Click("TownDialogAlt/FriendsButton");
+          Click("SocialDialog/InviteButton");
+        });
+
+        var b = Play(server, bDevice);
+        Click("TownDialogAlt/FriendsButton");
+        Click("SocialDialog/Friend" + aName.Substring(5));
+        Click("FriendItemDialog/InviteButton");
+        Click("SocialDialog/CloseButton");
+        Click("TownDialogAlt/FriendsButton");
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
+        Click("SocialDialog/Friend" + aName.Substring(5));
+        var aProfile = Shows("PlayerProfileDialog");
+        Quit(b);
+
+        Assert.Contains("TitleLabel (dfLabel) \"Founder\"", aProfile);
+      }
+    }
+
+    // Issue 19 item 5 (jobs 5, 31): while the guild cup runs, the guild's roster shows the crowns each member's game reports.
+    [Fact]
+    public void TheRosterShowsTheCrownsTheMembersWon()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        var a = Play(server);
+        Raid();
+        CreateGuild("Crowns");
+        Click("GuildDialog/RosterButton");
+        var roster = Shows("Members 1/30");
+        Quit(a);
+        Object.Destroy(camera);
+
+        Assert.Contains("CrownsLabel (dfLabel) \"2\"", roster);
+      }
+    }
+
+    // Issue 19 item 6 (jobs 29, 31): at the cup's end the stand-in ranks the guilds by crowns; B's guild, with none, is mailed 2nd place and its loot.
+    [Fact]
+    public void AtTheCupsEndEachMemberIsMailedItsGuildsPlace()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        var a = Play(server);
+        Raid();
+        CreateGuild("Winners");
+        Quit(a);
+        var b = Play(server);
+        var before = Shows("TownDialogAlt");
+        CreateGuild("Others");
+        var device = Quit(b);
+        server.ClockOffset = System.TimeSpan.FromHours(25);
+        b = Play(server, device);
+        Click("TownDialogAlt/MailButton");
+        var mail = Shows("Guild Cup: your guild placed #2");
+        Quit(b);
+        Object.Destroy(camera);
+
+        Assert.DoesNotContain("Guild Cup", before);
+      }
+    }
+
+    // Issue 17 item 5 (job 31): Leaders lists the trophies board, which ranks the players by the trophies their games report.
+    [Fact]
+    public void LeadersRanksThePlayersByTrophies()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        var b = Play(server);
+        var bName = Name;
+        Quit(b);
+        var a = Play(server);
+        var aName = Name;
+        Raid();
+        Click("TownDialogAlt/LeadersButton");
+        var leaders = Shows("RankingsDialog");
+        Click("RankingsDialog/trophies");
+        var board = Shows("Row2");
+        Quit(a);
+        Object.Destroy(camera);
+
+        Assert.Contains("TitleLabel (dfLabel) \"Leaders\"", leaders);
+        Assert.Contains("Row1 (dfButton) \"1. " + aName + ": 11\"", board);
+        Assert.Contains("Row2 (dfButton) \"2. " + bName + ": 9\"", board);
+      }
+    }
+
+    // Issue 17 item 10 (job 17): the name given in the guide's name input is kept by the stand-in; the own profile shows it.
+    [Fact]
+    public void TheNameGivenIsTheProfilesName()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        Click("TownDialogAlt/GuideButton");
+        Click("TutorialPopUp/Button");
+        Type("GenericInputDialogWide/TextBox", "Bartholomew");
+        Click("guild_hall_welcome/OkButton");
+        var device = Quit(a);
+        a = Play(server, device);
+        Click("TownDialogAlt/PlayerPanel");
+        var profile = Shows("PlayerProfileDialog");
+        Quit(a);
+
+        Assert.Contains("NameLabel (dfLabel) \"Bartholomew\"", profile);
       }
     }
   }

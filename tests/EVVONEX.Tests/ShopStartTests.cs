@@ -215,13 +215,12 @@ namespace EVVONEX.Tests
         Click("MailDialog/CloseButton");
         server.ClockOffset = TimeSpan.FromMinutes(1);
         Click("TownDialogAlt/MailButton");
-        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 2"));
-        Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\"", dfGUIManager.RenderText());
-        Assert.Contains("Mail_system1 (dfButton) \"The Guild Hall: Guild Cup: your guild placed #2 - Here is your share of the loot.\"", dfGUIManager.RenderText());
-        Click("MailDialog/Mail_system0");
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 1"));
+        Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\"", dfGUIManager.RenderText());
+        Click("MailDialog/Mail_system0");
+        TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Unread: 0"));
         Assert.Equal(130L, Gold);
-        Assert.Contains("UnreadMessageCountLabel (dfLabel) \"1\"", dfGUIManager.RenderText());
+        Assert.Contains("UnreadMessageCountLabel (dfLabel) \"0\"", dfGUIManager.RenderText());
         Assert.Contains("Mail_system0 (dfButton) \"The Guild Hall: A gift for a new adventurer - Here are 30 gold to spend in the shop.\" disabled", dfGUIManager.RenderText());
       });
     }

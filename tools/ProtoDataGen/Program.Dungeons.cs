@@ -155,7 +155,7 @@ namespace EVVONEX.Tools
                 data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
                     Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
                         PVPLoot = L(new[] { new Dictionary<string, object> { { "type", "gold" }, { "name", "Gold" }, { "value", 30 } } }) } } };
-                data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")) } };
+                data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")), Gain("player.crowns", P("trophies")) } };
 
                 var arena = new ProtoDungeon { Name = "arena", ProtoID = 3303, UX = Twin("arena", "Arena", "Models/Dungeon"), Hidden = L(true), Unlocked = L(false),
                     Params = new Dictionary<string, Expression> { { "is_pvp", L(true) } },
@@ -239,7 +239,7 @@ namespace EVVONEX.Tools
                 Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight);
 
                 data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
-                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) }, Gain("player.dungeons_cleared", L(1L)) },
                     Effects = new List<Effect> { new MessageBoxEffect { Title = Text("Victory!"),
                         Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold"), P("dungeon_name"), P("reward")) } } };
             }

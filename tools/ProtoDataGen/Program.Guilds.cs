@@ -40,6 +40,10 @@ namespace EVVONEX.Tools
                 new ProtoFunc { Name = "guild_id", Exp = new PropertyExpression("guild.external_values.gid") },
                 new ProtoFunc { Name = "guild_capacity", Exp = new LiteralExpression(30) }, new ProtoFunc { Name = "guild_is_full", Exp = new LiteralExpression(false) },
                 new ProtoFunc { Name = "guild_summary_crowns", Exp = new LiteralExpression(0) }, new ProtoFunc { Name = "guild_roster_entry_crowns", Exp = new LiteralExpression(0) }) };
+            // Crowns: won with trophies in PvP (the Dungeons area's pvp_trophies); the stand-in reads them from the player's game.
+            // The campaign's runs cleared (the profile's campaign progress), counted by the Dungeons area's complete_dungeon.
+            player.Values.Values["dungeons_cleared"] = new ProtoIntValue { Name = "dungeons_cleared", Value = L(0L) };
+            player.Values.Values["crowns"] = new ProtoIntValue { Name = "crowns", FriendlyName = new LocalizedString("Crowns"), Value = L(0L), Icon = "crown" };
             // The guild's errors by the server's (or the client check's) key; any other gets the generic message.
             var errors = new List<ProtoServerError>();
             foreach (var (key, title, body) in new[] { ("name_empty", "No name", "Give the guild a name."),
@@ -52,9 +56,32 @@ namespace EVVONEX.Tools
                 UX = GuildUX("thunder_shout_1", "Thunder Shout", "The guild's heroes strike harder.") };
             data.Abilities["thunder_shout_2"] = new ProtoAbility { Name = "thunder_shout_2", ProtoID = 1011,
                 UX = GuildUX("thunder_shout_2", "Thunder Shout II", "The guild's heroes strike harder still.") };
+            // One leaderboard: the players ranked by their PvP trophies (the stand-in ranks the value the board names).
             data.Leaderboards = data.Leaderboards ?? new Dictionary<string, ProtoLeaderboard>();
-            // The running scheduled event of a name: none runs in this data (no crown scoreboard event), so the guild shows no crowns.
-            data.GlobalFunctions.Values["get_event"] = new ProtoFunc { Name = "get_event", Exp = new LiteralExpression(null), Args = new Dictionary<string, Expression> { { "name", null } } };
+            data.Leaderboards["trophies"] = new ProtoLeaderboard { Name = "trophies", Title = new LocalizedString("PvP trophies"),
+                Description = new LocalizedString("The players with the most trophies.") };
+            // The guild cup: a scheduled event (Schedule.json) whose group scoreboard counts each guild member's crowns; while it
+            // runs the player's "events" holds it by name, and get_event finds the running event of a name there. At its end the
+            // stand-in ranks the guilds by their crowns and mails each member the guild_cup's loot for its place.
+            player.Values.Values["events"] = new ProtoVarValue { Name = "events", Value = new MapExpression(new Dictionary<Expression, Expression>()) };
+            var crownBoard = new ProtoLeaderboard { Name = "guild_crowns", Title = new LocalizedString("Crowns") };
+            data.ScheduledEvents = data.ScheduledEvents ?? new Dictionary<string, ProtoScheduledEvent>();
+            data.ScheduledEvents["guild_crown_scoreboard"] = new ProtoScheduledEvent { Name = "guild_crown_scoreboard", ProtoID = 1030,
+                DisplayName = new LocalizedString("Guild Cup"), Duration = System.TimeSpan.FromHours(24),
+                Scoreboards = new Dictionary<string, ProtoScoreboard> { { "group_board", new ProtoScoreboard { Name = "group_board", GroupLeaderboard = crownBoard } } },
+                Effects = new Dictionary<string, ProtoEffect> {
+                    { "start", new ProtoEffect { Effects = new List<Effect> { new AddEffect { Value = P("player.events"),
+                        Amount = new MapExpression(new Dictionary<Expression, Expression> { { L("guild_crown_scoreboard"), P("event") } }) } } } },
+                    { "end", new ProtoEffect { Effects = new List<Effect> { new AddEffect { Value = P("player.events"),
+                        Amount = new MapExpression(new Dictionary<Expression, Expression> { { L("guild_crown_scoreboard"), L(null) } }) } } } } } };
+            Expression running = L(null);
+            foreach (var name in data.ScheduledEvents.Keys)
+                running = F("if", F("equal_to", P("name"), L(name)), new OptionalExpression(new PropertyExpression(name, P("player.events"))), running);
+            data.GlobalFunctions.Values["get_event"] = new ProtoFunc { Name = "get_event", Exp = running, Args = new Dictionary<string, Expression> { { "name", null } } };
+            var cup = data.PvpGuildTournaments["guild_cup"];
+            cup.GetPositionRewardFunc = new ProtoFunc { Name = "get_position_reward", Args = new Dictionary<string, Expression> { { "rank", null } },
+                Exp = F("if", F("equal_to", P("rank"), L(1L)), L(new List<object> { new Dictionary<string, object> { { "gold", 60L } } }),
+                    L(new List<object> { new Dictionary<string, object> { { "gold", 40L } } })) };
 
             // Time since a moment (an invite's): days, hours and minutes, or days only.
             data.GlobalFunctions.Values["elapsed_string"] = new ProtoFunc { Name = "elapsed_string", Args = new Dictionary<string, Expression> { { "elapsed", null } },
@@ -80,13 +107,20 @@ namespace EVVONEX.Tools
             var founder = new ProtoSimObject { Name = "title_founder", ProtoID = 1021, UX = GuildUX("title_founder", "Founder", "Founded a guild.") };
             data.ProtoSimObjects[hero.ProtoID] = hero;
             data.ProtoSimObjects[founder.ProtoID] = founder;
-            player.Values.Values["unlocked_titles"] = new ProtoBitfieldSet { Name = "unlocked_titles", Protos = new LiteralExpression(new List<object> { hero, founder }) };
+            player.Values.Values["unlocked_titles"] = new ProtoBitfieldSet { Name = "unlocked_titles", Protos = new LiteralExpression(new List<object> { hero, founder }),
+                BitIndexMapping = F("sub", P("_.proto_id"), L(hero.ProtoID)) }; // a title's bit: its place among the titles
+            ((ProtoBitfieldSet)player.Values.Values["unlocked_titles"]).Deserialize(0, "_maxIndex", 2); // bits for the two titles (set only as loaded)
+            // Founding a guild unlocks the Founder title; choosing a title (or none) makes it the active one.
+            data.RPGSimCommands["guild_create"].Effects = new List<Effect> { new AddEffect { Value = P("player.unlocked_titles"), Amount = L(founder) } };
             player.Values.Values["total_friend_capacity"] = new ProtoIntValue { Name = "total_friend_capacity", Value = new LiteralExpression(50L) };
             // The profile: bumped when it changes; no achievements in this data; no title active at first; choosing one is kept by the server.
             player.Values.Values["profile"] = new ProtoIntValue { Name = "profile", Value = new LiteralExpression(0L) };
             player.Values.Values["active_title"] = new ProtoVarValue { Name = "active_title", Value = new LiteralExpression(null) };
             data.GlobalFunctions.Values["get_all_achievements"] = new ProtoFunc { Name = "get_all_achievements", Exp = new LiteralExpression(null) };
-            data.RPGSimCommands["set_active_title"] = new ProtoCommand { Name = "set_active_title" };
+            data.RPGSimCommands["set_active_title"] = new ProtoCommand { Name = "set_active_title", Effects = new List<Effect> { new AddEffect { Value = P("player.active_title"),
+                Amount = F("if", F("equal_to", P("title_proto_id"), L(null)), L(null), F("proto.get_by_id", P("title_proto_id"))) } } };
+            // The profile's Currencies tab: the player's currencies.
+            player.Values.Values["inventory_currency"] = new ProtoFunc { Name = "inventory_currency", Exp = new ArrayExpression(P("player.gold"), P("player.gems"), P("player.crowns")) };
             player.Values.Values["chat_enabled"] = new ProtoBoolValue { Name = "chat_enabled", Value = new LiteralExpression(true) };
 
             foreach (var pair in new Dictionary<string, string> {
@@ -132,7 +166,8 @@ namespace EVVONEX.Tools
                 { "my_dungeon_locked", "Dungeon locked" }, { "my_dungeon_locked_desc", "This player's dungeon is locked." }, { "my_dungeon_not_visited_desc", "This player has no dungeon yet." },
                 { "tournament_player_invalid_title", "Player" }, { "tournament_player_invalid_desc", "This player can't be shown." },
                 { "title_select_window_title", "Titles" }, { "title_select_no_title_name", "No title" }, { "title_select_no_title_desc", "Show no title." },
-                { "title_select_none_available_desc", "No title unlocked yet." } })
+                { "title_select_none_available_desc", "No title unlocked yet." },
+                { "rankings", "Leaders" }, { "leaderboard_row", "{0}. {1}: {2}" } })
                 data.Strings[pair.Key] = new LocalizedString(pair.Value);
         }
     }

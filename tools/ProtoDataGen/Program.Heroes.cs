@@ -1,6 +1,7 @@
 // The heroes' area: the player's heroes (with their power and rune slots), runes and their commands, the evos and their
 // combine commands, the tower's floors and the strings these screens show. ProtoIDs 2000-2999.
 using System.Collections.Generic;
+using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
@@ -58,6 +59,15 @@ namespace EVVONEX.Tools
                 Hero(2000, "knight", "Knight", "flame_strike", "Strikes one enemy with fire.", "fire_evo", fire, water),
                 Hero(2001, "mage", "Mage", "tidal_wave", "Washes over all enemies.", "water_evo", water) };
             foreach (ProtoRPGCharacter hero in heroes) data.ProtoSimObjects[hero.ProtoID] = hero;
+            // A profile counts the heroes by colour (a hero's "type_" tag) out of all of that colour (get_all_characters_for_color, their skins).
+            Expression ofColor = new ArrayExpression();
+            foreach (var (hero, color) in new[] { ((ProtoRPGCharacter)heroes[0], "red"), ((ProtoRPGCharacter)heroes[1], "blue") })
+            {
+                hero.Tags = new TagCollection { "type_" + color };
+                ofColor = F("if", F("equal_to", P("color"), L(color)), new ArrayExpression(L(hero.PromotionStages[0].Skins["base"])), ofColor);
+            }
+            data.GlobalFunctions.Values["get_all_characters_for_color"] = new ProtoFunc { Name = "get_all_characters_for_color", Exp = ofColor,
+                Args = new Dictionary<string, Expression> { { "color", null } } };
 
             var player = (ProtoPlayer)data.ProtoSimObjects[1];
             player.Children = player.Children ?? new Dictionary<string, ProtoSimObject.ProtoChildList>();

@@ -14,7 +14,7 @@ namespace EVVONEX.PELMEVEL.RPG
 	#region *** ProtoValue ***
 
 	[ProtoName("var")]
-	public class ProtoVarValue : ProtoValue
+	public class ProtoVarValue : ProtoValue, IBFSerializable
 	{
 		[ProtoSchema("@value", Parse.As.Type)]
 		public Expression Value;
@@ -32,6 +32,24 @@ namespace EVVONEX.PELMEVEL.RPG
 		public Expression DynamicDependencies;
 
 		public override bool Serializable => Value != null;
+
+		/// <summary>The value (or its expression) is written with the data, so a var keeps its kind when the data is loaded.</summary>
+		public new void Serialize(IBFMemberSerializer serializer_)
+		{
+			base.Serialize(serializer_);
+			if (Value != null) serializer_.SerializeMember("Value", Value);
+			if (Exp != null) serializer_.SerializeMember("Exp", Exp);
+		}
+
+		public new void Deserialize(byte version_, string member_, object value_)
+		{
+			switch (member_)
+			{
+			case "Value": Value = (Expression)value_; break;
+			case "Exp": Exp = (Expression)value_; break;
+			default: base.Deserialize(version_, member_, value_); break;
+			}
+		}
 
 		public override IGettable CreateValueInstance(IScriptInspectable context_, Simulation simulation_, CallbackToken dependencyToken_)
 		{

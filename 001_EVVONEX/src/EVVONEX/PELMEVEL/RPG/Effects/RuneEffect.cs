@@ -97,7 +97,8 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     }
 
     /// <summary>
-    /// Script effect "add": Amount added to the value Value names (a reward: an evo, a material, a currency).
+    /// Script effect "add": Amount added to the value Value names (a reward: an evo, a material, a currency); added
+    /// to a set of protos (a title unlocked); a value holding a proto (a choice: the active title) takes Amount instead.
     /// </summary>
     [ProtoName("add")]
     public class AddEffect : Effect, IBFSerializable, IBFSerializablePackageID
@@ -132,8 +133,17 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         {
             base.Execute(context_);
 
-            var value = Value.EvaluateAs<IValue>(context_);
-            value.Set(ScriptFunctions.Add(value, Amount.Evaluate(context_)));
+            var amount = Amount.Evaluate(context_);
+            var target = Value.Evaluate(context_);
+            var set = target.UnwrapGettable() as IPolymorphicCollection;
+            if (set != null)
+            {
+                set.Add(amount);
+                return;
+            }
+            var value = target as IValue ?? Value.EvaluateAs<IValue>(context_);
+            if (value == null) throw new System.InvalidOperationException("add: " + Value + " is " + (target == null ? "null" : target.GetType().Name));
+            value.Set(value.UnwrapGettable() is ProtoObject ? amount : ScriptFunctions.Add(value, amount));
         }
     }
 }
