@@ -190,7 +190,7 @@ namespace EVVONEX.Tools
                 data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
                     Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
                         PVPLoot = new ArrayExpression(new MapExpression(new Dictionary<Expression, Expression> { { L("type"), L("gold") }, { L("name"), L("Gold") }, { L("value"), P("gold") } })) } } };
-                data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")) } };
+                data.RPGSimCommands["pvp_trophies"] = new ProtoCommand { Name = "pvp_trophies", Costs = new List<Cost> { Gain("player.trophies", P("trophies")), Gain("player.crowns", P("trophies")) } };
 
                 // The duel's enemies: the raided opponent's defenders (the run's "defenders"), one a roll.
                 var duel = Fight(3203, "duel");
@@ -281,7 +281,7 @@ namespace EVVONEX.Tools
                 Pvp(data, (ProtoPlayer)player, Fighter(3005, "rival_guard", "Rival Guard", 10, Hit(3105, "jab", "Jab", 2)), knight, orc, wolf, goblin);
 
                 data.RPGSimCommands["complete_dungeon"] = new ProtoCommand { Name = "complete_dungeon",
-                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) } },
+                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = new FunctionExpression(P("sub"), L(0L), P("reward")) }, Gain("player.dungeons_cleared", L(1L)) },
                     Effects = new List<Effect> { new ForEachEffect { In = P("loot"), Var = "drop", Effects = new List<Effect> { Grant(player, "drop") } },
                         new MessageBoxEffect { Title = Text("Victory!"),
                         Message = new LocalizedStringExpression(new LocalizedString("{0} cleared: +{1} gold{2}"), P("dungeon_name"), P("reward"),

@@ -97,8 +97,9 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
     }
 
     /// <summary>
-    /// Script effect "add": Amount added to the value Value names (a reward: an evo, a material, a currency);
-    /// a plain list (a dungeon's claimed_loot_ids) gets Amount appended.
+    /// Script effect "add": Amount added to the value Value names (a reward: an evo, a material, a currency); appended
+    /// to a plain list (a dungeon's claimed_loot_ids); added to a set of protos (a title unlocked); a value holding a proto
+    /// (a choice: the active title) takes Amount instead.
     /// </summary>
     [ProtoName("add")]
     public class AddEffect : Effect, IBFSerializable, IBFSerializablePackageID
@@ -133,14 +134,23 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
         {
             base.Execute(context_);
 
-            var list = Value.Evaluate(context_) as System.Collections.IList;
+            var amount = Amount.Evaluate(context_);
+            var target = Value.Evaluate(context_);
+            var list = target as System.Collections.IList;
             if (list != null && !list.IsFixedSize && list.GetType().IsGenericType)
             {
-                list.Add(Amount.Evaluate(context_).CastToType(list.GetType().GetGenericArguments()[0]));
+                list.Add(amount.CastToType(list.GetType().GetGenericArguments()[0]));
                 return;
             }
-            var value = Value.EvaluateAs<IValue>(context_);
-            value.Set(ScriptFunctions.Add(value, Amount.Evaluate(context_)));
+            var set = target.UnwrapGettable() as IPolymorphicCollection;
+            if (set != null)
+            {
+                set.Add(amount);
+                return;
+            }
+            var value = target as IValue ?? Value.EvaluateAs<IValue>(context_);
+            if (value == null) throw new System.InvalidOperationException("add: " + Value + " is " + (target == null ? "null" : target.GetType().Name));
+            value.Set(value.UnwrapGettable() is ProtoObject ? amount : ScriptFunctions.Add(value, amount));
         }
     }
 }
