@@ -6,6 +6,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using UnityEngine;
+using BFScript = EVVONEX.Core.BFScript;
 
 public class AchievementToaster : MonoBehaviour, IInitFromProtoControl
 {
@@ -15,7 +16,7 @@ public class AchievementToaster : MonoBehaviour, IInitFromProtoControl
     public dfTextureSprite Texture;
     string _sound;
 
-    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, EVVONEX.Core.BFScript.IScriptInspectable context_)
+    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, BFScript.IScriptInspectable context_)
     {
         var proto = proto_ as ProtoWidget;
         if (proto != null)
@@ -34,7 +35,7 @@ public class AchievementToaster : MonoBehaviour, IInitFromProtoControl
             _sound = initer.Param<string>("sound");
             var icon = initer.Param<string>("icon");
 
-            EVVONEX.Core.BFScript.Expression expr;
+            BFScript.Expression expr;
             if (icon == null && protoAchievement.Params.TryGetValue("display_image", out expr))
                 icon = expr.EvaluateAs<string>(context_, string.Empty);
 

@@ -9,7 +9,6 @@ public static class BFAudioManager
 	static readonly Dictionary<string, int> _controllers = new Dictionary<string, int>();
 	static string _ambient, _previousAmbient;
 
-	public static string CurrentAmbientSound { get { return _ambient; } }
 
 	/// <param name="delay_">Seconds the toolkit waits before the sound starts.</param>
 	/// <returns>The sound started; null for no name.</returns>

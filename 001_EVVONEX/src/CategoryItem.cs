@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX;
+using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using Action = System.Action;

@@ -438,13 +438,13 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
         // Raids can't be refilled if there are tickets...
         var raidTicketCount = _raidTickets.ScriptGetAs<int>("value", 0);
         // Refreshing opponents needs at least one raid ticket and a non-empty opponent list.
-        GuiHelper.SetVisible(RefreshOpponents.ButtonRoot, raidTicketCount > 0 && _state.Opponents != null && _state.Opponents.Count > 0);
+        GuiHelper.SetVisible(RefreshOpponents, raidTicketCount > 0 && _state.Opponents != null && _state.Opponents.Count > 0);
         // Only visible buttons are refreshed, which keeps their cost text current.
         if (RefreshOpponents.IsVisible)
             RefreshOpponents.Refresh();
 
         // Raid ticket refresh is visible only if you don't have any tickets...
-        GuiHelper.SetVisible(RefreshRaidTickets.ButtonRoot, raidTicketCount == 0);
+        GuiHelper.SetVisible(RefreshRaidTickets, raidTicketCount == 0);
         if (RefreshRaidTickets.IsVisible)
             RefreshRaidTickets.Refresh();
     }

@@ -294,7 +294,7 @@ public class CombineEvoDialog : DialogBase
             {
                 // After a successful combine, counts, costs and the button are rebuilt for the
                 // same evo. SetupCosts calls itself here to re-evaluate costs against the new
-                // inventory, once the UX has played the command.
+                // inventory.
                 Hammer.Hammer.UX.Manager.QueueAction(() =>
                 {
                     SetupEvos(_type);

@@ -45,6 +45,11 @@ public static class GuiHelper
 		if (control_ != null) control_.IsVisible = visible_;
 	}
 
+	public static void SetVisible(this ProtoActionButton button_, bool visible_)
+	{
+		if (button_ != null) button_.IsVisible = visible_;
+	}
+
 	public static void SetActive(this Component component_, bool active_)
 	{
 		if (component_ != null) component_.gameObject.SetActive(active_);
@@ -315,7 +320,12 @@ public static class GuiHelper
 	/// <summary>The nearest T on this GameObject or an ancestor.</summary>
 	public static T FindInAncestors<T>(this Component component_) where T : class
 	{
-		for (var t = component_ != null ? component_.transform : null; t != null; t = t.parent)
+		return component_ != null ? FindInAncestors<T>(component_.gameObject) : null;
+	}
+
+	public static T FindInAncestors<T>(this GameObject gameObject_) where T : class
+	{
+		for (var t = gameObject_ != null ? gameObject_.transform : null; t != null; t = t.parent)
 		{
 			var found = t.GetComponent<T>();
 			if (found != null) return found;

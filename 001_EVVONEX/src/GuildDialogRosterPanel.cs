@@ -9,8 +9,9 @@ using LitJson;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using BFScript = EVVONEX.Core.BFScript;
 
-public class GuildDialogRosterPanel : GuildDialogPanel, EVVONEX.Core.BFScript.IScriptInspectable
+public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspectable
 {
     private enum RosterSortOption
     {
@@ -206,7 +207,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, EVVONEX.Core.BFScript.IS
         // _boardData is stored before base.Setup, so it is already set if the base class calls
         // back into SetupView.
         base.Setup(sim_, guildData_, boardData_);
-        mRootDialog = this.FindInAncestors<DialogBase>();
+        mRootDialog = base.gameObject.FindInAncestors<DialogBase>();
         // OnClick reads InputEnabled on the root dialog, so the panel fails fast here if it is not
         // placed under a DialogBase.
         if ((mRootDialog == null))

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 
 public class LORVOZAAndroidPermissions {
 	
@@ -9,7 +10,7 @@ public class LORVOZAAndroidPermissions {
 	#if UNITY_ANDROID
 	private static System.Action cms=null;
 	#endif
-	public static void RequestAndroidPermissions(System.Action onGranted = null, System.Action onDenied = null) {
+	public static void RequestAndroidPermissions(Action onGranted = null, Action onDenied = null) {
 
 		#if UNITY_ANDROID
 		        
@@ -34,7 +35,7 @@ public class LORVOZAAndroidPermissions {
 
 	}
 
-	public static void RavePermissionsDenied(System.Action callback = null) {
+	public static void RavePermissionsDenied(Action callback = null) {
 		#if UNITY_ANDROID
 		BFNativeAppUtility.Show2ButtonNativeAlert(null, BuiltInStrings.Instance.PELLARA_ACCOUNT_DENIED_PERMISSIONS_MSG, 
 			BuiltInStrings.Instance.LEARN_MORE, delegate() {

@@ -2,6 +2,7 @@ using EVVONEX;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
+using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using Action = System.Action;
@@ -291,9 +292,8 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
 
             // Must reach the same team value that Setup subscribed to, or the handler stays
             // attached after the dialog is gone.
-            // The own dungeon may not exist yet; the profile then shows without its defenders.
-            var localTeamValue = Hammer.Sim.RPGDungeon?.Children.First.Value.ScriptGetAs<IBindable>("team");
-            if (localTeamValue != null) localTeamValue.OnChange -= OnLocalProfileChanged;
+            var localTeamValue = Hammer.Sim.RPGDungeon.Children.First.Value.ScriptGetAs<IBindable>("team");
+            localTeamValue.OnChange -= OnLocalProfileChanged;
         }
     }
 
@@ -359,8 +359,8 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
             var localProfileValue = LocalPlayer.ScriptGetAs<IBindable>("profile");
             localProfileValue.OnChange += OnLocalProfileChanged;
 
-            var localTeamValue = Hammer.Sim.RPGDungeon?.Children.First.Value.ScriptGetAs<IBindable>("team");
-            if (localTeamValue != null) localTeamValue.OnChange += OnLocalProfileChanged;
+            var localTeamValue = Hammer.Sim.RPGDungeon.Children.First.Value.ScriptGetAs<IBindable>("team");
+            localTeamValue.OnChange += OnLocalProfileChanged;
         }
 
         InfoPage.SetData(_state.ProfileData, _state.FriendData, _state.GuildData);

@@ -390,7 +390,7 @@ public class ProtoActionButton : EVVONEX.PELMEVEL.ProtoData.BFWidget, IScriptIns
         _proxyContext = _state.ProtoAction.BuildProxyContext(_state.Context, _state.Params);
 
         var ux = state_.ProtoAction != null
-                    && state_.ProtoAction.UX != null ? state_.ProtoAction.UX.Params.Evaluate(_proxyContext) : new Dictionary<string, object>();
+                    && state_.ProtoAction.UX != null ? state_.ProtoAction.UX.Params : null;
         // Repeat settings in the action's UX params take precedence; the State values are used
         // only as fallbacks.
         AllowHoldPress = ux.GetOrDefaultAs("repeat", state_.AllowHoldPress);

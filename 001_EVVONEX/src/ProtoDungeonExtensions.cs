@@ -36,7 +36,7 @@ public static class ProtoDungeonExtensions
 		{
 			// Token reset is allowed only when the command's requirements pass for this dungeon's
 			// name; with no such command it is refused.
-			return command.Evaluate(Hammer.Sim.Context, NamedValues.Create("dungeon_name", protoDungeon.Name)).RequirementsMet();
+			return command.Evaluate(Hammer.Sim.Context, values:NamedValues.Create("dungeon_name", protoDungeon.Name)).RequirementsMet();
 		}
 
 		return false;

@@ -5,6 +5,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Collections;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 
 public class ScriptSetupState : IScriptInspectable
 {
@@ -118,12 +119,12 @@ public class ScriptSetupState : IScriptInspectable
         return Param<Expression>(name_).ToFunc<A1, A2, A3, R>(a1_, a2_, a3_, Context);
     }
 
-    public System.Action Callback(string name_)
+    public Action Callback(string name_)
     {
         var effects = Callbacks.GetOrDefault(name_);
         // A callback name that is not found gives a null Action, not a no-op, so callers must
         // check the result before invoking it.
-        return effects != null ? () => effects.Execute(Context) : (System.Action) null;
+        return effects != null ? () => effects.Execute(Context) : (Action) null;
     }
 
     public Action<A1> Callback<A1>(string name_, string a1_)

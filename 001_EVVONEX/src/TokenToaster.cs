@@ -2,12 +2,13 @@ using UnityEngine;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using BFScript = EVVONEX.Core.BFScript;
 
 public class TokenToaster : MonoBehaviour, IInitFromProtoControl
 {
     public CharacterIconBox CharacterIcon;
 
-    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, EVVONEX.Core.BFScript.IScriptInspectable context_)
+    void IInitFromProtoControl.InitFromProtoControl(ProtoControl proto_, BFScript.IScriptInspectable context_)
     {
         var proto = proto_ as ProtoWidget;
         if (proto != null)

@@ -118,9 +118,21 @@ public class UIManager : MonoBehaviour
 	void Update()
 	{
 		if (Input.GetKeyDown(KeyCode.Escape) && TopDialog != null) TopDialog.OnHardwareBackButtonClicked();
-		if (_connectingAt >= 0f && Time.time >= _connectingAt) { _connecting.IsVisible = true; _connectingAt = -1f; }
-		if (_flashyUntil >= 0f && Time.time >= _flashyUntil) { _flashy.IsVisible = false; _flashyUntil = -1f; }
-		if (_timeoutAt >= 0f && Time.time >= _timeoutAt) { HideConnectingPopUp(); _onTimeout.SafeInvoke(); }
+		if (_connectingAt >= 0f && Time.time >= _connectingAt)
+		{
+			_connecting.IsVisible = true;
+			_connectingAt = -1f;
+		}
+		if (_flashyUntil >= 0f && Time.time >= _flashyUntil)
+		{
+			_flashy.IsVisible = false;
+			_flashyUntil = -1f;
+		}
+		if (_timeoutAt >= 0f && Time.time >= _timeoutAt)
+		{
+			HideConnectingPopUp();
+			_onTimeout.SafeInvoke();
+		}
 	}
 
 	#endregion

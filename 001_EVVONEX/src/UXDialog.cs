@@ -8,6 +8,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Values;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 
 /// <summary>
 /// Dialog wrapper driven by its proto: builds controls, runs scripted setup, show, hide, focus and
@@ -155,7 +156,7 @@ public class UXDialog : UXObject, IScriptInspectable
     /// Runs the action at once only when nothing is pending and no delay is given. Otherwise it is
     /// queued behind existing tasks, so actions keep their order.
     /// </summary>
-    protected void Queue(System.Action action_, TimeSpan? delay_ = null) {
+    protected void Queue(Action action_, TimeSpan? delay_ = null) {
         if (_taskManager.Count > 0 || delay_ != null) {
             var task_ = WaitTask.Get(this);
             if (delay_ != null) {
@@ -181,7 +182,7 @@ public class UXDialog : UXObject, IScriptInspectable
         }
     }
 
-    public void Setup(System.Action callback_) {
+    public void Setup(Action callback_) {
         // The callback runs only after the controls are built, and before the scripted setup,
         // which also waits for pending asset requests.
         _protoDialog.Controls.Instantiate(_dialog.GetComponent<dfControl>(), Context, () => {
@@ -214,7 +215,7 @@ public class UXDialog : UXObject, IScriptInspectable
         }
     }
 
-    public void Hide(System.Action callback_, Dictionary<string, object> params_ = null) {
+    public void Hide(Action callback_, Dictionary<string, object> params_ = null) {
         // Without a hide script or a task manager (for example after Destroy), the callback runs
         // at once.
         if (_protoDialog.Hide != null && _taskManager != null) {

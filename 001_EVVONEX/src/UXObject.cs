@@ -13,6 +13,7 @@ using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
 using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
+using Action = System.Action;
 
 public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEffect.Handler, SoundEffect.Handler
 {
@@ -25,7 +26,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	protected EVVONEX.PELMEVEL.RPG.EventHandler _eventHandler;
 	private Dictionary<Ability, UXObject> _pendingAbilities;
 	private Dictionary<Ability, EventAction> _abilityEvents;
-	private System.Action _onDestroy;
+	private Action _onDestroy;
 	protected ITaskManager _asyncTasks;
 	protected ITaskManager _serialTasks;
 	protected ITimeProvider _time;
@@ -251,7 +252,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	/// Adding a handler after destruction invokes it at once instead of storing it, so late
 	/// subscribers still see the destroy.
 	/// </summary>
-	public event System.Action OnDestroy
+	public event Action OnDestroy
 	{
 		add
 		{
@@ -798,7 +799,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 		}
 	}
 
-	public virtual void PlaySound(string id_, string name_, FixedPointNumber volume_, FixedPointNumber pitch_, CallbackToken token_, System.Action callback_)
+	public virtual void PlaySound(string id_, string name_, FixedPointNumber volume_, FixedPointNumber pitch_, CallbackToken token_, Action callback_)
 	{
 		// A sound name without an entry in the proto's map is used as given. The pitch is scaled
 		// by AudioPitch, e.g. 1.5 × 0.5 = 0.75.
@@ -842,12 +843,12 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	private class MirroredValue : IScriptInspectable, IBindable, IGettable
 	{
 		public const string Scope = "Mirrored";
-		private System.Action<System.Action> _queue;
+		private Action<Action> _queue;
 		private IBindableValue _simValue;
 		private IBindableValue _uxValue;
-		private List<System.Action> _binds;
+		private List<Action> _binds;
 
-		public MirroredValue(System.Action<System.Action> queue_, IBindableValue simValue_, IBindableValue uxValue_, CallbackToken token_)
+		public MirroredValue(Action<Action> queue_, IBindableValue simValue_, IBindableValue uxValue_, CallbackToken token_)
 		{
 			_queue = queue_;
 			_simValue = simValue_;
@@ -932,13 +933,13 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 			{
 				// The sim value is read when it changes, but it is written to the UX value only
 				// when the queued action runs.
-				System.Action handler = delegate
+				Action handler = delegate
 				{
 					var value = fromGettable.Get();
 					_queue(delegate { toSettable.Set(value); });
 				};
 
-				_binds = _binds ?? new List<System.Action>();
+				_binds = _binds ?? new List<Action>();
 				_binds.Add(handler);
 
 				fromBindable.OnChange += handler;
@@ -970,10 +971,10 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 	/// </summary>
 	private class ProtoMirroredValue : IProtoValue
 	{
-		private System.Action<System.Action> _queue;
+		private Action<Action> _queue;
 		private BaseValue _simValue;
 
-		public ProtoMirroredValue(System.Action<System.Action> queue_, BaseValue simValue_)
+		public ProtoMirroredValue(Action<Action> queue_, BaseValue simValue_)
 		{
 			_queue = queue_;
 			_simValue = simValue_;

@@ -120,7 +120,6 @@ namespace EVVONEX.Tests
       Assert.Equal((FixedPointNumber)2L, stamina.Value);
       sim.Update(new DateTime(2020, 1, 1, 11, 0, 0));
       Assert.Equal((FixedPointNumber)5L, stamina.Value);
-      Assert.Null(stamina.NextRegenTime);
     }
   }
 }

@@ -229,14 +229,10 @@ namespace EVVONEX.Core {
     }
 
     /// <summary>
-    /// Like GetOrDefaultAs, but a missing key or an unconvertible value throws.
+    /// The value under key_ as T, or default when the key is missing or the value can't be converted.
     /// </summary>
     public static T GetAs<T>(this Dictionary<string, object> dictionary_, string key_) {
-      return ConvertAs<T>(dictionary_[key_]);
-    }
-
-    public static T GetAs<T>(this Dictionary<long, object> dictionary_, long key_) {
-      return ConvertAs<T>(dictionary_[key_]);
+      return dictionary_.GetOrDefaultAs<T>(key_);
     }
 
     static T As<T>(object value_, T default_) {
@@ -254,6 +250,10 @@ namespace EVVONEX.Core {
       var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
       if (value_ is IConvertible && typeof(IConvertible).IsAssignableFrom(type)) {
         return (T) Convert.ChangeType(value_, type, CultureInfo.InvariantCulture);
+      }
+      if (value_ is EVVONEX.Core.BFScript.Expression) {
+        // A declared expression (a proto's params) converts as the value it evaluates to.
+        return ConvertAs<T>(EVVONEX.Core.BFScript.ExpressionExtensions.Evaluate((EVVONEX.Core.BFScript.Expression) value_, null));
       }
       T cast;
       if (EVVONEX.Core.BFScript.Extensions.TryCastToType(value_, out cast)) {
@@ -339,5 +339,6 @@ namespace EVVONEX.Core {
       return sum;
     }
     #endregion
+
   }
 }

@@ -25,7 +25,7 @@ namespace EVVONEX.Guilds
         {
             if (res.JSONObject != null)
             {
-                Dictionary<long, Dictionary<string, object>> val = res.JSONObject.GetOrDefaultAs<Dictionary<long, Dictionary<string, object>>>("social");
+                Dictionary<long, Dictionary<string, object>> val = res.JSONObject.GetAs<Dictionary<long, Dictionary<string, object>>>("social");
                 if (val != null)
                 {
                     foreach (KeyValuePair<long, Dictionary<string, object>> kvp in val)

@@ -545,7 +545,7 @@ namespace EVVONEX.Unity
 				IsCached( cacheKey ?? assetName, true ) ? "file://" + GetCachePath( cacheKey ?? assetName ) :
 				(url ?? assetName);
 			// Spaces are escaped so the URL stays valid.
-			return new WWWAssetRequest<T>(assetName, actualUrl.Replace(" ", "%20"), cacheKey, callback);
+			return new WWWAssetRequest<T>(assetName, actualUrl.Replace(" ", "%20"), callback);
 		}
 
 		public static string AssetUrlForHash( string hash )

@@ -14,12 +14,13 @@ namespace EVVONEX.Unity
 		private WWW _www;
 
 		/// <summary>
-		/// cacheKey: where the download is kept for the next request; null for an asset named by its URL (kept under that name).
+		/// A download of a manifest bundle is kept under the bundle's cache key for the next request; an asset named by its URL under that name.
 		/// </summary>
-		public WWWAssetRequest( string assetName, string url, string cacheKey, Action<IAssetRequest<T>> callback ) : base( assetName, callback )
+		public WWWAssetRequest( string assetName, string url, Action<IAssetRequest<T>> callback ) : base( assetName, callback )
 		{
 			_url = url;
-			_cacheKey = cacheKey;
+			var entry = AssetManager.Manifest != null ? AssetManager.Manifest.GetBundleByName( assetName ) : null;
+			_cacheKey = entry != null ? AssetManager.GetCacheKey( entry, true ) : null;
 		}
 
 		public override bool isRemoteRequest { get { return !_url.StartsWith( "file://" ); } }

@@ -11,6 +11,22 @@ namespace EVVONEX.Core.BFScript
     /// </summary>
     public static class ScriptDictionaryExtensions
     {
+        /// <summary>
+        /// A copy of the dictionary, or a new empty one when it is null.
+        /// </summary>
+        public static Dictionary<K, V> CopyOrNew<K, V>(this Dictionary<K, V> dictionary_)
+        {
+            return dictionary_ != null ? new Dictionary<K, V>(dictionary_) : new Dictionary<K, V>();
+        }
+
+        /// <summary>
+        /// The dictionary in script syntax (LiteralExpression.Print).
+        /// </summary>
+        public static string Print(this System.Collections.IDictionary dictionary_)
+        {
+            return LiteralExpression.Print(dictionary_);
+        }
+
         public static Dictionary<string, object> Evaluate(this Dictionary<string, Expression> expressions_, IScriptInspectable context_)
         {
             return new Dictionary<string, object>().Merge(expressions_, context_);
@@ -107,6 +123,14 @@ namespace EVVONEX.Core.BFScript
 
     public static class LocalizedStringExtensions
     {
+        /// <summary>
+        /// Each string's text.
+        /// </summary>
+        public static List<string> ToStrings(this List<LocalizedString> strings_)
+        {
+            return strings_.ConvertAll(string_ => (string)string_);
+        }
+
         /// <summary>
         /// The text with each "{name}" the context knows replaced by its value; null stays null.
         /// </summary>

@@ -61,6 +61,10 @@ namespace EVVONEX.Core.Localization {
             return value_ != null ? value_.Text : null;
         }
 
+        public static implicit operator LocalizedString(string text_) {
+            return text_ != null ? new LocalizedString(text_) : null;
+        }
+
         /// <summary>The text with its placeholders ({0}, {1}...) filled by the arguments.</summary>
         public string Format(params object[] args_) {
             return string.Format(LocaleCultureInfo, Text, args_);

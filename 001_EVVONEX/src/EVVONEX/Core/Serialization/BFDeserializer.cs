@@ -339,7 +339,7 @@ namespace EVVONEX.Core.Serialization
 
 						if (reference is PackageReference)
 						{
-							//Keep following the references until it's resolved; a redirected target slot gives its redirect
+							//Keep following the references until it's resolved
 							while (package.References[i] is PackageReference)
 							{
 								var packageReference = (package.References[i] as PackageReference);

@@ -6,6 +6,7 @@ namespace EVVONEX.Core.Values
     /// <summary>
     /// A generic interface for objects that produce values of some type
     /// </summary>
+    [System.ComponentModel.TypeConverter(typeof(EVVONEX.Core.Converters.GettableConverter))]
     public interface IGettable
     {
         /// <summary>

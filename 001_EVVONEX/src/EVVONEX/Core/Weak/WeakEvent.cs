@@ -44,8 +44,6 @@ namespace EVVONEX.Core.Weak
 		private bool _pending;
 		private object _pendingPrev;
 
-		public bool IsDisabled { get { return _disabled > 0; } }
-
 		public void Add(Action action_) { Add((Delegate)action_, false); }
 		public void Remove(Action action_) { Remove((Delegate)action_); }
 		public void Add<T>(Action<T> action_) { Add((Delegate)action_, true); }

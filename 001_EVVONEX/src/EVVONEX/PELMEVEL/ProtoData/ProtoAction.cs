@@ -63,10 +63,10 @@ namespace EVVONEX.PELMEVEL.ProtoData
 		/// <summary>
 		/// Checks requirements and costs, adding the failure messages to the lists given.
 		/// </summary>
-		public EvalResult Evaluate(IScriptInspectable context_, Dictionary<string, object> params_, List<LocalizedString> requirementErrors_ = null, List<LocalizedString> costErrors_ = null)
+		public EvalResult Evaluate(IScriptInspectable context_, Dictionary<string, object> values, List<LocalizedString> requirementErrors_ = null, List<LocalizedString> costErrors_ = null)
 		{
-			var result = Base != null ? Base.Evaluate(context_, params_, requirementErrors_, costErrors_) : EvalResult.Passed;
-			var context = BuildProxyContext(context_, params_);
+			var result = Base != null ? Base.Evaluate(context_, values, requirementErrors_, costErrors_) : EvalResult.Passed;
+			var context = BuildProxyContext(context_, values);
 			if (!MeetsRequirements(context, requirementErrors_)) result |= EvalResult.RequirementsFailed;
 			if (!Costs.EvaluateAll(context, costErrors_)) result |= EvalResult.CostsFailed;
 			return result;

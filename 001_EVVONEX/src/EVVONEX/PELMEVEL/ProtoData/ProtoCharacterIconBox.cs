@@ -4,6 +4,7 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using UnityEngine;
+using EVVONEX.PELMEVEL;
 namespace EVVONEX.PELMEVEL.ProtoData
 {
     /// <summary>

@@ -4,6 +4,7 @@ using System.Reflection;
 using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL;
 namespace EVVONEX.PELMEVEL.ProtoData
 {
     /// <summary>

@@ -4,6 +4,7 @@ using EVVONEX.Core;
 using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RPG;
+using Action = System.Action;
 
 namespace EVVONEX.PELMEVEL.ProtoData
 {
@@ -407,7 +408,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 return _widget.Effects != null && _widget.Effects.ContainsKey(name_);
             }
 
-            public System.Action Effect(string name_)
+            public Action Effect(string name_)
             {
                 // The context is copied to a local because a lambda inside a struct cannot capture
                 // the struct's own fields.

@@ -131,7 +131,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
             {
                 get
                 {
-                    return new LocalizedString(Messages.Join("\n"));
+                    return Messages.Join("\n");
                 }
             }
 

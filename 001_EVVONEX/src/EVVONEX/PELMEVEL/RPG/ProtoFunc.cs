@@ -6,6 +6,7 @@ namespace EVVONEX.PELMEVEL.RPG
     using EVVONEX.Core.Serialization;
     using EVVONEX.Core.Values;
     using EVVONEX.PELMEVEL.ProtoData;
+    using EVVONEX.PELMEVEL.RPG.Generated;
     using System.Collections.Generic;
 
     /// <summary>

@@ -4,6 +4,7 @@ using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.Sim;
 using System.Collections.Generic;
+using static EVVONEX.PELMEVEL.ProtoData.Parse.As;
 
 namespace EVVONEX.PELMEVEL.RPG
 {
@@ -15,13 +16,13 @@ namespace EVVONEX.PELMEVEL.RPG
 	{
 		[ProtoIndex]
 		public int Index;
-		[ProtoSchema("@min_pos", Parse.As.Type)]
+		[ProtoSchema("@min_pos", Type)]
 		public int MinPosition;
-		[ProtoSchema("@max_pos", Parse.As.Type)]
+		[ProtoSchema("@max_pos", Type)]
 		public int MaxPosition;
-		[ProtoSchema("@friendly_name", Parse.As.Type)]
+		[ProtoSchema("@friendly_name", Type)]
 		public LocalizedString FriendlyName;
-		[ProtoSchema("rewards.*", Parse.As.Type)]
+		[ProtoSchema("rewards.*", Type)]
 		public List<RandomItem> RewardItems;
 
 		/// <summary>

@@ -4,6 +4,7 @@ using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.Sim;
 using System.Collections.Generic;
+using static EVVONEX.PELMEVEL.ProtoData.Parse.As;
 
 namespace EVVONEX.PELMEVEL.RPG
 {
@@ -13,13 +14,13 @@ namespace EVVONEX.PELMEVEL.RPG
 		[ProtoIndex]
 		public int Index;
 
-		[ProtoSchema("@required_tier", Parse.As.Type)]
+		[ProtoSchema("@required_tier", Type)]
 		public int RequiredTier;
 
-        [ProtoSchema(".skins.*", Parse.As.Type)]
+        [ProtoSchema(".skins.*", Type)]
 		public Dictionary<string, ProtoCharacter> Skins;
 
-		[ProtoSchema("recipe", Parse.As.Type)]
+		[ProtoSchema("recipe", Type)]
 		public List<Cost> RecipeCosts;
 
 		public override void Serialize(IBFMemberSerializer serializer_)

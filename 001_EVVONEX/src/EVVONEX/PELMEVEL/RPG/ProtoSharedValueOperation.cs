@@ -320,7 +320,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
 			if (fetchExpressions != null && fetchExpressions.ContainsKey("shared_values"))
 			{
-				fetchExpressions = new Dictionary<string, Expression>(fetchExpressions);
+				fetchExpressions = fetchExpressions.CopyOrNew();
 				fetchExpressions.Remove("shared_values");
 			}
 
@@ -384,11 +384,11 @@ namespace EVVONEX.PELMEVEL.RPG
 						// read-only.
 						string scopeName = (isLocked) ? SHARED_VALUE_SCOPE : READ_ONLY_VALUE_SCOPE;
 
-						ValueCollection values = new ValueCollection(root, scopeName);
+						ValueCollection values = new ValueCollection(root, scopeName, null);
 						// Serialized values are loaded before Initialize, so Initialize runs on
 						// top of the stored state rather than replacing it.
 						values.LoadSerializedValues(serializedValues);
-						values.Initialize(sharedValueCollection, root, null, null, scopeName);
+						values.Initialize(sharedValueCollection.Values, root, null, null, scopeName);
 						context.Set(sharedValueCollectionName, values);
 
 						// Only locked collections report changes, so changes to read-only
@@ -442,7 +442,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
 			if (modified != null) { result["modified"] = modified; }
 			// On failure the operation name and the error texts go under SHARED_VALUE_ERROR_KEY.
-			if (failed) { result["results"] = NamedValues.Create(SHARED_VALUE_ERROR_KEY, NamedValues.Create("op", Name, "errors", errors.ConvertAll(e => (string)e))); }
+			if (failed) { result["results"] = NamedValues.Create(SHARED_VALUE_ERROR_KEY, NamedValues.Create("op", Name, "errors", errors.ToStrings())); }
 
 			return result;
 		}

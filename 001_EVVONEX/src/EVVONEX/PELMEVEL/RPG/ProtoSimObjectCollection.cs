@@ -91,6 +91,6 @@ namespace EVVONEX.PELMEVEL.RPG
         /// <summary>
         /// Prints a null collection as "{}", the same text as an empty one.
         /// </summary>
-        public override string ToString() => ProtoSimObjects != null ? LiteralExpression.Print(ProtoSimObjects) : @"{}";
+        public override string ToString() => ProtoSimObjects != null ? ProtoSimObjects.Print() : @"{}";
     }
 }

@@ -258,7 +258,5 @@ namespace EVVONEX.PELMEVEL.RPG
 	/// </summary>
 	public interface IndexedCharacters
 	{
-		int NumCharacters { get; }
-		Character GetCharacter(int index_);
 	}
 }

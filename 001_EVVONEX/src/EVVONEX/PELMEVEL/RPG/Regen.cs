@@ -42,11 +42,6 @@ namespace EVVONEX.PELMEVEL.RPG
 			get { return RegenMax != null ? RegenMax.Get() : Max != null ? Max.Get() : FixedPointNumber.MaxValue; }
 		}
 
-		/// <summary>
-		/// When the value next grows; null when it is full or has no interval.
-		/// </summary>
-		public DateTime? NextRegenTime { get { return _command != null ? _command.Time : (DateTime?)null; } }
-
 		public void Schedule()
 		{
 			if (_command != null || _sim == null || Get() >= Cap) return;

@@ -379,15 +379,10 @@ namespace EVVONEX.PELMEVEL.Sim
         #region Commands on objects
 
         /// <summary>
-        /// Creates an object from its proto when processed; nothing when the parent it was queued
-        /// for has left the simulation.
+        /// The create command the simulation queues (SimObjectCreateCommand).
         /// </summary>
-        public class CreateSimObjectCommand : SimCommand, IBFSerializable, IBFSerializablePackageID
+        public class CreateSimObjectCommand : SimObjectCreateCommand
         {
-            public ProtoSimObject Proto;
-            public int ParentID = -1;
-            public Dictionary<string, object> Params;
-
             public CreateSimObjectCommand() { }
 
             public CreateSimObjectCommand(ProtoSimObject proto_, SimObject parent_, Dictionary<string, object> params_, DateTime time_)
@@ -401,36 +396,6 @@ namespace EVVONEX.PELMEVEL.Sim
             public static void RegisterTypes(BFSerializableTypeRegistry reg_)
             {
                 reg_.RegisterListType<CreateSimObjectCommand>();
-            }
-
-            public override void OnProcess(Simulation sim_)
-            {
-                base.OnProcess(sim_);
-                var parent = ParentID != -1 ? sim_.GetSimObjectByID(ParentID) : null;
-                if (ParentID == -1 || parent != null) Proto.Instantiate(parent, sim_, Params);
-            }
-
-            public new byte VERSION { get { return 0; } }
-
-            string IBFSerializablePackageID.PackageID { get { return null; } }
-
-            public new void Serialize(IBFMemberSerializer serializer_)
-            {
-                base.Serialize(serializer_);
-                serializer_.SerializeMember("Proto", Proto);
-                if (ParentID != -1) serializer_.SerializeMember("ParentID", ParentID);
-                if (Params != null) serializer_.SerializeMember("Params", Params);
-            }
-
-            public new void Deserialize(byte version_, string member_, object value_)
-            {
-                switch (member_)
-                {
-                    case "Proto": Proto = (ProtoSimObject)value_; break;
-                    case "ParentID": ParentID = Convert.ToInt32(value_); break;
-                    case "Params": Params = (Dictionary<string, object>)value_; break;
-                    default: base.Deserialize(version_, member_, value_); break;
-                }
             }
         }
 

@@ -8,7 +8,9 @@ using EVVONEX.PELMEVEL.RPG;
 namespace EVVONEX.PELMEVEL.Sim
 {
     /// <summary>
-    /// A player's request to create an object from a proto, under the object with ParentID.
+    /// Creates an object from its proto under the object with ParentID when processed; nothing when
+    /// that parent has left the simulation. As a player's request, or queued by the simulation
+    /// (Simulation.CreateSimObjectCommand).
     /// </summary>
     public class SimObjectCreateCommand : UserCommand, IBFSerializable, IBFSerializablePackageID
     {
@@ -19,7 +21,8 @@ namespace EVVONEX.PELMEVEL.Sim
         public override void OnProcess(Simulation sim_)
         {
             base.OnProcess(sim_);
-            new Simulation.CreateSimObjectCommand(Proto, ParentID != -1 ? sim_.GetSimObjectByID(ParentID) : null, Params, Time).OnProcess(sim_);
+            var parent = ParentID != -1 ? sim_.GetSimObjectByID(ParentID) : null;
+            if (ParentID == -1 || parent != null) Proto.Instantiate(parent, sim_, Params);
         }
 
         public new byte VERSION { get { return 0; } }

@@ -9,6 +9,7 @@ using EVVONEX.Server;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {
+    using Action = System.Action;
     /// <summary>
     /// Registered under three proto names, so scripts may use any of them. Sends the numbered
     /// action ID to the handler found in the script context under HandlerKey.
@@ -160,7 +161,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
             // onProcessed_ is passed as null here, so no effects are queued after the action is
             // processed.
-            System.Action onResponse = null;
+            Action onResponse = null;
             Action<object> onResponse_ = null;
 
             // The response callback is built only when at least one branch exists. With neither
@@ -178,7 +179,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
         public interface Handler
         {
-            void ProcessAction(int id_, Dictionary<string, object> params_, System.Action onProcessed_, Action<object> onResponse_);
+            void ProcessAction(int id_, Dictionary<string, object> params_, Action onProcessed_, Action<object> onResponse_);
         }
     }
 }

@@ -8,6 +8,7 @@ using EVVONEX.Server;
 
 namespace EVVONEX.PELMEVEL.RPG.Effects
 {
+    using Action = System.Action;
     /// <summary>
     /// Sends a command by name to the handler stored under HandlerKey. Child effects run only when
     /// the handler invokes onProcessed_.
@@ -109,7 +110,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
             var @params = Params.Evaluate(context_)
                 .Merge(ParamsExp, context_);
 
-            System.Action onResponse = null;
+            Action onResponse = null;
             Action<object> onResponse_ = null;
 
             // The effects are queued against the original context_ only when the handler calls
@@ -136,7 +137,7 @@ namespace EVVONEX.PELMEVEL.RPG.Effects
 
         public interface Handler
         {
-            void ProcessCommand(string name_, Dictionary<string, object> params_, System.Action onProcessed_, Action<object> onResponse_);
+            void ProcessCommand(string name_, Dictionary<string, object> params_, Action onProcessed_, Action<object> onResponse_);
         }
     }
 }
