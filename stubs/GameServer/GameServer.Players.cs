@@ -30,10 +30,23 @@ namespace GameServer
         readonly Dictionary<long, PlayerGame> _games = new Dictionary<long, PlayerGame>();
         readonly HashSet<string> _cupsAwarded = new HashSet<string>();
 
+        static RPGData _gameData;
+
+        /// <summary>
+        /// The game's data, read as the client reads it, in a copy of the stand-in's own: a server presents nothing, so its
+        /// player's ChildAdded (the toaster of a hero gained, on the player's screen) is left out, and the client's data, in
+        /// the same process when the example or a test starts the stand-in, stays untouched.
+        /// </summary>
         static RPGData GameData
         {
-            // Run alone, the stand-in reads the game's data as the client does.
-            get { return RPGData.LoadedData ?? (RPGData.LoadedData = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "ProtoData.bytes")))); }
+            get
+            {
+                if (_gameData != null) return _gameData;
+                var data = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "ProtoData.bytes")));
+                foreach (var player in data.ProtoSimObjects.Values.OfType<ProtoPlayer>()) player.ChildAdded = null;
+                if (RPGData.LoadedData == null) RPGData.LoadedData = data; // run alone
+                return _gameData = data;
+            }
         }
 
         /// <summary>The account's game, a new one (as the start makes it) until its commands arrive.</summary>
