@@ -99,33 +99,6 @@ namespace EVVONEX.Tests
       return root;
     }
 
-    // A player playing on data (null: the shipped data, its functions given to the sim as the start gives them), with no
-    // server behind it; booted, Hammer boots first and its title is put away. before sees the sim before the game starts.
-    internal static RPGSim StartGame(RPGData data = null, bool boot = false, Dictionary<string, IProtoValue> values = null, System.Action<RPGSim> before = null)
-    {
-      if (boot)
-      {
-        new GameObject("Hammer", typeof(EVVONEX.Hammer.Hammer));
-        PlayerLoop.RunFrame();
-        UIManager.Instance.HideAndUnloadTitleDialog();
-      }
-      RPGData.LoadedData = data ?? Core.Serialization.BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, Resources.Load<TextAsset>("ProtoData").bytes);
-      RPGData.LoadedData.ProtoSimObjects ??= new Dictionary<int, ProtoSimObject>();
-      RPGData.LoadedData.PlayerRanks ??= new List<ProtoRank> { new ProtoRank() };
-      RPGData.LoadedData.RPGSimCommands ??= new Dictionary<string, ProtoCommand>();
-      var sim = new RPGSim();
-      new Player(new ProtoPlayer { Name = "player", Values = new ProtoValueCollection { Values = values }, UX = new ProtoUX { Name = "player", Values = new ProtoValueCollection() } }, sim);
-      if (data == null)
-      {
-        var functions = new ValueCollection();
-        functions.Initialize(RPGData.LoadedData.GlobalFunctions, sim.Context, sim);
-        sim.Context.Import(functions);
-      }
-      before?.Invoke(sim);
-      EVVONEX.Hammer.Hammer.StartGame(sim);
-      return sim;
-    }
-
     // Leaves nothing for the next test: every dialog popped, Hammer and any town gone (a town left would poll its server,
     // a sign-in left would go on against it), a frame run.
     internal static void End(GameObject root = null)
