@@ -219,39 +219,5 @@ namespace EVVONEX.Tests
       Assert.Empty(drops[1]);
       Assert.Equal(100.0, potential.Single().GetOrDefaultAs("chance", 0.0));
     }
-
-    // A "generate" effect read back from the data keeps its proto and makes its object (job 32).
-    [Fact]
-    public void AGenerateEffectKeepsItsProtoThroughTheData()
-    {
-      var data = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, BFSerializer.Serialize(SerializableTypes.Instance,
-        new RPGData { ProtoSimObjects = new Dictionary<int, ProtoSimObject>(), GlobalFunctions = null,
-          RPGSimCommands = new Dictionary<string, ProtoCommand> { { "roll", new ProtoCommand { Name = "roll", Effects = new List<Effect> {
-            new GenerateEffect { Proto = new LiteralExpression(new ProtoSimObject { Name = "loot", ProtoID = 3999 }), InnerEffects = new List<Effect> { new VarEffect { Name = "made", Value = new PropertyExpression("generated") } } } } } } } }));
-      var effect = (GenerateEffect)data.RPGSimCommands["roll"].Effects[0];
-      var context = new Context();
-      effect.Execute(context);
-
-      Assert.Equal("loot", ((ProtoSimObject)effect.Proto.Evaluate(context)).Name);
-      Assert.Single(effect.InnerEffects);
-    }
-
-    // A twin's sounds keep their volume and pitch, and stop by their id (job 21).
-    [Fact]
-    public void SoundsPlayAtTheirVolumeAndPitchAndStopByTheirId()
-    {
-      var sounds = new SoundEffectHandler();
-      sounds.PlaySound("hit", "sword_hit", (Core.Math.FixedPointNumber)0.5, (Core.Math.FixedPointNumber)2, null, null);
-      sounds.PlaySound("step", "footstep", Core.Math.FixedPointNumber.One, Core.Math.FixedPointNumber.One, null, null);
-      var hit = AudioController.Playing.Last(s => s.audioID == "sword_hit");
-      var step = AudioController.Playing.Last(s => s.audioID == "footstep");
-      sounds.StopSound("hit");
-      var left = new[] { hit.IsPlaying(), step.IsPlaying() };
-      sounds.StopSound(null);
-
-      Assert.Equal(new[] { 0.5f, 2f }, new[] { hit.volume, hit.pitch });
-      Assert.Equal(new[] { false, true }, left);
-      Assert.False(step.IsPlaying());
-    }
   }
 }

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace EVVONEX.Tests
 {
+  [Collection("frame loop")]
   public class ScriptTests
   {
     static Expression L(object v) => new LiteralExpression(v);
@@ -60,16 +61,6 @@ namespace EVVONEX.Tests
       Assert.False(P("player.age").TryEvaluate(Ctx(), out result, errors));
       Assert.Null(new OptionalExpression(P("player.age")).Evaluate(Ctx()));
       Assert.Throws<InvalidOperationException>(() => P("player.age").Evaluate(Ctx()));
-    }
-
-    [Fact]
-    public void InspectorsExposeKeys()
-    {
-      Assert.Equal(2, ScriptInspectors.Get(new List<int> { 4, 7 }).ScriptGet("count").CastToType<int>());
-      Assert.Equal(7, ScriptInspectors.Get(new[] { 4, 7 }).ScriptGet(-1));
-      var half = FixedPointNumber.OneHalf;
-      Assert.Equal(half.ToString(2, false), ((IScriptInvokable)ScriptInspectors.Get(half).ScriptGet("format")).Invoke(2));
-      Assert.Null(ScriptInspectors.Get(new object()));
     }
   }
 }

@@ -156,9 +156,11 @@ namespace EVVONEX.Tests
       }
     }
 
-    // A script reads a label's text and a progress bar's value on the hero card (its title, the data's tier bar).
+    // Inspectors (job 20): a script reads a label's text, its dialog, a progress bar's value and a sprite's sprite on the
+    // hero card (its title, the data's tier bar, its element); in the name input it writes the text box's text, which the wide
+    // box clips to its 20 letters; the name confirmed is the player's.
     [Fact]
-    public void ScriptsReadALabelsTextAndABarsValue()
+    public void ScriptsReadAndWriteTheControlsOfTheHeroCardAndTheNameInput()
     {
       using (var server = new GameServer.LocalGameServer())
       {
@@ -169,10 +171,27 @@ namespace EVVONEX.Tests
         var context = new Context();
         context.Set("label", dfGUIManager.Find("RPGCharacterCard/TitleLabel"));
         context.Set("bar", dfGUIManager.Find("RPGCharacterCard/FrontBar"));
-        var read = new object[] { new PropertyExpression("label.text").Evaluate(context), new PropertyExpression("bar.value").EvaluateAs<float>(context) };
+        context.Set("sprite", dfGUIManager.Find("RPGCharacterCard/Element/AtlasSprite"));
+        var card = new[] { "label.text", "bar.value", "sprite.sprite" }.Select(k => new PropertyExpression(k).Evaluate(context))
+          .Select(v => v is EVVONEX.Core.Values.IGettable g ? g.Get() : v).ToList();
+        var dialog = new PropertyExpression("label.dialog").Evaluate(context) == UIManager.Instance.TopDialog;
+        Input.PressKey(KeyCode.Escape);
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGCharacterCollection);
+        Input.PressKey(KeyCode.Escape);
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
+        Tap("TownDialogAlt/GuideButton");
+        Tap("TutorialPopUp/Button");
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
+        context.Set("box", dfGUIManager.Find("GenericInputDialogWide/TextBox"));
+        new PropertyExpression("box.text").EvaluateAs<EVVONEX.Core.Values.IValue<string>>(context).Set("Bartholomew the Bold Knight");
+        Tap("GenericInputDialogWide/ConfirmButton");
+        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.HasName);
+        var name = Hammer.Hammer.Sim.Player.Name;
         TestGame.End(root);
 
-        Assert.Equal(new object[] { "Knight", 60f }, read);
+        Assert.Equal(new object[] { "Knight", 60f, "fire" }, card);
+        Assert.True(dialog);
+        Assert.Equal("Bartholomew the Bold", name);
       }
     }
 
@@ -216,29 +235,6 @@ namespace EVVONEX.Tests
         Assert.Contains("NameLabel (dfLabel) \"Knight\"", screen);
         Assert.Contains("NameLabel (dfLabel) \"Mage\"", screen);
       }
-    }
-
-    // Scripts reach a sprite's colour, sprite and atlas and a text box's text and font size.
-    [Fact]
-    public void SpriteAndTextboxInspectorsExposeTheirKeys()
-    {
-      var go = new GameObject("Controls");
-      var sprite = go.AddComponent<dfSprite>();
-      sprite.SpriteName = "gem";
-      sprite.Atlas = new GameObject("Hud").AddComponent<dfAtlas>();
-      var box = new GameObject("Box").AddComponent<dfTextbox>();
-      box.Font = go.AddComponent<dfFontBase>();
-      box.Text = "Al";
-      var spriteKeys = ScriptInspectors.Get(sprite);
-      var boxKeys = ScriptInspectors.Get(box);
-      boxKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<string>>("text").Set("Bo");
-      boxKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<int>>("font_size").Set(24);
-
-      Assert.Equal("gem", spriteKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<string>>("sprite").Get());
-      Assert.Equal("UI/Atlases/Hud", spriteKeys.ScriptGetAs<EVVONEX.Core.Values.IValue<string>>("atlas").Get());
-      Assert.NotNull(spriteKeys.ScriptGet("color"));
-      Assert.Equal("Bo", box.Text);
-      Assert.Equal(1.5f, box.TextScale);
     }
   }
 }

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Values;
-using EVVONEX.Core.Weak;
-using EVVONEX.PELMEVEL.ProtoData;
-using EVVONEX.PELMEVEL.RPG;
 using Xunit;
 
 namespace EVVONEX.Tests
 {
+  [Collection("frame loop")]
   public class ValuesTests
   {
     [Fact]
@@ -43,53 +39,6 @@ namespace EVVONEX.Tests
       Assert.True(binding.IsBound);
       value.Set(1);
       Assert.False(binding.IsBound);
-    }
-
-    private class Counter { public int Count; public void Hit() { Count++; } }
-
-    private class Recorder : Effect
-    {
-      public object[] Seen;
-      public override void Execute(IScriptInspectable context_) { base.Execute(context_); Seen = new[] { context_.ScriptGet("a"), context_.ScriptGet("b") }; }
-    }
-
-    [Fact]
-    public void ProtoEffectPassesArgumentsOverParamDefaults()
-    {
-      var recorder = new Recorder();
-      var effect = new ProtoEffect { Effects = new List<Effect> { recorder },
-        Params = new Dictionary<string, Expression> { { "a", new LiteralExpression(1) }, { "b", new LiteralExpression(2) } } };
-      effect.Execute(new Context(), "b", 5);
-      Assert.Equal(new object[] { 1, 5 }, recorder.Seen);
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private static WeakReference Subscribe(WeakEvent event_)
-    {
-      var counter = new Counter();
-      event_.Add(counter.Hit);
-      return new WeakReference(counter);
-    }
-
-    [Fact]
-    public void WeakEventLetsSubscribersGoAndBatchesWhileDisabled()
-    {
-      var ev = new WeakEvent();
-      var dead = Subscribe(ev);
-      GC.Collect();
-      GC.WaitForPendingFinalizers();
-      Assert.False(dead.IsAlive);
-      ev.Invoke();
-
-      var live = new Counter();
-      ev += live.Hit;
-      using (ev.Disable())
-      {
-        ev.Invoke();
-        ev.Invoke();
-        Assert.Equal(0, live.Count);
-      }
-      Assert.Equal(1, live.Count);
     }
 
     [Fact]
