@@ -2,6 +2,7 @@ using System.Linq;
 using EVVONEX.Core.BFScript;
 using UnityEngine;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
@@ -9,20 +10,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class EvoStartTests
   {
-    static GameObject Start()
-    {
-      var root = TestGame.StartOn(null);
-      TestGame.Frames(2);
-      Tap("TitleDialog/TapToPlayLabel");
-      return root;
-    }
-
-    static void Tap(string path, int frames = 3)
-    {
-      Assert.True(dfGUIManager.Find(path)?.DoClick() == true, path + "\n" + dfGUIManager.RenderText());
-      for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
-    }
-
     static CombineEvoDialog OpenCombine()
     {
       Tap("TownDialogAlt/CraftButton");
@@ -36,7 +23,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void CombiningTheChosenEvoMakesIt()
     {
-      var root = Start();
+      var root = StartPlaying();
       var dialog = OpenCombine();
       Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
       Tap("CombineEvoDialog/EvosScrollPanel/fire_larva");
@@ -56,7 +43,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void TheChosenEvosModelStandsAtTheAnchor()
     {
-      var root = Start();
+      var root = StartPlaying();
       var dialog = OpenCombine();
       Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
       GameObject Model() => dialog.CharacterModel.mCharacterModel?.GameObject;
@@ -74,7 +61,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void AetherShowsItsPointsThenTheEmptyState()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CollectionButton");
       Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
       var before = dfGUIManager.RenderText();
@@ -94,7 +81,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void TheRemoveRuneBoxColoursTheHerosName()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CollectionButton");
       Tap("RPGCharacterCollection/ItemsPanel/Hero");
       Tap("RPGCharacterCard/Runes/RuneSlots/Slot1/AddRuneButton");
@@ -112,7 +99,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void TheCombinesEvoCostIsACostItem()
     {
-      var root = Start();
+      var root = StartPlaying();
       var dialog = OpenCombine();
       Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
       var cost = dialog.EvoCostScrollPanel.GetComponentsInChildren<CostItem>().Single();

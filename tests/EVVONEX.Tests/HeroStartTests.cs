@@ -3,6 +3,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.RPG;
 using UnityEngine;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
@@ -10,20 +11,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class HeroStartTests
   {
-    static GameObject Start()
-    {
-      var root = TestGame.StartOn(null);
-      TestGame.Frames(2);
-      Tap("TitleDialog/TapToPlayLabel");
-      return root;
-    }
-
-    static void Tap(string path, int frames = 3)
-    {
-      Assert.True(dfGUIManager.Find(path)?.DoClick() == true, path + "\n" + dfGUIManager.RenderText());
-      for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
-    }
-
     static string Hold(string path) // a finger held on the control for a few frames: the screen while held
     {
       var control = dfGUIManager.Find(path);
@@ -48,7 +35,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void HeroCardEquipsUpgradesUnequipsAndBreaksARune()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CollectionButton");
       var heroes = dfGUIManager.RenderText();
       Tap("RPGCharacterCollection/ItemsPanel/Hero");
@@ -107,7 +94,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void CraftingCombinesAnEvo()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CraftButton");
       Tap("CraftingDialog/ItemsPanel/Evos", 5);
       Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
@@ -135,7 +122,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void EvoCostCardListsTheDungeonsThatDropIt()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CraftButton");
       Tap("CraftingDialog/ItemsPanel/Evos", 5);
       Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
@@ -155,7 +142,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void AetherConversionConvertsTheExcessTierPoints()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CollectionButton");
       Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
       var screen = dfGUIManager.RenderText();
@@ -175,7 +162,7 @@ namespace EVVONEX.Tests
     public void TownSquareWalksThePlayersHeroes()
     {
       var others = Object.FindObjectsOfType<TownSquareView>(); // squares of towns that other tests left behind
-      var root = Start();
+      var root = StartPlaying();
       var square = Object.FindObjectsOfType<TownSquareView>().Except(others).Single();
       System.Collections.Generic.List<ScriptableUXObject> Walkers() => Enumerable.Range(0, square.transform.childCount)
         .Select(i => EVVONEX.Hammer.Hammer.UX.Manager.ScriptableUXObjectFromGameObject(square.transform.GetChild(i).gameObject)).Where(ux => ux != null).ToList();
@@ -199,7 +186,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void TowerListsItsFloorsAndTheirLoot()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/TowerButton");
       var floors = UIManager.Instance.GetTopDialog<TowerDialog>().ItemsPanel.GetComponentsInChildren<TowerSection>().Select(s => s.ChestSprite.SpriteName).ToList();
       Tap("TowerDialog/ItemsPanel/TowerSection(Clone)/LevelPanel/ChestSprite");
@@ -217,7 +204,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void ATappedSlottedRuneShowsItsBox()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CollectionButton");
       Tap("RPGCharacterCollection/ItemsPanel/Hero");
       var card = UIManager.Instance.GetTopDialog<RPGCharacterCard>();
@@ -237,7 +224,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void HoldingThePowerShowsItsNameAndText()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/CollectionButton");
       Tap("RPGCharacterCollection/ItemsPanel/Hero");
       var held = Hold("RPGCharacterCard/Power/Icon");
@@ -252,7 +239,7 @@ namespace EVVONEX.Tests
     [Fact]
     public void TowerFloorsShowTheirEnemiesAndHoldingOneItsTip()
     {
-      var root = Start();
+      var root = StartPlaying();
       Tap("TownDialogAlt/TowerButton");
       var floors = UIManager.Instance.GetTopDialog<TowerDialog>().ItemsPanel.GetComponentsInChildren<TowerSection>()
         .Select(s => string.Join(",", s.EnemiesPanel.GetComponentsInChildren<RPGCharacterInfoCard>().Select(c => c.NameLabel.Text))).ToList();

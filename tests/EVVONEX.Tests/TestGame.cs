@@ -89,6 +89,22 @@ namespace EVVONEX.Tests
       return root;
     }
 
+    // The start with no server named, the title tapped.
+    internal static GameObject StartPlaying()
+    {
+      var root = StartOn(null);
+      Frames(2);
+      Tap("TitleDialog/TapToPlayLabel");
+      return root;
+    }
+
+    // A tap on the visible control at path, then frames.
+    internal static void Tap(string path, int frames = 3)
+    {
+      Assert.True(dfGUIManager.Find(path)?.DoClick() == true, path + "\n" + dfGUIManager.RenderText());
+      for (int i = 0; i < frames; i++) PlayerLoop.RunFrame();
+    }
+
     // The start on the server's stand-in, the title tapped, the town on top and taking taps.
     internal static GameObject StartTown(GameServer.LocalGameServer server)
     {
