@@ -4,6 +4,7 @@ using System.Linq;
 using EVVONEX.Auth;
 using UnityEngine;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
@@ -12,55 +13,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class FriendStartTests
   {
-    // A player on this device (null: a new guest), each a process of its own; the town shown and the own profile fetched.
-    static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
-    {
-      if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject);
-      FriendDataManager.Instance = new OnlineFriendDataManager();
-      EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
-      BFAuth.DeleteCachedAuthData();
-      if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
-      EVVONEX.Hammer.Hammer.Sim = null;
-      UIManager.Instance.HideAndUnloadTitleDialog();
-      var root = TestGame.StartOn(server.Url);
-      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
-      Click("TitleDialog/TapToPlayLabel");
-      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.Name != null
-        && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
-      Shows("TownDialogAlt");
-      return root;
-    }
-
-    static BFLocalAuthData Quit(GameObject root)
-    {
-      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      TestGame.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<TownDialogAlt>() == null);
-      TestGame.End(root);
-      return BFAuth.GetCachedAuthData("bfguest");
-    }
-
-    static void Click(string path)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null, failure: () => path + " not in:\n" + dfGUIManager.RenderText());
-      Assert.True(dfGUIManager.Find(path).DoClick());
-      PlayerLoop.RunFrame();
-    }
-
-    static void Type(string path, string text)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
-      ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
-      PlayerLoop.RunFrame();
-    }
-
-    static string Shows(string text)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains(text), failure: () => text + " not in:\n" + dfGUIManager.RenderText());
-      return dfGUIManager.RenderText();
-    }
-
-    static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
-
     // Guild -> Create: the gold pack bought from the mini shop, Create pays and opens the new guild, named.
     static void CreateGuild()
     {

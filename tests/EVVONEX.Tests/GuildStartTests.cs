@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using EVVONEX.Auth;
 using UnityEngine;
 using Xunit;
+using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
@@ -10,56 +11,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class GuildStartTests
   {
-    // A player on this device: Hammer signs in as the device's guest (a new guest on a new device), a tap on the title opens the town.
-    static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
-    {
-      if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject); // a failed test's player
-      FriendDataManager.Instance = new OnlineFriendDataManager(); // each player a process of its own
-      EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
-      BFAuth.DeleteCachedAuthData();
-      if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
-      EVVONEX.Hammer.Hammer.Sim = null;
-      UIManager.Instance.HideAndUnloadTitleDialog();
-      var root = TestGame.StartOn(server.Url);
-      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
-      Click("TitleDialog/TapToPlayLabel");
-      Shows("TownDialogAlt");
-      TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
-        && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
-      return root;
-    }
-
-    static BFLocalAuthData Quit(GameObject root)
-    {
-      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
-      UIManager.Instance.HideConnectingPopUp();
-      TestGame.RunFramesUntil(() => Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
-      TestGame.End(root);
-      return BFAuth.GetCachedAuthData("bfguest");
-    }
-
-    static void Click(string path)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
-      Assert.True(dfGUIManager.Find(path).DoClick());
-      PlayerLoop.RunFrame();
-    }
-
-    static void Type(string path, string text)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.Find(path) != null);
-      ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
-      PlayerLoop.RunFrame();
-    }
-
-    static string Shows(string text)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains(text), failure: () => text + " not in:\n" + dfGUIManager.RenderText());
-      return dfGUIManager.RenderText();
-    }
-
-    static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
-
     // Guild -> Create, short of gold: the mini shop's gold pack; bought, Create pays, makes the guild and opens it to be named.
     static void CreateGuild(string name)
     {

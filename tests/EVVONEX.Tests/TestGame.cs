@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using EVVONEX.Auth;
 using EVVONEX.Core.BFScript;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
@@ -141,6 +142,56 @@ namespace EVVONEX.Tests
       EVVONEX.Hammer.Hammer.StartGame(sim);
       return sim;
     }
+
+    // A player on this device: Hammer signs in as the device's guest (a new guest on a new device), a tap on the title opens the town.
+    internal static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
+    {
+      if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject); // a failed test's player
+      FriendDataManager.Instance = new OnlineFriendDataManager(); // each player a process of its own
+      EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
+      BFAuth.DeleteCachedAuthData();
+      if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
+      EVVONEX.Hammer.Hammer.Sim = null;
+      UIManager.Instance.HideAndUnloadTitleDialog();
+      var root = StartOn(server.Url);
+      RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
+      Click("TitleDialog/TapToPlayLabel");
+      Shows("TownDialogAlt");
+      RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.BFID == EVVONEX.Hammer.Hammer.Session.BFID && Name != null
+        && FriendDataManager.Instance.GetExtendedProfileDataImmediate(EVVONEX.Hammer.Hammer.Session.BFID) != null);
+      return root;
+    }
+
+    internal static BFLocalAuthData Quit(GameObject root)
+    {
+      while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
+      UIManager.Instance.HideConnectingPopUp();
+      RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<TownDialogAlt>() == null); // its hide runs while the game does
+      End(root);
+      return BFAuth.GetCachedAuthData("bfguest");
+    }
+
+    internal static void Click(string path)
+    {
+      RunFramesUntil(() => dfGUIManager.Find(path) != null, failure: () => path + " not in:\n" + dfGUIManager.RenderText());
+      Assert.True(dfGUIManager.Find(path).DoClick());
+      PlayerLoop.RunFrame();
+    }
+
+    internal static void Type(string path, string text)
+    {
+      RunFramesUntil(() => dfGUIManager.Find(path) != null);
+      ((dfTextbox)dfGUIManager.Find(path)).EnterText(text);
+      PlayerLoop.RunFrame();
+    }
+
+    internal static string Shows(string text)
+    {
+      RunFramesUntil(() => dfGUIManager.RenderText().Contains(text), failure: () => text + " not in:\n" + dfGUIManager.RenderText());
+      return dfGUIManager.RenderText();
+    }
+
+    internal static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
 
     // Leaves nothing for the next test: every dialog popped, Hammer and any town gone (a town left would poll its server,
     // a sign-in left would go on against it), a frame run.
