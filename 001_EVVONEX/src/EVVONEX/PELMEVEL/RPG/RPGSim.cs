@@ -43,18 +43,16 @@ namespace EVVONEX.PELMEVEL.RPG
 		}
 
 		/// <summary>
-		/// A new game at now_ on protoData_: the player made from the data's player proto (none
-		/// when it has none), the player's dungeon from its "my_dungeon" and the day commands queued.
+		/// A new game at now_ on protoData_: the player made from the data's player proto, the
+		/// player's dungeon from its "my_dungeon" and the day commands queued.
 		/// </summary>
 		public static RPGSim Create(RPGData protoData_, DateTime now_)
 		{
 			var sim = new RPGSim { ProtoData = protoData_ };
 			sim.Update(now_);
-			var proto = protoData_.ProtoSimObjects != null ? protoData_.ProtoSimObjects.Values.OfType<ProtoPlayer>().FirstOrDefault() : null;
-			if (proto != null) proto.Instantiate(null, sim, null);
+			protoData_.ProtoSimObjects.Values.OfType<ProtoPlayer>().First().Instantiate(null, sim, null);
 			// The player's own dungeon (its rooms with their defenders, the chest) as the data lays it out.
-			var own = protoData_.Dungeons != null ? protoData_.Dungeons.GetOrDefault("my_dungeon") : null;
-			if (own != null) sim.RPGDungeon = own.Instantiate(null, sim, null);
+			sim.RPGDungeon = protoData_.Dungeons["my_dungeon"].Instantiate(null, sim, null);
 			sim.StartDays();
 			return sim;
 		}
