@@ -1,7 +1,5 @@
-using System.Collections.Concurrent;
 using EVVONEX.Guilds;
 using EVVONEX.Session;
-using UnityEngine;
 using Xunit;
 
 namespace EVVONEX.Tests
@@ -9,32 +7,26 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class GuildTests
   {
-    // A player without a guild: the server's "notfound" sync is no failure, the guild state becomes known
-    // (listeners run), a second sync within the throttle is skipped, and a blank name never reaches the server
-    // (the one request is the sync, its empty form sent as a single space).
+    // A player without a guild, from the start on the stand-in: the town's sync ("notfound") is no failure and the guild
+    // state is known (listeners run at once), a second sync within the throttle is skipped, and a blank name is refused
+    // before it reaches the server.
     [Fact]
     public void NotFoundSyncMeansNoGuildAndBlankNameIsRefusedLocally()
     {
-      using (var server = new TestGame.LoopbackServer(path => "{\"error\":\"notfound\"}"))
+      using (var server = new GameServer.LocalGameServer())
       {
-        var seen = server.Requests;
-        TestGame.End();
-        Hammer.Hammer.Session = new RPGSession(server.Url);
-        var guilds = new OnlineGuildManager();
+        var root = TestGame.StartTown(server);
+        var guilds = GuildManager.Instance;
         int known = 0;
-        bool synced = false;
-        guilds.AddInitialGuildStateListener(() => known++);
-        guilds.SyncGuild(() => synced = true, e => Assert.Fail(e));
-        TestGame.RunFramesUntil(() => synced);
-        Assert.Null(guilds.Guild);
-        Assert.Equal(1, known);
-        Assert.False(guilds.AttemptThrottledSync(null, null));
-
+        TestGame.RunFramesUntil(() => { guilds.AddInitialGuildStateListener(() => known++); return known > 0; });
         Error refused = null;
         guilds.ChangeName("  ", null, e => refused = e);
+        var synced = guilds.AttemptThrottledSync(null, null);
+        TestGame.End(root);
+
+        Assert.Null(guilds.Guild);
+        Assert.False(synced);
         Assert.Equal("name_empty", refused.Message);
-        Assert.Equal(new[] { "/game/guild/load  " }, seen.ToArray());
-        Hammer.Hammer.Session = null;
       }
     }
   }

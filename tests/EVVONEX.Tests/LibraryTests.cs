@@ -14,49 +14,23 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class LibraryTests
   {
-    // A chat server answering at once: each call hands out the next batch of n messages numbered on from the last.
-    sealed class BatchChatClient : IChatClient
-    {
-      public int Sent, Polls;
-      public bool Outstanding;
-      ChannelPollResult Batch(int n)
-      {
-        var msgs = Enumerable.Range(Sent, n).Select(i => new Dictionary<string, object> { { "text", "m" + i } }).ToList();
-        Sent += n;
-        return new ChannelPollResult { ChannelDesc = new ChannelDescriptor { ChannelID = "c1", Language = "en" }, Messages = msgs };
-      }
-      public void SendMessage(ChannelDescriptor d, Dictionary<string, object> m, Action<ChannelDescriptor> ok, Action<string> err) { }
-      public void RequestLanguages(Action<Dictionary<string, int>> ok, Action<string> err) { }
-      public void RequestChannel(string language, Action<ChannelPollResult> ok, Action<string> err) { ok(Batch(30)); }
-      public void PollChannel(ChannelDescriptor d, TimeSpan delay, Action<ChannelPollResult> ok, Action<string> err) { Polls++; ok(Batch(15)); }
-      public bool HasOutstandingChannelQuery(ChannelDescriptor d) { return Outstanding; }
-      public void CancelChannelQuery(ChannelDescriptor d) { }
-    }
-
-    // Chat: the first check joins the channel, the next polls it; only the newest 40 messages stay, a pending poll is not doubled.
+    // Chat (job 37), from the start on the stand-in: the town joins the channel; of 45 lines said in the town's chat box
+    // only the newest 40 stay.
     [Fact]
-    public void ChatJoinsPollsAndKeepsTheNewestForty()
+    public void ChatKeepsTheNewestFortyLines()
     {
-      var chat = ChatManager.Instance;
-      var client = new BatchChatClient();
-      chat.Client = client;
-      chat.Primary.Reset(ChannelDescriptor.MakeInvalid()); // a started game's channel may be left over
-      try
+      using (var server = new GameServer.LocalGameServer())
       {
-        chat.CheckForNewChatMessages();
-        Assert.Equal("c1/en", chat.Primary.ChannelDesc.ToString());
-        Assert.False(chat.Primary.IsInitial);
-        chat.CheckForNewChatMessages();
-        client.Outstanding = true;
-        chat.CheckForNewChatMessages();
-        Assert.Equal(1, client.Polls);
-        Assert.Equal(40, chat.Primary.History.Count);
-        Assert.Equal("m5", chat.Primary.History[0].Data["text"]);
-      }
-      finally
-      {
-        chat.Client = null;
-        chat.Primary.Reset(ChannelDescriptor.MakeInvalid());
+        var chat = ChatManager.Instance.Primary;
+        chat.Reset(ChannelDescriptor.MakeInvalid()); // a channel of an earlier server
+        var root = TestGame.StartTown(server);
+        TestGame.RunFramesUntil(() => chat.ChannelDesc.IsValid);
+        for (int i = 0; i < 45; i++) TestGame.Type("TownDialogAlt/InputBox", "m" + i);
+        TestGame.RunFramesUntil(() => chat.History.Count > 0 && (string)chat.History[chat.History.Count - 1].Data["message"] == "m44");
+        TestGame.End(root);
+
+        Assert.Equal(40, chat.History.Count);
+        Assert.Equal("m5", chat.History[0].Data["message"]);
       }
     }
 

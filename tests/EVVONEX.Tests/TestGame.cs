@@ -68,19 +68,6 @@ namespace EVVONEX.Tests
 
     internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
 
-    internal class Count : Effect
-    {
-      public int N;
-      public override void Execute(IScriptInspectable context_) => N++;
-    }
-
-    internal class Record : Effect
-    {
-      public List<object> Seen;
-      public Expression What;
-      public override void Execute(IScriptInspectable context_) => Seen.Add(What.Evaluate(context_));
-    }
-
     // The start: Hammer on the game server at url.
     internal static GameObject StartOn(string url)
     {
@@ -116,8 +103,8 @@ namespace EVVONEX.Tests
     internal static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
     {
       if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject); // a failed test's player
-      FriendDataManager.Instance = new OnlineFriendDataManager(); // each player a process of its own
-      EVVONEX.Guilds.GuildManager.Instance = new EVVONEX.Guilds.OnlineGuildManager();
+      FriendDataManager.Instance = null; // each player a process of its own: the program makes its managers anew
+      EVVONEX.Guilds.GuildManager.Instance = null;
       BFAuth.DeleteCachedAuthData();
       if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
       EVVONEX.Hammer.Hammer.Sim = null;
