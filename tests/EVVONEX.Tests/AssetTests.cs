@@ -11,15 +11,14 @@ namespace EVVONEX.Tests
     [Fact]
     public void RequestsFinishThroughTheFrameLoop()
     {
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>();
+      using var server = new GameServer.LocalGameServer();
+      var root = TestGame.StartTown(server);
       GameObject loaded = null;
       IAssetRequest<AssetBundle> failed = null;
       var request = AssetManager.RequestAsset<GameObject>("UI/DFDialogs/HUD/TargetIndicator", req => loaded = req.asset);
       AssetManager.LoadAssetBundle("no-such-bundle", req => failed = req);
       for (int i = 0; i < 5 && (loaded == null || failed == null); i++) PlayerLoop.RunFrame();
-      Object.Destroy(root);
-      PlayerLoop.RunFrame();
+      TestGame.End(root);
 
       Assert.Equal("TargetIndicator", loaded.name);
       Assert.Equal(AssetRequestStatus.Succeeded, request.status);
