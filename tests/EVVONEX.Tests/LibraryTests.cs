@@ -15,7 +15,7 @@ namespace EVVONEX.Tests
   public class LibraryTests
   {
     // Chat (job 37), from the start on the stand-in: the town joins the channel; of 45 lines said in the town's chat box
-    // only the newest 40 stay.
+    // only the newest 40 (by the server's order) stay.
     [Fact]
     public void ChatKeepsTheNewestFortyLines()
     {
@@ -26,11 +26,11 @@ namespace EVVONEX.Tests
         var root = TestGame.StartTown(server);
         TestGame.RunFramesUntil(() => chat.ChannelDesc.IsValid);
         for (int i = 0; i < 45; i++) TestGame.Type("TownDialogAlt/InputBox", "m" + i);
-        TestGame.RunFramesUntil(() => chat.History.Count > 0 && (string)chat.History[chat.History.Count - 1].Data["message"] == "m44");
+        TestGame.RunFramesUntil(() => chat.History.Any(m => (long)m.Data["id"] == 45)); // the server's 45th line, sends racing
+        var ids = chat.History.Select(m => (long)m.Data["id"]).OrderBy(id => id).ToList();
         TestGame.End(root);
 
-        Assert.Equal(40, chat.History.Count);
-        Assert.Equal("m5", chat.History[0].Data["message"]);
+        Assert.Equal(Enumerable.Range(6, 40).Select(id => (long)id), ids);
       }
     }
 

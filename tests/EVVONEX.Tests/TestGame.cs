@@ -71,7 +71,7 @@ namespace EVVONEX.Tests
     // The start: Hammer on the game server at url.
     internal static GameObject StartOn(string url)
     {
-      EVVONEX.Hammer.Hammer.Session = null;
+      End(); // what a failed test left
       var root = new GameObject("Hammer");
       root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = url;
       return root;
