@@ -57,26 +57,6 @@ namespace EVVONEX.Tests
       Assert.Equal(anchor, placed);
     }
 
-    // Aether: the points show (not the empty state's text); converted, the screen reopened lists no hero and shows the empty state.
-    [Fact]
-    public void AetherShowsItsPointsThenTheEmptyState()
-    {
-      var root = StartPlaying();
-      Tap("TownDialogAlt/CollectionButton");
-      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
-      var before = dfGUIManager.RenderText();
-      Tap("AetherConversionDialog/ActionButton");
-      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
-      var after = dfGUIManager.RenderText();
-      TestGame.End(root);
-
-      Assert.Contains("ConvertAllQuantityLabel (dfLabel) \"1,680 Aether\"", before);
-      Assert.DoesNotContain("NoTokensLabel", before);
-      Assert.Contains("NoTokensLabel (dfLabel) \"No excess tier points to convert.\"", after);
-      Assert.DoesNotContain("AetherConversionCard", after);
-      Assert.DoesNotContain("ActionButton", after);
-    }
-
     // Knight's equipped rune, tapped to remove: the box names the hero in its element's colour.
     [Fact]
     public void TheRemoveRuneBoxColoursTheHerosName()
@@ -95,7 +75,8 @@ namespace EVVONEX.Tests
       Assert.Equal("Remove Blaze Rune from [color #fb5353]Knight[/color], or break it?", box);
     }
 
-    // Fire Evo's evo cost is a CostItem (its icon, held against needed); its tap, run by CostItem, opens the larva's dungeons.
+    // Fire Evo's evo cost is a CostItem (its icon, held against needed); its tap, run by CostItem, opens the selector of the
+    // dungeons whose loot holds the larva: the forest.
     [Fact]
     public void TheCombinesEvoCostIsACostItem()
     {
@@ -105,11 +86,15 @@ namespace EVVONEX.Tests
       var cost = dialog.EvoCostScrollPanel.GetComponentsInChildren<CostItem>().Single();
       var shown = new object[] { cost.Label.Text, cost.Icon.Texture?.name, cost.Dialog };
       Tap("CombineEvoDialog/EvoCostScrollPanel/EvoCostItem");
-      var top = UIManager.Instance.TopDialog;
+      var selector = UIManager.Instance.GetTopDialog<EvoDungeonSelector>();
+      var screen = dfGUIManager.RenderText();
+      var dungeons = selector?.EvoDungeonList.MiniCardsScrollPanel.GetComponentsInChildren<DungeonMiniCard>().Select(c => c.Dungeon.Name).ToList();
       TestGame.End(root);
 
       Assert.Equal(new object[] { "6/3", "fire_larva", dialog }, shown);
-      Assert.IsType<EvoDungeonSelector>(top);
+      Assert.Equal(new[] { "forest" }, dungeons);
+      Assert.Contains("EvoNameLabel (dfLabel) \"Fire Larva\"", screen);
+      Assert.Contains("NameLabel (dfLabel) \"Dark Forest\"", screen);
     }
   }
 }

@@ -80,7 +80,7 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        string aName, bName;
+        string aName, bName, titles = null;
         BFLocalAuthData aDevice, bDevice;
         Invite(server, out aName, out aDevice, out bName, out bDevice, () => { CreateGuild("Knights"); Click("GuildDialog/RosterButton"); Click("GuildDialog/InviteButton"); });
 
@@ -135,7 +135,7 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        string aName, bName;
+        string aName, bName, titles = null;
         BFLocalAuthData aDevice, bDevice;
         Invite(server, out aName, out aDevice, out bName, out bDevice, () => { Click("TownDialogAlt/FriendsButton"); Click("SocialDialog/InviteButton"); });
 
@@ -163,47 +163,6 @@ namespace EVVONEX.Tests
         Assert.Contains("PlayerProfileDialog", aProfile);
         Assert.DoesNotContain("Tab_currency", aProfile); // another player's profile: no currencies
         Assert.Contains("FriendLabel (dfLabel) \"Remove friend\"", bProfile);
-      }
-    }
-
-    // Jobs 6, 7: the own profile opens from the player panel, with the currency tab; its title button lists the titles and a choice
-    // is handed to the sim's set_active_title command.
-    [Fact]
-    public void OwnProfileOpensFromThePlayerPanelAndChoosesATitle()
-    {
-      using (var server = new GameServer.LocalGameServer())
-      {
-        var a = Play(server);
-        var name = Name;
-        Click("TownDialogAlt/PlayerPanel");
-        var profile = Shows("PlayerProfileDialog");
-        Click("PlayerProfileDialog/ChangeTitleButton");
-        var titles = Shows("TitleSelectDialog");
-        Click("TitleSelectDialog/ListItemProtoSimObject(Clone)");
-        Click("TitleSelectDialog/CloseButton");
-        TestGame.RunFramesUntil(() => UIManager.Instance.GetTopDialog<TitleSelectDialog>() == null);
-        Quit(a);
-
-        Assert.Contains("NameLabel (dfLabel) \"" + name + "\"", profile);
-        Assert.Contains("Tab_currency (dfButton)", profile);
-        Assert.Contains("SelectedTitleNameLabel (dfLabel) \"No title\"", titles);
-      }
-    }
-
-    // Job 39 from the town: the data's Link account button binds the guest to the social account, and the session reopens under it.
-    [Fact]
-    public void TheTownsLinkAccountButtonSignsInWithRave()
-    {
-      using (var server = new GameServer.LocalGameServer())
-      {
-        var a = Play(server);
-        var session = EVVONEX.Hammer.Hammer.Session.SessionID;
-        Click("TownDialogAlt/LinkAccountButton");
-        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
-        var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
-        Quit(a);
-
-        Assert.Equal(long.Parse(BFAuth.GetCachedAuthData("rave").bfid), bfid);
       }
     }
 
@@ -267,13 +226,14 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 19 item 4 (job 7): founding a guild unlocks Founder; A chooses it, and B, A's friend, sees it on A's profile.
+    // Jobs 6, 7 (issue 19 item 4): founding a guild unlocks Founder; A, with no title yet, chooses it on the own profile's
+    // title list, and B, A's friend, sees it on A's profile.
     [Fact]
     public void AFounderChoosesTheTitleAndAFriendSeesIt()
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        string aName, bName;
+        string aName, bName, titles = null;
         BFLocalAuthData aDevice, bDevice;
         Invite(server, out aName, out aDevice, out bName, out bDevice, () =>
         {
@@ -281,7 +241,7 @@ namespace EVVONEX.Tests
           while (!(UIManager.Instance.TopDialog is TownDialogAlt)) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
           Click("TownDialogAlt/PlayerPanel");
           Click("PlayerProfileDialog/ChangeTitleButton");
-          Shows("\"Founder\"");
+          titles = Shows("\"Founder\"");
           Assert.True(dfGUIManager.Find("TitleSelectDialog").GetComponentsInChildren<dfLabel>().First(l => l.Text == "Founder").DoClick());
           Click("TitleSelectDialog/CloseButton");
           TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is PlayerProfileDialog p && p.IsFocused, failure: () => "" + UIManager.Instance.TopDialog);
@@ -302,6 +262,7 @@ namespace EVVONEX.Tests
         var aProfile = Shows("PlayerProfileDialog");
         Quit(b);
 
+        Assert.Contains("SelectedTitleNameLabel (dfLabel) \"No title\"", titles);
         Assert.Contains("TitleLabel (dfLabel) \"Founder\"", aProfile);
       }
     }

@@ -118,27 +118,8 @@ namespace EVVONEX.Tests
       Assert.Contains("LevelLabel (dfLabel) \"3\"", after);
     }
 
-    // Craft -> Evos -> Fire Evo -> its cost's card (the larva): the selector lists the dungeons whose loot holds the larva, the forest.
-    [Fact]
-    public void EvoCostCardListsTheDungeonsThatDropIt()
-    {
-      var root = StartPlaying();
-      Tap("TownDialogAlt/CraftButton");
-      Tap("CraftingDialog/ItemsPanel/Evos", 5);
-      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
-      Tap("CombineEvoDialog/EvoCostScrollPanel/EvoCostItem(Clone)");
-      var selector = UIManager.Instance.GetTopDialog<EvoDungeonSelector>();
-      var shown = dfGUIManager.RenderText();
-      var dungeons = selector?.EvoDungeonList.MiniCardsScrollPanel.GetComponentsInChildren<DungeonMiniCard>().Select(c => c.Dungeon.Name).ToList();
-      TestGame.End(root);
-
-      Assert.Equal(new[] { "forest" }, dungeons);
-      Assert.Contains("EvoNameLabel (dfLabel) \"Fire Larva\"", shown);
-      Assert.Contains("NameLabel (dfLabel) \"Dark Forest\"", shown);
-    }
-
     // Collection -> Aether Conversion: a card per hero with its excess tier points' aether and the total; OK converts
-    // them all (the player's aether grows, the points are spent) and closes the screen.
+    // them all (the player's aether grows, the points are spent) and closes the screen; reopened, it shows its empty state.
     [Fact]
     public void AetherConversionConvertsTheExcessTierPoints()
     {
@@ -149,12 +130,18 @@ namespace EVVONEX.Tests
       Tap("AetherConversionDialog/ActionButton");
       var player = EVVONEX.Hammer.Hammer.Sim.Player;
       var after = new object[] { player.ScriptGetAs("aether", 0L), player.ScriptGetAs<object>("excess_tier_points", null).ScriptGetAs("knight", -1L), UIManager.Instance.TopDialog.GetType().Name };
+      Tap("RPGCharacterCollection/ItemsPanel/AetherButton");
+      var empty = dfGUIManager.RenderText();
       TestGame.End(root);
 
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", screen);
       Assert.Contains("QuantityLabel (dfLabel) \"1,200 Aether\"", screen);
       Assert.Contains("ConvertAllQuantityLabel (dfLabel) \"1,680 Aether\"", screen);
+      Assert.DoesNotContain("NoTokensLabel", screen);
       Assert.Equal(new object[] { 1680L, 0L, "RPGCharacterCollection" }, after);
+      Assert.Contains("NoTokensLabel (dfLabel) \"No excess tier points to convert.\"", empty);
+      Assert.DoesNotContain("AetherConversionCard", empty);
+      Assert.DoesNotContain("ActionButton", empty);
     }
 
     // The town square, made by the town: the player's two summoned heroes walk its paths.

@@ -185,17 +185,27 @@ namespace EVVONEX.Tests
     }
 
     // Scheduled events: the town fetches the stand-in's schedule; the gold festival running now starts (a festival token)
-    // and sets a local notification for an hour before its end.
+    // and sets a local notification for an hour before its end, which the device's notification centre (its stand-in) logs.
     [Fact]
     public void ScheduledEventFromTheServerStartsAndSetsItsNotification()
     {
-      FromTheTown(server =>
+      var log = new System.IO.StringWriter();
+      var stdout = Console.Out;
+      Console.SetOut(log);
+      try
       {
-        TestGame.RunFramesUntil(() => Value("festival_tokens") == 1);
-        var end = Hammer.Hammer.LocalNotifications["gold_festival_end"];
-        Assert.Equal("The gold festival ends in an hour!", end.Value);
-        Assert.InRange(end.Key - DateTime.UtcNow, TimeSpan.FromHours(46), TimeSpan.FromHours(47));
-      });
+        FromTheTown(server =>
+        {
+          TestGame.RunFramesUntil(() => Value("festival_tokens") == 1);
+          var end = Hammer.Hammer.LocalNotifications["gold_festival_end"];
+          Assert.Equal("The gold festival ends in an hour!", end.Value);
+          Assert.InRange(end.Key - DateTime.UtcNow, TimeSpan.FromHours(46), TimeSpan.FromHours(47));
+          TestGame.RunFramesUntil(() => log.ToString().Contains("[Notifications] scheduled gold_festival_end"));
+        });
+      }
+      finally { Console.SetOut(stdout); }
+
+      Assert.Contains(": The gold festival ends in an hour!", log.ToString());
     }
 
     // Mail: a new player's box is empty; the stand-in's system mail (a reward, a guild tournament's loot) then arrives, is

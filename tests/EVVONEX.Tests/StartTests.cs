@@ -34,7 +34,8 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 17.2: the town's Link account signs in to the account already playing: the session reopens, the game and its one town stay.
+    // Job 39 from the town, issue 17.2: the data's Link account button binds the guest to the social account, which is the
+    // account already playing: the session reopens under it, the game and its one town stay.
     [Fact]
     public void LinkAccountKeepsTheGameAndItsTown()
     {
@@ -47,10 +48,12 @@ namespace EVVONEX.Tests
         Assert.True(dfGUIManager.Find("TownDialogAlt/LinkAccountButton").DoClick());
         TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
         TestGame.Frames(5);
+        var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
         var towns = UnityEngine.Object.FindObjectsOfType<TownDialogAlt>().Length;
         var top = UIManager.Instance.TopDialog;
         TestGame.End(root);
 
+        Assert.Equal(long.Parse(EVVONEX.Auth.BFAuth.GetCachedAuthData("rave").bfid), bfid);
         Assert.Same(sim, EVVONEX.Hammer.Hammer.Sim);
         Assert.Equal(1, towns);
         Assert.IsType<TownDialogAlt>(top);
@@ -68,27 +71,6 @@ namespace EVVONEX.Tests
       TestGame.End(root);
 
       Assert.DoesNotContain("TitleDialog", screen);
-    }
-
-    // Issue 17.11: the gold festival's notice goes to the device's notification centre, whose stand-in logs it.
-    [Fact]
-    public void AScheduledNoticeIsLogged()
-    {
-      var log = new System.IO.StringWriter();
-      var stdout = System.Console.Out;
-      System.Console.SetOut(log);
-      try
-      {
-        using (var server = new GameServer.LocalGameServer())
-        {
-          var root = TestGame.StartTown(server);
-          TestGame.RunFramesUntil(() => log.ToString().Contains("[Notifications] scheduled gold_festival_end"));
-          TestGame.End(root);
-        }
-      }
-      finally { System.Console.SetOut(stdout); }
-
-      Assert.Contains(": The gold festival ends in an hour!", log.ToString());
     }
 
     // Issue 17.12: back in the town after a raid, its raid count shows the ticket spent.
