@@ -80,7 +80,7 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        string aName, bName, titles = null;
+        string aName, bName;
         BFLocalAuthData aDevice, bDevice;
         Invite(server, out aName, out aDevice, out bName, out bDevice, () => { CreateGuild("Knights"); Click("GuildDialog/RosterButton"); Click("GuildDialog/InviteButton"); });
 
@@ -135,7 +135,7 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        string aName, bName, titles = null;
+        string aName, bName;
         BFLocalAuthData aDevice, bDevice;
         Invite(server, out aName, out aDevice, out bName, out bDevice, () => { Click("TownDialogAlt/FriendsButton"); Click("SocialDialog/InviteButton"); });
 
@@ -145,6 +145,7 @@ namespace EVVONEX.Tests
         Click("SocialDialog/Friend" + aName.Substring(5));
         var card = Shows("FriendItemDialog");
         Click("FriendItemDialog/InviteButton");
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.PendingInviteIDs.Count > 0); // the accept answered
         Click("SocialDialog/CloseButton");
         Click("TownDialogAlt/FriendsButton");
         TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
@@ -255,6 +256,7 @@ namespace EVVONEX.Tests
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + aName.Substring(5));
         Click("FriendItemDialog/InviteButton");
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.PendingInviteIDs.Count > 0); // the accept answered
         Click("SocialDialog/CloseButton");
         Click("TownDialogAlt/FriendsButton");
         TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.PlayerFriendList.Friends.Values.Any(f => f.Name == aName && !f.IsSuggested));
