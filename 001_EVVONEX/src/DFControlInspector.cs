@@ -128,6 +128,25 @@ public partial class DFControlInspector : IScriptInspectable
         return false;
     }
 
+    // A subclass's own key (own_, null when the key is not its own) answered first; any other key is the control's.
+    protected object ScriptGet(System.Func<object> own_, object key_)
+    {
+        return own_ != null ? own_() : ScriptGet(key_);
+    }
+
+    protected bool ScriptIsSet(System.Func<object> own_, object key_)
+    {
+        return own_ != null || ScriptIsSet(key_);
+    }
+
+    protected bool ScriptTryGet(System.Func<object> own_, object key_, out object result_)
+    {
+        if (own_ == null)
+            return ScriptTryGet(key_, out result_);
+        result_ = own_();
+        return true;
+    }
+
     #endregion
 
     #region Script Properties, Functions

@@ -229,25 +229,11 @@ public class DFLabelInspector : DFControlInspector, IScriptInspectable
         return null;
     }
 
-    public new object ScriptGet( object key_ )
-    {
-        var own = Own( key_ );
-        return own != null ? own() : base.ScriptGet( key_ );
-    }
+    public new object ScriptGet( object key_ ) { return ScriptGet( Own( key_ ), key_ ); }
 
-    public new bool ScriptIsSet( object key_ )
-    {
-        return Own( key_ ) != null || base.ScriptIsSet( key_ );
-    }
+    public new bool ScriptIsSet( object key_ ) { return ScriptIsSet( Own( key_ ), key_ ); }
 
-    public new bool ScriptTryGet( object key_, out object result_ )
-    {
-        var own = Own( key_ );
-        if ( own == null )
-            return base.ScriptTryGet( key_, out result_ );
-        result_ = own();
-        return true;
-    }
+    public new bool ScriptTryGet( object key_, out object result_ ) { return ScriptTryGet( Own( key_ ), key_, out result_ ); }
 
     #endregion
 
