@@ -96,13 +96,6 @@ namespace EVVONEX.Tests
       }
     }
 
-    static void Tap(string path_)
-    {
-      TestGame.RunFramesUntil(() => dfGUIManager.Find(path_) != null, null, () => path_ + "\n" + dfGUIManager.RenderText());
-      Assert.True(dfGUIManager.Find(path_).DoClick());
-      PlayerLoop.RunFrame();
-    }
-
     // Specials: the data's timed offer shows under Specials with its count and time left; the accordion lists it, and a
     // tap on it displays it (display_offer), whose OK opens the shop.
     [Fact]
@@ -112,10 +105,10 @@ namespace EVVONEX.Tests
       {
         var root = TestGame.StartTown(server);
         var town = dfGUIManager.RenderText();
-        Tap("TownDialogAlt/SpecialsButton");
-        Tap("LeftAccordionScroll/SpecialOfferIcon/Button");
+        TestGame.Click("TownDialogAlt/SpecialsButton");
+        TestGame.Click("LeftAccordionScroll/SpecialOfferIcon/Button");
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Text (dfLabel) \"Stamina at a weekend price"));
-        Tap("TutorialPopUp/Button");
+        TestGame.Click("TutorialPopUp/Button");
         TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is ShopDialog);
         TestGame.End(root);
 
@@ -132,7 +125,7 @@ namespace EVVONEX.Tests
         var root = TestGame.StartTown(server);
         for (long ads = 1; ads <= 3; ads++)
         {
-          Tap("TownDialogAlt/AdOfferButton");
+          TestGame.Click("TownDialogAlt/AdOfferButton");
           TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.ScriptGetAs("ads_watched_today", 0L) == ads);
         }
         TestGame.RunFramesUntil(() => !dfGUIManager.RenderText().Contains("AdOfferIconBox"));
@@ -147,7 +140,7 @@ namespace EVVONEX.Tests
       using (var server = new GameServer.LocalGameServer())
       {
         var root = TestGame.StartTown(server);
-        Tap("TownDialogAlt/GuideButton");
+        TestGame.Click("TownDialogAlt/GuideButton");
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("Title (dfLabel) \"Welcome to town\""));
         var tip = dfGUIManager.RenderText();
         TestGame.End(root);
@@ -165,8 +158,8 @@ namespace EVVONEX.Tests
       using (var server = new GameServer.LocalGameServer())
       {
         var root = TestGame.StartTown(server);
-        Tap("TownDialogAlt/CollectionButton");
-        Tap("RPGCharacterCollection/ItemsPanel/Hero");
+        TestGame.Click("TownDialogAlt/CollectionButton");
+        TestGame.Click("RPGCharacterCollection/ItemsPanel/Hero");
         TestGame.RunFramesUntil(() => dfGUIManager.Find("RPGCharacterCard/FrontBar") != null);
         var context = new Context();
         context.Set("label", dfGUIManager.Find("RPGCharacterCard/TitleLabel"));
@@ -179,12 +172,12 @@ namespace EVVONEX.Tests
         TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGCharacterCollection);
         Input.PressKey(KeyCode.Escape);
         TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
-        Tap("TownDialogAlt/GuideButton");
-        Tap("TutorialPopUp/Button");
+        TestGame.Click("TownDialogAlt/GuideButton");
+        TestGame.Click("TutorialPopUp/Button");
         TestGame.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
         context.Set("box", dfGUIManager.Find("GenericInputDialogWide/TextBox"));
         new PropertyExpression("box.text").EvaluateAs<EVVONEX.Core.Values.IValue<string>>(context).Set("Bartholomew the Bold Knight");
-        Tap("GenericInputDialogWide/ConfirmButton");
+        TestGame.Click("GenericInputDialogWide/ConfirmButton");
         TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.HasName);
         var name = Hammer.Hammer.Sim.Player.Name;
         TestGame.End(root);
@@ -203,15 +196,15 @@ namespace EVVONEX.Tests
       using (var server = new GameServer.LocalGameServer())
       {
         var root = TestGame.StartTown(server);
-        Tap("TownDialogAlt/GuideButton");
-        Tap("TutorialPopUp/Button");
+        TestGame.Click("TownDialogAlt/GuideButton");
+        TestGame.Click("TutorialPopUp/Button");
         TestGame.RunFramesUntil(() => dfGUIManager.Find("GenericInputDialogWide/TextBox") != null);
         ((dfTextbox)dfGUIManager.Find("GenericInputDialogWide/TextBox")).EnterText("Ann");
-        Tap("guild_hall_welcome/OkButton");
+        TestGame.Click("guild_hall_welcome/OkButton");
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("AchievementNameLabel (dfLabel) \"Town visitor\""));
         var points = Hammer.Hammer.Sim.Player.ScriptGetAs("achievement_points", 0L);
-        Tap("TownDialogAlt/PlayerPanel");
-        Tap("PlayerProfileDialog/Achievement1");
+        TestGame.Click("TownDialogAlt/PlayerPanel");
+        TestGame.Click("PlayerProfileDialog/Achievement1");
         TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is AchievementsDialog && UIManager.Instance.TopDialog.IsShowing);
         var list = dfGUIManager.RenderText();
         TestGame.End(root);
