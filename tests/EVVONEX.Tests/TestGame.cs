@@ -68,10 +68,12 @@ namespace EVVONEX.Tests
 
     internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
 
-    // The start: Hammer on the game server at url.
+    // The start: Hammer on the game server at url, as a new process of the program (its managers made anew).
     internal static GameObject StartOn(string url)
     {
       End(); // what a failed test left
+      FriendDataManager.Instance = null;
+      EVVONEX.Guilds.GuildManager.Instance = null;
       var root = new GameObject("Hammer");
       root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = url;
       return root;
@@ -103,8 +105,6 @@ namespace EVVONEX.Tests
     internal static GameObject Play(GameServer.LocalGameServer server, BFLocalAuthData device = null)
     {
       if (EVVONEX.Hammer.Hammer.Instance != null) Quit(EVVONEX.Hammer.Hammer.Instance.gameObject); // a failed test's player
-      FriendDataManager.Instance = null; // each player a process of its own: the program makes its managers anew
-      EVVONEX.Guilds.GuildManager.Instance = null;
       BFAuth.DeleteCachedAuthData();
       if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
       EVVONEX.Hammer.Hammer.Sim = null;
