@@ -104,7 +104,6 @@ namespace EVVONEX.Tests
     [Fact]
     public void MyDungeonShowsTheChestAndTheDefenders()
     {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       var root = StartTown();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
       TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is RPGDungeonRoomView view && view.ScriptGetAs<ScriptableUXObject>("chest") != null);
@@ -112,7 +111,6 @@ namespace EVVONEX.Tests
       var chest = shown.ScriptGetAs<ScriptableUXObject>("chest");
       var defenders = shown.ScriptGetAs<IEnumerable<ScriptableUXObject>>("characters").Select(c => c.Params.GetOrDefaultAs<int>("rpg_char_id")).ToList();
       End(root);
-      Object.Destroy(camera);
 
       Assert.Equal("chest", chest.Proto.Name);
       Assert.Equal(new[] { 3501, 3502 }, defenders);
@@ -151,7 +149,6 @@ namespace EVVONEX.Tests
     [Fact]
     public void ARaidFromMyDungeonScoutsBattlesAndShowsTheTrophies()
     {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       var root = StartTown();
       var gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
       var (listed, scouted, fought) = RaidToResults();
@@ -169,7 +166,6 @@ namespace EVVONEX.Tests
       var trophies = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("trophies");
       gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold") - gold;
       End(root);
-      Object.Destroy(camera);
 
       Assert.Contains("OpponentName (dfLabel) \"Rival\"", listed);
       Assert.Contains("PowerLabel (dfLabel) \"100\"", listed);
@@ -191,7 +187,6 @@ namespace EVVONEX.Tests
     [Fact]
     public void ResultsClosedWithBackReleaseTheirTask()
     {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
       var root = StartTown();
       RaidToResults();
       Input.PressKey(KeyCode.Escape);
@@ -199,7 +194,6 @@ namespace EVVONEX.Tests
       var open = dfGUIManager.Find("PVPResultsDialog") != null;
       TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Tasks.Count == 0);
       End(root);
-      Object.Destroy(camera);
 
       Assert.False(open);
     }

@@ -72,14 +72,12 @@ namespace EVVONEX.Tests
     [Fact]
     public void MyDungeonsDefendersPlayTheirSpawn()
     {
-      var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }; // the scene's camera
       using var server = new GameServer.LocalGameServer();
       var root = TestGame.StartTown(server);
       var before = AudioController.Playing.ToList();
       Assert.True(dfGUIManager.Find("TownDialogAlt/MyDungeonButton").DoClick());
       TestGame.RunFramesUntil(() => AudioController.Playing.Except(before).Count(s => s.audioID == "defender_spawned") == 2);
       TestGame.End(root);
-      UnityEngine.Object.Destroy(camera);
     }
   }
 }

@@ -275,14 +275,12 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         var a = Play(server);
         Raid();
         CreateGuild("Crowns");
         Click("GuildDialog/RosterButton");
         var roster = Shows("Members 1/30");
         Quit(a);
-        Object.Destroy(camera);
 
         Assert.Contains("CrownsLabel (dfLabel) \"3\"", roster);
       }
@@ -294,7 +292,6 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         var a = Play(server);
         Raid();
         CreateGuild("Winners");
@@ -308,7 +305,6 @@ namespace EVVONEX.Tests
         Click("TownDialogAlt/MailButton");
         var mail = Shows("Guild Cup: your guild placed #2");
         Quit(b);
-        Object.Destroy(camera);
 
         Assert.DoesNotContain("Guild Cup", before);
       }
@@ -320,7 +316,6 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         var b = Play(server);
         var bName = Name;
         Quit(b);
@@ -332,7 +327,6 @@ namespace EVVONEX.Tests
         Click("RankingsDialog/trophies");
         var board = Shows("Row2");
         Quit(a);
-        Object.Destroy(camera);
 
         Assert.Contains("TitleLabel (dfLabel) \"Leaders\"", leaders);
         Assert.Contains("Row1 (dfButton) \"1. " + aName + ": 12\"", board);

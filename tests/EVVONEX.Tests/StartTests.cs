@@ -77,7 +77,6 @@ namespace EVVONEX.Tests
     [Fact]
     public void TheTownCountsTheRaidSpentWhenBackOnTop()
     {
-      var camera = new UnityEngine.GameObject("Main Camera", typeof(UnityEngine.Camera)) { tag = "MainCamera" }; // the scene's camera
       using (var server = new GameServer.LocalGameServer())
       {
         var root = TestGame.StartTown(server);
@@ -91,7 +90,6 @@ namespace EVVONEX.Tests
         UnityEngine.PlayerLoop.RunFrame();
         var town = dfGUIManager.RenderText();
         TestGame.End(root);
-        UnityEngine.Object.Destroy(camera);
 
         Assert.Contains("MyDungeonRaidsLabel (dfLabel) \"2\"", town);
       }

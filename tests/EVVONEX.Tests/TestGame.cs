@@ -68,10 +68,12 @@ namespace EVVONEX.Tests
 
     internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
 
-    // The start: Hammer on the game server at url, as a new process of the program (its managers made anew).
+    // The start: Hammer on the game server at url, as a new process of the program (its managers made anew), in the
+    // example's scene (its main camera).
     internal static GameObject StartOn(string url)
     {
       End(); // what a failed test left
+      if (Camera.main == null) new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
       FriendDataManager.Instance = null;
       EVVONEX.Guilds.GuildManager.Instance = null;
       var root = new GameObject("Hammer");
