@@ -99,10 +99,8 @@ namespace EVVONEX.Tests
     // Starts the game on the server's stand-in and taps the title: the town's content check runs on the manifest read at the start.
     static GameObject StartToTown(GameServer.LocalGameServer server, System.Action beforeTown)
     {
-      EVVONEX.Hammer.Hammer.Session = null;
       var ux = EVVONEX.Hammer.Hammer.UX;
-      var root = new GameObject("Hammer");
-      root.AddComponent<EVVONEX.Hammer.Hammer>().ServerUrl = server.Url;
+      var root = TestGame.StartOn(server.Url);
       TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.UX != ux && dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null && AssetManager.Manifest != null);
       beforeTown();
       Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
