@@ -13,20 +13,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class FriendStartTests
   {
-    // Guild -> Create: the gold pack bought from the mini shop, Create pays and opens the new guild, named.
-    static void CreateGuild()
-    {
-      Click("TownDialogAlt/GuildButton");
-      Click("GuildCreateOrSearchDialog/CreateButton");
-      Click("GuildCreateDialog/CreateButton");
-      Click("MiniShopDialog/MiniShopItem(Clone)");
-      Click("ShopConfirmationDialog/OkButton");
-      Shows("[color gold]150[/color]");
-      Click("GuildCreateDialog/CreateButton");
-      Type("GenericInputDialogWide/TextBox", "Knights");
-      Shows("GuildName (dfLabel) \"Knights\"");
-    }
-
     // Jobs 3, 4: the guild made, the create screens are gone: closing the guild returns to the town.
     [Fact]
     public void AMadeGuildClosesToTheTown()
@@ -34,7 +20,7 @@ namespace EVVONEX.Tests
       using (var server = new GameServer.LocalGameServer())
       {
         var a = Play(server);
-        CreateGuild();
+        CreateGuild("Knights");
         Click("GuildDialog/CloseButton");
         TestGame.RunFramesUntil(() => UIManager.Instance.GetTopDialog<GuildDialog>() == null);
         var top = UIManager.Instance.TopDialog;
@@ -72,18 +58,16 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var b = Play(server);
-        var bName = Name;
-        var bDevice = Quit(b);
-        var a = Play(server);
-        CreateGuild();
-        Click("GuildDialog/RosterButton");
-        Click("GuildDialog/InviteButton");
-        Type("GenericInputDialog/TextBox", bName);
-        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-        Quit(a);
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () =>
+        {
+          CreateGuild("Knights");
+          Click("GuildDialog/RosterButton");
+          Click("GuildDialog/InviteButton");
+        });
 
-        b = Play(server, bDevice);
+        var b = Play(server, bDevice);
         Click("TownDialogAlt/MailButton");
         Shows("Invite to Knights");
         Click("MailDialog/Mail_m1");
@@ -102,18 +86,11 @@ namespace EVVONEX.Tests
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        var b = Play(server);
-        var bName = Name;
-        var bDevice = Quit(b);
-        var a = Play(server);
-        var aName = Name;
-        Click("TownDialogAlt/FriendsButton");
-        Click("SocialDialog/InviteButton");
-        Type("GenericInputDialog/TextBox", bName);
-        Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-        Quit(a);
+        string aName, bName;
+        BFLocalAuthData aDevice, bDevice;
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () => { Click("TownDialogAlt/FriendsButton"); Click("SocialDialog/InviteButton"); });
 
-        b = Play(server, bDevice);
+        var b = Play(server, bDevice);
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + aName.Substring(5));
         Click("FriendItemDialog/InviteButton");

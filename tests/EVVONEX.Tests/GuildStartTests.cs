@@ -11,34 +11,6 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class GuildStartTests
   {
-    // Guild -> Create, short of gold: the mini shop's gold pack; bought, Create pays, makes the guild and opens it to be named.
-    static void CreateGuild(string name)
-    {
-      Click("TownDialogAlt/GuildButton");
-      Click("GuildCreateOrSearchDialog/CreateButton");
-      Click("GuildCreateDialog/CreateButton");
-      Click("MiniShopDialog/MiniShopItem(Clone)");
-      Click("ShopConfirmationDialog/OkButton");
-      Shows("CreateLabel (dfLabel) \"Create for [sprite gold] [color gold]150[/color]\"");
-      Click("GuildCreateDialog/CreateButton");
-      Type("GenericInputDialogWide/TextBox", name);
-      Shows("GuildName (dfLabel) \"" + name + "\"");
-    }
-
-    // Two new players on their devices: B plays and leaves; A plays, opens the invite box (open) and invites B by name.
-    static void Invite(GameServer.LocalGameServer server, out string aName, out BFLocalAuthData aDevice, out string bName, out BFLocalAuthData bDevice, System.Action open)
-    {
-      var b = Play(server);
-      bName = Name;
-      bDevice = Quit(b);
-      var a = Play(server);
-      aName = Name;
-      open();
-      Type("GenericInputDialog/TextBox", bName);
-      Shows("FlashyPopup (dfLabel) \"Invite sent\"");
-      aDevice = Quit(a);
-    }
-
     // Jobs 3, 4, 14: short of the cost, the mini shop sells gold for gems; with enough, the guild is created; an empty name is refused
     // and asked again; the named guild shows its bonus ability, whose info opens.
     [Fact]

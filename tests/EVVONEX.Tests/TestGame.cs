@@ -161,6 +161,34 @@ namespace EVVONEX.Tests
 
     internal static string Name => EVVONEX.Hammer.Hammer.Sim.Player.Name;
 
+    // Guild -> Create, short of gold: the mini shop's gold pack; bought, Create pays, makes the guild and opens it to be named.
+    internal static void CreateGuild(string name)
+    {
+      Click("TownDialogAlt/GuildButton");
+      Click("GuildCreateOrSearchDialog/CreateButton");
+      Click("GuildCreateDialog/CreateButton");
+      Click("MiniShopDialog/MiniShopItem(Clone)");
+      Click("ShopConfirmationDialog/OkButton");
+      Shows("CreateLabel (dfLabel) \"Create for [sprite gold] [color gold]150[/color]\"");
+      Click("GuildCreateDialog/CreateButton");
+      Type("GenericInputDialogWide/TextBox", name);
+      Shows("GuildName (dfLabel) \"" + name + "\"");
+    }
+
+    // Two new players on their devices: B plays and leaves; A plays, opens the invite box (open) and invites B by name.
+    internal static void Invite(GameServer.LocalGameServer server, out string aName, out BFLocalAuthData aDevice, out string bName, out BFLocalAuthData bDevice, System.Action open)
+    {
+      var b = Play(server);
+      bName = Name;
+      bDevice = Quit(b);
+      var a = Play(server);
+      aName = Name;
+      open();
+      Type("GenericInputDialog/TextBox", bName);
+      Shows("FlashyPopup (dfLabel) \"Invite sent\"");
+      aDevice = Quit(a);
+    }
+
     // Leaves nothing for the next test: every dialog popped, Hammer and any town gone (a town left would poll its server,
     // a sign-in left would go on against it), a frame run.
     internal static void End(GameObject root = null)
