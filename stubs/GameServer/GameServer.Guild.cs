@@ -40,9 +40,8 @@ namespace GameServer
         }
 
         /// <summary>The player's guild command: a guild_create command makes a guild led by the player (when in none).</summary>
-        void Command(Account me, string command)
+        void Command(Account me, NamedCommand named)
         {
-            var named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, command) as NamedCommand;
             if (named != null && named.Name == "guild_create" && GuildOf(me.Bfid) == null)
             {
                 var g = new GuildRecord { Gid = _nextGid++ };
@@ -52,9 +51,8 @@ namespace GameServer
         }
 
         /// <summary>A guild_create command of a player already in a guild, which the server refuses.</summary>
-        bool SecondGuild(Account me, string command)
+        bool SecondGuild(Account me, NamedCommand named)
         {
-            var named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, command) as NamedCommand;
             return named != null && named.Name == "guild_create" && GuildOf(me.Bfid) != null;
         }
 

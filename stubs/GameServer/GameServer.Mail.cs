@@ -87,11 +87,8 @@ namespace GameServer
         }
 
         /// <summary>A command the client ran: a processed mail message is read from then on.</summary>
-        void MailCommand(Account me, string command)
+        void MailCommand(Account me, NamedCommand named)
         {
-            NamedCommand named;
-            try { named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, command) as NamedCommand; }
-            catch (Exception) { return; } // a command this stand-in cannot read carries no mail
             var message = named != null && named.Name == "process_mail" ? named.Params.GetValueOrDefault("message") as MailMessage : null;
             var stored = message != null ? Inbox(me.Bfid).FirstOrDefault(m => (string)m["msgid"] == message.ID) : null;
             if (stored != null) stored["read"] = true;

@@ -65,11 +65,8 @@ namespace GameServer
         }
 
         /// <summary>A command the player's game ran: its costs paid on the player's game here; a name or a title kept.</summary>
-        void Played(Account me, string command)
+        void Played(Account me, NamedCommand named)
         {
-            NamedCommand named;
-            try { named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, command) as NamedCommand; }
-            catch (Exception) { return; } // a command this stand-in cannot read changes nothing
             var proto = named != null ? GameData.RPGSimCommands.GetValueOrDefault(named.Name) : null;
             if (proto == null) return;
             var game = GameOf(me);

@@ -8,6 +8,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.RPG;
 using MiniJSON;
 
 namespace GameServer
@@ -201,11 +203,13 @@ namespace GameServer
             switch (path)
             {
                 case "/game/command":
-                    MailCommand(me, form.GetValueOrDefault("command") ?? "");
-                    if (SecondGuild(me, form.GetValueOrDefault("command")))
+                    // Read once with the game's serializer (an unreadable command is a bad request); null when not a named command.
+                    var named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, form.GetValueOrDefault("command")) as NamedCommand;
+                    MailCommand(me, named);
+                    if (SecondGuild(me, named))
                         return Error("already_in_guild");
-                    Command(me, form.GetValueOrDefault("command"));
-                    Played(me, form.GetValueOrDefault("command"));
+                    Command(me, named);
+                    Played(me, named);
                     return null;
                 case "/game/client_exception":
                     return null;
