@@ -75,10 +75,7 @@ namespace EVVONEX.Example
                     Wait(words.Length > 2 && int.TryParse(words[2], out frames) ? frames : 1);
                     Console.WriteLine("(held)");
                     Console.Write(dfGUIManager.RenderText());
-                    if (held != null)
-                    {
-                        held.Release();
-                    }
+                    held.Release();
                     return true;
                 case "back":
                     Input.PressKey(KeyCode.Escape);
