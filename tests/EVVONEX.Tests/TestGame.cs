@@ -110,7 +110,6 @@ namespace EVVONEX.Tests
       BFAuth.DeleteCachedAuthData();
       if (device != null) BFAuth.SetCachedAuthData("bfguest", device);
       EVVONEX.Hammer.Hammer.Sim = null;
-      UIManager.Instance.HideAndUnloadTitleDialog();
       var root = StartOn(server.Url);
       RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim != null);
       Click("TitleDialog/TapToPlayLabel");
@@ -189,12 +188,13 @@ namespace EVVONEX.Tests
       aDevice = Quit(a);
     }
 
-    // Leaves nothing for the next test: every dialog popped, Hammer and any town gone (a town left would poll its server,
+    // Leaves nothing for the next test: every dialog popped, the title put away, Hammer and any town gone (a town left would poll its server,
     // a sign-in left would go on against it), a frame run.
     internal static void End(GameObject root = null)
     {
       while (UIManager.Instance.TopDialog != null) UIManager.Instance.PopDialog(UIManager.Instance.TopDialog);
       UIManager.Instance.HideConnectingPopUp();
+      UIManager.Instance.HideAndUnloadTitleDialog(); // a title left would answer the next game's tap for a game gone
       foreach (var town in UnityEngine.Object.FindObjectsOfType<TownDialogAlt>()) UnityEngine.Object.Destroy(town.gameObject);
       if (root != null) UnityEngine.Object.Destroy(root);
       if (EVVONEX.Hammer.Hammer.Instance != null) UnityEngine.Object.Destroy(EVVONEX.Hammer.Hammer.Instance.gameObject);
