@@ -39,6 +39,23 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 2, 0, 0 }, made);
     }
 
+    // Opened, the screen shows neither the costs and Combine button nor the larva's hint; Fire Evo chosen, its button says Combine.
+    [Fact]
+    public void TheCombinePanelsWaitForAChoice()
+    {
+      var root = StartPlaying();
+      OpenCombine();
+      var opened = dfGUIManager.RenderText();
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
+      var chosen = dfGUIManager.RenderText();
+      TestGame.End(root);
+
+      Assert.DoesNotContain("CombineActionButton", opened);
+      Assert.DoesNotContain("Larvae are not combined", opened);
+      Assert.Contains("CombineActionButton (dfButton)", chosen);
+      Assert.Contains("Label (dfLabel) \"Combine\"", chosen);
+    }
+
     // The chosen evo's model stands at the background scene's anchor.
     [Fact]
     public void TheChosenEvosModelStandsAtTheAnchor()

@@ -110,7 +110,7 @@ namespace EVVONEX.Tests
       var held = new[] { evos.ScriptGetAs("fire_evo", 0), evos.ScriptGetAs("fire_larva", 0) };
       TestGame.End(root);
 
-      Assert.Contains("EvoCostItem(Clone) (dfPanel)\n        Icon (dfTextureSprite) [fire_larva]\n        Label (dfLabel) \"6/3\"", before);
+      Assert.Contains("EvoCostItem(Clone) (dfPanel)\n          Icon (dfTextureSprite) [fire_larva]\n          Label (dfLabel) \"6/3\"", before);
       Assert.Contains("ResourceCost(Clone) (dfLabel) \"[sprite gold] [color gold]50[/color]\"", before);
       Assert.Contains("NameLabel (dfLabel) \"Knight\"", before);
       Assert.Equal(new[] { 1, 3 }, counts);
