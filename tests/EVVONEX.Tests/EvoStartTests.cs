@@ -56,6 +56,28 @@ namespace EVVONEX.Tests
       Assert.Contains("Label (dfLabel) \"Combine\"", chosen);
     }
 
+    // Craft -> Celestials: the celestial evo, the heroes it ascends into and its costs (a Water Evo, gold); Combine makes one.
+    [Fact]
+    public void TheCelestialsTabCombinesTheCelestialEvo()
+    {
+      var root = StartPlaying();
+      Tap("TownDialogAlt/CraftButton");
+      Tap("CraftingDialog/ItemsPanel/Celestials", 5);
+      var dialog = UIManager.Instance.GetTopDialog<CombineEvoDialog>();
+      Tap("CombineEvoDialog/EvosScrollPanel/Celestial_Evo");
+      var heroes = dialog.EvoHeroeScrollPanel.GetComponentsInChildren<RPGCharacterInfoCard>().Select(c => c.NameLabel.Text).ToList();
+      var costs = new[] { dialog.EvoCostScrollPanel.GetComponentsInChildren<CostItem>().Single().Label.Text, dialog.ResourcesCostPanel.GetComponentsInChildren<dfLabel>().Single().Text };
+      Tap("CombineEvoDialog/CombineActionButton");
+      var cards = dialog.EvosScrollPanel.GetComponentsInChildren<RPGCharacterInfoCard>().Select(c => c.NameLabel.Text + " " + c.LevelLabel.Text).ToList();
+      var made = new[] { Held("Celestial_Evo"), Held("water_evo") };
+      TestGame.End(root);
+
+      Assert.Equal(new[] { "Knight", "Mage" }, heroes);
+      Assert.Equal(new[] { "1/1", "[sprite gold] [color gold]50[/color]" }, costs);
+      Assert.Equal(new[] { "Celestial Evo 1" }, cards);
+      Assert.Equal(new[] { 1, 0 }, made);
+    }
+
     // The chosen evo's model stands at the background scene's anchor.
     [Fact]
     public void TheChosenEvosModelStandsAtTheAnchor()

@@ -46,7 +46,9 @@ namespace EVVONEX.Tools
                 { "fire_larva", new ProtoCharacter { Name = "fire_larva", UX = Evo("fire_larva", "Fire Larva"), Params = Element("fire") } },
                 { "fire_evo", new ProtoCharacter { Name = "fire_evo", UX = Evo("fire_evo", "Fire Evo"), Params = Element("fire") } },
                 { "water_evo", new ProtoCharacter { Name = "water_evo", UX = Evo("water_evo", "Water Evo"), Params = Element("water") } },
-                { "water_larva", new ProtoCharacter { Name = "water_larva", UX = Evo("water_larva", "Water Larva"), Params = Element("water") } } };
+                { "water_larva", new ProtoCharacter { Name = "water_larva", UX = Evo("water_larva", "Water Larva"), Params = Element("water") } },
+                // The celestial evo (the combine screen's Celestials: a name holding "Celestial"), which the heroes' epic stages cost.
+                { "Celestial_Evo", new ProtoCharacter { Name = "Celestial_Evo", UX = Evo("Celestial_Evo", "Celestial Evo"), Tags = new TagCollection { "evolve_material", "celestial_material" } } } };
 
             // The heroes, each with its power (the skin's first active ability) and its rune slots.
             ProtoRPGCharacter Hero(int id_, string name_, string friendlyName_, string power_, string powerText_, string evo_, params RuneSlot[] slots_)
@@ -60,6 +62,7 @@ namespace EVVONEX.Tools
                     PromotionStages = new List<ProtoPromotionStage> { new ProtoPromotionStage {
                         Skins = new Dictionary<string, ProtoCharacter> { { "base", skin } },
                         RecipeCosts = new List<Cost> { Cost("player.evos." + evo_, 1L) } } },
+                    EpicStages = new List<ProtoPromotionStage> { new ProtoPromotionStage { RecipeCosts = new List<Cost> { Cost("player.evos.Celestial_Evo", 1L) } } }, // it ascends with the celestial
                     Params = Element(evo_.Substring(0, evo_.IndexOf('_'))),
                     Values = Values(new ProtoBoolValue { Name = "summoned", Value = L(true) }, new ProtoIntValue { Name = "tier_points", Value = L(id_ == 2000 ? 60L : 25L) }),
                     Create = new ProtoEffect { Effects = new List<Effect> { new RuneEffect { Op = "slots" } } } };
@@ -99,7 +102,8 @@ namespace EVVONEX.Tools
                     new ProtoIntValue { Name = "fire_evo", Value = L(0L), Icon = "fire_evo" },
                     new ProtoIntValue { Name = "fire_larva", Value = L(6L), Icon = "fire_larva" },
                     new ProtoIntValue { Name = "water_evo", Value = L(1L), Icon = "water_evo" },
-                    new ProtoIntValue { Name = "water_larva", Value = L(3L), Icon = "water_larva" }).Values } })
+                    new ProtoIntValue { Name = "water_larva", Value = L(3L), Icon = "water_larva" },
+                    new ProtoIntValue { Name = "Celestial_Evo", Value = L(0L), Icon = "Celestial_Evo" }).Values } })
                 player.Values.Values[value.Name] = value;
 
             // The rune commands the hero card runs, and the evos' combine commands, each named after the evo it makes.
@@ -115,7 +119,9 @@ namespace EVVONEX.Tools
                 Command("fire_evo", new List<Cost> { Cost("player.evos.fire_larva", 3L, "Not enough Fire Larvae."), Cost("player.gold", 50L, "Not enough gold.") },
                     new AddEffect { Value = P("player.evos.fire_evo"), Amount = L(1L) }),
                 Command("water_evo", new List<Cost> { Cost("player.evos.water_larva", 3L, "Not enough Water Larvae."), Cost("player.gold", 50L, "Not enough gold.") },
-                    new AddEffect { Value = P("player.evos.water_evo"), Amount = L(1L) }) })
+                    new AddEffect { Value = P("player.evos.water_evo"), Amount = L(1L) }),
+                Command("Celestial_Evo", new List<Cost> { Cost("player.evos.water_evo", 1L, "Not enough Water Evos."), Cost("player.gold", 50L, "Not enough gold.") },
+                    new AddEffect { Value = P("player.evos.Celestial_Evo"), Amount = L(1L) }) })
                 data.RPGSimCommands[command.Name] = command;
             data.Strings["ratio"] = new LocalizedString("{0}/{1}"); // a cost's card: held/needed
             // Held, the combine button combines again and again.
