@@ -39,6 +39,45 @@ namespace EVVONEX.Tests
       Assert.Equal(new[] { 2, 0, 0 }, made);
     }
 
+    // Opened, the screen shows neither the costs and Combine button nor the larva's hint; Fire Evo chosen, its button says Combine.
+    [Fact]
+    public void TheCombinePanelsWaitForAChoice()
+    {
+      var root = StartPlaying();
+      OpenCombine();
+      var opened = dfGUIManager.RenderText();
+      Tap("CombineEvoDialog/EvosScrollPanel/fire_evo");
+      var chosen = dfGUIManager.RenderText();
+      TestGame.End(root);
+
+      Assert.DoesNotContain("CombineActionButton", opened);
+      Assert.DoesNotContain("Larvae are not combined", opened);
+      Assert.Contains("CombineActionButton (dfButton)", chosen);
+      Assert.Contains("Label (dfLabel) \"Combine\"", chosen);
+    }
+
+    // Craft -> Celestials: the celestial evo, the heroes it ascends into and its costs (a Water Evo, gold); Combine makes one.
+    [Fact]
+    public void TheCelestialsTabCombinesTheCelestialEvo()
+    {
+      var root = StartPlaying();
+      Tap("TownDialogAlt/CraftButton");
+      Tap("CraftingDialog/ItemsPanel/Celestials", 5);
+      var dialog = UIManager.Instance.GetTopDialog<CombineEvoDialog>();
+      Tap("CombineEvoDialog/EvosScrollPanel/Celestial_Evo");
+      var heroes = dialog.EvoHeroeScrollPanel.GetComponentsInChildren<RPGCharacterInfoCard>().Select(c => c.NameLabel.Text).ToList();
+      var costs = new[] { dialog.EvoCostScrollPanel.GetComponentsInChildren<CostItem>().Single().Label.Text, dialog.ResourcesCostPanel.GetComponentsInChildren<dfLabel>().Single().Text };
+      Tap("CombineEvoDialog/CombineActionButton");
+      var cards = dialog.EvosScrollPanel.GetComponentsInChildren<RPGCharacterInfoCard>().Select(c => c.NameLabel.Text + " " + c.LevelLabel.Text).ToList();
+      var made = new[] { Held("Celestial_Evo"), Held("water_evo") };
+      TestGame.End(root);
+
+      Assert.Equal(new[] { "Knight", "Mage" }, heroes);
+      Assert.Equal(new[] { "1/1", "[sprite gold] [color gold]50[/color]" }, costs);
+      Assert.Equal(new[] { "Celestial Evo 1" }, cards);
+      Assert.Equal(new[] { 1, 0 }, made);
+    }
+
     // The chosen evo's model stands at the background scene's anchor.
     [Fact]
     public void TheChosenEvosModelStandsAtTheAnchor()
