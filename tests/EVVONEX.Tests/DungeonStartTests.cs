@@ -198,6 +198,26 @@ namespace EVVONEX.Tests
       Assert.False(open);
     }
 
+    // Issue 26 item 1 (job 25): back during the forest run is taken by its HUD: the run stays on screen, the next room's
+    // fighter gets its status bar in it, and the end shows its reward.
+    [Fact]
+    public void BackDuringARunLeavesTheRunOnScreen()
+    {
+      var root = StartTown();
+      TestGame.Click("TownDialogAlt/PVEButton");
+      TestGame.Click("WorldMapDialog/ItemsPanel/forest");
+      TestGame.Shows("NameLabel (dfLabel) \"Knight\"");
+      Input.PressKey(KeyCode.Escape);
+      PlayerLoop.RunFrame();
+      var hud = dfGUIManager.Find("DungeonHUD") != null;
+      TestGame.Shows("NameLabel (dfLabel) \"Orc\"");
+      var end = TestGame.Shows("TitleLabel (dfLabel) \"Victory!\"");
+      End(root);
+
+      Assert.True(hud);
+      Assert.DoesNotContain("DungeonHUD", end);
+    }
+
     // The dungeons that drop an evo (the player's get_evo_drop_dungeons, which the evos screen lists) come from each loot
     // table's potential: the forest, whose table can drop the larva (at 100%), for the larva; none for the water evo.
     [Fact]
