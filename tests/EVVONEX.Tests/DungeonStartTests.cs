@@ -218,6 +218,41 @@ namespace EVVONEX.Tests
       Assert.DoesNotContain("DungeonHUD", end);
     }
 
+    // My Dungeon -> Raid: the opponents' banners, shown.
+    static string Opponents()
+    {
+      TestGame.Click("TownDialogAlt/MyDungeonButton");
+      TestGame.Click("RPGDungeonRoomView/RaidButton");
+      return TestGame.Shows("OpponentName (dfLabel) \"Brute\"");
+    }
+
+    // Issue 26 item 4 (job 10): the three raid tickets spent on raids, Scout -> Attack is refused and says why in a
+    // message box, as a command button's short cost does; no fight starts.
+    [Fact]
+    public void AnAttackWithoutARaidTicketSaysWhy()
+    {
+      var root = StartTown();
+      Opponents();
+      for (var raid = 0; raid < 4; raid++)
+      {
+        TestGame.Click("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)/ScoutButton");
+        TestGame.Click("ScoutPvPDungeonDialog/ItemsPanel/AttackButton");
+        if (raid == 3) break;
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog") != null);
+        TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog")?.DoClick() == null); // a tap a frame, until the last one closes the results
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Tasks.Count == 0);
+      }
+      TestGame.Shows("You cannot afford this.");
+      var why = ((dfLabel)dfGUIManager.Find("MessageBox/MessageLabel")).Text;
+      var tickets = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("raid_tickets");
+      var fight = EVVONEX.Hammer.Hammer.UX.DungeonSim;
+      End(root);
+
+      Assert.EndsWith("You cannot afford this.", why);
+      Assert.Equal(0L, tickets);
+      Assert.Null(fight);
+    }
+
     // The dungeons that drop an evo (the player's get_evo_drop_dungeons, which the evos screen lists) come from each loot
     // table's potential: the forest, whose table can drop the larva (at 100%), for the larva; none for the water evo.
     [Fact]

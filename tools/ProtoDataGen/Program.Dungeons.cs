@@ -155,7 +155,7 @@ namespace EVVONEX.Tools
             }
 
             // PvP: from My Dungeon's Raid button, the opponents (two sets, swapped by a refresh) to scout; a raid costs a
-            // ticket and runs the arena against the opponent's defenders; a win pays its gold and trophies and shows the results,
+            // ticket (without one, the refusal says why) and runs the arena against the opponent's defenders; a win pays its gold and trophies and shows the results,
             // a rank-up (Silver at 10 trophies) with its reward. Out of tickets, a refill costs gold.
             static void Pvp(RPGData data, ProtoPlayer player, ProtoCharacter guard_, ProtoCharacter hero_, ProtoCharacter orc_, ProtoCharacter wolf_, ProtoCharacter goblin_)
             {
@@ -238,7 +238,9 @@ namespace EVVONEX.Tools
                             Callbacks = new Dictionary<string, ProtoEffect> { { "select", new ProtoEffect { Effects = new List<Effect> {
                                 new SimCommandEffect { Name = L("pvp_attack"), Effects = new List<Effect> { new StartDungeonEffect { Dungeon = L(arena), Params = new Dictionary<string, Expression> {
                                     { "defenders", P("opponent.rooms.0.defenders") }, { "gold", P("player.pvp_season.rewards.attack_gold") },
-                                    { "trophies", F("player.pvp_season.get_attack_trophies", F("player.pvp_season.opponents.index_of", P("opponent"))) } } } } } } } } } } } } } } };
+                                    { "trophies", F("player.pvp_season.get_attack_trophies", F("player.pvp_season.opponents.index_of", P("opponent"))) } } } },
+                                    // Refused (no ticket): its reason in a message box, as a command button's short cost shows it.
+                                    OnError = new ProtoEffect { Effects = new List<Effect> { new MessageBoxEffect { Title = L(""), Message = P("error_message") } } } } } } } } } } } } } };
 
                 foreach (var text in new Dictionary<string, string> {
                     { "attack", "Attack" }, { "refresh", "Refresh" }, { "pvp_free_refresh", "Free" }, { "cost_reset", "Resets in {0}" },
