@@ -253,6 +253,19 @@ namespace EVVONEX.Tests
       Assert.Null(fight);
     }
 
+    // Issue 26 item 5 (job 10): each opponent's banner names its best defender (ChoosePvPDungeon's DefenderPrefab, a
+    // CharacterIconBox: portrait and name).
+    [Fact]
+    public void EachOpponentsBannerNamesItsBestDefender()
+    {
+      var root = StartTown();
+      Opponents();
+      var names = new[] { 1, 2 }.Select(n => ((dfLabel)dfGUIManager.Find("ChoosePvPDungeon/OpponentPanel/OpponentBanner(Clone)[" + n + "]/DefenderAnchor/CharacterIconBox(Clone)/NameLabel"))?.Text).ToList();
+      End(root);
+
+      Assert.Equal(new[] { "Rival Guard", "Orc" }, names);
+    }
+
     // The dungeons that drop an evo (the player's get_evo_drop_dungeons, which the evos screen lists) come from each loot
     // table's potential: the forest, whose table can drop the larva (at 100%), for the larva; none for the water evo.
     [Fact]
