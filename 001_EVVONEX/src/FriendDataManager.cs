@@ -52,6 +52,16 @@ public abstract class FriendDataManager
         return entry.Data;
     }
 
+    /// <summary>
+    /// The profile fetched anew (its player's profile has changed): the cached copy is dropped, and the profile asked for once
+    /// the UX work queued before it is done, so after the command that changed it has gone to the server.
+    /// </summary>
+    public void RefetchExtendedProfileData(long bfid_, Action<ExternalProfileData> successAction_)
+    {
+        _cachedProfileData.Remove(bfid_);
+        EVVONEX.Hammer.Hammer.UX.Manager.QueueAction(() => GetExtendedProfileData(bfid_, successAction_, null));
+    }
+
     static DateTime Now
     {
         get { return EVVONEX.Hammer.Hammer.Session != null ? EVVONEX.Hammer.Hammer.Session.Now() : DateTime.UtcNow; }

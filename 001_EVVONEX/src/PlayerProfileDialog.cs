@@ -527,13 +527,13 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
         _refreshPending = false;
 
         // The fetched data replaces ProfileData, so the BFID used for later refreshes comes from
-        // the latest fetched copy.
+        // the latest fetched copy. The profile has changed, so it is fetched anew, not the cached copy.
         var id = _state.ProfileData.BFID;
-        FriendDataManager.Instance.GetExtendedProfileData(id, (fetchedProfileData) =>
+        FriendDataManager.Instance.RefetchExtendedProfileData(id, (fetchedProfileData) =>
         {
             _state.ProfileData = fetchedProfileData;
             InfoPage.SetData(_state.ProfileData, _state.FriendData, _state.GuildData);
-        }, null);
+        });
     }
 
     /// <summary>
@@ -543,6 +543,7 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
     {
         private readonly Player _localPlayer;
         private Action<ProfileData> _onResolved;
+        private bool _fetched;
         private Action _onError;
 
         public LocalProfileResolver(Player localPlayer_)
@@ -578,6 +579,13 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
             // The immediate variant returns whatever is cached now and can be null; the dialog
             // later refreshes through OnLocalProfileChanged when the profile changes.
             ExternalProfileData externalData_ = FriendDataManager.Instance.GetExtendedProfileDataImmediate(_localPlayer.BFID);
+            // None cached while the profile is fetched anew (it has changed): resolved once it has arrived.
+            if (externalData_ == null && !_fetched)
+            {
+                _fetched = true;
+                FriendDataManager.Instance.GetExtendedProfileData(_localPlayer.BFID, data_ => OnFriendDataResolved(socialData_), error_ => OnFriendDataResolved(socialData_));
+                return;
+            }
 
             _onResolved.Invoke(new ProfileData
             {

@@ -56,7 +56,7 @@ namespace GameServer
             return named != null && named.Name == "guild_create" && GuildOf(me.Bfid) != null;
         }
 
-        /// <summary>The extended profile of an account: its social entry (with its guild), and its game's xp, heroes, powers, campaign and defenders.</summary>
+        /// <summary>The extended profile of an account: its social entry (with its guild), and its game's xp, heroes, powers, campaign, defenders and achievements.</summary>
         Dictionary<string, object> Profile(Account a)
         {
             var profile = Entry(a);

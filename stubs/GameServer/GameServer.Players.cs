@@ -1,8 +1,9 @@
 // Stand-in for the game server's record of each player's game (not rebuilt): a game per account, made as the player's own
 // game is made (RPGSim.Create on the game's data, its global functions given to it), on which each command the player's
 // game sends pays its costs with the game's own code (gold, trophies, crowns...; its effects, the screens it opens, stay
-// on the player's side); change_name keeps the name and set_active_title the title. From these games it serves the social
-// entries and profiles (rank, xp, trophies, roster power, heroes, campaign, defenders, title), the leaderboards (the
+// on the player's side), and each anonymous action it sends runs there (its toasters left out of the data here);
+// change_name keeps the name and set_active_title the title. From these games it serves the social entries and profiles
+// (rank, xp, trophies, roster power, heroes, campaign, defenders, title, achievements done with their dates and points), the leaderboards (the
 // players ranked by the value a board names, "/game/leaderboard"), the crown scoreboard of a guild
 // ("/game/event-group-leaderboard/players") and, when a guild cup's event (Schedule.json, "cup") has ended, the cup:
 // the guilds ranked by their members' crowns, each member mailed its guild's place and the data's loot for it.
@@ -14,6 +15,7 @@ using EVVONEX.Core.BFScript;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.ProtoData;
 using EVVONEX.PELMEVEL.RPG;
+using EVVONEX.PELMEVEL.RPG.Effects;
 using EVVONEX.PELMEVEL.Sim;
 using MiniJSON;
 
@@ -34,8 +36,8 @@ namespace GameServer
 
         /// <summary>
         /// The game's data, read as the client reads it, in a copy of the stand-in's own: a server presents nothing, so its
-        /// player's ChildAdded (the toaster of a hero gained, on the player's screen) is left out, and the client's data, in
-        /// the same process when the example or a test starts the stand-in, stays untouched.
+        /// player's ChildAdded (the toaster of a hero gained, on the player's screen) and its actions' toasters are left out,
+        /// and the client's data, in the same process when the example or a test starts the stand-in, stays untouched.
         /// </summary>
         static RPGData GameData
         {
@@ -44,6 +46,8 @@ namespace GameServer
                 if (_gameData != null) return _gameData;
                 var data = BFDeserializer.Deserialize<RPGData>(SerializableTypes.Instance, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "ProtoData.bytes")));
                 foreach (var player in data.ProtoSimObjects.Values.OfType<ProtoPlayer>()) player.ChildAdded = null;
+                foreach (var action in data.ProtoSimObjects.Values.OfType<ProtoAction>().Concat(data.AnonymousSimActions?.Values ?? Enumerable.Empty<ProtoCommand>()))
+                    action.Effects?.RemoveAll(e => e is TokenToasterEffect);
                 if (RPGData.LoadedData == null) RPGData.LoadedData = data; // run alone
                 return _gameData = data;
             }
@@ -76,6 +80,14 @@ namespace GameServer
                 me.Name = (string)named.Params["name"];
             if (named.Name == "set_active_title")
                 game.TitleId = Convert.ToInt32(named.Params.GetValueOrDefault("title_proto_id") ?? 0);
+        }
+
+        /// <summary>An anonymous action the player's game ran: run on the player's game here, at its time.</summary>
+        void Acted(Account me, AnonymousActionCommand action)
+        {
+            if (action == null) return;
+            try { GameOf(me).Sim.ProcessCommand(action); }
+            catch (Exception) { } // an action the game here cannot run is the player's game's to check
         }
 
         static int Int(SimObject o, string value)
@@ -123,6 +135,12 @@ namespace GameServer
             var campaign = (GameData.Dungeons ?? new Dictionary<string, ProtoDungeon>()).Values.Count(d => !d.Hidden.EvaluateAs<bool>(game.Sim.Context, true));
             profile["campaign_info"] = new Dictionary<string, object> { { "completed_normal", (long)Math.Min(campaign, Int(player, "dungeons_cleared")) }, { "max_normal", (long)campaign } };
             profile["my_dungeon_defenders"] = Characters(player, "defenders").Select(Character).ToList();
+            // Each achievement done (as its card reads it), by its ProtoID, with its date as the client reads it (DateTime.ToBinary).
+            profile["achievements"] = GameData.ProtoSimObjects.Values.OfType<ProtoAchievement>()
+                .Where(ach => ach.Values.ScriptInvoke<float>("progress_percentage", game.Sim.Context, ach) >= 1f)
+                .ToDictionary(ach => ach.ProtoID.ToString(), ach => (object)new Dictionary<string, object> {
+                    { "satisfied_date", ach.Values.ScriptInvoke<DateTime>("satisfied_date", game.Sim.Context, ach).ToBinary() } });
+            profile["achievement_points"] = (long)Int(player, "achievement_points");
         }
 
         /// <summary>The players ranked by the value the board names, highest first.</summary>

@@ -203,13 +203,15 @@ namespace GameServer
             switch (path)
             {
                 case "/game/command":
-                    // Read once with the game's serializer (an unreadable command is a bad request); null when not a named command.
-                    var named = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, form.GetValueOrDefault("command")) as NamedCommand;
+                    // Read once with the game's serializer (an unreadable command is a bad request); named null when not a named command.
+                    var command = BFDeserializer.Base64DecodeAndDeserialize<object>(SerializableTypes.Instance, form.GetValueOrDefault("command"));
+                    var named = command as NamedCommand;
                     MailCommand(me, named);
                     if (SecondGuild(me, named))
                         return Error("already_in_guild");
                     Command(me, named);
                     Played(me, named);
+                    Acted(me, command as AnonymousActionCommand);
                     return null;
                 case "/game/client_exception":
                     return null;

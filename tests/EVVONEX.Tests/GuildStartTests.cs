@@ -100,8 +100,9 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Jobs 6, 15: A invites B by name from the friends screen; B finds A among those who invited them, accepts on A's card; each opens
-    // the other's profile from the friends list.
+    // Jobs 6, 15, 18, 29: A, who claimed the Guild Hall's gift (Town visitor), invites B by name from the friends screen; B reads the
+    // invite in Mail, finds A among those who invited them, accepts on A's card; each opens the other's profile from the friends list
+    // (A's shows Town visitor done that day and its points); A reads the acceptance in Mail.
     [Fact]
     public void FriendsInviteAcceptAndOpenEachOthersProfile()
     {
@@ -109,9 +110,20 @@ namespace EVVONEX.Tests
       {
         string aName, bName;
         BFLocalAuthData aDevice, bDevice;
-        Invite(server, out aName, out aDevice, out bName, out bDevice, () => { Click("TownDialogAlt/FriendsButton"); Click("SocialDialog/InviteButton"); });
+        Invite(server, out aName, out aDevice, out bName, out bDevice, () =>
+        {
+          Click("TownDialogAlt/GuideButton");
+          Click("TutorialPopUp/Button");
+          Type("GenericInputDialogWide/TextBox", Name);
+          Click("guild_hall_welcome/OkButton");
+          Click("TownDialogAlt/FriendsButton");
+          Click("SocialDialog/InviteButton");
+        });
 
         var b = Play(server, bDevice);
+        Click("TownDialogAlt/MailButton");
+        var invite = Shows("\"" + aName + ": Friend invite - ");
+        Click("MailDialog/CloseButton");
         Click("TownDialogAlt/FriendsButton");
         Shows("\"" + aName + "\"");
         Click("SocialDialog/Friend" + aName.Substring(5));
@@ -129,8 +141,17 @@ namespace EVVONEX.Tests
         Click("TownDialogAlt/FriendsButton");
         Click("SocialDialog/Friend" + bName.Substring(5));
         var bProfile = Shows("  NameLabel (dfLabel) \"" + bName + "\"");
+        Click("PlayerProfileDialog/CloseButton");
+        Click("SocialDialog/CloseButton");
+        Click("TownDialogAlt/MailButton");
+        var accepted = Shows("\"" + bName + ": Friend invite accepted - ");
         Quit(a);
 
+        Assert.Contains("\"" + aName + ": Friend invite - " + aName + " would like to be your friend.\"", invite);
+        Assert.Contains("\"" + bName + ": Friend invite accepted - " + bName + " is now your friend.\"", accepted);
+        Assert.Contains("Title (dfLabel) \"Town visitor\"", aProfile);
+        Assert.Contains("ProgressLabel (dfLabel) \"Completed on " + System.DateTime.UtcNow.ToShortDateString() + "\"", aProfile);
+        Assert.Contains("AchievementPointsLabel (dfLabel) \"10\"", aProfile);
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", card);
         Assert.Contains("NameLabel (dfLabel) \"" + aName + "\"", aProfile.Substring(aProfile.IndexOf("PlayerProfileDialog")));
         Assert.Contains("PlayerProfileDialog", aProfile);
@@ -306,7 +327,8 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 17 item 10 (job 17): the name given in the guide's name input is kept by the stand-in; the own profile shows it.
+    // Issue 17 item 10, issue 25 items 1, 2 (jobs 6, 17, 18): the name given in the guide's name input and the achievement the Guild
+    // Hall's gift unlocks are kept by the stand-in; the own profile shows both at once (the achievement done that day, its points).
     [Fact]
     public void TheNameGivenIsTheProfilesName()
     {
@@ -317,13 +339,13 @@ namespace EVVONEX.Tests
         Click("TutorialPopUp/Button");
         Type("GenericInputDialogWide/TextBox", "Bartholomew");
         Click("guild_hall_welcome/OkButton");
-        var device = Quit(a);
-        a = Play(server, device);
         Click("TownDialogAlt/PlayerPanel");
-        var profile = Shows("PlayerProfileDialog");
+        var profile = Shows("AchievementPointsLabel (dfLabel) \"10\"");
         Quit(a);
 
         Assert.Contains("NameLabel (dfLabel) \"Bartholomew\"", profile);
+        Assert.Contains("Title (dfLabel) \"Town visitor\"", profile);
+        Assert.Contains("YourProgressLabel (dfLabel) \"You completed it on " + System.DateTime.UtcNow.ToShortDateString() + "\"", profile);
       }
     }
   }

@@ -189,7 +189,7 @@ namespace EVVONEX.Tests
     }
 
     // Achievements: claiming the Guild Hall's welcome gift unlocks "Town visitor" (its points and toaster); a card of the
-    // profile's awards opens the list of the data's achievements.
+    // profile's awards (Town visitor's) opens the list of the data's achievements, that one marked and dated.
     [Fact]
     public void AnActionUnlocksAnAchievementThatTheProfileLists()
     {
@@ -210,7 +210,7 @@ namespace EVVONEX.Tests
         TestGame.End(root);
 
         Assert.Equal(10L, points);
-        Assert.Contains("Achievement4200 (dfButton) \"Town visitor\"", list);
+        Assert.Contains("Achievement4200 (dfButton) \"> Town visitor " + System.DateTime.UtcNow.ToShortDateString() + "\"", list); // its card's, done that day
       }
     }
 

@@ -113,12 +113,13 @@ namespace EVVONEX.Tools
             // Founding a guild unlocks the Founder title; choosing a title (or none) makes it the active one.
             data.RPGSimCommands["guild_create"].Effects = new List<Effect> { new AddEffect { Value = P("player.unlocked_titles"), Amount = L(founder) } };
             player.Values.Values["total_friend_capacity"] = new ProtoIntValue { Name = "total_friend_capacity", Value = new LiteralExpression(50L) };
-            // The profile: bumped when it changes; every achievement of the data listed; no title active at first; choosing one is kept by the server.
+            // The profile: bumped when it changes (a name, an achievement, a title); every achievement of the data listed; no title active at first; choosing one is kept by the server.
             player.Values.Values["profile"] = new ProtoIntValue { Name = "profile", Value = new LiteralExpression(0L) };
             player.Values.Values["active_title"] = new ProtoVarValue { Name = "active_title", Value = new LiteralExpression(null) };
             data.GlobalFunctions.Values["get_all_achievements"] = new ProtoFunc { Name = "get_all_achievements", Exp = new MapExpression(System.Linq.Enumerable.ToDictionary(System.Linq.Enumerable.OfType<ProtoAchievement>(data.ProtoSimObjects.Values), a => L(a.ProtoID), a => F("proto.get_by_id", L(a.ProtoID)))) }; // every achievement of the data, by ProtoID
             data.RPGSimCommands["set_active_title"] = new ProtoCommand { Name = "set_active_title", Effects = new List<Effect> { new AddEffect { Value = P("player.active_title"),
-                Amount = F("if", F("equal_to", P("title_proto_id"), L(null)), L(null), F("proto.get_by_id", P("title_proto_id"))) } } };
+                Amount = F("if", F("equal_to", P("title_proto_id"), L(null)), L(null), F("proto.get_by_id", P("title_proto_id"))) },
+                new AddEffect { Value = P("player.profile"), Amount = new LiteralExpression(1L) } } }; // the player's profile changes
             // The profile's Currencies tab: the player's currencies.
             player.Values.Values["inventory_currency"] = new ProtoFunc { Name = "inventory_currency", Exp = new ArrayExpression(P("player.gold"), P("player.gems"), P("player.crowns")) };
             player.Values.Values["chat_enabled"] = new ProtoBoolValue { Name = "chat_enabled", Value = new LiteralExpression(true) };
@@ -162,6 +163,12 @@ namespace EVVONEX.Tools
                 { "profile_other_boss_points_tooltip_desc", "{0} has {1} boss points; you have {2}." }, { "profile_empty_achievement_icon", "No award yet" },
                 { "profile_champion_tooltip", "Your champion" }, { "profile_champion_tooltip_desc", "The hero your friends see." }, { "profile_champion_click_no_name", "Choose your name first" },
                 { "profile_champion_other_tooltip", "{0}'s champion" }, { "profile_champion_other_tooltip_desc", "The hero this player shares." },
+                { "achievement_completed_date", "Completed on {0}" }, { "achievement_completed", "Completed" },
+                { "achievement_your_completed_date", "You completed it on {0}" }, { "achievement_your_completed", "You completed it" },
+                { "friend_invite_mail_subject", "Friend invite" }, { "friend_invite_mail_body", "{0} would like to be your friend." },
+                { "friend_accepted_mail_subject", "Friend invite accepted" }, { "friend_accepted_mail_body", "{0} is now your friend." },
+                { "guild_default_name", "Guild {0}" }, { "generic_error_friends", "The friend request failed. Try again later." },
+                { "generic_error_mail", "The mail could not be sent. Try again later." },
                 { "achievement_incomplete", "Not completed" }, { "achievement_your_completed_title", "Completed" }, { "achievement_your_progress_title", "Your progress" }, { "achievements_points", "{0} points" },
                 { "my_dungeon_locked", "Dungeon locked" }, { "my_dungeon_locked_desc", "This player's dungeon is locked." }, { "my_dungeon_not_visited_desc", "This player has no dungeon yet." },
                 { "tournament_player_invalid_title", "Player" }, { "tournament_player_invalid_desc", "This player can't be shown." },

@@ -60,11 +60,14 @@ namespace EVVONEX.Tools
             // A hero the player gains (a hero child added) shows its token.
             player.ChildAdded = new ProtoEffect { Effects = new List<Effect> { new IfEffect { Branches = new List<IfEffect.Branch> { new IfEffect.Branch {
                 Test = F("equal_to", P("child.class_name"), L("RPGCharacter")), Effects = new List<Effect> { new TokenToasterEffect { Character = P("child") } } } } } } };
-            // An achievement is unlocked by the action 5200 (its param achievement): its points are the player's, and its toaster shows.
+            // An achievement is unlocked by the action 5200 (its param achievement): its points are the player's, its date is kept
+            // (by its name, in achievement_dates), the player's profile changes, and its toaster shows.
             player.Values.Values["achievement_points"] = new ProtoIntValue { Name = "achievement_points", Value = L(0L) };
+            player.Values.Values["achievement_dates"] = new ProtoVarValue { Name = "achievement_dates", Value = L(null) };
             data.ProtoSimObjects[5200] = new ProtoAction { Name = "unlock_achievement", ProtoID = 5200,
                 Costs = new List<Cost> { new Cost { Resource = P("player.achievement_points"), Amount = F("neg", P("points")) } },
-                Effects = new List<Effect> { new TokenToasterEffect { Control = L("achievement_toaster") } } };
+                Effects = new List<Effect> { new AddEffect { Value = P("player.achievement_dates"), Amount = new MapExpression(new Dictionary<Expression, Expression> { { P("achievement.name"), P("now") } }) },
+                    new AddEffect { Value = P("player.profile"), Amount = L(1L) }, new TokenToasterEffect { Control = L("achievement_toaster") } } };
         }
 
         // Unlocks the achievement id_, worth points_ (run by the action that earns it).
@@ -74,10 +77,12 @@ namespace EVVONEX.Tools
                 Params = new Dictionary<string, Expression> { { "achievement", F("proto.get_by_id", L(id_)) }, { "points", L(points_) } } };
         }
 
-        // An achievement's card values (its title, objective, points, and its progress from done_, a script over the player).
-        static ProtoValueCollection AchievementValues(string title_, string objective_, long points_, Expression done_)
+        // An achievement's card values (its title, objective, points, its progress from done_, a script over the player, and the
+        // date the player's unlock of the achievement name_ kept).
+        static ProtoValueCollection AchievementValues(string name_, string title_, string objective_, long points_, Expression done_)
         {
             return Values(new ProtoFunc { Name = "title_string", Exp = L(title_) }, new ProtoFunc { Name = "objective_string", Exp = L(objective_) },
+                new ProtoFunc { Name = "satisfied_date", Exp = P("player.achievement_dates." + name_) },
                 new ProtoFunc { Name = "achievement_points", Exp = L(points_) }, new ProtoFunc { Name = "display_image", Exp = L("") },
                 new ProtoFunc { Name = "display_proto", Exp = L(null) }, new ProtoFunc { Name = "progress_percentage", Exp = F("if", done_, L(1f), L(0f)) },
                 new ProtoFunc { Name = "progress_string", Exp = F("if", done_, L("1/1"), L("0/1")) });

@@ -110,9 +110,10 @@ namespace EVVONEX.Tools
             // The town's guide (a button its UX layer, town_dialog, adds): a tip, then the name input; a name given, the Guild Hall
             // greets the player in a scripted dialog, and its OK leaves a mini tip and runs the welcome gift, whose claim unlocks
             // the achievement "Town visitor" (its toaster).
-            data.RPGSimCommands["change_name"] = new ProtoCommand { Name = "change_name", Effects = new List<Effect> { new SetPlayerNameEffect { Name = P("name") } } };
+            data.RPGSimCommands["change_name"] = new ProtoCommand { Name = "change_name", Effects = new List<Effect> { new SetPlayerNameEffect { Name = P("name") },
+                new AddEffect { Value = P("player.profile"), Amount = L(1L) } } }; // the player's profile changes
             var achievement = new ProtoAchievement { Name = "town_visitor", ProtoID = 4200, Params = new Dictionary<string, Expression> { { "title", L("Town visitor") } },
-                Values = AchievementValues("Town visitor", "Claim the Guild Hall's welcome gift.", 10L, F("less_than", P("player.welcome_gift_unclaimed"), L(1L))) };
+                Values = AchievementValues("town_visitor", "Town visitor", "Claim the Guild Hall's welcome gift.", 10L, F("less_than", P("player.welcome_gift_unclaimed"), L(1L))) };
             data.ProtoSimObjects[achievement.ProtoID] = achievement;
             // The Guild Hall's welcome gift, an anonymous action run by its ID: 5 gold once, and a queued rest that gives 10
             // stamina a second later.

@@ -33,10 +33,11 @@ namespace EVVONEX.Hammer
             if (Session != null)
             {
                 // The local player is the signed-in account (named as the server knows it until named in play); its extended
-                // profile is cached for its own profile screen. Chat goes over the session.
+                // profile is cached for its own profile screen, and fetched anew as it changes. Chat goes over the session.
                 sim_.Player.BFID = Session.BFID;
                 FriendDataManager.Instance.GetFriendData(Session.BFID, data_ => sim_.Player.Name = sim_.Player.Name ?? data_.Name, null);
                 FriendDataManager.Instance.GetExtendedProfileData(Session.BFID, null, null);
+                sim_.Player.ScriptGetAs<EVVONEX.Core.Values.IBindable>("profile").OnChange += () => FriendDataManager.Instance.RefetchExtendedProfileData(sim_.Player.BFID, null);
                 EVVONEX.Chat.ChatManager.Instance.Client = new EVVONEX.Chat.SessionChatClient(Session);
                 EVVONEX.Chat.ChatManager.Instance.Primary.Reset(EVVONEX.Chat.ChannelDescriptor.MakeInvalid());
                 GuildManager.Instance.SyncGuild(null, e => UnityEngine.Debug.LogWarning("Hammer: guild sync failed: " + (string)e));

@@ -216,10 +216,10 @@ namespace EVVONEX.Session
 			}, onError_, "bfid", bfid_.ToString());
 		}
 
-		/// <summary>Another player's public profile, as the parsed JSON object.</summary>
+		/// <summary>Another player's public profile, as the parsed JSON object. Queued, so it answers after the commands sent before it.</summary>
 		public void RequestPlayerProfile(long bfid_, Action<object> onSuccess_, Action<Error> onError_)
 		{
-			UserRequest(UserRequestType.Send, "/game/profile", res =>
+			UserRequest(UserRequestType.Queued, "/game/profile", res =>
 			{
 				if (res.IsError || res.JSONObject == null)
 				{
