@@ -1,5 +1,6 @@
-// Stand-in for the Rave Social sign-in SDK: no accounts server; Initialize signs in a local guest user.
+// Stand-in for the Rave Social sign-in SDK: no accounts server; Initialize signs in a local guest user, kept on the device (PlayerPrefs).
 using System;
+using UnityEngine;
 
 public enum RaveLoginStatus
 {
@@ -20,12 +21,20 @@ public static class RaveSocial
 {
     static RaveLoginStatusCallback _statusCallback;
 
-    /// <summary>Signs in a new guest user, as the SDK does on its first start, then calls onReady.</summary>
+    const string UserKey = "rave_user_id";
+
+    /// <summary>Signs in the device's user: a new guest user on the SDK's first start on the device, kept there for the next starts; then calls onReady.</summary>
     public static void Initialize(Action onReady)
     {
-        if (RaveUsersManager.Current == null)
+        var id = PlayerPrefs.GetString(UserKey, null);
+        if (string.IsNullOrEmpty(id))
         {
-            var id = Guid.NewGuid().ToString("N");
+            id = Guid.NewGuid().ToString("N");
+            PlayerPrefs.SetString(UserKey, id);
+            PlayerPrefs.Save();
+        }
+        if (RaveUsersManager.Current == null || RaveUsersManager.Current.raveId != id)
+        {
             RaveUsersManager.Current = new RaveUser { raveId = id, displayName = "Guest" + id.Substring(0, 6) };
             RaveUsersManager.AccessToken = Guid.NewGuid().ToString("N");
         }

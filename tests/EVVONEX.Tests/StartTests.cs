@@ -35,13 +35,13 @@ namespace EVVONEX.Tests
     }
 
     // Job 39 from the town, issue 17.2: the data's Link account button binds the guest to the social account, which is the
-    // account already playing: the session reopens under it, the game and its one town stay.
+    // account already playing: the session reopens under it, the game and its one town stay; issue 25.4: the next start on
+    // the device signs in through the social account, as the same player.
     [Fact]
     public void LinkAccountKeepsTheGameAndItsTown()
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
         var root = TestGame.StartTown(server);
         var sim = EVVONEX.Hammer.Hammer.Sim;
         var session = EVVONEX.Hammer.Hammer.Session.SessionID;
@@ -51,10 +51,16 @@ namespace EVVONEX.Tests
         var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
         var towns = UnityEngine.Object.FindObjectsOfType<TownDialogAlt>().Length;
         var top = UIManager.Instance.TopDialog;
+        var playing = EVVONEX.Hammer.Hammer.Sim;
+        TestGame.End(root);
+        var linked = EVVONEX.Auth.BFAuth.GetCachedAuthData("rave");
+        root = TestGame.StartTown(server, returning: true);
+        var next = EVVONEX.Hammer.Hammer.Session.BFID;
         TestGame.End(root);
 
-        Assert.Equal(long.Parse(EVVONEX.Auth.BFAuth.GetCachedAuthData("rave").bfid), bfid);
-        Assert.Same(sim, EVVONEX.Hammer.Hammer.Sim);
+        Assert.Equal(long.Parse(linked.bfid), bfid);
+        Assert.Equal(bfid, next);
+        Assert.Same(sim, playing);
         Assert.Equal(1, towns);
         Assert.IsType<TownDialogAlt>(top);
       }

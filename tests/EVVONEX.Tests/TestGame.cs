@@ -69,10 +69,16 @@ namespace EVVONEX.Tests
     internal static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.RunFrame(); }
 
     // The start: Hammer on the game server at url, as a new process of the program (its managers made anew), in the
-    // example's scene (its main camera).
-    internal static GameObject StartOn(string url)
+    // example's scene (its main camera). Unless returning, a new game: the device's prefs (saved games, the Rave user) and its
+    // social login go (its guest login stays; a new server refuses it, and a new guest is made).
+    internal static GameObject StartOn(string url, bool returning = false)
     {
       End(); // what a failed test left
+      if (!returning)
+      {
+        BFAuth.SetCachedAuthData("rave", null);
+        EVVONEX.Core.BFPlayerPrefs.DeleteAll();
+      }
       if (Camera.main == null) new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
       FriendDataManager.Instance = null;
       EVVONEX.Guilds.GuildManager.Instance = null;
@@ -94,9 +100,9 @@ namespace EVVONEX.Tests
     }
 
     // The start on the server's stand-in, the title tapped, the town on top and taking taps.
-    internal static GameObject StartTown(GameServer.LocalGameServer server)
+    internal static GameObject StartTown(GameServer.LocalGameServer server, bool returning = false)
     {
-      var root = StartOn(server.Url);
+      var root = StartOn(server.Url, returning);
       RunFramesUntil(() => dfGUIManager.Find("TitleDialog/TapToPlayLabel") != null);
       Assert.True(dfGUIManager.Find("TitleDialog/TapToPlayLabel").DoClick());
       RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
