@@ -1,4 +1,5 @@
 using System.Linq;
+using EVVONEX.Core.BFScript;
 using Xunit;
 
 namespace EVVONEX.Tests
@@ -63,6 +64,30 @@ namespace EVVONEX.Tests
         Assert.Same(sim, playing);
         Assert.Equal(1, towns);
         Assert.IsType<TownDialogAlt>(top);
+      }
+    }
+
+    // Job 1, issue 25.5: a returning player finds the game as left: the day's reward claimed (gold 125) is still claimed at the
+    // next start on the same device and server.
+    [Fact]
+    public void AReturningPlayerFindsTheGameAsLeft()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.Click("TownDialogAlt/DailyRewardsButton");
+        TestGame.Click("DailyRewardDialog/ClaimButton");
+        TestGame.RunFramesUntil(() => !EVVONEX.Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.Quit(root);
+        root = TestGame.StartTown(server, returning: true);
+        var gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
+        TestGame.Click("TownDialogAlt/DailyRewardsButton");
+        var rewards = dfGUIManager.RenderText();
+        TestGame.End(root);
+
+        Assert.Equal(125L, gold);
+        Assert.Contains("ClaimButton (dfButton) \"Claim\" disabled", rewards);
       }
     }
 

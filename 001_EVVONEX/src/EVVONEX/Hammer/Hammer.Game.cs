@@ -51,14 +51,22 @@ namespace EVVONEX.Hammer
             BuiltInStrings.Instance = BFDeserializer.Deserialize<BuiltInStrings>(SerializableTypes.Instance, UnityEngine.Resources.Load<UnityEngine.TextAsset>("BuiltInStrings").bytes);
         }
 
-        /// <summary>A new game on the loaded data, whose global functions the sim's scripts call; its player's UX shows the data's title, whose tap opens the town.</summary>
+        /// <summary>The prefs' key of the signed-in player's saved game on this device.</summary>
+        private static string SavedGameKey { get { return "savegame_" + Session.BFID; } }
+
+        /// <summary>Set when the sim has processed a command since the game was last saved.</summary>
+        private static bool _unsaved;
+
+        /// <summary>The signed-in player's saved game on this device, or a new game on the loaded data, whose global functions the sim's
+        /// scripts call; its player's UX shows the data's title, whose tap opens the town. The game is saved as its commands are processed.</summary>
         private static void StartPlay()
         {
             var data = RPGData.LoadedData;
-            var sim = RPGSim.Create(data, Session != null ? Session.Now() : DateTime.UtcNow);
+            var sim = BFPlayerPrefs.Get<RPGSim>(SavedGameKey) ?? RPGSim.Create(data, Session != null ? Session.Now() : DateTime.UtcNow);
             var functions = new ValueCollection();
             functions.Initialize(data.GlobalFunctions, sim.Context, sim);
             sim.Context.Import(functions);
+            new EventAction(sim, (scopes_, event_) => _unsaved = true).Subscribe("command_processed");
             StartGame(sim);
         }
 
@@ -67,6 +75,11 @@ namespace EVVONEX.Hammer
             if (UX != null)
             {
                 UX.Update();
+                if (_unsaved && Session != null && Sim.Player.BFID == Session.BFID)
+                {
+                    _unsaved = false;
+                    BFPlayerPrefs.Set(SavedGameKey, Sim);
+                }
             }
         }
 
