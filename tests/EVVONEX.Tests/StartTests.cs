@@ -1,4 +1,5 @@
 using System.Linq;
+using EVVONEX.Core.BFScript;
 using Xunit;
 
 namespace EVVONEX.Tests
@@ -35,13 +36,13 @@ namespace EVVONEX.Tests
     }
 
     // Job 39 from the town, issue 17.2: the data's Link account button binds the guest to the social account, which is the
-    // account already playing: the session reopens under it, the game and its one town stay.
+    // account already playing: the session reopens under it, the game and its one town stay; issue 25.4: the next start on
+    // the device signs in through the social account, as the same player.
     [Fact]
     public void LinkAccountKeepsTheGameAndItsTown()
     {
       using (var server = new GameServer.LocalGameServer())
       {
-        EVVONEX.Auth.BFAuth.DeleteCachedAuthData();
         var root = TestGame.StartTown(server);
         var sim = EVVONEX.Hammer.Hammer.Sim;
         var session = EVVONEX.Hammer.Hammer.Session.SessionID;
@@ -51,12 +52,42 @@ namespace EVVONEX.Tests
         var bfid = EVVONEX.Hammer.Hammer.Session.BFID;
         var towns = UnityEngine.Object.FindObjectsOfType<TownDialogAlt>().Length;
         var top = UIManager.Instance.TopDialog;
+        var playing = EVVONEX.Hammer.Hammer.Sim;
+        TestGame.End(root);
+        var linked = EVVONEX.Auth.BFAuth.GetCachedAuthData("rave");
+        root = TestGame.StartTown(server, returning: true);
+        var next = EVVONEX.Hammer.Hammer.Session.BFID;
         TestGame.End(root);
 
-        Assert.Equal(long.Parse(EVVONEX.Auth.BFAuth.GetCachedAuthData("rave").bfid), bfid);
-        Assert.Same(sim, EVVONEX.Hammer.Hammer.Sim);
+        Assert.Equal(long.Parse(linked.bfid), bfid);
+        Assert.Equal(bfid, next);
+        Assert.Same(sim, playing);
         Assert.Equal(1, towns);
         Assert.IsType<TownDialogAlt>(top);
+      }
+    }
+
+    // Job 1, issue 25.5: a returning player finds the game as left: the day's reward claimed (gold 125) is still claimed at the
+    // next start on the same device and server.
+    [Fact]
+    public void AReturningPlayerFindsTheGameAsLeft()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.Click("TownDialogAlt/DailyRewardsButton");
+        TestGame.Click("DailyRewardDialog/ClaimButton");
+        TestGame.RunFramesUntil(() => !EVVONEX.Hammer.Hammer.Sim.Player.EligableForAnyDailyReward);
+        TestGame.Quit(root);
+        root = TestGame.StartTown(server, returning: true);
+        var gold = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("gold");
+        TestGame.Click("TownDialogAlt/DailyRewardsButton");
+        var rewards = dfGUIManager.RenderText();
+        TestGame.End(root);
+
+        Assert.Equal(125L, gold);
+        Assert.Contains("ClaimButton (dfButton) \"Claim\" disabled", rewards);
       }
     }
 
