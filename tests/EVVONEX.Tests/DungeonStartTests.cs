@@ -242,13 +242,13 @@ namespace EVVONEX.Tests
         TestGame.RunFramesUntil(() => dfGUIManager.Find("PVPResultsDialog")?.DoClick() == null); // a tap a frame, until the last one closes the results
         TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Sim.Tasks.Count == 0);
       }
-      TestGame.Shows("You cannot afford this.");
+      TestGame.Shows("No raid tickets left.");
       var why = ((dfLabel)dfGUIManager.Find("MessageBox/MessageLabel")).Text;
       var tickets = EVVONEX.Hammer.Hammer.Sim.Player.ScriptGetAs<long>("raid_tickets");
       var fight = EVVONEX.Hammer.Hammer.UX.DungeonSim;
       End(root);
 
-      Assert.EndsWith("You cannot afford this.", why);
+      Assert.EndsWith("No raid tickets left.", why);
       Assert.Equal(0L, tickets);
       Assert.Null(fight);
     }

@@ -186,7 +186,7 @@ namespace EVVONEX.Tools
                 data.RPGSimCommands["refill_pvp_raids"] = new ProtoCommand { Name = "refill_pvp_raids",
                     Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(20L) },
                         new Cost { Resource = P("player.raid_tickets"), Amount = F("sub", P("player.raid_tickets"), L(3L)) } } };
-                data.RPGSimCommands["pvp_attack"] = new ProtoCommand { Name = "pvp_attack", Costs = new List<Cost> { new Cost { Resource = P("player.raid_tickets"), Amount = L(1L) } } };
+                data.RPGSimCommands["pvp_attack"] = new ProtoCommand { Name = "pvp_attack", Costs = new List<Cost> { new Cost { Resource = P("player.raid_tickets"), Amount = L(1L), Message = new LocalizedString("No raid tickets left.") } } };
                 data.RPGSimCommands["pvp_win"] = new ProtoCommand { Name = "pvp_win", Costs = new List<Cost> { Gain("player.gold", P("gold")) },
                     Effects = new List<Effect> { new PVPResultsEffect { DeltaTrophies = P("trophies"), Dungeon = L(null),
                         PVPLoot = new ArrayExpression(new MapExpression(new Dictionary<Expression, Expression> { { L("type"), L("gold") }, { L("name"), L("Gold") }, { L("value"), P("gold") } })) } } };
