@@ -32,7 +32,9 @@ namespace GameServer
         readonly Dictionary<string, long> _sessions = new Dictionary<string, long>();
         readonly HashSet<string> _tickets = new HashSet<string>();
         readonly Dictionary<string, string> _statsSessions = new Dictionary<string, string>();
-        long _nextBfid = 1000;
+        // Account ids numbered from the stand-in's start (a thousand a second), so a restarted stand-in, whose accounts are gone,
+        // gives no new account the id of one a device still holds a game of.
+        long _nextBfid = DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 1000000 * 1000;
 
         /// <summary>The stats received, as the client sends each one (n, v, st1..., server_sid).</summary>
         public readonly ConcurrentQueue<Dictionary<string, object>> Stats = new ConcurrentQueue<Dictionary<string, object>>();

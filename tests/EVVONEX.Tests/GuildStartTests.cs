@@ -93,7 +93,7 @@ namespace EVVONEX.Tests
         Quit(b);
 
         Assert.Contains("Members 2/30", roster);
-        Assert.Matches("NameLabel \\(dfLabel\\) \"Guest100[0-9]\"[^$]*RankLabel \\(dfLabel\\) \"Member\"", roster.Replace("\n", " "));
+        Assert.Matches("NameLabel \\(dfLabel\\) \"Guest[0-9]+\"[^$]*RankLabel \\(dfLabel\\) \"Member\"", roster.Replace("\n", " "));
         Assert.DoesNotContain("NameLabel (dfLabel) \"" + bName + "\"", kicked);
         Assert.Contains("(dfButton) \"" + aName + ": Invite to Knights - ", mail);
         Assert.Contains(": Removed from Knights - You are no longer in Knights.\"", mail);
