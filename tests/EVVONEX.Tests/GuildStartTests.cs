@@ -45,6 +45,42 @@ namespace EVVONEX.Tests
       }
     }
 
+    // Jobs 5, 15: an invite to a name nobody has fails in words; a guild whose founder gave no name is found under the data's default name.
+    [Fact]
+    public void AnUnknownNameAndANamelessGuildReadInWords()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var a = Play(server);
+        Click("TownDialogAlt/FriendsButton");
+        Click("SocialDialog/InviteButton");
+        Type("GenericInputDialog/TextBox", "Nobody");
+        var failed = Shows("MessageBox");
+        Click("MessageBox/OkButton");
+        Click("SocialDialog/CloseButton");
+        Click("TownDialogAlt/GuildButton");
+        Click("GuildCreateOrSearchDialog/CreateButton");
+        Click("GuildCreateDialog/CreateButton");
+        Click("MiniShopDialog/MiniShopItem(Clone)");
+        Click("ShopConfirmationDialog/OkButton");
+        Shows("[color gold]150[/color]");
+        Click("GuildCreateDialog/CreateButton");
+        Click("GenericInputDialogWide/CancelButton");
+        Quit(a);
+
+        var b = Play(server);
+        Click("TownDialogAlt/GuildButton");
+        Click("GuildCreateOrSearchDialog/SearchButton");
+        Type("GuildSearchDialog/SearchBox", "");
+        Click("GuildSearchDialog/SearchButton");
+        var found = Shows("GuildSearchResult(Clone)");
+        Quit(b);
+
+        Assert.Contains("MessageLabel (dfLabel) \"The friend request failed. Try again later.\"", failed);
+        Assert.Matches("GuildSearchResult\\(Clone\\) \\(dfButton\\) \"Guild [0-9]+\"", found);
+      }
+    }
+
     // Jobs 3, 5, 31: A invites B by name; B finds the guild by a part of its name (an empty name lists every guild) and joins;
     // A's roster lists both and sorts by name; A mails the guild, B's unread count and mail show it; A kicks B, and B is mailed so.
     [Fact]
