@@ -58,13 +58,7 @@ namespace EVVONEX.Tests
         var failed = Shows("MessageBox");
         Click("MessageBox/OkButton");
         Click("SocialDialog/CloseButton");
-        Click("TownDialogAlt/GuildButton");
-        Click("GuildCreateOrSearchDialog/CreateButton");
-        Click("GuildCreateDialog/CreateButton");
-        Click("MiniShopDialog/MiniShopItem(Clone)");
-        Click("ShopConfirmationDialog/OkButton");
-        Shows("[color gold]150[/color]");
-        Click("GuildCreateDialog/CreateButton");
+        FoundGuild();
         Click("GenericInputDialogWide/CancelButton");
         Quit(a);
 

@@ -169,6 +169,14 @@ namespace EVVONEX.Tests
     // Guild -> Create, short of gold: the mini shop's gold pack; bought, Create pays, makes the guild and opens it to be named.
     internal static void CreateGuild(string name)
     {
+      FoundGuild();
+      Type("GenericInputDialogWide/TextBox", name);
+      Shows("GuildName (dfLabel) \"" + name + "\"");
+    }
+
+    // CreateGuild up to the name input, which it leaves open.
+    internal static void FoundGuild()
+    {
       Click("TownDialogAlt/GuildButton");
       Click("GuildCreateOrSearchDialog/CreateButton");
       Click("GuildCreateDialog/CreateButton");
@@ -176,8 +184,6 @@ namespace EVVONEX.Tests
       Click("ShopConfirmationDialog/OkButton");
       Shows("CreateLabel (dfLabel) \"Create for [sprite gold] [color gold]150[/color]\"");
       Click("GuildCreateDialog/CreateButton");
-      Type("GenericInputDialogWide/TextBox", name);
-      Shows("GuildName (dfLabel) \"" + name + "\"");
     }
 
     // Two new players on their devices: B plays and leaves; A plays, opens the invite box (open) and invites B by name.
