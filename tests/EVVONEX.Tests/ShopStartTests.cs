@@ -72,19 +72,29 @@ namespace EVVONEX.Tests
     }
 
     // Shared values: the town well's button runs the operation toss_coin on the stand-in's shared record (a gold paid each
-    // time); the record keeps the coins across tosses and the popup shows the coins the reply left.
+    // time, the command toss_coin); the record keeps the coins across tosses and the popup shows the coins the reply left.
+    // The game is saved after a toss, its popup still queued: a player quitting at once finds both gold paid on return.
     [Fact]
     public void TownWellTossModifiesTheSharedRecord()
     {
-      FromTheTown(server =>
+      using (var server = new GameServer.LocalGameServer())
       {
+        var root = TestGame.StartTown(server);
         Click("TownDialogAlt/WellButton");
         TestGame.RunFramesUntil(() => Gold == 99);
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 1\""));
         Click("TutorialPopUp/Button");
         Click("TownDialogAlt/WellButton");
         TestGame.RunFramesUntil(() => dfGUIManager.RenderText().Contains("\"Coins in the well: 2\""));
-      });
+        Click("TutorialPopUp/Button");
+        Click("TownDialogAlt/WellButton");
+        TestGame.RunFramesUntil(() => Gold == 97);
+        TestGame.Quit(root);
+        root = TestGame.StartTown(server, returning: true);
+        var gold = Gold;
+        TestGame.End(root);
+        Assert.Equal(97L, gold);
+      }
     }
 
     // The town's ad offer is the data's ad item: a tap plays the ad and pays its gold (and the first purchase quest's 10).

@@ -143,8 +143,9 @@ namespace EVVONEX.Tools
                     { "end", new ProtoEffect { Effects = new List<Effect> {
                         new PerformActionEffect { Action = L(new ProtoAction { Costs = new List<Cost> { new Cost { Resource = P("player.festival_tokens"), Amount = L(1L) } } }) } } } } } };
             // The town well, a shared collection (schema 4600, key "town_well") that holds every player's coins: the Well button
-            // publishes "toss_coin", which the player's well (a child sim object holding the collection) answers by paying a gold
-            // and running the operation toss_coin (4601) on the server's record; a second later it shows the coins the reply left.
+            // sends the command toss_coin, which pays a gold and publishes "toss_coin", which the player's well (a child sim object
+            // holding the collection) answers by running the operation toss_coin (4601) on the server's record; a second later the
+            // action queued on the well shows the coins the reply left.
             var wellValues = new ProtoValueCollection { Name = "town_well", SharedKey = L("town_well"), SharedSchemaID = 4600,
                 SharedLifetime = L(System.TimeSpan.FromSeconds(30)), Values = Values(new ProtoIntValue { Name = "coins", Value = L(0L) }).Values };
             data.SharedValueCollections = data.SharedValueCollections ?? new ProtoValueCollectionsByID();
@@ -153,11 +154,12 @@ namespace EVVONEX.Tools
                 Effects = new List<Effect> { new AddEffect { Value = P("well.coins"), Amount = L(1L) } } };
             var well = new ProtoSimObject { Name = "town_well", ProtoID = 4602, Values = wellValues, EventHandlers = new ProtoActionHandlers { DefaultScope = P("global"),
                 EventHandlers = new Dictionary<string, ProtoActionHandler> { { "toss_coin", new ProtoActionHandler {
-                    Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(1L) } },
                     Effects = new List<Effect> { new ModifySharedValuesEffect { Operation = toss, Params = new Dictionary<string, Expression> { { "well", P("this.values") } } },
-                        new PerformActionEffect { In = L(1), Params = new Dictionary<string, Expression> { { "well", P("this.values") } }, Action = F("proto_data.get_by_id", L(4603)) } } } } } } };
+                        new PerformActionEffect { In = L(1), Target = P("this"), Action = F("proto_data.get_by_id", L(4603)) } } } } } } };
+            data.RPGSimCommands["toss_coin"] = new ProtoCommand { Name = "toss_coin", Costs = new List<Cost> { new Cost { Resource = P("player.gold"), Amount = L(1L) } },
+                Effects = new List<Effect> { new EventEffect { EventName = L("toss_coin"), GlobalScope = true, Dispatcher = P("sim") } } };
             data.ProtoSimObjects[4603] = new ProtoAction { Name = "show_well", ProtoID = 4603, Effects = new List<Effect> {
-                new PopupEffect { ID = L("town_well"), Title = L("The town well"), Text = F("add", L("Coins in the well: "), P("well.coins")) } } };
+                new PopupEffect { ID = L("town_well"), Title = L("The town well"), Text = F("add", L("Coins in the well: "), P("this.values.coins")) } } };
             data.ProtoSimObjects[well.ProtoID] = well;
             player.Children = player.Children ?? new Dictionary<string, ProtoSimObject.ProtoChildList>();
             player.Children["well"] = new ProtoSimObject.ProtoChildList { Children = new List<ProtoSimObject> { well } };
@@ -169,7 +171,7 @@ namespace EVVONEX.Tools
                         Effects = new List<Effect> { new EnterNameEffect { Message = L("What is your name?"),
                             AcceptEffects = new List<Effect> { new DialogEffect { Dialog = L("guild_hall_welcome") } } } } } } },
                 new ProtoButton { Name = "WellButton", Text = L("Town well"), ClickEffects = new List<Effect> {
-                    new EventEffect { EventName = L("toss_coin"), GlobalScope = true, Dispatcher = P("sim") } } } } } };
+                    new SimCommandEffect { Name = L("toss_coin") } } } } } };
 
             foreach (var text in new Dictionary<string, string> {
                 { "shop_watch_ad", "Watch ad" }, { "money", "Buy" },
