@@ -73,7 +73,7 @@ public class AetherConversionDialog : DialogBase
 
                 setupState = new SetupState
                 {
-                    ExcessTierPoints = scriptState.Params.GetOrDefaultAs<Dictionary<int, int[]>>("excess_tier_points"),
+                    ExcessTierPoints = scriptState.Params.GetOrDefaultAs<Dictionary<int, int[]>>("excess_tier_points") ?? new Dictionary<int, int[]>(),
                     HideLineItems = scriptState.Params.GetOrDefaultAs<bool>("hide_line_items")
                 };
 
