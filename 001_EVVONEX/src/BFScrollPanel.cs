@@ -762,7 +762,12 @@ public class BFScrollPanel : dfScrollPanel, IScriptInspectable
         int max = _data != null ? _data.Count - Controls.Count : 0;
         if (_dataIndex > max)
         {
-            ScrollToEnd();
+            _dataIndex = Math.Max(0, max);
+            Refresh();
+            if (_data != null)
+            {
+                ScrollPosition = CalculateChildrenSize() - Size;
+            }
         }
         else
         {
