@@ -157,8 +157,8 @@ public class CameraInspector: GameObjectInspector, IScriptInspectable
         Camera this_ = object_ as Camera;
         if (this_ != null)
         {
-            return this_.gameObject.GetComponent<CameraInspector>() ??
-                this_.gameObject.AddComponent<CameraInspector>();
+            CameraInspector inspector_ = this_.gameObject.GetComponent<CameraInspector>();
+            return inspector_ != null ? inspector_ : this_.gameObject.AddComponent<CameraInspector>();
         }
         return null;
     }
