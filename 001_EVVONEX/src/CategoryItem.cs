@@ -455,7 +455,10 @@ public class CategoryItem : MonoBehaviour
         }
         else if (args_.Source == Button)
         {
-            _state.OnClick();
+            if (_state.OnClick != null)
+            {
+                _state.OnClick();
+            }
         }
     }
 }
