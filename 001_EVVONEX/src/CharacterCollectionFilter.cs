@@ -209,15 +209,16 @@ public class CharacterCollectionFilter
         }
 
         /// <summary>
-        /// Goes through Select so that picking an item in an inactive category also makes that
-        /// category current and fires the callback.
+        /// Goes through the parent's SetCurrent so that picking an item in an inactive category
+        /// also makes that category current and fires the callback.
         /// </summary>
         public void SetCurrent(CharacterCollectionFilter.Item filterItem)
         {
             if (filterItem == null || filterItem.ParentCategory != this)
                 return;
             this.CurrentFilter = filterItem;
-            this.Select();
+            if (this.Parent != null)
+                this.Parent.SetCurrent(this);
         }
     }
 
