@@ -146,7 +146,7 @@ public class CharacterUX : ScriptableUXObject, IScriptInspectable {
 			case "time":
 				return Time;
 			default:
-				return Values.AsScriptInspectable().ScriptGet(key_ );
+				return Values.AsScriptInspectable()?.ScriptGet(key_ );
 		}
 	}
 	
