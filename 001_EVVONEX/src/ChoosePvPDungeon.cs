@@ -222,6 +222,9 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
     // Rewards	
     IBindable   _raidTickets;
 
+    // Set when the opponents change while hidden, so Show() rebuilds the banners
+    bool        _opponentsPending;
+
     public override void Setup(object state_, Action callback_)
     {
         var sim = Hammer.Sim;
@@ -235,6 +238,8 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
         _state = SetupState.FromObject(state_);
 
         // Raid ticket tracking for buttons...
+        if (_raidTickets != null)
+            _raidTickets.OnChange -= UpdateButtons;
         _raidTickets = sim.Player.ScriptGetAs<IBindable>("raid_tickets");
         // Ticket changes re-evaluate which of the two buttons is shown.
         if (_raidTickets != null)
@@ -290,9 +295,14 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
     void SetupOpponents(List<PVPDungeonInfo> opponents_)
     {
         // While hidden, nothing is built; Show() builds the banners the first time the dialog
-        // appears.
+        // appears, or when the opponents changed while it was hidden.
         if (IsShowing == false)
+        {
+            _opponentsPending = true;
             return;
+        }
+
+        _opponentsPending = false;
 
         if (OpponentPanel != null)
         {
@@ -457,8 +467,14 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
         UpdateButtons();
 
         // If shown for the first time, setup...
-        if (ShownBefore == false)
+        if (ShownBefore == false || _opponentsPending)
             SetupOpponents(_state.Opponents);
+    }
+
+    void OnDestroy()
+    {
+        if (_raidTickets != null)
+            _raidTickets.OnChange -= UpdateButtons;
     }
 
     public void OnClick(dfControl control_, dfMouseEventArgs args_)
