@@ -14,7 +14,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
         Action<Color32> set_,
         string scope_ = null,
         bool strict_ = true
-    ) : base(get_, set_, scope_, true) {
+    ) : base(get_, set_, scope_, strict_) {
 
     }
 
