@@ -59,8 +59,8 @@ public partial class DFTextboxInspector : DFControlInspector, IScriptInspectable
 
 	private string GetFontPath()
 	{
-		// No separator follows "UI/DFFonts", so a font named "Body" yields "UI/DFFontsBody".
-		return "UI/DFFonts" + _textbox.Font.name;
+		// A font named "Body" yields "UI/DFFonts/Body".
+		return "UI/DFFonts/" + _textbox.Font.name;
 	}
 
 	private int GetFontSize()
