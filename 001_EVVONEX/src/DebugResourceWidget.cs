@@ -208,9 +208,10 @@ public class DebugResourceWidget : MonoBehaviour, IScriptInspectable, IInitFromP
             if( ValueLabel != null && ValueLabel.Parent != null ) ValueLabel.Width = ValueLabel.Parent.Width - (_isContainer ? 160 : 128);
         }
 
-        // Any previous child rows are dropped and _subValuesLoaded is not reset, so after a second
-        // SetResource the list is not rebuilt on expand.
+        // Any previous child rows are dropped and _subValuesLoaded is reset, so the list is
+        // rebuilt from the new resource on the next expand.
         ScrollPanel.Clear();
+        _subValuesLoaded = false;
         GuiHelper.SetEnabled(ScrollPanel, false);
         // Setting _expanded before ToggleDropdown forces the collapsed state: the toggle takes the
         // collapse branch and flips it to false.
