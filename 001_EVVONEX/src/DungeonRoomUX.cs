@@ -156,7 +156,7 @@ public class DungeonRoomUX : ScriptableUXObject, IScriptInspectable
       case "visible": return Visible;
       case "world_bounds": return WorldBounds;
       case "time": return Time;
-      default: return Values.AsScriptInspectable().ScriptGet(key_);
+      default: return Values.AsScriptInspectable()?.ScriptGet(key_);
     }
   }
 
