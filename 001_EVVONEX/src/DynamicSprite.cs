@@ -172,6 +172,15 @@ public class DynamicSprite : BFWidget, IScriptInspectable
                 if (ProtoControlParent != null)
                 {
                     protoControl.Instantiate(ProtoControlParent, EVVONEX.Hammer.Hammer.UX.Context, (dfControl c) => {
+                        if (Sprite != sprite_)
+                        {
+                            if (c.Parent != null)
+                            {
+                                c.Parent.RemoveControl(c);
+                            }
+                            GameObject.Destroy(c.gameObject);
+                            return;
+                        }
                         // Instantiation is asynchronous, so two quick calls can both complete.
                         // Whichever arrives last replaces and destroys the earlier one.
                         if (_protoControl != null)
@@ -199,7 +208,9 @@ public class DynamicSprite : BFWidget, IScriptInspectable
                 // The texture elements are hidden above and shown again only once the load
                 // completes, so they never appear over a stale image.
                 GuiHelper.LoadTexture(TextureSprite, sprite_, (Texture2D t) => {
-                    TextureSprite.Size = ProtoControlParent.Size;
+                    if (Sprite != sprite_)
+                        return;
+                    TextureSprite.Size = (ProtoControlParent ?? Control).Size;
                     _textureElements.ForEach(e => {
                         GuiHelper.SetVisible(e, true);
                     });
