@@ -129,7 +129,7 @@ public static class BFScriptInspectableExtensions
 		
 		object obj;
 		
-		if (this_.AsScriptInspectable().ScriptTryGet(name_, out obj) && obj != null && obj.TryCastAsArray<T>(out result))
+		if (this_.ScriptTryGet(name_, out obj) && obj != null && obj.TryCastAsArray<T>(out result))
 		{
 			return result;
 		}
