@@ -268,7 +268,7 @@ namespace EVVONEX.Core.BFScript
 			// 3.
 			int	size = System.Math.Abs(to_ - from_) + 1;
 			
-			if (size == _list.Count) return _list;
+			if (size == _list.Count && dir >= 0) return _list;
 			
 			var	slice = new object[size];
 
