@@ -674,12 +674,12 @@ namespace EVVONEX.Core.Math {
     #region Trig Functions
 
     /// <summary>
-    /// % keeps the dividend's sign, so negative angles are moved up by TwoPi plus one raw unit. Raw
-    /// -1 becomes 25736 and raw -25735 becomes 2. Positive input lands in [0, 25735].
+    /// % keeps the dividend's sign, so negative angles are moved up by TwoPi. Raw
+    /// -1 becomes 25735 and raw -25735 becomes 1. Positive input lands in [0, 25735].
     /// </summary>
     public static FixedPointNumber WrapToTwoPi(FixedPointNumber radians) {
       radians.m_rawValue = radians.m_rawValue % TwoPi.m_rawValue;
-      return radians.m_rawValue < 0 ? CreateRaw(TwoPi.m_rawValue + 1 + radians.m_rawValue) : radians;
+      return radians.m_rawValue < 0 ? CreateRaw(TwoPi.m_rawValue + radians.m_rawValue) : radians;
     }
     #endregion
     #endregion // Other functions
