@@ -123,7 +123,7 @@ namespace EVVONEX.Core.Values
 				case "dirty": return Dirty;
 				case "proto": return Proto;
 				case "value": return Value;
-				default: return Value.AsScriptInspectable().ScriptGet(key_);
+				default: return Value.AsScriptInspectable()?.ScriptGet(key_);
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace EVVONEX.Core.Values
 				case "dirty": return true;
 				case "proto": return true;
 				case "value": return true;
-				default: return Value!=null && Value.AsScriptInspectable().ScriptIsSet(key_);
+				default: return Value.AsScriptInspectable()?.ScriptIsSet(key_) == true;
 			}
 		}
 
