@@ -81,7 +81,10 @@ namespace EVVONEX.Core.Values
             _defer = defer_;
             // With deferral, a change only queues this binding; the callback runs on the next
             // Apply, at most once however many changes came in.
-            _bindable.Target.OnChange += _defer ? (System.Action) MarkDirty : OnChange;
+            if (_bindable != null)
+            {
+                _bindable.Target.OnChange += _defer ? (System.Action) MarkDirty : OnChange;
+            }
         }
         #endregion // Constructor members
 
