@@ -126,7 +126,7 @@ namespace EVVONEX.Core.Values
 
             // Caching applies only when the argument count exactly matches the declared names, so
             // calls with surplus arguments always re-evaluate.
-            if (_cache != null && _args != null && args.Length == _args.Count)
+            if (_cache != null && _args != null && args.Length > 0 && args.Length == _args.Count)
             {
                 var map = _cache;
                 // The cache is a tree of nested dictionaries, one level per argument; e.g. args
