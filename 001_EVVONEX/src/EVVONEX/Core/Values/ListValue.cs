@@ -125,13 +125,17 @@ namespace EVVONEX.Core.Values
 				index_ += _list.Count;
 			}
 
+			RebindItems(false);
 			_list.Insert(index_, value_);
+			RebindItems(true);
 			// Every position from the insertion point shifts, including the new last index, so
 			// each cached view at those indices is notified.
 			for (int i = index_; i <= _list.Count; i++)
 			{
 				NotifyItem(i);
 			}
+
+			OnChange.Invoke();
 		}
 
 		public bool Remove(object value_)
@@ -163,7 +167,9 @@ namespace EVVONEX.Core.Values
 				throw new InvalidOperationException("index_ < 0 || index_ >= _list.Count");
 			}
 
+			RebindItems(false);
 			_list.RemoveAt(index_);
+			RebindItems(true);
 			// Runs to the old last index (now equal to Count) so the view of the vacated slot also
 			// hears the change.
 			for (int i = index_; i <= _list.Count; i++)
@@ -175,12 +181,39 @@ namespace EVVONEX.Core.Values
 		}
 
 		/// <summary>
-		/// The item cache is created only by the indexer, so this assumes at least one item view
-		/// has been requested.
+		/// Detaches or attaches each cached view from the element currently at its position.
+		/// </summary>
+		private void RebindItems(bool attach_)
+		{
+			if (_items == null)
+			{
+				return;
+			}
+
+			foreach (var pair in _items)
+			{
+				int i = pair.Key < 0 ? pair.Key + _list.Count : pair.Key;
+				if (i >= 0 && i < _list.Count)
+				{
+					if (attach_)
+					{
+						pair.Value.AddDependency(_list[i] as IBindable);
+					}
+					else
+					{
+						pair.Value.RemoveDependency(_list[i] as IBindable);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The item cache is created only by the indexer, so nothing is notified until at least
+		/// one item view has been requested.
 		/// </summary>
 		private void NotifyItem(int index_)
 		{
-			var item = _items.GetOrDefault(index_);
+			var item = _items != null ? _items.GetOrDefault(index_) : null;
 			if (item != null)
 			{
 				item.OnChange.Invoke();
