@@ -122,7 +122,7 @@ namespace EVVONEX.Core.Values
 				case "proto": return Proto;
 				case "value": return _value;
 				// Keys that are not listed are looked up on the held value.
-				default: return _value.AsScriptInspectable().ScriptGet(key_);
+				default: return _value.AsScriptInspectable()?.ScriptGet(key_);
 			}
 		}
 
@@ -131,7 +131,7 @@ namespace EVVONEX.Core.Values
 				case "collection": return true;
 				case "proto": return true;
 				case "value": return true;
-				default: return _value!=null && _value.AsScriptInspectable().ScriptIsSet(key_);
+				default: return _value.AsScriptInspectable()?.ScriptIsSet(key_) == true;
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace EVVONEX.Core.Values
 				case "collection": return Collection;
 				case "proto": return Proto;
 				case "value": return Value;
-				default: return Value.AsScriptInspectable().ScriptGet(key_);
+				default: return Value.AsScriptInspectable()?.ScriptGet(key_);
 			}
 		}
 
@@ -196,7 +196,7 @@ namespace EVVONEX.Core.Values
 				case "collection": return true;
 				case "proto": return true;
 				case "value": return true;
-				default: return Value!=null && Value.AsScriptInspectable().ScriptIsSet(key_);
+				default: return Value.AsScriptInspectable()?.ScriptIsSet(key_) == true;
 			}
 		}
 
