@@ -332,7 +332,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                     scrollpanel.Init(
                         item_control,
                         Data.EvaluateAs<List<object>>(context_),
-                        (control, data) => InitItem.Execute(context_, "item", control, "data", data));
+                        (control, data) => { if (InitItem != null) InitItem.Execute(context_, "item", control, "data", data); });
                 }
                 else
                 {
@@ -341,7 +341,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                     scrollpanel.Init(
                         item_prefab,
                         Data.EvaluateAs<List<object>>(context_),
-                        (control, data) => InitItem.Execute(context_, "item", control, "data", data));
+                        (control, data) => { if (InitItem != null) InitItem.Execute(context_, "item", control, "data", data); });
                 }
             }
         }
