@@ -295,6 +295,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 				case "child_added":
 				case "child_removed":
 				case "remove":
+				case "score":
 				case "create":
 				case "proto_id":
 				case "script_name":
@@ -352,6 +353,10 @@ namespace EVVONEX.PELMEVEL.ProtoData
 				
 				case "remove":
 					result_ = Remove;
+					return true;
+				
+				case "score":
+					result_ = Score;
 					return true;
 				
 				case "create":
