@@ -176,7 +176,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 // Any name not listed above is looked up among the widget's Params, so a param can
                 // be read by its own name, but only if it does not clash with one of the fixed
                 // names.
-                return Params.AsScriptInspectable().ScriptGet(key_);
+                return Params.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 
