@@ -73,7 +73,8 @@ namespace EVVONEX.PELMEVEL.ProtoData
 			_cache = _cache ?? new Dictionary<string, Dictionary<string, Expression>>();
 			return _cache.GetOrCreate(style_, () =>
 				{
-					// Throws if this map was built with no style table.
+					// GetOrDefault gives null for a map built with no style table, so it falls back to
+					// the base defaults.
 					Dictionary<string, Expression> style =
 						_styles.GetOrDefault(style_);
 					if(style != null)
