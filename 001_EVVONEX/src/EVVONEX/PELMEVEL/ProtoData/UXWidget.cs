@@ -90,9 +90,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
 				case "values":
 					return Values;
 				default:
-					// Unlike the other two lookups, this does not check for null Values or a null
+					// Like the other two lookups, this checks for null Values or a null
 					// inspectable result before using it.
-					return Values.AsScriptInspectable().ScriptGet(key_);
+					return Values.AsScriptInspectable()?.ScriptGet(key_);
 			}
 		}
 
