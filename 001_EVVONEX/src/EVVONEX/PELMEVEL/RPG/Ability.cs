@@ -666,7 +666,7 @@ namespace EVVONEX.PELMEVEL.RPG
          base.PostDeserialize();
 
          // ADD TAGS
-         if (ProtoAbility.Tags != null) { Parent.Tags.Add(ProtoAbility.Tags, Token); }
+         if (ProtoAbility.Tags != null && Params.GetOrDefaultAs<bool>("add_tags_to_parent", true)) { Parent.Tags.Add(ProtoAbility.Tags, Token); }
       }
       /// <summary>
       /// Does nothing when Token is null.
