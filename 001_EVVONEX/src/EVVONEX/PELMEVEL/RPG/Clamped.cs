@@ -13,7 +13,7 @@ namespace EVVONEX.PELMEVEL.RPG
     public class Clamped : Clamped<FixedPointNumber>, IScriptInspectable
     {
         /// <summary>
-        /// These extremes stand in for a missing bound when Percent is read.
+        /// These extremes stand in for a missing bound when Percent is read or set.
         /// </summary>
         protected override FixedPointNumber MinValue { get { return FixedPointNumber.MinValue; } }
         protected override FixedPointNumber MaxValue { get { return FixedPointNumber.MaxValue; } }
@@ -35,8 +35,10 @@ namespace EVVONEX.PELMEVEL.RPG
             {
                 // Maps a fraction back into the range. Example: fraction 0.25 with min 0 and max
                 // 200 gives delta 50 and a value of 50.
-                var delta = value * (_max.Get() - _min.Get());
-                SetValue(_min.Get() + delta, true);
+                var min = _min == null ? MinValue : _min.Get();
+                var max = _max == null ? MaxValue : _max.Get();
+                var delta = value * (max - min);
+                SetValue(min + delta, true);
             }
         }
 
