@@ -27,7 +27,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 // The 1.0 factor forces floating-point division. Integer division would truncate
                 // every in-between value to 0. Example: min 0, max 3, value 1 gives about 0.333
                 // rather than 0. Equal bounds return -1, as in Clamped.
-                return min != max ? (1.0 * (Value - min) / (max - min)).ToFixedPointNumber() : FixedPointNumber.NegativeOne;
+                return min != max ? ((1.0 * Value - min) / (1.0 * max - min)).ToFixedPointNumber() : FixedPointNumber.NegativeOne;
             }
             set
             {
