@@ -180,7 +180,7 @@ namespace EVVONEX.PELMEVEL.RPG.Generated
 					var chestParams = NamedValues.Create(CHEST, true);
 					// With a random source only the first rolled row is used. Without one every
 					// row is generated and Chest keeps the last result.
-					for (int count = _rand == null ? chestData.Count : 1, i = 0;i<count;++i)
+					for (int count = _rand == null ? chestData.Count : Math.Min (1, chestData.Count), i = 0;i<count;++i)
 					{
 						var chestEntryData = chestParams.Merged(chestData [i]);
 						var proto = (ProtoCharacter)chestEntryData.ScriptGetAs<ProtoCharacter>("proto",null);
