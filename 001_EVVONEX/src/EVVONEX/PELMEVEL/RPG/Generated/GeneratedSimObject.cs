@@ -353,7 +353,7 @@ namespace EVVONEX.PELMEVEL.RPG.Generated
                 Params = Params ?? new Dictionary<string, object>();
                 // A potential object's chance is its own chance times its parent's, with 1.0 as
                 // the fallback for both. For example, 0.5 under a parent at 0.4 gives 0.2.
-                Params["chance"] = chance = Params.GetOrDefaultAs("chance", 1.0) * (Parent != null ? Parent.ScriptGetOrDefault("chance", 1.0) : 1.0);
+                Params["chance"] = chance = Params.GetOrDefaultAs("chance", 1.0) * (Parent?.Params != null ? Parent.Params.GetOrDefaultAs("chance", 1.0) : 1.0);
             }
 
             RandomItem loot = Proto.Tables.GetOrDefault<string,RandomItem>("loot");
