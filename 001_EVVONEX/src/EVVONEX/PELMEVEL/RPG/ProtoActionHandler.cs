@@ -152,7 +152,7 @@ namespace EVVONEX.PELMEVEL.RPG
           return Values;
         default:
           // Keys not listed above are looked up on _scriptDefault.
-          return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+          return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
       }
     }
 
