@@ -183,7 +183,9 @@ namespace EVVONEX.PELMEVEL.RPG
         {
             // Each call builds a new value instance, so no cache carries over between calls made
             // this way.
-            return ((IScriptInvokable)this.CreateValueInstance(context_, null, null)).TryInvoke(out result_, errors_, args_);
+            IGettable instance = this.CreateValueInstance(context_, null, null);
+            try { return ((IScriptInvokable)instance).TryInvoke(out result_, errors_, args_); }
+            finally { this.ReleaseValueInstance(context_, instance); }
         }
 
         /// <summary>
@@ -215,7 +217,21 @@ namespace EVVONEX.PELMEVEL.RPG
                 }
             }
             // Argument values are computed in the caller's context before the function runs.
-            return ((IScriptInvokable)this.CreateValueInstance(context, null, null)).TryInvoke(out result_, errors_, initVariables);
+            IGettable instance = this.CreateValueInstance(context, null, null);
+            try { return ((IScriptInvokable)instance).TryInvoke(out result_, errors_, initVariables); }
+            finally { this.ReleaseValueInstance(context, instance); }
+        }
+
+        private void ReleaseValueInstance(IScriptInspectable context_, IGettable instance_)
+        {
+            FuncValue func = instance_ as FuncValue;
+            if (func == null) return;
+            IBindable[] dependsOn;
+            if (!this.DependsOn.TryEvaluateAsArray(context_, out dependsOn) || dependsOn == null) return;
+            for (int i = 0; i < dependsOn.Length; i++)
+            {
+                dependsOn[i].OnChange -= func.ClearCache;
+            }
         }
     }
 }
