@@ -378,7 +378,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
         /// <summary>
         /// Keys are matched by their ToString() form against the snake_case script names. A null
-        /// key, or any unknown key, is passed to _scriptDefault. This key list must stay in step
+        /// key, or any unknown key, is passed to _scriptDefault, and gives null when there is none. This key list must stay in step
         /// with ScriptIsSet and ScriptTryGet.
         /// </summary>
         public object ScriptGet(object key_)
@@ -486,7 +486,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case "values":
                     return this.Values;
                 default:
-                    return BFScriptInspectableExtensions.AsScriptInspectable(this._scriptDefault).ScriptGet(key_);
+                    return (this._scriptDefault != null) ? BFScriptInspectableExtensions.AsScriptInspectable(this._scriptDefault).ScriptGet(key_) : null;
             }
         }
 
