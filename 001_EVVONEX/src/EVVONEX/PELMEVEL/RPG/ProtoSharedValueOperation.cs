@@ -159,9 +159,9 @@ namespace EVVONEX.PELMEVEL.RPG
 		public Dictionary<string, object> EvaluateValueSharedKeyParams(IScriptInspectable context_)
 		{
 			Dictionary<string, ValueCollection> fetch = Fetch.GetOrDefault("shared_values", null).EvaluateAs<Dictionary<string, ValueCollection>>(context_);
-			// Lock is enumerated directly, so a null Lock throws here; Fetch without a
-			// "shared_values" entry gives a null expression instead.
-			Dictionary<string, ValueCollection> @lock = Lock.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Evaluate(context_).CastToType<ValueCollection>());
+			// A null Lock gives a null lock map; Fetch without a "shared_values" entry gives a
+			// null expression instead.
+			Dictionary<string, ValueCollection> @lock = Lock == null ? null : Lock.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Evaluate(context_).CastToType<ValueCollection>());
 
 			if (fetch != null || @lock != null)
 			{
@@ -227,14 +227,13 @@ namespace EVVONEX.PELMEVEL.RPG
 			Context context = new Context(new object[] { sim_ == null ? ScriptFunctions.Context : sim_.Context });
 
 			// Without a sim the game data is placed in the context directly; with a sim the bfid
-			// and gid ids are built from the player, and sim_.Player is dereferenced for "gid"
-			// even when it is null.
+			// and gid ids are built from the player, and both are null when there is no player.
 			if (sim_ == null) { context.Set(RPGData.ScriptNames, RPGData.LoadedData); }
 			else if (externalIDs_ == null)
 			{
 				externalIDs_ = NamedValues.Create(
 					"bfid", sim_.Player == null ? null : sim_.Player.BFID,
-					"gid", sim_.Player.ScriptInspect<int>("guild", "params", "guild_id"));
+					"gid", sim_.Player == null ? (object)null : sim_.Player.ScriptInspect<int>("guild", "params", "guild_id"));
 			}
 
 			context.Set("ids", externalIDs_);
@@ -244,7 +243,7 @@ namespace EVVONEX.PELMEVEL.RPG
 			// expressions can read them.
 			if (parameters != null) { context.Import(parameters); }
 			// Precomputed "key_params" in the request take priority; otherwise they are evaluated
-			// here, and a null result makes the next line throw.
+			// here, and are null when there is nothing to fetch or lock.
 			Dictionary<string, object> sharedKeyParams = request_.GetOrDefaultAs<Dictionary<string, object>>("key_params", null) ?? EvaluateValueSharedKeyParams(context);
 			Dictionary<int, string> keys = sharedKeyParams.GetOrDefaultAs<Dictionary<int, string>>("names", null);
 			Dictionary<string, string> sessionKeys = new Dictionary<string, string>(keys == null ? 0 : keys.Count);
