@@ -352,7 +352,7 @@ namespace EVVONEX.PELMEVEL.RPG
             }
             // Keys not listed above are looked up on _scriptDefault. This key list must match the
             // ones in ScriptIsSet and ScriptTryGet.
-            return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+            return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
 
         public bool ScriptIsSet(object key_)
