@@ -54,7 +54,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case @"proto_sim_objects":
                     return ProtoSimObjects;
                 default:
-                    return ProtoSimObjects.AsScriptInspectable().ScriptGet(key_);
+                    return ProtoSimObjects.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 
