@@ -95,9 +95,9 @@ namespace EVVONEX.PELMEVEL.RPG {
                 case "secondary_variance0": return this.ScriptSecondaryVariance0;
                 case "secondary_variance1": return this.ScriptSecondaryVariance1;
                 case "stars": return this.ScriptStars;
-                // Unlike ScriptIsSet, this does not check Values for null first, so it relies on
-                // the proto having values whenever an unknown key is asked for.
-                default: return this.Values.AsScriptInspectable().ScriptGet(key_);
+                // Like ScriptIsSet, this checks Values for null first, so an unknown key on a
+                // proto without values returns null.
+                default: return this.Values != null ? this.Values.AsScriptInspectable().ScriptGet(key_) : null;
             }
         }
 
