@@ -312,8 +312,12 @@ namespace EVVONEX.PELMEVEL.RPG
                     return Values;
                 }
             }
-            // Any key not listed falls back to the script default object; a null _scriptDefault is
-            // not checked here, unlike in ScriptIsSet.
+            // Any key not listed falls back to the script default object; with no script default,
+            // the result is null, as in ScriptIsSet.
+            if (_scriptDefault == null)
+            {
+                return null;
+            }
             return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
         }
 
