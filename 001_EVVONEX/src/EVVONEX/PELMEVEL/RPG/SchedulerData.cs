@@ -77,7 +77,9 @@ namespace EVVONEX.PELMEVEL.RPG {
 						// Instance IDs must be unique across every event, not only within one
 						// event. The first entry with an ID is kept, and later duplicates are
 						// reported and dropped.
-						if (result_.ContainsKey(entry.InstanceID)) {
+						if (entry.InstanceID == null) {
+							onError_.SafeInvoke(string.Format("Scheduler entry missing or invalid param: 'id' for event: '{0}'", eventName));
+						} else if (result_.ContainsKey(entry.InstanceID)) {
 							onError_.SafeInvoke(string.Format("Scheduler event ID collision: '{0}' for event: '{1}'", entry.InstanceID, eventName));
 						} else {
 							result_.Add(entry.InstanceID, entry);
