@@ -325,6 +325,7 @@ namespace EVVONEX.Unity
 
 			_multiAssetRequests.Clear();
 			_activeRequests.Clear();
+			_numWWWRequests = 0;
 			_pendingRequests.Clear();
 			_baseRequests.Clear();
 			_requestInstances.Clear();
