@@ -62,7 +62,7 @@ public class ExternalProfileData {
 
 
         //UnlockedCharacters
-        var characterList = _externalData.GetOrDefaultAs<List<Dictionary<string, object>>>("characters");
+        var characterList = _externalData.GetOrDefaultAs<List<Dictionary<string, object>>>("characters", new List<Dictionary<string, object>>());
         _unlockedCharacters = new Dictionary<int, GeneratedCharacter>(characterList.Count);
         for(int i = 0; i < characterList.Count; i++) {
             var character = GeneratedCharacter.FromDictionary(characterList[i]);
