@@ -509,8 +509,8 @@ public class GuildDialog : DialogBase, IScriptInspectable
         if (guildEvent != null)
         {
             ProtoScheduledEvent proto = guildEvent.ScheduledEventProto;
-            // The loop exits at the first scoreboard that can display, yet the stored scoreboard
-            // is always the "group_board" entry, not the one that passed the filter.
+            // The loop exits at the first scoreboard that can display, and that scoreboard is the
+            // one stored.
             foreach (var sb in proto.Scoreboards.Values.Where((ProtoScoreboard sb) => sb.CanDisplay))
             {
                 mCrownData = new ScheduledEventData()
@@ -518,7 +518,7 @@ public class GuildDialog : DialogBase, IScriptInspectable
                     SchedulerInstanceID = guildEvent.SchedulerInstanceID,
                     EventData = null,
                     ProtoEvent = proto,
-                    Scoreboard = proto.Scoreboards.GetOrDefault("group_board", null),
+                    Scoreboard = sb,
                     Leaderboard = null
                 };
                 break;
