@@ -263,7 +263,10 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
             {
                 GuildDialog.HideGuildConnectingPopUp();
                 mGuildData = guildData;
-                Fill();
+                if (((UnityEngine.Object)this != (UnityEngine.Object)null) && (mGuildData.GetRosterKeys() != null))
+                {
+                    FetchAndFill();
+                }
             }, delegate (Error error)
             {
                 GuildDialog.HideGuildConnectingPopUp();
@@ -271,8 +274,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
             });
         }
         // When the roster keys are null this block is skipped and Fill returns early. The fetch
-        // callback then calls Fill again without rebuilding _crownToRosterData, so the crown
-        // scores stay empty after a fetch.
+        // callback then runs FetchAndFill again, which rebuilds _crownToRosterData before filling.
         if ((_boardData != null) && (rosterKeys_ != null))
         {
             foreach (long item in rosterKeys_)
