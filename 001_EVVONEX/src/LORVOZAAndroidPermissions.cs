@@ -29,6 +29,9 @@ public class LORVOZAAndroidPermissions {
 				})
 			);
 		}, BuiltInStrings.Instance.NOT_RIGHT_NOW, ()=>{
+			if(onDenied!= null) {
+				onDenied();
+			}
 		});
 		
 		#endif
