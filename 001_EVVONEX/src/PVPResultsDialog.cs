@@ -230,7 +230,13 @@ public class PVPResultsDialog : DialogBase {
                 break;
             case DisplayState.RankModificationBegin:
                 if (mRemainingStateTime <= 0.0f) {
-                    SetState(DisplayState.AddTrophy);
+                    if (mTrophiesEarned > 0) {
+                        SetState(DisplayState.AddTrophy);
+                    } else {
+                        TrophiesEarnedLabel.IsVisible = false;
+                        TrophiesValue.Text = (mPreviousTrophies + mTrophiesEarned).ToString();
+                        SetState(DisplayState.SuggestedFriendPrompt);
+                    }
                     return;
                 }
                 break;
@@ -240,8 +246,8 @@ public class PVPResultsDialog : DialogBase {
                         BFAudioManager.PlaySound("ui_loot_drop");
                     }
 
-                    // Compares the count already shown against the delta, so one trophy is always
-                    // shown even when the delta is zero or negative; EarnedTrophies must hold at
+                    // Compares the count already shown against the delta, which is always positive
+                    // here since a zero or negative delta skips this state; EarnedTrophies must hold at
                     // least as many entries as the largest delta or the index in AddTrophy goes
                     // out of range.
                     if (mNumNewTrophiesDisplayed >= mTrophiesEarned) {
