@@ -346,7 +346,8 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
         }
 
         GuiHelper.SetText(NameLabel, _state.ProfileData.Name);
-        GuiHelper.SetText(TitleLabel, _state.FriendData.TitleProto.GetDisplayName());
+        if (_state.FriendData != null)
+            GuiHelper.SetText(TitleLabel, _state.FriendData.TitleProto.GetDisplayName());
 
         // setup tabs
         foreach (var pair in TabsMap)
@@ -559,10 +560,11 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
         public void Resolve(Action<ProfileData> onResolved_, Action onError_)
         {
             _onResolved = onResolved_;
+            _onError = onError_;
 
             // A failed friend fetch is not treated as an error; it falls back to the player's
-            // locally stored social parameters, so the local resolver always reaches _onResolved
-            // and never invokes an error.
+            // locally stored social parameters. Only a failed extended profile fetch invokes an
+            // error.
             FriendDataManager.Instance.GetFriendData(_localPlayer.BFID, OnFriendDataResolved, (errorString) =>
             {
                 OnFriendDataResolved(null);
@@ -583,7 +585,7 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
             if (externalData_ == null && !_fetched)
             {
                 _fetched = true;
-                FriendDataManager.Instance.GetExtendedProfileData(_localPlayer.BFID, data_ => OnFriendDataResolved(socialData_), error_ => OnFriendDataResolved(socialData_));
+                FriendDataManager.Instance.GetExtendedProfileData(_localPlayer.BFID, data_ => OnFriendDataResolved(socialData_), error_ => _onError.SafeInvoke());
                 return;
             }
 
