@@ -424,6 +424,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
         {
             // A remote profile with no friend data shows the empty border.
             GeneratedCharacter genChar = friendData != null ? friendData.SocialCharacter : null;
+            SharedHeroCard.gameObject.SetActive(true);
             SetupInfoCard(SharedHeroCard, genChar, null, false);
             GuiHelper.SetActive(SharedHeroEmptyBorder, genChar == null);
            
@@ -576,9 +577,9 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
         GuildData localGuildData = GuildManager.Instance.Guild != null ? new GuildData(GuildManager.Instance.Guild.ExternalValues) : null;
         bool canJoinOrCreateGuild = localPlayer.IsEligableForGuildButton();
         // The colour and enabled state are reset on every pass. Only the kick branch turns the
-        // button red. The pending-invite branch disables the button, and nothing on this path
-        // re-enables it.
+        // button red, and only the pending-invite branch disables the button.
         GuiHelper.SetColor(GuildButton.Parent, guildButtonNormalColor);
+        GuiHelper.SetEnabled(GuildButton.Parent, true);
 
         if (showingLocalProfile)
         {
