@@ -387,7 +387,9 @@ public class ProtoActionButton : EVVONEX.PELMEVEL.ProtoData.BFWidget, IScriptIns
         }
 
         _state = state_;
-        _proxyContext = _state.ProtoAction.BuildProxyContext(_state.Context, _state.Params);
+        _proxyContext = _state.ProtoAction != null
+            ? _state.ProtoAction.BuildProxyContext(_state.Context, _state.Params)
+            : null;
 
         var ux = state_.ProtoAction != null
                     && state_.ProtoAction.UX != null ? state_.ProtoAction.UX.Params : null;
