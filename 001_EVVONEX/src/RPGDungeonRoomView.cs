@@ -507,6 +507,11 @@ public class RPGDungeonRoomView : DialogBase, IScriptInspectable
 
         // Unused assets are unloaded before the room is torn down.
         EVVONEX.Unity.AssetManager.RunUnloadUnusedResources();
+        SimObject room = _dungeon != null ? _dungeon.Children.ToList().GetOrDefault(_roomIndex, null) : null;
+        if(room != null)
+        {
+            room.ScriptGetAs<IBindable>("team", null).OnChange -= LoadCharacters;
+        }
         CleanupRoom();
 	}
 
