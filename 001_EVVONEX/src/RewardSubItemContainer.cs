@@ -91,6 +91,7 @@ public class RewardSubItemContainer : MonoBehaviour, EVVONEX.Core.BFScript.IScri
 		if (protoWidget != null) {
 			ProtoWidget.Initializer initializer = protoWidget.GetInitializer(context_);
 
+			Panel = gameObject.GetComponent<dfPanel>();
 			BFPanelGridPrefab = gameObject.GetComponent<BFPanelGrid>();
 			if (BFPanelGridPrefab != null) {
 				BFPanelGridPrefab.Columns = initializer.Param("columns", 0);
@@ -103,7 +104,7 @@ public class RewardSubItemContainer : MonoBehaviour, EVVONEX.Core.BFScript.IScri
 
 				// Grouping runs after the grid settings are applied so that SetupItems lays out
 				// with the new column and padding values.
-				List<object> subItems = GroupLoot(initializer.Param("loot", null as List<Dictionary<string, object>>));
+				List<object> subItems = GroupLoot(initializer.Param("loot", null as List<Dictionary<string, object>>) ?? new List<Dictionary<string, object>>());
 				SetupItems(subItems, initializer.Param("delay", 0.0f), initializer.Param("whoosh", false));
 				BFPanelGridPrefab.PerformLayout();
 			}
@@ -306,7 +307,7 @@ public class RewardSubItemContainer : MonoBehaviour, EVVONEX.Core.BFScript.IScri
 	}
 
 	/// <summary>
-	/// Panel is only assigned by Initialize, so calling this first fails.
+	/// Panel is only assigned by Initialize or InitFromProtoControl, so calling this first fails.
 	/// </summary>
 	public void Clear() {
 		Panel.DestroyAllChildren();
