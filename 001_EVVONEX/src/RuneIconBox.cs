@@ -404,7 +404,7 @@ public class RuneIconBox : MonoBehaviour, IEventHandler
             var rune = ne.Params.GetOrDefaultAs<GeneratedRune>("rune");
             
             // update our info if we are up
-            if (rune != null && rune.Id == _state.Rune.Id)
+            if (rune != null && _state != null && _state.Rune != null && rune.Id == _state.Rune.Id)
             {
                 // Matching is by Id, so a changed copy of the rune refreshes the box while the
                 // stored state still holds the older reference.
