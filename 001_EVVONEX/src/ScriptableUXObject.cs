@@ -1352,7 +1352,7 @@ public class ScriptableUXObject : UXObject, IScriptInspectable, FXEffect.Handler
 
             Vector3 position = _gameObject.transform.position;
             Vector3 screenPoint = Camera.main.WorldToScreenPoint(position);
-            Vector3 screenExtents = Camera.main.WorldToScreenPoint(bounds.extents);
+            Vector3 screenExtents = Camera.main.WorldToScreenPoint(position + bounds.extents) - screenPoint;
 
             int screenHeight = Screen.height;
             int screenWidth = Screen.width;
@@ -1362,7 +1362,7 @@ public class ScriptableUXObject : UXObject, IScriptInspectable, FXEffect.Handler
             screenPoint.x -= screenWidth / 2.0f;
             screenPoint.y -= screenHeight / 2.0f;
 
-            return new Bounds(screenPoint, screenExtents);
+            return new Bounds(screenPoint, screenExtents * 2f);
         }
     }
 
