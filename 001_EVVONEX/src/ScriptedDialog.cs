@@ -101,12 +101,12 @@ public class ScriptedDialog : DialogBase, EVVONEX.Core.BFScript.IScriptInspectab
     // All cameras, highest layer first
     private static List<Camera> _cameras_;
     /// <summary>
-    /// The list is built on first access and then cached for the whole process, so cameras created
-    /// or destroyed later are not reflected. Layers 0, 8 and 5 sort as 8, 5, 0.
+    /// The list is built on first access and rebuilt when cameras are created or destroyed.
+    /// Layers 0, 8 and 5 sort as 8, 5, 0.
     /// </summary>
     protected static List<Camera> Cameras {
         get {
-            if (_cameras_ == null) {
+            if (_cameras_ == null || _cameras_.Count != Camera.allCamerasCount || _cameras_.Exists(c => c == null)) {
                 _cameras_ = new List<Camera>(Camera.allCameras);
                 _cameras_.Sort((a, b) => (b.gameObject.layer).CompareTo(a.gameObject.layer));
             }
