@@ -457,6 +457,7 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 			else {
 				CancelDialogAssetRequest ( _adOfferIconRequest );
 				_adOfferIconRequest = null;
+				iceDildoBaggins_ = null;
 				if ( AdOfferIcon != null && AdOfferIcon.Parent != null ) {
 					GuiHelper.SetActive ( AdOfferIcon.Parent, false );
 				}
