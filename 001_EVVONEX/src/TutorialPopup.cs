@@ -258,6 +258,7 @@ public class TutorialPopUp : DialogBase, IEventHandler
     public override void Show()
     {
         base.Show();
+        _hiding = false;
 
         // hide previous one
         AllPopUps.ForEach(p =>
@@ -418,6 +419,11 @@ public class TutorialPopUp : DialogBase, IEventHandler
 
     void OnDestroy()
     {
+        AllPopUps.Remove(this);
+        if (!_hiding && _state != null && _state.ClickToClose)
+        {
+            Hammer.UX.Manager.RemoveHandler(this);
+        }
         // Stops tweens so their update callbacks do not touch controls after destruction.
         iTween.Stop(Dim.gameObject);
         iTween.Stop(Box.gameObject);
@@ -508,8 +514,8 @@ public class TutorialPopUp : DialogBase, IEventHandler
     bool _hiding;
     public override void Hide()
     {
-        // Timeout, click and event can each call Hide. This flag is never cleared, so each
-        // instance runs the close sequence once.
+        // Timeout, click and event can each call Hide. This flag is cleared on Show, so each
+        // showing runs the close sequence once.
         if (_hiding) return;
         _hiding = true;
         
