@@ -356,6 +356,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 
 		if (simObject_ != null)
 		{
+			_params = params_;
 			SetSimObject(simObject_);
 		}
 		else
