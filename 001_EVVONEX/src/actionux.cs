@@ -52,7 +52,7 @@ public class ActionUX : UXObject, IScriptInspectable
 			case "task_index"				: return this._taskIndex;
 			case "time"							: return this._time;
 			case "values"						: return this.Values;
-			default									: return this.Values.AsScriptInspectable().ScriptGet(key_);
+			default									: return this.Values.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 
