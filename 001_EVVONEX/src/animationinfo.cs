@@ -28,7 +28,7 @@ public class AnimationInfo : IScriptInspectable
 			case "looping"			: return this.Looping;
 			case "name"					: return this.Name;
 			case "state"				: return this.State;
-			default							: return this._info.AsScriptInspectable().ScriptGet(key_);
+			default							: return this._info.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 
