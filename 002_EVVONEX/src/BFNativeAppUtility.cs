@@ -28,6 +28,7 @@ public class BFNativeAppUtility
 #if UNITY_ANDROID && !UNITY_EDITOR
         AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        string callbackID = BFPluginListener.Instance.RegisterCallback((data) => { callback(); });
         currentActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
         {
             currentActivity.Call("showAlert",
@@ -36,7 +37,7 @@ public class BFNativeAppUtility
                 buttonText,
                 BFPluginListener.ListenerName,
                 BFPluginListener.ListenerCallbackMethod,
-                BFPluginListener.Instance.RegisterCallback((data) => { callback(); }));
+                callbackID);
         }));
 #endif
     }
@@ -62,23 +63,29 @@ public class BFNativeAppUtility
         AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
-        button1CallbackID = BFPluginListener.Instance.RegisterCallback((data) =>
+        string localButton1ID = null;
+        string localButton2ID = null;
+
+        localButton1ID = BFPluginListener.Instance.RegisterCallback((data) =>
         {
-            if (button2CallbackID != null)
+            if (localButton2ID != null)
             {
-                BFPluginListener.Instance.UnregisterCallback(button2CallbackID);
+                BFPluginListener.Instance.UnregisterCallback(localButton2ID);
             }
             button1Callback();
         });
 
-        button2CallbackID = BFPluginListener.Instance.RegisterCallback((data) =>
+        localButton2ID = BFPluginListener.Instance.RegisterCallback((data) =>
         {
-            if (button1CallbackID != null)
+            if (localButton1ID != null)
             {
-                BFPluginListener.Instance.UnregisterCallback(button1CallbackID);
+                BFPluginListener.Instance.UnregisterCallback(localButton1ID);
             }
             button2Callback();
         });
+
+        button1CallbackID = localButton1ID;
+        button2CallbackID = localButton2ID;
 
         currentActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
         {
@@ -89,8 +96,8 @@ public class BFNativeAppUtility
                 button2Text,
                 BFPluginListener.ListenerName,
                 BFPluginListener.ListenerCallbackMethod,
-                button1CallbackID,
-                button2CallbackID
+                localButton1ID,
+                localButton2ID
                 );
         }));
 #endif
