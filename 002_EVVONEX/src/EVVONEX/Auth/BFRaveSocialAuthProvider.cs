@@ -106,10 +106,17 @@ namespace EVVONEX.Auth
                 RaveUsersManager.FetchAccessToken((accessToken, e) => {
                     if (String.IsNullOrEmpty(accessToken) || !String.IsNullOrEmpty(e))
                     {
-                        // This throw happens inside the SDK callback, after the outer try has
-                        // already returned. It is not caught below, so the pending callback is not
-                        // told of the failure.
-                        throw new Exception("RaveSocial LoginStatusCallback FetchAccessToken has error: " + e);
+                        // This runs inside the SDK callback, after the outer try has already
+                        // returned, so the failure is reported to the pending callback here.
+                        var fetchError = new Exception("RaveSocial LoginStatusCallback FetchAccessToken has error: " + e);
+                        var failedCallback = _authCallback;
+                        if (failedCallback != null)
+                        {
+                            _authCallback = null;
+                            failedCallback(null, fetchError);
+                        }
+                        OnLoginStatusChangedEvent(new BFAuthLoginEventArgs(Name, BFAuthLoginStatusChange.Failed, fetchError.ToString()));
+                        return;
                     }
 
                     // Create our provider auth data
