@@ -72,7 +72,12 @@ namespace EVVONEX.Networking
 			while (_completed.Count > 0)
 			{
 				var www = _completed[0];
-				var callback = _callbacks[www];
+				Action<UnityWebRequest> callback;
+				if (!_callbacks.TryGetValue(www, out callback))
+				{
+					_completed.RemoveAt(0);
+					continue;
+				}
 				
 				// The entry is removed before the callback runs, so a callback may register new
 				// requests or unregister others without disturbing this pass.
