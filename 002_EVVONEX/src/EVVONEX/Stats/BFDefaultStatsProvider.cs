@@ -353,6 +353,9 @@ namespace EVVONEX.Stats {
                 _currentSession.SessionStartSuccessEvent -= HandleSessionStartSuccessEvent;
                 _currentSession.SessionStartFailedEvent -= HandleSessionStartFailedEvent;
                 _currentSession.Cleanup();
+                if(_currentSession.state != SessionState.Started) {
+                    _currentSession.state = SessionState.Failed;
+                }
                 _currentSession = null;
             }
         }
@@ -511,7 +514,7 @@ namespace EVVONEX.Stats {
 
                 request.Content = Json.Serialize(jData);
                 Log(BFDefaultStatsProvider.LogLevel.Normal, "request.Content = " + request.Content);
-                upload.UploadTask = evt.session.client.StartRequest(request, OnUploadStatComplete);
+                upload.UploadTask = _currentSession.client.StartRequest(request, OnUploadStatComplete);
             }
             catch(Exception e) {
                 if(_enableDebugLogging) {
