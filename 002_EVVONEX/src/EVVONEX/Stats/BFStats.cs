@@ -76,6 +76,10 @@ namespace EVVONEX.Stats
                 throw new InvalidOperationException("BFStats.Initialize must be called with a provider before calling BFStats.StartSession");
             }
 
+            _provider.SessionStartSuccessEvent -= HandleSessionStartSuccessEvent;
+            _provider.SessionStartFailedEvent -= HandleSessionStartFailedEvent;
+            _provider.SessionStartSuccessEvent += HandleSessionStartSuccessEvent;
+            _provider.SessionStartFailedEvent += HandleSessionStartFailedEvent;
             _provider.StartSession();
         }
 
@@ -86,8 +90,8 @@ namespace EVVONEX.Stats
                 throw new InvalidOperationException("BFStats.Initialize must be called with a provider before calling BFStats.StopSession");
             }
 
-            // Session event handlers are removed on stop, so a later StartSession raises no
-            // session events until Initialize runs again after Cleanup.
+            // Session event handlers are removed on stop and attached again by a later
+            // StartSession.
             _provider.SessionStartSuccessEvent -= HandleSessionStartSuccessEvent;
             _provider.SessionStartFailedEvent -= HandleSessionStartFailedEvent;
             _provider.StopSession();
