@@ -123,7 +123,7 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 			case "value_speed":
 				return ValueSpeed_GetterSetter;
 		} // swtich
-		return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+		return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
 	} // ScriptGet
 	public bool ScriptIsSet(object key_)
 	{

@@ -110,7 +110,7 @@ public class DFButtonInspector : DFControlInspector, IScriptInspectable
 		case "zorder":
 			return ZOrder;
 		default:
-			return _default.AsScriptInspectable().ScriptGet(key_);
+			return _default.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 

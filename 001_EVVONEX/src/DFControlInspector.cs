@@ -67,7 +67,7 @@ public partial class DFControlInspector : IScriptInspectable
             case "world_pos": return ScriptMethod_WorldPosition;
             case "zorder": return ZOrder;
         }
-        return _default.AsScriptInspectable().ScriptGet(key_);
+        return _default.AsScriptInspectable()?.ScriptGet(key_);
     }
 
     /// <summary>

@@ -41,9 +41,8 @@ public class DFPanelInspector : DFControlInspector, IScriptInspectable {
 			case "zorder": return ZOrder;
 		}
 		// Any key not matched above, including a null key, is forwarded to the scene object's
-		// inspector; this line does not check _default for null the way ScriptIsSet and
-		// ScriptTryGet do.
-		return _default.AsScriptInspectable().ScriptGet(key_);
+		// inspector; a null _default gives null, as in ScriptIsSet and ScriptTryGet.
+		return _default.AsScriptInspectable()?.ScriptGet(key_);
 	}
 
 	public static IScriptInspectable Create(object object_) {

@@ -136,9 +136,9 @@ public partial class DFSpriteInspector : DFControlInspector, IScriptInspectable
 			case "zorder":
 				return ZOrder;
 			default:
-				// A null key, or one not listed here, is forwarded without a null check on the
-				// inspectable. Compare ScriptIsSet and ScriptTryGet, which do check.
-				return BFScriptInspectableExtensions.AsScriptInspectable(_default).ScriptGet(key_);
+				// A null key, or one not listed here, is forwarded; no inspectable gives null, as
+				// in ScriptIsSet and ScriptTryGet.
+				return BFScriptInspectableExtensions.AsScriptInspectable(_default)?.ScriptGet(key_);
 		}
 	}
 

@@ -16,7 +16,7 @@ public class DefaultGameObjectInspector : MonoBehaviour, IScriptInspectable
 		case "game_object":
 			return ScriptDefault;
 		default:
-			return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+			return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 

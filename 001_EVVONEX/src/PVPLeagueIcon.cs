@@ -44,9 +44,9 @@ public class PVPLeagueIcon : BFWidget, IScriptInspectable
       case "ux":
         return UX;
       default:
-        // Unknown keys go to the default object; unlike ScriptIsSet and ScriptTryGet, this path
-        // does not check it for null.
-        return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+        // Unknown keys go to the default object; with none the result is null, as in ScriptIsSet
+        // and ScriptTryGet.
+        return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
     }
   }
 

@@ -35,7 +35,7 @@ public class PvPLeagueProgress : BFWidget, IScriptInspectable
       case "ux":
         return UX;
       default:
-        return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+        return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
     }
   }
 

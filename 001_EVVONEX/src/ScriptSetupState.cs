@@ -30,7 +30,7 @@ public class ScriptSetupState : IScriptInspectable
             default:
                 // Any key other than the four reserved names is looked up in Params, so a param
                 // named "proto", "context", "params" or "callbacks" can never be reached this way.
-                return Params.AsScriptInspectable().ScriptGet(key_);
+                return Params.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 

@@ -81,8 +81,8 @@ public class UXDialog : UXObject, IScriptInspectable
             case "task_index":  return _taskIndex;
             case "time":  return _time;
 			case "values":  return Values;
-			// Unlike ScriptTryGet, this does not check for null values before delegating.
-			default:  return Values.AsScriptInspectable().ScriptGet(key_);
+			// As in ScriptTryGet, null values give null.
+			default:  return Values.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 	

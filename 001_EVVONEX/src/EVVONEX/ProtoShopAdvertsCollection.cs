@@ -66,7 +66,7 @@ namespace ProtoData
 		{
 		case "advert_panels": return AdvertPanels;
 		case "default_ad": return DefaultAd;
-		default: return AdvertPanels.AsScriptInspectable().ScriptGet(key_);
+		default: return AdvertPanels.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 

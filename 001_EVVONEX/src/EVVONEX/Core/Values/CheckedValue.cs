@@ -179,7 +179,7 @@ namespace EVVONEX.Core.Values
         #region IScriptInspectable
         public object ScriptGet(object key_)
         {
-            return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+            return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
 
         public bool ScriptIsSet(object key_)

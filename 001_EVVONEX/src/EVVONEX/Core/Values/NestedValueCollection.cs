@@ -100,7 +100,7 @@ namespace EVVONEX.Core.Values
 
 		#region IScriptInspectable
 		public object ScriptGet(object key_) {
-			return _values.AsScriptInspectable().ScriptGet(key_);
+			return _values.AsScriptInspectable()?.ScriptGet(key_);
 		}
 
 		public bool ScriptIsSet(object key_) {

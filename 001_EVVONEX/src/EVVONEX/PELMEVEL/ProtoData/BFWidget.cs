@@ -36,8 +36,8 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
 				default:
 					// Keys other than game_object and ux go to the underlying game object's
-					// inspector; here a null ScriptDefault is not checked, unlike ScriptIsSet.
-					return ScriptDefault.AsScriptInspectable().ScriptGet( key_ );
+					// inspector; a null ScriptDefault gives null, as in ScriptIsSet.
+					return ScriptDefault.AsScriptInspectable()?.ScriptGet( key_ );
 			}
 		}
 

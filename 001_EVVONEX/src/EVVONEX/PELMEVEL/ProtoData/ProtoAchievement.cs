@@ -53,9 +53,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 case "tags": return Tags;
                 case "ux": return UX;
                 case "values": return Values;
-                // Unknown keys go to _scriptDefault without a null check here, unlike ScriptIsSet
+                // Unknown keys go to _scriptDefault; with none the result is null, as in ScriptIsSet
                 // and ScriptTryGet.
-                default: return _scriptDefault.AsScriptInspectable().ScriptGet( key_ );
+                default: return _scriptDefault.AsScriptInspectable()?.ScriptGet( key_ );
             }
         }
 

@@ -316,10 +316,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
                     return this.Values;
                 }
             }
-            // Falls through for a null or unknown key. Unlike ScriptIsSet and ScriptTryGet, this
-            // does not check _scriptDefault for null first, so what happens when it is null
-            // depends on AsScriptInspectable.
-            return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+            // Falls through for a null or unknown key; a null _scriptDefault gives null, as in
+            // ScriptIsSet and ScriptTryGet.
+            return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
 
 

@@ -73,7 +73,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 case "name":
                     return Name;
                 default:
-                    return Coordinates.AsScriptInspectable().ScriptGet(key_);
+                    return Coordinates.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

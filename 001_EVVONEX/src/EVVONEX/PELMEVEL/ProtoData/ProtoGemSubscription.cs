@@ -149,7 +149,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                     return Values;
                 default:
                     // Keys not listed here are forwarded to the script view of _scriptDefault.
-                    return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+                    return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

@@ -215,7 +215,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
                 case "weight":
                     return Weight;
             }
-            return Params.AsScriptInspectable().ScriptGet(key_);
+            return Params.AsScriptInspectable()?.ScriptGet(key_);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		public new object ScriptGet(object key_)
 		{
 			object result;
-			return ScriptTryGet(key_, out result) ? result : Params.AsScriptInspectable().ScriptGet(key_);
+			return ScriptTryGet(key_, out result) ? result : Params.AsScriptInspectable()?.ScriptGet(key_);
 		}
 
 		public new bool ScriptIsSet(object key_)

@@ -112,7 +112,7 @@ namespace EVVONEX.PELMEVEL.RPG
             default:
                 // Keys that are not command fields are looked up in Params, so scripts can read
                 // action parameters directly.
-                return Params.AsScriptInspectable().ScriptGet(key_);
+                return Params.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

@@ -102,7 +102,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case "values":
                     return Values;
                 default:
-                    return Values.AsScriptInspectable().ScriptGet(key_);
+                    return Values.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

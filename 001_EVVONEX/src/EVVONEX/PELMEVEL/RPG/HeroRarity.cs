@@ -117,7 +117,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case "values":
                     return Values;
                 default:
-                    return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+                    return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

@@ -85,7 +85,7 @@ namespace EVVONEX.PELMEVEL.RPG
         case "subscription_requirement":
           return SubscriptionRequirement;
         default:
-          return EventHandlers.AsScriptInspectable().ScriptGet(key_);
+          return EventHandlers.AsScriptInspectable()?.ScriptGet(key_);
       }
     }
 

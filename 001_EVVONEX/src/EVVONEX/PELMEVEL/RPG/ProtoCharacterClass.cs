@@ -62,7 +62,7 @@ namespace EVVONEX.PELMEVEL.RPG
 				case "tags": return Tags;
 				case "ux": return UX;
 				case "values": return Values;
-				default: return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+				default: return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
 			}
 		}
 

@@ -97,10 +97,9 @@ namespace EVVONEX.PELMEVEL.RPG
                 case "values":
                     return this.Values;
             }
-            // Unlike ScriptIsSet and ScriptTryGet, this fallback does not check _scriptDefault for
-            // null, so an unknown key with no default object fails here rather than returning
+            // As in ScriptIsSet and ScriptTryGet, an unknown key with no default object returns
             // null.
-            return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+            return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
 
         /// <summary>

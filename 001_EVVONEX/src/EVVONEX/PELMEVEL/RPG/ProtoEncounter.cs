@@ -78,7 +78,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case ("ux"                   ): return this.UX;
                 case ("values"               ): return this.Values;
                 // Keys not listed here are read from _scriptDefault.
-                default                       : return this._scriptDefault.AsScriptInspectable().ScriptGet(key_);
+                default                       : return this._scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
         public bool        ScriptIsSet     (object key_)

@@ -73,7 +73,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case ("value"           ): return this.Value;
                 case ("values"          ): return this.Values;
                 // Names not listed here are looked up as entries in the Values collection.
-                default                  : return this.Values.AsScriptInspectable().ScriptGet(key_);
+                default                  : return this.Values.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
         public bool        ScriptIsSet     (object key_)

@@ -256,10 +256,10 @@ namespace EVVONEX.PELMEVEL.RPG {
                 return UX;
             case "values":
                 return this.Values;
-            // Unknown keys are forwarded to _scriptDefault; ScriptIsSet checks that field for null
-            // first, but this method dereferences it directly.
+            // Unknown keys are forwarded to _scriptDefault; with none the result is null, as
+            // ScriptIsSet gives false.
             default:
-                return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+                return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

@@ -185,7 +185,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 default:
                     // Unknown keys go to _scriptDefault with the original key, not the stringified
                     // one.
-                    return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+                    return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 

@@ -151,7 +151,7 @@ namespace EVVONEX.PELMEVEL.RPG {
             case @"ux": return UX;
             case @"values": return Values;
             }
-            return _scriptDefault.AsScriptInspectable().ScriptGet(key_);
+            return _scriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
         /// <summary>
         /// Listed keys report true even when the field itself is null, because only the key is

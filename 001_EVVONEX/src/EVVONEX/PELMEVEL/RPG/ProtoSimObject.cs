@@ -38,7 +38,7 @@ namespace EVVONEX.PELMEVEL.RPG
 				if (member_ == "Children") Children = (List<ProtoSimObject>)value_;
 			}
 
-			public override object ScriptGet(object key_) { return Children.AsScriptInspectable().ScriptGet(key_); }
+			public override object ScriptGet(object key_) { return Children.AsScriptInspectable()?.ScriptGet(key_); }
 			public override bool ScriptIsSet(object key_) { return Children != null && Children.AsScriptInspectable().ScriptIsSet(key_); }
 			public override bool ScriptTryGet(object key_, out object result_)
 			{
@@ -240,7 +240,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		public override object ScriptGet(object key_)
 		{
 			object result;
-			return TryGetMember(key_?.ToString(), out result) ? result : ParamValue(_scriptDefault.AsScriptInspectable().ScriptGet(key_));
+			return TryGetMember(key_?.ToString(), out result) ? result : ParamValue(_scriptDefault.AsScriptInspectable()?.ScriptGet(key_));
 		}
 
 		/// <summary>

@@ -173,7 +173,7 @@ namespace EVVONEX.PELMEVEL.RPG
 				case "tags": return Tags;
 				case "token": return Token;
 				case "values": return Values;
-				default: return Values.AsScriptInspectable().ScriptGet(key_);
+				default: return Values.AsScriptInspectable()?.ScriptGet(key_);
 			}
 		}
 
