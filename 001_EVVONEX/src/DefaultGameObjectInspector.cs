@@ -59,7 +59,12 @@ public class DefaultGameObjectInspector : MonoBehaviour, IScriptInspectable
 		{
 			// The lookup runs once and is cached. If the object has no GameObjectInspector, one is
 			// added, so the getter never returns null.
-			return _gameObjectInspector ?? ((_gameObjectInspector = ((IScriptInspectable)base.gameObject.GetComponent<GameObjectInspector>())) ?? (_gameObjectInspector = ((IScriptInspectable)base.gameObject.AddComponent<GameObjectInspector>())));
+			if (_gameObjectInspector == null)
+			{
+				GameObjectInspector inspector = base.gameObject.GetComponent<GameObjectInspector>();
+				_gameObjectInspector = inspector != null ? inspector : base.gameObject.AddComponent<GameObjectInspector>();
+			}
+			return _gameObjectInspector;
 		}
 	}
 }

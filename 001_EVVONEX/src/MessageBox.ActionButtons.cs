@@ -23,6 +23,7 @@ public partial class MessageBox
 		button_.SetVisible(true);
 		var processed = action_.OnProcessed;
 		action_.OnProcessed = s => { Close(ok_); if (processed != null) processed(s); };
-		(button_.GetComponent<ProtoActionButton>() ?? button_.gameObject.AddComponent<ProtoActionButton>()).Setup(action_, this);
+		var actionButton = button_.GetComponent<ProtoActionButton>();
+		(actionButton != null ? actionButton : button_.gameObject.AddComponent<ProtoActionButton>()).Setup(action_, this);
 	}
 }

@@ -26,7 +26,8 @@ public partial class ToolTip
 		if (_hero == null)
 		{
 			var go = Instantiate(Resources.Load<GameObject>("UI/DFDialogs/RPGHeroTooltip"));
-			var card = go.GetComponent<dfControl>() ?? go.AddComponent<dfPanel>();
+			var card = go.GetComponent<dfControl>();
+			if (card == null) card = go.AddComponent<dfPanel>();
 			dfGUIManager.Default.AddControl(card);
 			card.ZOrder = int.MaxValue - 2;
 			_hero = go.GetComponent<RPGHeroTooltip>();

@@ -74,7 +74,8 @@ public static class ToolTipExtensions {
 			} else {
 				// Reuses an existing ToolTip, so repeated calls update one component instead of
 				// stacking several.
-				tooltip_       = gameObject_.GetComponent<ToolTip>() ?? gameObject_.AddComponent<ToolTip>();
+				tooltip_       = gameObject_.GetComponent<ToolTip>();
+				if (tooltip_ == null) tooltip_ = gameObject_.AddComponent<ToolTip>();
 				tooltip_.Side  = alignment_;
 				tooltip_.Title = title_;
 				tooltip_.Text  = message_;
@@ -98,7 +99,8 @@ public static class ToolTipExtensions {
 			return null;
 		}
 
-		var tooltip_ = gameObject_.GetComponent<ToolTip>() ?? gameObject_.AddComponent<ToolTip>();
+		var tooltip_ = gameObject_.GetComponent<ToolTip>();
+		if (tooltip_ == null) tooltip_ = gameObject_.AddComponent<ToolTip>();
 		tooltip_.Side = alignment_;
 		tooltip_.TryPopulateProtoControls(protoControls_, context_);
 
@@ -136,7 +138,8 @@ public static class ToolTipExtensions {
 
 		// Side is set before population so it is already in place when TryPopulateNameAndDesc
 		// invalidates.
-		ToolTip tooltip_ = gameObject_.GetComponent<ToolTip>() ?? gameObject_.AddComponent<ToolTip>();
+		ToolTip tooltip_ = gameObject_.GetComponent<ToolTip>();
+		if (tooltip_ == null) tooltip_ = gameObject_.AddComponent<ToolTip>();
 		tooltip_.Side = alignment_;
 		tooltip_.TryPopulateNameAndDesc(protoVal_.FriendlyName, protoVal_.FriendlyDescription);
 
@@ -199,7 +202,8 @@ public static class ToolTipExtensions {
 	/// <returns>Tooltip when available or null when there is no valid tooltip</returns>
 	public static ToolTip AddTooltip (this GameObject gameObject_, RPGHeroTooltipData tooltipData_, ToolTip.Align side_ = ToolTip.Align.Left) {
 		// TooltipData and Side are both assigned before Invalidate, so the refresh sees both.
-		var tooltip_        = gameObject_.GetComponent<ToolTip>() ?? gameObject_.AddComponent<ToolTip>();
+		var tooltip_        = gameObject_.GetComponent<ToolTip>();
+		if (tooltip_ == null) tooltip_ = gameObject_.AddComponent<ToolTip>();
 		tooltip_.TooltipData = tooltipData_;
 		tooltip_.Side = side_;
 		tooltip_.Invalidate();
@@ -212,7 +216,8 @@ public static class ToolTipExtensions {
 	/// object is stored on the tooltip together with the rune.
 	/// </summary>
 	public static ToolTip AddTooltip (this GameObject gameObject_, GameObject runeIconBox_, EVVONEX.PELMEVEL.RPG.GeneratedRune rune_, ToolTip.Align side_ = ToolTip.Align.Bottom) {
-		var tooltip_      = gameObject_.GetComponent<ToolTip>() ?? gameObject_.AddComponent<ToolTip>();
+		var tooltip_      = gameObject_.GetComponent<ToolTip>();
+		if (tooltip_ == null) tooltip_ = gameObject_.AddComponent<ToolTip>();
 		tooltip_.Title      = rune_.Proto.UX.FriendlyName;
 		tooltip_.RuneIconBox    = runeIconBox_;
 		tooltip_.Rune = rune_;

@@ -31,7 +31,7 @@ namespace EVVONEX.Core.BFScript
             (typeof(global::dfTextbox), global::DFTextboxInspector.Create),
             (typeof(global::dfTextureSprite), global::DFTextureSpriteInspector.Create),
             (typeof(global::dfControl), global::DFControlInspector.Create),
-            (typeof(UnityEngine.GameObject), o => ((UnityEngine.GameObject)o).GetComponent<global::GameObjectInspector>() ?? ((UnityEngine.GameObject)o).AddComponent<global::GameObjectInspector>()),
+            (typeof(UnityEngine.GameObject), o => { var inspector = ((UnityEngine.GameObject)o).GetComponent<global::GameObjectInspector>(); return inspector != null ? inspector : ((UnityEngine.GameObject)o).AddComponent<global::GameObjectInspector>(); }),
             (typeof(FVector2), o => new FVector2Inspector(o)),
             (typeof(BFColor), o => new BFColorInspector(o)),
             (typeof(DictionaryEntry), o => new DictionaryEntryInspector(o)),
