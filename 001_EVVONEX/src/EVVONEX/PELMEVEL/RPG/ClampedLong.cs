@@ -13,7 +13,7 @@ namespace EVVONEX.PELMEVEL.RPG
     public class ClampedLong : Clamped<long>, IScriptInspectable
     {
         /// <summary>
-        /// These extremes stand in for a missing bound when Percent is read.
+        /// These extremes stand in for a missing bound when Percent is read or set.
         /// </summary>
         protected override long MinValue { get { return long.MinValue; } }
         protected override long MaxValue { get { return long.MaxValue; } }
@@ -31,9 +31,12 @@ namespace EVVONEX.PELMEVEL.RPG
             }
             set
             {
-                // The product is computed as a FixedPointNumber and only then turned into a long.
-                // Example: min 0, max 200, fraction 0.25 gives 50.
-                SetValue((_min.Get() + value * (_max.Get() - _min.Get())).ToLong(), true);
+                // An unbound side falls back to the extremes, as in the getter, so the sum is
+                // worked in doubles, then floored to a long. Example: min 0, max 200, fraction 0.25
+                // gives 50.
+                var min = _min == null ? MinValue : _min.Get();
+                var max = _max == null ? MaxValue : _max.Get();
+                SetValue((long)System.Math.Floor(min + value.ToDouble() * (1.0 * max - min)), true);
             }
         }
 
