@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AndroidJava;
 using EVVONEX.Auth;
 using EVVONEX.Hammer;
@@ -50,6 +51,27 @@ namespace EVVONEX.Tests
         }
 
         Assert.Equal(new[] { "leave" }, tapped);
+      }
+    }
+
+    // Stats across a reopened stats session: a stat still queued when the town's Link account reopens the session goes out.
+    [Fact]
+    public void AStatQueuedWhenLinkAccountReopensTheSessionGoesOut()
+    {
+      using (var server = new GameServer.LocalGameServer())
+      {
+        var root = TestGame.StartTown(server);
+        TestGame.RunFramesUntil(() => server.Stats.Any(s => (string)s["n"] == "main_menu"));
+        var session = EVVONEX.Hammer.Hammer.Session.SessionID;
+        TestGame.Click("TownDialogAlt/GuildButton");
+        TestGame.Click("GuildCreateOrSearchDialog/CreateButton");
+        TestGame.Click("GuildCreateDialog/CloseButton");
+        TestGame.Click("GuildCreateOrSearchDialog/CloseButton");
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && UIManager.Instance.TopDialog.IsFocused);
+        TestGame.Tap("TownDialogAlt/LinkAccountButton");
+        TestGame.RunFramesUntil(() => EVVONEX.Hammer.Hammer.Session.SessionID != session);
+        TestGame.RunFramesUntil(() => server.Stats.Any(s => (string)s["n"] == "guild_create"), failure: () => "guild_create not sent");
+        TestGame.End(root);
       }
     }
   }
