@@ -82,7 +82,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 			case "values":
 				return Values;
 			default:
-				return Values.AsScriptInspectable().ScriptGet(key_);
+				return Values.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 
