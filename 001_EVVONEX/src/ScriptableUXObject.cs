@@ -201,7 +201,7 @@ public class ScriptableUXObject : UXObject, IScriptInspectable, FXEffect.Handler
         case "time":
         return Time;
         default:
-        return Values.AsScriptInspectable().ScriptGet(key_);
+        return Values.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 
