@@ -32,7 +32,7 @@ public class ScriptedDialog : DialogBase, EVVONEX.Core.BFScript.IScriptInspectab
             case "subscribe": return this.ScriptMethod_Subscribe;
             case "ux_dialog": return this.UXDialog;
             // Keys not listed here fall through to the base dialog's ScriptDefault.
-            default: return base.ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+            default: return base.ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 
