@@ -128,7 +128,7 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 			case "subscribe": return ScriptMethod_Subscribe;
 			case "unread_mail_count": return UnreadMailCount;
 			case "ux_dialog": return /* READ */ UXDialog;
-			default: return ScriptDefault.AsScriptInspectable (  ).ScriptGet ( key_ );
+			default: return ScriptDefault.AsScriptInspectable (  )?.ScriptGet ( key_ );
 		}
 	}
 	/// <summary>
