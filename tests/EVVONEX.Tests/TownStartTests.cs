@@ -133,6 +133,30 @@ namespace EVVONEX.Tests
       }
     }
 
+    // The day's three ads watched just before midnight hide the offer; the new day's ad, watched in the shop, brings it
+    // back to the town.
+    [Fact]
+    public void TheAdOfferComesBackOnTheNewDay()
+    {
+      using (var server = new GameServer.LocalGameServer { ClockOffset = System.DateTime.UtcNow.Date.AddDays(1) - System.DateTime.UtcNow - System.TimeSpan.FromSeconds(15) })
+      {
+        var root = TestGame.StartTown(server);
+        for (long ads = 1; ads <= 3; ads++)
+        {
+          TestGame.Click("TownDialogAlt/AdOfferButton");
+          TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.ScriptGetAs("ads_watched_today", 0L) == ads);
+        }
+        TestGame.RunFramesUntil(() => !dfGUIManager.RenderText().Contains("AdOfferIconBox"));
+        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.ScriptGetAs("ads_watched_today", 3L) == 0);
+        TestGame.Click("TownDialogAlt/ShopButton");
+        TestGame.Click("ShopDialog/ad_gold");
+        TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.ScriptGetAs("ads_watched_today", 0L) == 1);
+        UIManager.Instance.TopDialog.OnHardwareBackButtonClicked();
+        TestGame.RunFramesUntil(() => UIManager.Instance.TopDialog is TownDialogAlt && dfGUIManager.RenderText().Contains("AdOfferIcon (dfTextureSprite) [ad_gold]"));
+        TestGame.End(root);
+      }
+    }
+
     // A tip shows no account button unless asked to: the button sits in its sprite, hidden with it.
     [Fact]
     public void ATipHasNoDeadAccountButton()
