@@ -184,12 +184,12 @@ namespace EVVONEX.Core.Values
 
         public bool ScriptIsSet(object key_)
         {
-            return ScriptDefault.AsScriptInspectable().ScriptIsSet(key_);
+            return ScriptDefault.ScriptIsSet(key_);
         }
 
         public bool ScriptTryGet(object key_, out object result_)
         {
-            return ScriptDefault.AsScriptInspectable().ScriptTryGet(key_, out result_);
+            return ScriptDefault.ScriptTryGet(key_, out result_);
         }
         #endregion // IScriptInspectable
 
