@@ -54,7 +54,7 @@ public class BFScrollPanel : dfScrollPanel, IScriptInspectable
         }
 
         // Keys not handled here fall through to the DFControlInspector built by ScriptDefault.
-        return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+        return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
     }
 
     public bool ScriptIsSet(object key_)

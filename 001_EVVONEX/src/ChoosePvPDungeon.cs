@@ -130,7 +130,7 @@ public class ChoosePvPDungeon : DialogBase, IScriptInspectable
         }
 
         // Keys not handled here fall through to ScriptDefault.
-        return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+        return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
     }
 
     public bool ScriptIsSet(object key_)

@@ -140,7 +140,7 @@ public partial class DFTextboxInspector : DFControlInspector, IScriptInspectable
 			case "zorder":
 				return ZOrder;
 			default:
-				return BFScriptInspectableExtensions.AsScriptInspectable(_default).ScriptGet(key_);
+				return BFScriptInspectableExtensions.AsScriptInspectable(_default)?.ScriptGet(key_);
 		}
 	}
 

@@ -123,7 +123,7 @@ public class DFTextureSpriteInspector : DFControlInspector, IScriptInspectable
 			case "zorder":
 				return ZOrder;
 			default:
-				return BFScriptInspectableExtensions.AsScriptInspectable(_default).ScriptGet(key_);
+				return BFScriptInspectableExtensions.AsScriptInspectable(_default)?.ScriptGet(key_);
 		}
 	}
 

@@ -65,7 +65,7 @@ public class DynamicSprite : BFWidget, IScriptInspectable
 			case "sprite": return ScriptSprite_GetterSetter;
 			case "texture_elements": return _textureElements_GetterSetter;
 			case "ux": return UX;
-			default: return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+			default: return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 

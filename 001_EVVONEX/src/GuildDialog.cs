@@ -227,7 +227,7 @@ public class GuildDialog : DialogBase, IScriptInspectable
                 return UXDialog;
             default:
                 // Keys not listed fall through to the script default object.
-                return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+                return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 

@@ -123,7 +123,7 @@ public class PlayerProfileDialog : DialogBase, IScriptInspectable
             return result;
         }
 
-        return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+        return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
     }
 
     public bool ScriptIsSet(object key_)

@@ -128,7 +128,7 @@ public class ProtoActionButton : EVVONEX.PELMEVEL.ProtoData.BFWidget, IScriptIns
             case "ux":
                 return UX;
             default:
-                return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+                return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
         }
     }
 

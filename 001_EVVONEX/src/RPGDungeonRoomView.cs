@@ -117,7 +117,7 @@ public class RPGDungeonRoomView : DialogBase, IScriptInspectable
 		case "ux_dialog":
 			return UXDialog;
 		default:
-			return ScriptDefault.AsScriptInspectable().ScriptGet(key_);
+			return ScriptDefault.AsScriptInspectable()?.ScriptGet(key_);
 		}
 	}
 

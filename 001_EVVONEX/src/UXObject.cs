@@ -881,7 +881,7 @@ public class UXObject : IScriptInspectable, IEventHandler, IEventScope, RemoveEf
 
 		public object ScriptGet(object key_)
 		{
-			return _uxValue.AsScriptInspectable().ScriptGet(key_);
+			return _uxValue.AsScriptInspectable()?.ScriptGet(key_);
 		}
 
 		public bool ScriptIsSet(object key_)

@@ -278,7 +278,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 					return QuestVersion;
 				
 				default:
-					return _scriptDefault.AsScriptInspectable().ScriptGet( key_ );
+					return _scriptDefault.AsScriptInspectable()?.ScriptGet( key_ );
 			}
 		}
 
@@ -1063,7 +1063,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
 					return Params;
 				
 				default:
-					return Params.AsScriptInspectable().ScriptGet( key_ );
+					return Params.AsScriptInspectable()?.ScriptGet( key_ );
 			}
 		}
 

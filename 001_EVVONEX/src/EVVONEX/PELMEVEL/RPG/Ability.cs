@@ -267,7 +267,7 @@ namespace EVVONEX.PELMEVEL.RPG
 
             case "values": return this.Values;
 
-            default: return this.Values.AsScriptInspectable().ScriptGet(key_);
+            default: return this.Values.AsScriptInspectable()?.ScriptGet(key_);
          }
       }
       /// <summary>

@@ -181,7 +181,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 case "values": return Values;
                 case "claimed_loot_ids": return _claimedLootIDs;
                 case "generated": return _generated;
-                default: return Values.AsScriptInspectable().ScriptGet(key_);
+                default: return Values.AsScriptInspectable()?.ScriptGet(key_);
             }
         }
 
