@@ -141,7 +141,7 @@ namespace EVVONEX.Tests
       return (listed, scouted, fought);
     }
 
-    // PvP from My Dungeon's Raid button: the opponents listed under the league widgets (job 19: the season's icon and numeral
+    // PvP from My Dungeon's Raid button: the opponents listed under the league widgets (the season's icon and numeral
     // for the player's league, the trophies to the next rank), each with its defenders' power and the trophies it pays; a
     // refresh brings the other set, the first (+3) is scouted and attacked: its defenders are fought, the win pays its
     // trophies and gold, and the results count the trophies up to Silver with the reward; their last tap closes them and
@@ -198,7 +198,7 @@ namespace EVVONEX.Tests
       Assert.False(open);
     }
 
-    // Issue 26 item 1 (job 25): back during the forest run is taken by its HUD: the run stays on screen, the next room's
+    // Back during the forest run is taken by its HUD: the run stays on screen, the next room's
     // fighter gets its status bar in it, and the end shows its reward.
     [Fact]
     public void BackDuringARunLeavesTheRunOnScreen()
@@ -226,7 +226,7 @@ namespace EVVONEX.Tests
       return TestGame.Shows("OpponentName (dfLabel) \"Brute\"");
     }
 
-    // Issue 26 item 4 (job 10): the three raid tickets spent on raids, Scout -> Attack is refused and says why in a
+    // The three raid tickets spent on raids, Scout -> Attack is refused and says why in a
     // message box, as a command button's short cost does; no fight starts.
     [Fact]
     public void AnAttackWithoutARaidTicketSaysWhy()
@@ -253,7 +253,7 @@ namespace EVVONEX.Tests
       Assert.Null(fight);
     }
 
-    // Issue 26 item 5 (job 10): each opponent's banner names its best defender (ChoosePvPDungeon's DefenderPrefab, a
+    // Each opponent's banner names its best defender (ChoosePvPDungeon's DefenderPrefab, a
     // CharacterIconBox: portrait and name).
     [Fact]
     public void EachOpponentsBannerNamesItsBestDefender()

@@ -28,7 +28,7 @@ namespace EVVONEX.Tests
       TestGame.End(root);
     }
 
-    // Item 6 (job 21): the knight's strike plays on its twin (its begin_strike_ux in the data): the attack clip of its
+    // The knight's strike plays on its twin (its begin_strike_ux in the data): the attack clip of its
     // model's Animation, the hit's particles at the twin and the strike's sound; the room's twin measures its entrance
     // and exit from its model's anchors (Models/DungeonRoom.layout).
     [Fact]
@@ -51,7 +51,7 @@ namespace EVVONEX.Tests
       Assert.Contains(new Vector3(2, 0, 0), offsets);
     }
 
-    // Item 5 (jobs 21, 32): an ended action's twin is removed by the data's remove (end_action_ux) while its fighter fights on.
+    // An ended action's twin is removed by the data's remove (end_action_ux) while its fighter fights on.
     [Fact]
     public void AnEndedActionsTwinIsRemoved()
     {
@@ -67,7 +67,7 @@ namespace EVVONEX.Tests
       Assert.True(removed);
     }
 
-    // Item 7 (jobs 12, 32): My Dungeon's defenders play their spawn as they stand in the room (RPGDungeonRoomView's
+    // My Dungeon's defenders play their spawn as they stand in the room (RPGDungeonRoomView's
     // defender_spawned, in the data).
     [Fact]
     public void MyDungeonsDefendersPlayTheirSpawn()

@@ -8,12 +8,12 @@ using static EVVONEX.Tests.TestGame;
 
 namespace EVVONEX.Tests
 {
-  // Issue 19 from the start, on the shipped data and views, with players on one game-server stand-in: the guild create screen
+  // From the start, on the shipped data and views, with players on one game-server stand-in: the guild create screen
   // goes, the own profile after its cache expires, a guild invite accepted from Mail, a removed friend invited again, chat languages.
   [Collection("frame loop")]
   public class FriendStartTests
   {
-    // Jobs 3, 4: the guild made, the create screens are gone: closing the guild returns to the town.
+    // The guild made, the create screens are gone: closing the guild returns to the town.
     [Fact]
     public void AMadeGuildClosesToTheTown()
     {
@@ -30,7 +30,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 6: the own profile opens once its cached copy has expired (the server's clock 6 minutes on), and is fetched again.
+    // The own profile opens once its cached copy has expired (the server's clock 6 minutes on), and is fetched again.
     [Fact]
     public void TheOwnProfileOpensAfterItsCacheExpires()
     {
@@ -52,7 +52,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Jobs 5, 29: A invites B to the guild; B taps the invite in Mail and joins: the guild opens with both in its roster.
+    // A invites B to the guild; B taps the invite in Mail and joins: the guild opens with both in its roster.
     [Fact]
     public void AGuildInviteIsAcceptedFromMail()
     {
@@ -80,7 +80,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 15: B removes friend A from A's profile; the button offers Add friend, and A is invited again.
+    // B removes friend A from A's profile; the button offers Add friend, and A is invited again.
     [Fact]
     public void ARemovedFriendIsInvitedAgain()
     {
@@ -115,7 +115,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 37: the chat client asks the server for its languages: the town's channel is English.
+    // The chat client asks the server for its languages: the town's channel is English.
     [Fact]
     public void ChatLanguagesComeFromTheServersChannels()
     {

@@ -11,7 +11,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class GuildStartTests
   {
-    // Jobs 3, 4, 14: short of the cost, the mini shop sells gold for gems; with enough, the guild is created; an empty name is refused
+    // Short of the cost, the mini shop sells gold for gems; with enough, the guild is created; an empty name is refused
     // and asked again; the named guild shows its bonus ability, whose info opens.
     [Fact]
     public void CreateAGuildFromTheStart()
@@ -45,7 +45,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Jobs 5, 15: an invite to a name nobody has fails in words; a guild whose founder gave no name is found under the data's default name.
+    // An invite to a name nobody has fails in words; a guild whose founder gave no name is found under the data's default name.
     [Fact]
     public void AnUnknownNameAndANamelessGuildReadInWords()
     {
@@ -75,7 +75,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Jobs 3, 5, 31: A invites B by name; B finds the guild by a part of its name (an empty name lists every guild) and joins;
+    // A invites B by name; B finds the guild by a part of its name (an empty name lists every guild) and joins;
     // A's roster lists both and sorts by name; A mails the guild, B's unread count and mail show it; A kicks B, and B is mailed so.
     [Fact]
     public void AnInvitedPlayerFindsJoinsIsMailedAndKicked()
@@ -130,7 +130,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Jobs 6, 15, 18, 29: A, who claimed the Guild Hall's gift (Town visitor), invites B by name from the friends screen; B reads the
+    // A, who claimed the Guild Hall's gift (Town visitor), invites B by name from the friends screen; B reads the
     // invite in Mail, finds A among those who invited them, accepts on A's card; each opens the other's profile from the friends list
     // (A's shows Town visitor done that day and its points); A reads the acceptance in Mail.
     [Fact]
@@ -190,7 +190,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 37: a line A says in the town's chat box shows in B's town.
+    // A line A says in the town's chat box shows in B's town.
     [Fact]
     public void AChatLineSentByOnePlayerShowsAtTheOther()
     {
@@ -224,7 +224,7 @@ namespace EVVONEX.Tests
       TestGame.RunFramesUntil(Sent);
     }
 
-    // Issue 19 item 2 (job 6): a run cleared, the player's profile (served from the player's game on the stand-in) shows the
+    // A run cleared, the player's profile (served from the player's game on the stand-in) shows the
     // campaign, the heroes by colour and the currencies.
     [Fact]
     public void TheProfileShowsThePlayersHeroesCampaignAndCurrencies()
@@ -250,7 +250,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Jobs 6, 7 (issue 19 item 4): founding a guild unlocks Founder; A, with no title yet, chooses it on the own profile's
+    // Founding a guild unlocks Founder; A, with no title yet, chooses it on the own profile's
     // title list, and B, A's friend, sees it on A's profile.
     [Fact]
     public void AFounderChoosesTheTitleAndAFriendSeesIt()
@@ -292,7 +292,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 19 item 5 (jobs 5, 31): while the guild cup runs, the guild's roster shows the crowns each member's game reports.
+    // While the guild cup runs, the guild's roster shows the crowns each member's game reports.
     [Fact]
     public void TheRosterShowsTheCrownsTheMembersWon()
     {
@@ -309,7 +309,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 19 item 6 (jobs 29, 31): at the cup's end the stand-in ranks the guilds by crowns; B's guild, with none, is mailed 2nd place and its loot.
+    // At the cup's end the stand-in ranks the guilds by crowns; B's guild, with none, is mailed 2nd place and its loot.
     [Fact]
     public void AtTheCupsEndEachMemberIsMailedItsGuildsPlace()
     {
@@ -333,7 +333,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 17 item 5 (job 31): Leaders lists the trophies board, which ranks the players by the trophies their games report.
+    // Leaders lists the trophies board, which ranks the players by the trophies their games report.
     [Fact]
     public void LeadersRanksThePlayersByTrophies()
     {
@@ -357,7 +357,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 17 item 10, issue 25 items 1, 2 (jobs 6, 17, 18): the name given in the guide's name input and the achievement the Guild
+    // The name given in the guide's name input and the achievement the Guild
     // Hall's gift unlocks are kept by the stand-in; the own profile shows both at once (the achievement done that day, its points).
     [Fact]
     public void TheNameGivenIsTheProfilesName()

@@ -14,7 +14,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class LibraryTests
   {
-    // Chat (job 37), from the start on the stand-in: the town joins the channel; of 45 lines said in the town's chat box
+    // Chat, from the start on the stand-in: the town joins the channel; of 45 lines said in the town's chat box
     // only the newest 40 (by the server's order) stay.
     [Fact]
     public void ChatKeepsTheNewestFortyLines()

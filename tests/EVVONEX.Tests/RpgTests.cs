@@ -8,7 +8,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class RpgTests
   {
-    // Job 22's refusal in the sim: the data's refill_pvp_raids (20 gold) runs while the player's gold lasts; short, the
+    // A command's refusal in the sim: the data's refill_pvp_raids (20 gold) runs while the player's gold lasts; short, the
     // command throws and takes nothing.
     [Fact]
     public void NamedCommandIsRefusedWhenShortAndTakesNothing()

@@ -8,7 +8,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class RulesTests
   {
-    // Job 24's error paths in the sim: an anonymous action's unknown ID throws; the data's welcome gift (4400), claimed,
+    // Error paths of anonymous and queued actions in the sim: an anonymous action's unknown ID throws; the data's welcome gift (4400), claimed,
     // is refused the second time (nothing left unclaimed) and pays no more gold.
     [Fact]
     public void AnAnonymousActionUnknownOrRefusedThrows()

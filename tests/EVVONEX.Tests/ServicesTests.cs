@@ -11,7 +11,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class ServicesTests
   {
-    // Job 39's error path, from the start: the device's cached guest is one the sign-in refuses; a new guest is made and plays.
+    // Guest sign-in's error path, from the start: the device's cached guest is one the sign-in refuses; a new guest is made and plays.
     [Fact]
     public void GuestLoginMakesANewGuestWhenTheCachedOneIsRefused()
     {
@@ -29,7 +29,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 44, on the plugin listener the start sets up: a native two-button alert answers the tapped button only.
+    // On the plugin listener the start sets up: a native two-button alert answers the tapped button only.
     [Fact]
     public void TwoButtonAlertAnswersOnlyTheTappedButton()
     {

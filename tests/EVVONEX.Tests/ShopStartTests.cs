@@ -9,7 +9,7 @@ using Xunit;
 
 namespace EVVONEX.Tests
 {
-  // Issue 12's jobs from the start, on the shipped data and views, against the game server's stand-in.
+  // The shop's paths from the start, on the shipped data and views, against the game server's stand-in.
   [Collection("frame loop")]
   public class ShopStartTests
   {

@@ -7,7 +7,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class StartTests
   {
-    // Job 1 as run: Hammer on the game server's stand-in makes this device's guest and opens the session with it, shows the
+    // The start as run: Hammer on the game server's stand-in makes this device's guest and opens the session with it, shows the
     // title from the shipped data; a tap opens the town, whose "main menu shown" stat goes out under the game session.
     [Fact]
     public void StartSignsInAsGuestShowsTheTitleAndATapOpensTheTown()
@@ -35,8 +35,8 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 39 from the town, issue 17.2: the data's Link account button binds the guest to the social account, which is the
-    // account already playing: the session reopens under it, the game and its one town stay; issue 25.4: the next start on
+    // Rave login from the town: the data's Link account button binds the guest to the social account, which is the
+    // account already playing: the session reopens under it, the game and its one town stay; the next start on
     // the device signs in through the social account, as the same player.
     [Fact]
     public void LinkAccountKeepsTheGameAndItsTown()
@@ -67,7 +67,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Job 1, issue 25.5: a returning player finds the game as left: the day's reward claimed (gold 125) is still claimed at the
+    // A returning player finds the game as left: the day's reward claimed (gold 125) is still claimed at the
     // next start on the same device and server.
     [Fact]
     public void AReturningPlayerFindsTheGameAsLeft()
@@ -91,7 +91,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Issue 17.3: with no game server named, the start fails to sign in as against an unreachable one, and no game starts.
+    // With no game server named, the start fails to sign in as against an unreachable one, and no game starts.
     [Fact]
     public void NoServerNamedShowsTheConnectionError()
     {
@@ -104,7 +104,7 @@ namespace EVVONEX.Tests
       Assert.DoesNotContain("TitleDialog", screen);
     }
 
-    // Issue 17.12: back in the town after a raid, its raid count shows the ticket spent.
+    // Back in the town after a raid, its raid count shows the ticket spent.
     [Fact]
     public void TheTownCountsTheRaidSpentWhenBackOnTop()
     {

@@ -173,7 +173,7 @@ namespace EVVONEX.Tests
       }
     }
 
-    // Inspectors (job 20): a script reads a label's text, its dialog, a progress bar's value and a sprite's sprite on the
+    // Inspectors: a script reads a label's text, its dialog, a progress bar's value and a sprite's sprite on the
     // hero card (its title, the data's tier bar, its element); in the name input it writes the text box's text, which the wide
     // box clips to its 20 letters; the name confirmed is the player's.
     [Fact]

@@ -6,7 +6,7 @@ namespace EVVONEX.Tests
   [Collection("frame loop")]
   public class UiTests
   {
-    // Town hub (job 2): back asks whether to quit; back on the prompt closes it (cancel) and the town asks again on the next back.
+    // Town hub: back asks whether to quit; back on the prompt closes it (cancel) and the town asks again on the next back.
     [Fact]
     public void BackInTheTownAsksToQuitAndBackClosesThePrompt()
     {

@@ -1,4 +1,4 @@
-// Issue 11's area: the campaign's dungeons (rooms, random tables, encounters), the heroes and enemies a run needs with
+// The campaign's dungeons (rooms, random tables, encounters), the heroes and enemies a run needs with
 // their abilities, the player's own dungeon, the PvP opponents and leagues, and the strings these screens show.
 // ProtoIDs 3000-3999.
 using System.Collections.Generic;

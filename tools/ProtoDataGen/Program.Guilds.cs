@@ -1,4 +1,4 @@
-// Guilds, friends, profiles and chat (issue 9): the guild_create command and its cost in gold, the gold pack that sells gold
+// Guilds, friends, profiles and chat: the guild_create command and its cost in gold, the gold pack that sells gold
 // for gems (the mini shop when short), the guild's base values and bonus abilities, the player's titles, chat on, and the
 // strings these screens show. ProtoIDs 1000-1999.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Issue 12's data: the player's currencies, the shop (soft currency, real money, an ad), the town's ad offer, the
+// The player's currencies, the shop (soft currency, real money, an ad), the town's ad offer, the
 // commands the shop, the daily reward and the mailbox run, and the strings their screens show. ProtoIDs 4000-4999.
 using System.Collections.Generic;
 using EVVONEX.Core.BFScript;
