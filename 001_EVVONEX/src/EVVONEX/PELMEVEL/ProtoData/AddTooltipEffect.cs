@@ -51,9 +51,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
             var     to = this.To.EvaluateAs<dfControl>( context_ );
 
-            // The cast to UnityEngine.Object makes this use Unity's null check, so a destroyed
+            // 'to' is a dfControl, a UnityEngine.Object, so != is Unity's null check: a destroyed
             // control counts as missing, not only a null reference.
-            if( (UnityEngine.Object)to != null ) Tooltip.AddTooltip( to, context_ );
+            if( to != null ) Tooltip.AddTooltip( to, context_ );
             else if( !(this.To is OptionalExpression) ) throw new System.InvalidOperationException( "Unable to find 'to' ({0})".Fmt( this.To ) ) ;
         }
     }
