@@ -1,6 +1,5 @@
 using EVVONEX.Core;
 using EVVONEX.Core.Values;
-using Object = UnityEngine.Object;
 using EVVONEX.Core.BFScript;
 using System;
 using System.Reflection;
@@ -292,7 +291,7 @@ public class DFButtonInspector : DFControlInspector, IScriptInspectable
 	/// Read-only, since no setter is given. The value is the font asset's name prefixed with
 	/// "UI/DFFonts/".
 	/// </summary>
-	public IValue<string> Font => _font ?? (_font = Expose(() => "UI/DFFonts/" + ((Object)_button.Font).name, null));
+	public IValue<string> Font => _font ?? (_font = Expose(() => "UI/DFFonts/" + _button.Font.name, null));
 
 	/// <summary>
 	/// Each wrapper is created on first access and cached, so scripts get the same IValue every
