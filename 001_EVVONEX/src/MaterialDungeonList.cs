@@ -23,7 +23,7 @@ public class MaterialDungeonList : MonoBehaviour
         GuiHelper.SetText(this.MaterialNameLabel, state.material == null ? RPGData.LocString("materials") : state.material.Proto.FriendlyName);
         if (state.material != null)
             GuiHelper.LoadCachedMaterialTexture(state.material.Proto.Icon, this.MaterialIcon, (Action<dfTextureSprite>) null);
-        GuiHelper.SetText(this.InventoryCountLabel, RPGData.LocStringFormat("shop_inventory", (object) state.amount));
+        GuiHelper.SetText(this.InventoryCountLabel, RPGData.LocStringFormat("shop_inventory", state.amount));
         // An empty or null list clears any cards left over from a previous setup.
         if (state.dungeons != null && state.dungeons.Count > 0)
         {
