@@ -137,7 +137,7 @@ public class GuildDialog : DialogBase, IScriptInspectable
                     }
                 default:
                     {
-                        result_ = (object)null;
+                        result_ = null;
                         return false;
                     }
             }

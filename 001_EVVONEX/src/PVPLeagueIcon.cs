@@ -33,7 +33,7 @@ public class PVPLeagueIcon : BFWidget, IScriptInspectable
 
   public object ScriptGet(object key_)
   {
-    switch (key_ != null ? key_.ToString() : (string) null)
+    switch (key_ != null ? key_.ToString() : null)
     {
       case "game_object":
         return ScriptDefault;
@@ -52,7 +52,7 @@ public class PVPLeagueIcon : BFWidget, IScriptInspectable
 
   public bool ScriptIsSet(object key_)
   {
-    switch (key_ != null ? key_.ToString() : (string) null)
+    switch (key_ != null ? key_.ToString() : null)
     {
       case "game_object":
         return true;
@@ -71,7 +71,7 @@ public class PVPLeagueIcon : BFWidget, IScriptInspectable
 
   public bool ScriptTryGet(object key_, out object result_)
   {
-    switch (key_ != null ? key_.ToString() : (string) null)
+    switch (key_ != null ? key_.ToString() : null)
     {
       case "game_object":
         result_ = ScriptDefault;
@@ -89,7 +89,7 @@ public class PVPLeagueIcon : BFWidget, IScriptInspectable
         IScriptInspectable inspectable = ScriptDefault.AsScriptInspectable();
         if (inspectable != null)
           return inspectable.ScriptTryGet(key_, out result_);
-        result_ = (object) null;
+        result_ = null;
         return false;
     }
   }

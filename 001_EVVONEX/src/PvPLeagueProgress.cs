@@ -22,7 +22,7 @@ public class PvPLeagueProgress : BFWidget, IScriptInspectable
 
   public object ScriptGet(object key_)
   {
-    switch (key_ != null ? key_.ToString() : (string) null)
+    switch (key_ != null ? key_.ToString() : null)
     {
       case "game_object":
         return ScriptDefault;
@@ -41,7 +41,7 @@ public class PvPLeagueProgress : BFWidget, IScriptInspectable
 
   public bool ScriptIsSet(object key_)
   {
-    switch (key_ != null ? key_.ToString() : (string) null)
+    switch (key_ != null ? key_.ToString() : null)
     {
       case "game_object":
         return true;
@@ -62,7 +62,7 @@ public class PvPLeagueProgress : BFWidget, IScriptInspectable
 
   public bool ScriptTryGet(object key_, out object result_)
   {
-    switch (key_ != null ? key_.ToString() : (string) null)
+    switch (key_ != null ? key_.ToString() : null)
     {
       case "game_object":
         result_ = ScriptDefault;
@@ -83,7 +83,7 @@ public class PvPLeagueProgress : BFWidget, IScriptInspectable
         IScriptInspectable inspectable = ScriptDefault.AsScriptInspectable();
         if (inspectable != null)
           return inspectable.ScriptTryGet(key_, out result_);
-        result_ = (object) null;
+        result_ = null;
         return false;
     }
   }

@@ -13,7 +13,7 @@ public class RankingsTab : MonoBehaviour, IScriptInspectable
 
   public object ScriptGet(object key_)
   {
-    string str = key_ != null ? key_.ToString() : (string) null;
+    string str = key_ != null ? key_.ToString() : null;
     if (str != null)
     {
       switch (str)
@@ -32,7 +32,7 @@ public class RankingsTab : MonoBehaviour, IScriptInspectable
 
   public bool ScriptIsSet(object key_)
   {
-    string str = key_ != null ? key_.ToString() : (string) null;
+    string str = key_ != null ? key_.ToString() : null;
     if (str != null)
     {
       switch (str)
@@ -50,7 +50,7 @@ public class RankingsTab : MonoBehaviour, IScriptInspectable
 
   public bool ScriptTryGet(object key_, out object result_)
   {
-    string str = key_ != null ? key_.ToString() : (string) null;
+    string str = key_ != null ? key_.ToString() : null;
     if (str != null)
     {
       switch (str)
@@ -67,7 +67,7 @@ public class RankingsTab : MonoBehaviour, IScriptInspectable
           return true;
       }
     }
-    result_ = (object) null;
+    result_ = null;
     return false;
   }
 }
