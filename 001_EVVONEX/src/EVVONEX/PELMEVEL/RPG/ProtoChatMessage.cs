@@ -47,9 +47,7 @@ namespace EVVONEX.PELMEVEL.RPG
 		{
 			base.Serialize(serializer_);
 			if(Type != null) serializer_.SerializeMember("Type", Type);
-			// The cast to object forces a plain reference null check and avoids any equality
-			// operator overload.
-			if((object)Params != null) serializer_.SerializeMember("Params", Params);
+			if(Params != null) serializer_.SerializeMember("Params", Params);
 			if(Values != null) serializer_.SerializeMember("Values", Values);
 			if(ToJsonFunc != null) serializer_.SerializeMember("ToJsonFunc", ToJsonFunc);
 			if(FromJsonEffect != null) serializer_.SerializeMember("FromJsonEffect", FromJsonEffect);
