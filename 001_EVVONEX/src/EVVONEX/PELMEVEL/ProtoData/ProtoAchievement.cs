@@ -149,16 +149,14 @@ namespace EVVONEX.PELMEVEL.ProtoData
 
         public String GetDisplayImageString()
         {
-            String result = Values.ScriptInvoke<String>( "display_image", Hammer.Hammer.UX.Context, this );
-            return result;
+            return Values.ScriptInvoke<String>( "display_image", Hammer.Hammer.UX.Context, this );
         }
 
         public ProtoObject GetDisplayImageProto()
         {
             // Returns a prototype rather than an image name, for cases where the display is built
             // from another object.
-            ProtoObject result = Values.ScriptInvoke<ProtoObject>( "display_proto", Hammer.Hammer.UX.Context, this );
-            return result;
+            return Values.ScriptInvoke<ProtoObject>( "display_proto", Hammer.Hammer.UX.Context, this );
         }
 
         public String GetProgressString()
