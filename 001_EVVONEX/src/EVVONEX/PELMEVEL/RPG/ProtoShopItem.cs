@@ -759,8 +759,7 @@ namespace EVVONEX.PELMEVEL.RPG
             // decimals, e.g. 12500 becomes "12,500" under an English culture.
             var amount = costDatum.Amount.CastOrDefault(1);
             var amountStr = amount.ToString("n0");
-            var costStr = "[color gold]" + amountStr + "[/color]";
-            return costStr;
+            return "[color gold]" + amountStr + "[/color]";
         }
 
         private static string DetermineCostStringWithResourceIcon(Cost.Data costDatum)
@@ -775,8 +774,7 @@ namespace EVVONEX.PELMEVEL.RPG
             // 50 gives [sprite "gem"] [color gold]50[/color]. Without an icon, the space before
             // the colour tag stays.
             resourceIconStr = !string.IsNullOrEmpty(resourceIconStr) ? "[sprite \"" + resourceIconStr + "\"]" : string.Empty;
-            var costStr = resourceIconStr + " [color gold]" + amountStr + "[/color]";
-            return costStr;
+            return resourceIconStr + " [color gold]" + amountStr + "[/color]";
         }
 
         public string GetCostResource()
