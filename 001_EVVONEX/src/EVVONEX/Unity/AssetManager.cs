@@ -143,8 +143,7 @@ namespace EVVONEX.Unity
 		{
 			if( EnableLog )
 				UnityEngine.Debug.Log( string.Format( "Requesting asset bundle {0} - {1}", assetName, Timestamp ) );
-			IAssetRequest<AssetBundle> req = FindOrCreateBaseAssetRequest<AssetBundle>( assetName, callback );
-			return req;
+			return FindOrCreateBaseAssetRequest<AssetBundle>( assetName, callback );
 		}
 		
 		public static IAssetRequest<T> RequestAsset<T>( string assetName, Action<IAssetRequest<T>> callback = null ) where T : class
