@@ -142,8 +142,7 @@ namespace EVVONEX.Stats {
 			
 			public float GetWaitTimeExp(int retryCount)
 			{
-				long result = (long)Mathf.Pow( 2f, retryCount );
-				return result;
+				return (long)Mathf.Pow( 2f, retryCount );
 			}
 
             void OnCreateSessionFailed(string message) {
