@@ -87,8 +87,8 @@ namespace EVVONEX.Guilds
             // Queued commands are flushed before guild_create is queued, so earlier pending
             // actions reach the server ahead of the creation request.
             Session.FlushQueuedCommands();
-            EVVONEX.PELMEVEL.RPG.NamedCommand val = new EVVONEX.PELMEVEL.RPG.NamedCommand("guild_create");
-            val.OnResponse = delegate(EVVONEX.Server.Response resp)
+            EVVONEX.PELMEVEL.RPG.NamedCommand command = new EVVONEX.PELMEVEL.RPG.NamedCommand("guild_create");
+            command.OnResponse = delegate(EVVONEX.Server.Response resp)
             {
                 if (!resp.IsError)
                 {
@@ -99,7 +99,6 @@ namespace EVVONEX.Guilds
                     EVVONEX.Core.HelperExtensions.SafeInvoke(onError, new EVVONEX.Session.Error(resp, "OnlineGuildManager.Create"));
                 }
             };
-            EVVONEX.PELMEVEL.RPG.NamedCommand command = val;
             // Unlike the other actions, creation goes through the user command queue rather than a
             // guild request, and it does not update guild status or consume social data from the
             // reply.
@@ -174,9 +173,8 @@ namespace EVVONEX.Guilds
                 }
                 return;
             }
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["name"] = name;
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["name"] = name;
             Session.CreateGuildRequest("options", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "ChangeName", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -185,9 +183,8 @@ namespace EVVONEX.Guilds
 
         public override void ChangeMotto(string motto, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["motto"] = motto;
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["motto"] = motto;
             Session.CreateGuildRequest("options", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "ChangeMotto", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -196,9 +193,8 @@ namespace EVVONEX.Guilds
 
         public override void ChangeMOTD(string motd, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["motd"] = motd;
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["motd"] = motd;
             Session.CreateGuildRequest("options", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "ChangeMOTD", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -207,9 +203,8 @@ namespace EVVONEX.Guilds
 
         public override void ChangeNation(string nation, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["cc"] = nation;
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["cc"] = nation;
             Session.CreateGuildRequest("options", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "ChangeNation", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -218,10 +213,9 @@ namespace EVVONEX.Guilds
 
         public override void ChangeIsOpenInvite(bool isOpen, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
+            Dictionary<string, string> args = new Dictionary<string, string>();
             // Sent as "true" or "false", since bool.ToString gives "True" or "False".
-            val["open"] = isOpen.ToString().ToLower();
-            Dictionary<string, string> args = val;
+            args["open"] = isOpen.ToString().ToLower();
             Session.CreateGuildRequest("options", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "ChangeIsOpenInvite", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -230,9 +224,8 @@ namespace EVVONEX.Guilds
 
         public override void Join(long guildId, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["gid"] = guildId.ToString();
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["gid"] = guildId.ToString();
             Session.CreateGuildRequest("join", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "Join", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -270,9 +263,8 @@ namespace EVVONEX.Guilds
 
         public override void FetchGuild(long guildId, Action<GuildData> onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["gid"] = guildId.ToString();
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["gid"] = guildId.ToString();
             Session.CreateGuildRequest("load", args, delegate(EVVONEX.Server.Response res)
             {
                 OnFetchCallback(res, onSuccess, onError);
@@ -295,10 +287,9 @@ namespace EVVONEX.Guilds
 
         public override void SetMemberRank(long bfid, int rank, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["bfid"] = bfid.ToString();
-            val["rank"] = rank.ToString();
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["bfid"] = bfid.ToString();
+            args["rank"] = rank.ToString();
             Session.CreateGuildRequest("setrank", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "SetMemberRank", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -307,9 +298,8 @@ namespace EVVONEX.Guilds
 
         public override void KickMember(long bfid, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["bfid"] = bfid.ToString();
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["bfid"] = bfid.ToString();
             Session.CreateGuildRequest("remove", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "KickMember", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -318,11 +308,10 @@ namespace EVVONEX.Guilds
 
         public override void AcceptGuildInvite(EVVONEX.PELMEVEL.Mail.MailMessage msg, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
+            Dictionary<string, string> args = new Dictionary<string, string>();
             // The invite is identified to the server by the mail message id, so msg must not be
             // null.
-            val["msgid"] = msg.ID;
-            Dictionary<string, string> args = val;
+            args["msgid"] = msg.ID;
             Session.CreateGuildRequest("invite/accept", args, delegate(EVVONEX.Server.Response res)
             {
                 CommonResponseHandler(res, "AcceptGuildInvite", ValidationFlags.RequiresJsonObject, onSuccess, onError);
@@ -342,9 +331,8 @@ namespace EVVONEX.Guilds
                 return;
             }
             playerInvited = playerInvited.Trim();
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["player"] = playerInvited;
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["player"] = playerInvited;
             Session.CreateGuildRequest("invite", args, delegate(EVVONEX.Server.Response res)
             {
                 OnInviteToGuildCallback(res, onSuccess, onError);
@@ -368,9 +356,8 @@ namespace EVVONEX.Guilds
 
         public override void RemoveFromPendingInvite(long bfid, Action onSuccess, Action<EVVONEX.Session.Error> onError)
         {
-            Dictionary<string, string> val = new Dictionary<string, string>();
-            val["bfid"] = bfid.ToString();
-            Dictionary<string, string> args = val;
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args["bfid"] = bfid.ToString();
             Session.CreateGuildRequest("uninvite", args, delegate(EVVONEX.Server.Response res)
             {
                 OnRemoveFromPendingInviteCallback(res, onSuccess, onError);
