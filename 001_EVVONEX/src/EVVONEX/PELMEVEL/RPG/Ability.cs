@@ -738,8 +738,7 @@ namespace EVVONEX.PELMEVEL.RPG
       {
          if(ProtoAbility.Execute != null)
          {
-            EVVONEX.Core.BFScript.Context context = this.Context;
-            return ProtoAbility.Execute.CanExecute(context, params_, errors_);
+            return ProtoAbility.Execute.CanExecute(this.Context, params_, errors_);
          }
 
          if(errors_ != null)
