@@ -568,7 +568,7 @@ public class GuildDialog : DialogBase, IScriptInspectable
     {
         // The text field starts from the player's own team name, which fits because only the
         // player's own team can reach here as owner. Input is capped at 25 characters.
-        GenericInputDialogWide.Push("guild_rename_initial", GuildManager.Instance.Guild.Name, "guild_update", 25, true, inputText => 
+        GenericInputDialogWide.Push("guild_rename_initial", GuildManager.Instance.Guild.Name, "guild_update", GuildManager.MaxNameLength, true, inputText => 
         {
             ShowGuildConnectingPopUp();
             GuildManager.Instance.ChangeName(inputText,
