@@ -22,7 +22,7 @@ namespace EVVONEX.Core.Math {
       get { return m_rawValue; }
     }
     
-    public static readonly FixedPointNumber NegativeOne = CreateRaw(-4096);
+    public static readonly FixedPointNumber NegativeOne = CreateRaw(-OneL);
     public static readonly FixedPointNumber Zero = CreateRaw(0);
     public static readonly FixedPointNumber OneQuarter = CreateRaw(1024);
     public static readonly FixedPointNumber OneHalf = CreateRaw(2048);
@@ -43,12 +43,12 @@ namespace EVVONEX.Core.Math {
     /// conversion that uses it.
     /// </summary>
     public static readonly FixedPointNumber PiOver180 = CreateRaw(71);
-    public static readonly FixedPointNumber MinValue = CreateRaw(-2251799813685247L);
-    public static readonly FixedPointNumber MaxValue = CreateRaw(2251799813685247L);
+    public static readonly FixedPointNumber MinValue = CreateRaw(-MaxPreshiftLong);
+    public static readonly FixedPointNumber MaxValue = CreateRaw(MaxPreshiftLong);
     public static FixedPointNumber CreateRaw(long rawValue) {
       // Every binary and shift operator passes through here. Raw values are limited to ±(2^51 -
       // 1), just under ±549,755,813,888 whole units.
-      if (rawValue < -2251799813685247L || rawValue > MaxPreshiftLong) {
+      if (rawValue < -MaxPreshiftLong || rawValue > MaxPreshiftLong) {
         throw new OverflowException();
       }
       FixedPointNumber n;
