@@ -432,19 +432,19 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 	
 	private void UpdateAdOffer () {
 		if ( Hammer.UX.AreAdsEnabled ) {
-			var iceDildoBaggins_ = Hammer.Sim.ScriptInvoke<EVVONEX.PELMEVEL.RPG.ProtoShopItem> ( "get_town_ad_offer_item" );
+			var adOfferItem_ = Hammer.Sim.ScriptInvoke<EVVONEX.PELMEVEL.RPG.ProtoShopItem> ( "get_town_ad_offer_item" );
 			List<LocalizedString> unmetRequirementReasons_ = null;
-			if ( iceDildoBaggins_ != null && iceDildoBaggins_.RequirementsMet ( unmetRequirementReasons_ ) && iceDildoBaggins_.PrePurchaseRequirementsMet ( unmetRequirementReasons_ ) ) {
+			if ( adOfferItem_ != null && adOfferItem_.RequirementsMet ( unmetRequirementReasons_ ) && adOfferItem_.PrePurchaseRequirementsMet ( unmetRequirementReasons_ ) ) {
 				//Update the visuals, but only if it's different from before
-				if ( _lastAdOfferItem != iceDildoBaggins_ ) {
+				if ( _lastAdOfferItem != adOfferItem_ ) {
 					// Cancels the previous icon load so a late result for the old item cannot
 					// overwrite the new one.
 					CancelDialogAssetRequest ( _adOfferIconRequest );
 					_adOfferIconRequest = null;
 					
-					if ( AdOfferLabel != null ) { GuiHelper.SetText ( AdOfferLabel, iceDildoBaggins_.FriendlyName ); }
-					if ( !String.IsNullOrEmpty (iceDildoBaggins_.IconName) && AdOfferIcon != null ) {
-						_adOfferIconRequest = DialogAssetRequest <Texture2D>( iceDildoBaggins_.IconName, ( req ) => {
+					if ( AdOfferLabel != null ) { GuiHelper.SetText ( AdOfferLabel, adOfferItem_.FriendlyName ); }
+					if ( !String.IsNullOrEmpty (adOfferItem_.IconName) && AdOfferIcon != null ) {
+						_adOfferIconRequest = DialogAssetRequest <Texture2D>( adOfferItem_.IconName, ( req ) => {
 							AdOfferIcon.Texture = req.asset;
 							GuiHelper.SetActive (AdOfferIcon.Parent, true);
 							// Cleared on completion so a later cancel does not target a finished
@@ -457,7 +457,7 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 			else {
 				CancelDialogAssetRequest ( _adOfferIconRequest );
 				_adOfferIconRequest = null;
-				iceDildoBaggins_ = null;
+				adOfferItem_ = null;
 				if ( AdOfferIcon != null && AdOfferIcon.Parent != null ) {
 					GuiHelper.SetActive ( AdOfferIcon.Parent, false );
 				}
@@ -465,7 +465,7 @@ public class TownDialogAlt : DialogBase, IScriptInspectable, IEventHandler {
 			
 			// Stored even when null, so the next non-null item counts as a change. The click
 			// handler purchases whatever is stored here.
-			_lastAdOfferItem = iceDildoBaggins_;
+			_lastAdOfferItem = adOfferItem_;
 		}
 		else if ( AdOfferIcon != null && AdOfferIcon.Parent != null ) { GuiHelper.SetActive ( AdOfferIcon.Parent, false );	}
 	}
