@@ -241,20 +241,20 @@ namespace EVVONEX.PELMEVEL.RPG
                 HelperExtensions.SafeInvoke<string>(onError_, "SchedulerEntry.Parse - event_ == null");
                 return false;
             }
-            Dictionary<string, object> strs1 = data_ as Dictionary<string, object>;
-            if (strs1 == null)
+            Dictionary<string, object> entryData = data_ as Dictionary<string, object>;
+            if (entryData == null)
             {
                 Action<string> action2 = onError_;
                 HelperExtensions.SafeInvoke<string>(action2, string.Format("SchedulerEntry.Parse - '{0}' data_ is not a Dictionary", event_.Name));
                 return false;
             }
-            if (!strs1.ContainsKey("id"))
+            if (!entryData.ContainsKey("id"))
             {
                 Action<string> action3 = onError_;
                 HelperExtensions.SafeInvoke<string>(action3, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'id'", event_.Name));
                 return false;
             }
-            if (!strs1.ContainsKey("absStart"))
+            if (!entryData.ContainsKey("absStart"))
             {
                 Action<string> action4 = onError_;
                 HelperExtensions.SafeInvoke<string>(action4, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'absStart'", event_.Name));
@@ -262,21 +262,21 @@ namespace EVVONEX.PELMEVEL.RPG
             }
             // The keys are only checked for presence. A value of the wrong type falls back to the
             // defaults given here: a null id, or a time of 0.
-            if (strs1.ContainsKey("absEnd"))
+            if (entryData.ContainsKey("absEnd"))
             {
-                string orDefaultAs1 = strs1.GetOrDefaultAs<string>("id", null);
+                string instanceId = entryData.GetOrDefaultAs<string>("id", null);
                 // Times are milliseconds since the Unix epoch. For example, 1000 becomes
                 // 1970-01-01 00:00:01, and a default of 0 becomes the epoch itself.
-                long orDefaultAs2 = strs1.GetOrDefaultAs<long>("absStart", 0L);
-                long num = strs1.GetOrDefaultAs<long>("absEnd", 0L);
+                long startMs = entryData.GetOrDefaultAs<long>("absStart", 0L);
+                long endMs = entryData.GetOrDefaultAs<long>("absEnd", 0L);
                 // Values_ is stored as given, without a copy, and EndTime is not checked against
                 // StartTime.
                 SchedulerEntry schedulerEntry = new SchedulerEntry()
                 {
                     ProtoEvent = event_,
-                    InstanceID = orDefaultAs1,
-                    StartTime = TimeUtils.FromMillisecondsSinceUnixEpoch(orDefaultAs2),
-                    EndTime = TimeUtils.FromMillisecondsSinceUnixEpoch(num),
+                    InstanceID = instanceId,
+                    StartTime = TimeUtils.FromMillisecondsSinceUnixEpoch(startMs),
+                    EndTime = TimeUtils.FromMillisecondsSinceUnixEpoch(endMs),
                     Values = values_
                 };
                 result_ = schedulerEntry;
