@@ -244,20 +244,17 @@ namespace EVVONEX.PELMEVEL.RPG
             Dictionary<string, object> entryData = data_ as Dictionary<string, object>;
             if (entryData == null)
             {
-                Action<string> action2 = onError_;
-                HelperExtensions.SafeInvoke<string>(action2, string.Format("SchedulerEntry.Parse - '{0}' data_ is not a Dictionary", event_.Name));
+                HelperExtensions.SafeInvoke<string>(onError_, string.Format("SchedulerEntry.Parse - '{0}' data_ is not a Dictionary", event_.Name));
                 return false;
             }
             if (!entryData.ContainsKey("id"))
             {
-                Action<string> action3 = onError_;
-                HelperExtensions.SafeInvoke<string>(action3, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'id'", event_.Name));
+                HelperExtensions.SafeInvoke<string>(onError_, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'id'", event_.Name));
                 return false;
             }
             if (!entryData.ContainsKey("absStart"))
             {
-                Action<string> action4 = onError_;
-                HelperExtensions.SafeInvoke<string>(action4, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'absStart'", event_.Name));
+                HelperExtensions.SafeInvoke<string>(onError_, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'absStart'", event_.Name));
                 return false;
             }
             // The keys are only checked for presence. A value of the wrong type falls back to the
@@ -271,7 +268,7 @@ namespace EVVONEX.PELMEVEL.RPG
                 long endMs = entryData.GetOrDefaultAs<long>("absEnd", 0L);
                 // Values_ is stored as given, without a copy, and EndTime is not checked against
                 // StartTime.
-                SchedulerEntry schedulerEntry = new SchedulerEntry()
+                result_ = new SchedulerEntry()
                 {
                     ProtoEvent = event_,
                     InstanceID = instanceId,
@@ -279,11 +276,9 @@ namespace EVVONEX.PELMEVEL.RPG
                     EndTime = TimeUtils.FromMillisecondsSinceUnixEpoch(endMs),
                     Values = values_
                 };
-                result_ = schedulerEntry;
                 return true;
             }
-            Action<string> action5 = onError_;
-            HelperExtensions.SafeInvoke<string>(action5, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'absEnd'", event_.Name));
+            HelperExtensions.SafeInvoke<string>(onError_, string.Format("SchedulerEntry.Parse - '{0}' data_ missing 'absEnd'", event_.Name));
             return false;
         }
 
