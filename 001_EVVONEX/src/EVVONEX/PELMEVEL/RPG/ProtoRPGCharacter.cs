@@ -176,130 +176,109 @@ namespace EVVONEX.PELMEVEL.RPG
         /// </summary>
         public void Deserialize(byte version_, string member_, object value_)
         {
-            string str;
-            if (((str = member_) != null) ? (str == "HeroRarity") : false)
+            if (member_ == "HeroRarity")
             {
                 this.HeroRarity = (HeroRarity) value_;
                 return;
             }
-            string str2;
-            if (((str2 = member_) != null) ? (str2 == "Element") : false)
+            if (member_ == "Element")
             {
                 this.Element = (ProtoElement[]) value_;
                 return;
             }
-            string str3;
-            if (((str3 = member_) != null) ? (str3 == "Class") : false)
+            if (member_ == "Class")
             {
                 this.Class = (ProtoCharacterClass[]) value_;
                 return;
             }
-            string str4;
-            if (((str4 = member_) != null) ? (str4 == "Family") : false)
+            if (member_ == "Family")
             {
                 this.Family = (ProtoCharacterFamily[]) value_;
                 return;
             }
-            string str5;
-            if (((str5 = member_) != null) ? (str5 == "PromotionStages") : false)
+            if (member_ == "PromotionStages")
             {
                 this.PromotionStages = (List<ProtoPromotionStage>) value_;
                 return;
             }
-            string str6;
-            if (((str6 = member_) != null) ? (str6 == "EpicStages") : false)
+            if (member_ == "EpicStages")
             {
                 this.EpicStages = (List<ProtoPromotionStage>) value_;
                 return;
             }
-            string str7;
-            if (((str7 = member_) != null) ? (str7 == "MinTier") : false)
+            if (member_ == "MinTier")
             {
                 this.MinTier = Convert.ToInt32(value_);
                 return;
             }
-            string str8;
-            if (((str8 = member_) != null) ? (str8 == "MaxTier") : false)
+            if (member_ == "MaxTier")
             {
                 this.MaxTier = Convert.ToInt32(value_);
                 return;
             }
-            string str9;
-            if (((str9 = member_) != null) ? (str9 == "IsCollectable") : false)
+            if (member_ == "IsCollectable")
             {
                 this.IsCollectable = (bool) value_;
                 return;
             }
-            string str10;
-            if (((str10 = member_) != null) ? (str10 == "EpicAvailable") : false)
+            if (member_ == "EpicAvailable")
             {
                 this.EpicAvailable = (bool) value_;
                 return;
             }
-            string str11;
-            if (((str11 = member_) != null) ? (str11 == "ShowInCollection") : false)
+            if (member_ == "ShowInCollection")
             {
                 this.ShowInCollection = (Requirement) value_;
                 return;
             }
-            string str12;
-            if (((str12 = member_) != null) ? (str12 == "PortraitTexture") : false)
+            if (member_ == "PortraitTexture")
             {
                 this.PortraitTexture = (string) value_;
                 return;
             }
-            string str13;
-            if (((str13 = member_) != null) ? (str13 == "PortraitSide") : false)
+            if (member_ == "PortraitSide")
             {
                 this.PortraitSide = (string) value_;
                 return;
             }
-            string str14;
-            if (((str14 = member_) != null) ? (str14 == "PortraitFocalPoint") : false)
+            if (member_ == "PortraitFocalPoint")
             {
                 this.PortraitFocalPoint = (float) value_;
                 return;
             }
-            string str15;
-            if (((str15 = member_) != null) ? (str15 == "TokenSourceString") : false)
+            if (member_ == "TokenSourceString")
             {
                 this.TokenSourceString = (LocalizedString) value_;
                 return;
             }
-            string str16;
-            if (((str16 = member_) != null) ? (str16 == "RuneSlots") : false)
+            if (member_ == "RuneSlots")
             {
                 this.RuneSlots = (RuneSlot[]) value_;
                 return;
             }
-            string str17;
-            if (((str17 = member_) != null) ? (str17 == "TokenDungeons") : false)
+            if (member_ == "TokenDungeons")
             {
                 this.TokenDungeons = (List<ProtoDungeon>) value_;
                 return;
             }
-            string str18;
-            if (((str18 = member_) != null) ? (str18 == "CharacterSkins") : false)
+            if (member_ == "CharacterSkins")
             {
                 this.CharacterSkins = (string[]) value_;
                 return;
             }
-            string str19;
             // The three int arrays are routed through MemberDeserialize because their stored form
             // depends on the data version.
-            if (((str19 = member_) != null) ? (str19 == "LevelProgression") : false)
+            if (member_ == "LevelProgression")
             {
                 this.MemberDeserialize(version_, member_, value_);
                 return;
             }
-            string str20;
-            if (((str20 = member_) != null) ? (str20 == "SummonUnlockPointsPerTier") : false)
+            if (member_ == "SummonUnlockPointsPerTier")
             {
                 this.MemberDeserialize(version_, member_, value_);
                 return;
             }
-            string str21;
-            if (((str21 = member_) != null) ? (str21 == "TierProgressionPoints") : false)
+            if (member_ == "TierProgressionPoints")
             {
                 this.MemberDeserialize(version_, member_, value_);
                 return;
