@@ -299,44 +299,44 @@ namespace EVVONEX.PELMEVEL.RPG
                 {
                     if (name_ == "SummonUnlockPointsPerTier")
                     {
-                        int[] num;
+                        int[] values;
                         if (version_ == 0)
                         {
-                            num = value_.CastAsArray<int>();
+                            values = value_.CastAsArray<int>();
                         }
                         else
                         {
-                            num = (int[]) value_;
+                            values = (int[]) value_;
                         }
-                        this.SummonUnlockPointsPerTier = num;
+                        this.SummonUnlockPointsPerTier = values;
                         return;
                     }
                     if (name_ == "TierProgressionPoints")
                     {
-                        int[] num2;
+                        int[] values;
                         if (version_ == 0)
                         {
-                            num2 = value_.CastAsArray<int>();
+                            values = value_.CastAsArray<int>();
                         }
                         else
                         {
-                            num2 = (int[]) value_;
+                            values = (int[]) value_;
                         }
-                        this.TierProgressionPoints = num2;
+                        this.TierProgressionPoints = values;
                     }
                 }
                 else
                 {
-                    int[] num3;
+                    int[] values;
                     if (version_ == 0)
                     {
-                        num3 = value_.CastAsArray<int>();
+                        values = value_.CastAsArray<int>();
                     }
                     else
                     {
-                        num3 = (int[]) value_;
+                        values = (int[]) value_;
                     }
-                    this.LevelProgression = num3;
+                    this.LevelProgression = values;
                 }
             }
         }
@@ -861,18 +861,18 @@ namespace EVVONEX.PELMEVEL.RPG
         public double MigrationLevelFromXp(int xp_)
         {
             int levelFromXP = this.GetLevelFromXP(xp_);
-            int num2 = (levelFromXP > 0) ? this.LevelProgression[levelFromXP - 1] : 0;
+            int levelStartXp = (levelFromXP > 0) ? this.LevelProgression[levelFromXP - 1] : 0;
             // At or past the top threshold there is no next entry, so the upper bound equals the
             // lower one. The division below is then skipped and the level stays whole.
-            int num3 = (levelFromXP < this.LevelProgression.Length) ? this.LevelProgression[levelFromXP] : num2;
-            double num4 = levelFromXP;
+            int nextLevelXp = (levelFromXP < this.LevelProgression.Length) ? this.LevelProgression[levelFromXP] : levelStartXp;
+            double migrationLevel = levelFromXP;
             // Guards against dividing by zero when two neighbouring thresholds are equal. In that
             // case the fraction is dropped.
-            if (num2 < num3)
+            if (levelStartXp < nextLevelXp)
             {
-                num4 += ((double) (xp_ - num2)) / ((double) (num3 - num2));
+                migrationLevel += ((double) (xp_ - levelStartXp)) / ((double) (nextLevelXp - levelStartXp));
             }
-            return num4;
+            return migrationLevel;
         }
 
         /// <summary>
@@ -886,11 +886,11 @@ namespace EVVONEX.PELMEVEL.RPG
             migrationLevel_ = (migrationLevel_ > this.LevelProgression.Length) ? ((double) this.LevelProgression.Length) : migrationLevel_;
             // The cast truncates toward zero, so a negative input keeps a negative fraction. For
             // example, -0.5 gives -50 XP.
-            int num = (int) migrationLevel_;
-            double num2 = migrationLevel_ - num;
-            int num3 = (num > 0) ? this.LevelProgression[num - 1] : 0;
-            int num4 = (num < this.LevelProgression.Length) ? this.LevelProgression[num] : num3;
-            return (int) (num3 + (num2 * (num4 - num3)));
+            int wholeLevel = (int) migrationLevel_;
+            double fraction = migrationLevel_ - wholeLevel;
+            int levelStartXp = (wholeLevel > 0) ? this.LevelProgression[wholeLevel - 1] : 0;
+            int nextLevelXp = (wholeLevel < this.LevelProgression.Length) ? this.LevelProgression[wholeLevel] : levelStartXp;
+            return (int) (levelStartXp + (fraction * (nextLevelXp - levelStartXp)));
         }
 
         /// <summary>
