@@ -237,11 +237,11 @@ public class ProtoAchievementsTree : ProtoObject, IBFSerializable, IBFSerializab
 
 	private void GetProgress(out int numerator, out int denominator)
 	{
-		int num = 0;
-		int num2 = 0;
+		int completed = 0;
+		int total = 0;
 		if (Achievements != null)
 		{
-			num2 += Achievements.Length;
+			total += Achievements.Length;
 			for (int i = 0; i < Achievements.Length; i++)
 			{
 				// An achievement counts as done once claimed, or when satisfied but not ready to
@@ -249,13 +249,13 @@ public class ProtoAchievementsTree : ProtoObject, IBFSerializable, IBFSerializab
 				// throws.
 				if (Achievements[i].Values.ScriptInvoke<bool>("claimed", Hammer.Hammer.UX.Context, Achievements[i]) || (Achievements[i].Values.ScriptInvoke<bool>("satisfied", Hammer.Hammer.UX.Context, Achievements[i]) && !Achievements[i].Values.ScriptInvoke<bool>("claim_ready", Hammer.Hammer.UX.Context, Achievements[i])))
 				{
-					num++;
+					completed++;
 				}
 			}
 		}
 		if (Branches != null)
 		{
-			num2 += Branches.Count;
+			total += Branches.Count;
 			foreach (ProtoAchievementsTree item in Branches)
 			{
 				// Recurses into the whole sub-tree on every call, so cost grows with tree size. A
@@ -264,12 +264,12 @@ public class ProtoAchievementsTree : ProtoObject, IBFSerializable, IBFSerializab
 				// counts as complete.
 				if (item.GetProgressPercentage() >= 1f)
 				{
-					num++;
+					completed++;
 				}
 			}
 		}
-		numerator = num;
-		denominator = num2;
+		numerator = completed;
+		denominator = total;
 	}
 
 	public string GetProgressString()
