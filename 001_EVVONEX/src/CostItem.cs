@@ -56,20 +56,20 @@ public class CostItem : MonoBehaviour
             return;
         if (this.Data.Resource != null && this.Data.Amount != null)
         {
-            int result1;
+            int held;
             // A failed cast leaves the value at 0, so an unreadable required amount counts as
             // affordable and an unreadable held amount counts as zero.
-            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Resource.Get(), out result1);
-            int result2;
-            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Amount, out result2);
+            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Resource.Get(), out held);
+            int required;
+            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Amount, out required);
             // Equal counts are enough, e.g. 5 held of 5 needed shows green.
-            bool flag = result1 >= result2;
-            GuiHelper.SetText(this.Label, RPGData.LocStringFormat("ratio", (object) result1, (object) result2));
-            GuiHelper.SetColor((dfControl) this.Label, (Color32) (flag ? Color.green : Color.red));
+            bool affordable = held >= required;
+            GuiHelper.SetText(this.Label, RPGData.LocStringFormat("ratio", (object) held, (object) required));
+            GuiHelper.SetColor((dfControl) this.Label, (Color32) (affordable ? Color.green : Color.red));
             // With grayOutIcon false the icon keeps whatever material it already had.
             if (!((UnityEngine.Object) this.Icon != (UnityEngine.Object) null) || !this._grayOutIcon)
                 return;
-            this.Icon.Material = flag ? this.DefaultMaterial : this.DesaturatedMaterial;
+            this.Icon.Material = affordable ? this.DefaultMaterial : this.DesaturatedMaterial;
         }
         else
             GuiHelper.SetText(this.Label, string.Empty);
@@ -83,11 +83,11 @@ public class CostItem : MonoBehaviour
     {
         if (this.Data.Resource != null && this.Data.Amount != null)
         {
-            int result1;
-            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Resource.Get(), out result1);
-            int result2;
-            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Amount, out result2);
-            return result1 >= result2;
+            int held;
+            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Resource.Get(), out held);
+            int required;
+            EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Amount, out required);
+            return held >= required;
         }
         return false;
     }
