@@ -32,10 +32,10 @@ public class CostItem : MonoBehaviour
         this.Data = data_;
         this.ClickAction = onClick_;
         this._grayOutIcon = grayOutIcon;
-        if ((UnityEngine.Object) this.Icon != (UnityEngine.Object) null)
+        if (this.Icon != null)
         {
             BaseValue resource = this.Data.Resource as BaseValue;
-            if ((UnityEngine.Object) this.Dialog != (UnityEngine.Object) null && resource != null && resource.Proto != null)
+            if (this.Dialog != null && resource != null && resource.Proto != null)
             {
                 string icon = resource.Proto.Icon;
                 GuiHelper.LoadTexture(this.Icon, icon);
@@ -52,7 +52,7 @@ public class CostItem : MonoBehaviour
 
     private void UpdateText()
     {
-        if (!((UnityEngine.Object) this.Label != (UnityEngine.Object) null))
+        if (this.Label == null)
             return;
         if (this.Data.Resource != null && this.Data.Amount != null)
         {
@@ -67,7 +67,7 @@ public class CostItem : MonoBehaviour
             GuiHelper.SetText(this.Label, RPGData.LocStringFormat("ratio", (object) held, (object) required));
             GuiHelper.SetColor((dfControl) this.Label, (Color32) (affordable ? Color.green : Color.red));
             // With grayOutIcon false the icon keeps whatever material it already had.
-            if (!((UnityEngine.Object) this.Icon != (UnityEngine.Object) null) || !this._grayOutIcon)
+            if (this.Icon == null || !this._grayOutIcon)
                 return;
             this.Icon.Material = affordable ? this.DefaultMaterial : this.DesaturatedMaterial;
         }
@@ -96,7 +96,7 @@ public class CostItem : MonoBehaviour
     {
         // Clicks are dropped while the owning dialog has input disabled; with no dialog set only
         // ClickAction is checked.
-        if ((UnityEngine.Object) this.Dialog != (UnityEngine.Object) null && !this.Dialog.InputEnabled || this.ClickAction == null)
+        if (this.Dialog != null && !this.Dialog.InputEnabled || this.ClickAction == null)
             return;
         this.ClickAction(this);
     }
