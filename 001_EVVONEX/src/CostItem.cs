@@ -64,8 +64,8 @@ public class CostItem : MonoBehaviour
             EVVONEX.Core.BFScript.Extensions.TryCastToType<int>(this.Data.Amount, out required);
             // Equal counts are enough, e.g. 5 held of 5 needed shows green.
             bool affordable = held >= required;
-            GuiHelper.SetText(this.Label, RPGData.LocStringFormat("ratio", (object) held, (object) required));
-            GuiHelper.SetColor((dfControl) this.Label, (Color32) (affordable ? Color.green : Color.red));
+            GuiHelper.SetText(this.Label, RPGData.LocStringFormat("ratio", held, required));
+            GuiHelper.SetColor(this.Label, affordable ? Color.green : Color.red);
             // With grayOutIcon false the icon keeps whatever material it already had.
             if (this.Icon == null || !this._grayOutIcon)
                 return;
