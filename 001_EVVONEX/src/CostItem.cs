@@ -43,11 +43,11 @@ public class CostItem : MonoBehaviour
         }
         this.UpdateText();
         if (this._bindable != null)
-            this._bindable.OnChange -= new Action(this.UpdateText);
+            this._bindable.OnChange -= this.UpdateText;
         this._bindable = this.Data.Resource as IBindable;
         if (this._bindable == null)
             return;
-        this._bindable.OnChange += new Action(this.UpdateText);
+        this._bindable.OnChange += this.UpdateText;
     }
 
     private void UpdateText()
@@ -108,7 +108,7 @@ public class CostItem : MonoBehaviour
     private void OnDestroy()
     {
         if (this._bindable != null)
-            this._bindable.OnChange -= new Action(this.UpdateText);
+            this._bindable.OnChange -= this.UpdateText;
         GuiHelper.CancelTextureLoad(this.Icon);
     }
 }
