@@ -284,13 +284,13 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
                     // This is a nested scan over roster keys and board rows, so the cost is the
                     // number of members times the number of rows. Rows without an "id" read as 0
                     // and match no roster key unless a key is 0.
-                    long orDefaultAs = boardDatum.GetOrDefaultAs("id", 0);
-                    if ((item == orDefaultAs))
+                    long rowId = boardDatum.GetOrDefaultAs("id", 0);
+                    if ((item == rowId))
                     {
-                        int orDefaultAs2 = boardDatum.GetOrDefaultAs("score", 0);
+                        int crowns = boardDatum.GetOrDefaultAs("score", 0);
                         // Dictionary.Add throws on a duplicate key. If two board rows carry the
                         // same id, this line throws instead of keeping one score.
-                        _crownToRosterData.Add(item, orDefaultAs2);
+                        _crownToRosterData.Add(item, crowns);
                     }
                 }
             }
@@ -441,12 +441,12 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
             // so the label must hold exactly one of them. If it does not, IndexOfValue returns -1
             // and (−1 + 1) % 7 gives 0, which resets the sort to Rank. For example, with Power
             // selected (6), the next press gives (6 + 1) % 7 = 0 and wraps back to Rank.
-            int num = mSortByOptions.IndexOfValue(SortButtonLabel.Text);
-            int num2 = (num + 1) % mSortByOptions.Count;
-            GuiHelper.SetText(SortButtonLabel, mSortByOptions[num2]);
+            int currentIndex = mSortByOptions.IndexOfValue(SortButtonLabel.Text);
+            int nextIndex = (currentIndex + 1) % mSortByOptions.Count;
+            GuiHelper.SetText(SortButtonLabel, mSortByOptions[nextIndex]);
             // The enum values must stay in step with the mSortByOptions keys 0..6, because the new
             // index is cast straight to RosterSortOption.
-            mSelectedSortOption = (RosterSortOption)num2;
+            mSelectedSortOption = (RosterSortOption)nextIndex;
             Fill();
         }
     }
