@@ -263,7 +263,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
             {
                 GuildDialog.HideGuildConnectingPopUp();
                 mGuildData = guildData;
-                if (((UnityEngine.Object)this != (UnityEngine.Object)null) && (mGuildData.GetRosterKeys() != null))
+                if ((this != null) && (mGuildData.GetRosterKeys() != null))
                 {
                     FetchAndFill();
                 }
@@ -305,7 +305,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
         // Fill can run from a fetch callback after the panel is destroyed or hidden. The Unity
         // null check catches a destroyed object, and the inactive check skips building rows nobody
         // can see.
-        if (((UnityEngine.Object)this == (UnityEngine.Object)null) || !base.gameObject.activeInHierarchy)
+        if ((this == null) || !base.gameObject.activeInHierarchy)
         {
             return;
         }
@@ -385,7 +385,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
         ScrollPanel.Init(MemberPrefab, rosterKeys, delegate (GameObject obj, long data)
         {
             GuildMemberSubItem component = obj.GetComponent<GuildMemberSubItem>();
-            if (((UnityEngine.Object)component != (UnityEngine.Object)null) && (_crownToRosterData != null))
+            if ((component != null) && (_crownToRosterData != null))
             {
                 // Members missing from _crownToRosterData get the default crown value.
                 component.Setup(mGuildData, _crownToRosterData.GetOrDefault(data), data);
@@ -401,7 +401,7 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
         {
             return;
         }
-        if ((args_.Source == (UnityEngine.Object)SendMailButton))
+        if ((args_.Source == SendMailButton))
         {
             // Rights are checked again at click time because the view type may have changed since
             // SetupView. If they are gone, the button is hidden instead.
@@ -431,11 +431,11 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
                 GuiHelper.SetVisible(SendMailButtonRoot, mViewType.IsMemberOfGuild() && mViewType.IsOfficerOrLeader());
             }
         }
-        else if ((args_.Source == (UnityEngine.Object)InviteButton))
+        else if ((args_.Source == InviteButton))
         {
             GenericInputDialog.Push("guild_invite_input_message", string.Empty, "guild_invite", InviteRequest);
         }
-        else if ((args_.Source == (UnityEngine.Object)SortButton))
+        else if ((args_.Source == SortButton))
         {
             // The current option is found by matching the label text against the option strings,
             // so the label must hold exactly one of them. If it does not, IndexOfValue returns -1
