@@ -220,13 +220,13 @@ public class GuildDialogRosterPanel : GuildDialogPanel, BFScript.IScriptInspecta
     private void SetSortByOptions()
     {
         mSortByOptions = new SortedList<int, string>();
-        mSortByOptions.Add(0, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_rank")));
-        mSortByOptions.Add(1, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_name")));
-        mSortByOptions.Add(2, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_level")));
-        mSortByOptions.Add(3, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_active")));
-        mSortByOptions.Add(4, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_crowns")));
-        mSortByOptions.Add(5, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_trophies")));
-        mSortByOptions.Add(6, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_power")));
+        mSortByOptions.Add((int)RosterSortOption.Rank, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_rank")));
+        mSortByOptions.Add((int)RosterSortOption.Name, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_name")));
+        mSortByOptions.Add((int)RosterSortOption.Level, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_level")));
+        mSortByOptions.Add((int)RosterSortOption.Activity, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_active")));
+        mSortByOptions.Add((int)RosterSortOption.Crowns, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_crowns")));
+        mSortByOptions.Add((int)RosterSortOption.Trophies, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_trophies")));
+        mSortByOptions.Add((int)RosterSortOption.Power, RPGData.LocStringFormat("guild_sort_by", RPGData.LocString("guild_sort_power")));
         // mSelectedSortOption keeps its value across Setup calls, so the label shows the sort
         // already in use. On first use it defaults to Rank (0).
         GuiHelper.SetText(SortButtonLabel, mSortByOptions[(int)mSelectedSortOption]);
