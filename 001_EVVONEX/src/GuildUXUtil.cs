@@ -45,15 +45,15 @@ public static class GuildUXUtil
     {
         // A null or empty name switches to the "no_name" strings so the message never shows a
         // blank name.
-        LocalizedString localizedString = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_message_no_name") : RPGData.LocStringFormat("guild_invite_cancel_message", (object) userName_);
-        UIManager.Instance.ShowMessageBox(MessageBox.ButtonState.CheckAndX, RPGData.LocString("guild_invite_cancel_title"), localizedString, new Action(() =>
+        LocalizedString question = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_message_no_name") : RPGData.LocStringFormat("guild_invite_cancel_message", (object) userName_);
+        UIManager.Instance.ShowMessageBox(MessageBox.ButtonState.CheckAndX, RPGData.LocString("guild_invite_cancel_title"), question, new Action(() =>
         {
             GuildDialog.ShowGuildConnectingPopUp();
             GuildManager.Instance.RemoveFromPendingInvite(userBFID_, success: () =>
             {
                 GuildDialog.HideGuildConnectingPopUp();
-                LocalizedString text2 = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_no_name") : RPGData.LocStringFormat("guild_invite_cancel", (object) userName_);
-                UIManager.Instance.ShowFlashyPopup(text2);
+                LocalizedString confirmation = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_no_name") : RPGData.LocStringFormat("guild_invite_cancel", (object) userName_);
+                UIManager.Instance.ShowFlashyPopup(confirmation);
                 onSuccess_.SafeInvoke();
             }, fail: error =>
             {
