@@ -45,14 +45,14 @@ public static class GuildUXUtil
     {
         // A null or empty name switches to the "no_name" strings so the message never shows a
         // blank name.
-        LocalizedString question = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_message_no_name") : RPGData.LocStringFormat("guild_invite_cancel_message", (object) userName_);
+        LocalizedString question = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_message_no_name") : RPGData.LocStringFormat("guild_invite_cancel_message", userName_);
         UIManager.Instance.ShowMessageBox(MessageBox.ButtonState.CheckAndX, RPGData.LocString("guild_invite_cancel_title"), question, new Action(() =>
         {
             GuildDialog.ShowGuildConnectingPopUp();
             GuildManager.Instance.RemoveFromPendingInvite(userBFID_, success: () =>
             {
                 GuildDialog.HideGuildConnectingPopUp();
-                LocalizedString confirmation = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_no_name") : RPGData.LocStringFormat("guild_invite_cancel", (object) userName_);
+                LocalizedString confirmation = string.IsNullOrEmpty(userName_) ? RPGData.LocString("guild_invite_cancel_no_name") : RPGData.LocStringFormat("guild_invite_cancel", userName_);
                 UIManager.Instance.ShowFlashyPopup(confirmation);
                 onSuccess_.SafeInvoke();
             }, fail: error =>
@@ -68,13 +68,13 @@ public static class GuildUXUtil
         string memberName_,
         Action onSuccess_)
     {
-        UIManager.Instance.ShowMessageBox(MessageBox.ButtonState.CheckAndX, RPGData.LocString("guild_kick_title"), RPGData.LocStringFormat("guild_kick_message", (object) memberName_), new Action(() =>
+        UIManager.Instance.ShowMessageBox(MessageBox.ButtonState.CheckAndX, RPGData.LocString("guild_kick_title"), RPGData.LocStringFormat("guild_kick_message", memberName_), new Action(() =>
         {
             GuildDialog.ShowGuildConnectingPopUp();
             GuildManager.Instance.KickMember(memberBFID_, success: () =>
             {
                 GuildDialog.HideGuildConnectingPopUp();
-                UIManager.Instance.ShowFlashyPopup(RPGData.LocStringFormat("guild_kick_confirm", (object) memberName_));
+                UIManager.Instance.ShowFlashyPopup(RPGData.LocStringFormat("guild_kick_confirm", memberName_));
                 // Reads the guild ID when the kick succeeds, not when the kick starts, so
                 // GuildManager.Instance.Guild must still be set at that point.
                 StatsTracking.LogGuildKick(memberBFID_, GuildManager.Instance.Guild.GuildID);
