@@ -208,20 +208,20 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
         // branch on local versus remote depends on this flag.
         showingLocalProfile = profile_.BFID == -1 || profile_.BFID == localPlayer.BFID;
 
-        string poboPointsTooltipText = RPGData.LocString("profile_boss_points_tooltip");
-        string poboPointsHoverText = string.Empty;
+        string pointsTooltipTitle = RPGData.LocString("profile_boss_points_tooltip");
+        string pointsTooltipText = string.Empty;
         // The tooltip always shows the local player's own points from the sim, even when viewing
         // someone else. This lets a remote profile's tooltip compare both players' totals.
         int myAchievementPoints = localPlayer.ScriptGetAs<int>("achievement_points", 0);
         string playerPoints = LocalizedString.FormatNumber(myAchievementPoints);
         if (showingLocalProfile)
         {
-            poboPointsHoverText = RPGData.LocStringFormat("profile_boss_points_tooltip_desc", playerPoints);
+            pointsTooltipText = RPGData.LocStringFormat("profile_boss_points_tooltip_desc", playerPoints);
         }
         else
         {
-            string nexusPoints = LocalizedString.FormatNumber(profile_.AchievementPoints);
-            poboPointsHoverText = RPGData.LocStringFormat("profile_other_boss_points_tooltip_desc", profile_.Name, nexusPoints, playerPoints);
+            string profilePoints = LocalizedString.FormatNumber(profile_.AchievementPoints);
+            pointsTooltipText = RPGData.LocStringFormat("profile_other_boss_points_tooltip_desc", profile_.Name, profilePoints, playerPoints);
 
             //Don't animate boss points if this is a friend's profile
             ButtonWobble wobbly = CampaignPanel.GetComponent<ButtonWobble>();
@@ -230,7 +230,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
                 wobbly.enabled = false;
             }
         }
-        ToolTipExtensions.AddTooltip((MonoBehaviour)AchievementPointsGroup, poboPointsTooltipText, poboPointsHoverText, ToolTip.Align.Top);
+        ToolTipExtensions.AddTooltip((MonoBehaviour)AchievementPointsGroup, pointsTooltipTitle, pointsTooltipText, ToolTip.Align.Top);
 
         GuiHelper.SetText(PlayerRankLabel, profile_.Rank.ToString());
 
