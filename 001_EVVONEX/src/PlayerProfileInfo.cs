@@ -193,7 +193,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
         GuiHelper.SetText(CollectionTotalLabel, RPGData.LocString("profile_collection_icon_title"));
         GuiHelper.SetText(PVPTitleLabel, RPGData.LocString("profile_pvp_title"));
         GuiHelper.SetText(DefendersTitleLabel, RPGData.LocString("profile_defenders_title"));
-        ToolTipExtensions.AddTooltip((MonoBehaviour)NormalProgressWidget, string.Empty, (string)RPGData.LocString("profile_normal_progress_tooltip"), ToolTip.Align.Right);
+        ToolTipExtensions.AddTooltip(NormalProgressWidget, string.Empty, RPGData.LocString("profile_normal_progress_tooltip"), ToolTip.Align.Right);
         localPlayer = Hammer.Sim.Player;
         allAchievements = Hammer.UX.ScriptInvoke<Dictionary<int, ProtoAchievement>>("get_all_achievements");
     }
@@ -230,7 +230,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
                 wobbly.enabled = false;
             }
         }
-        ToolTipExtensions.AddTooltip((MonoBehaviour)AchievementPointsGroup, pointsTooltipTitle, pointsTooltipText, ToolTip.Align.Top);
+        ToolTipExtensions.AddTooltip(AchievementPointsGroup, pointsTooltipTitle, pointsTooltipText, ToolTip.Align.Top);
 
         GuiHelper.SetText(PlayerRankLabel, profile_.Rank.ToString());
 
@@ -299,13 +299,13 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
             campaignInfo.TryGetValue("max_hard", out maxValue);
             SetupCampaignProgress(progressBar_: ChallengeProgressBar, label_: ChallengeProgressLabel, progress_: currentValue, progressMax_: maxValue, unlocked_: hardUnlocked);
             GuiHelper.SetActive(ChallengeLockIcon, !hardUnlocked);
-            ToolTipExtensions.AddTooltip((MonoBehaviour)ChallengeProgressWidget, string.Empty, (string)RPGData.LocString(hardModeTooltipKey), ToolTip.Align.Right);
+            ToolTipExtensions.AddTooltip(ChallengeProgressWidget, string.Empty, RPGData.LocString(hardModeTooltipKey), ToolTip.Align.Right);
 
             campaignInfo.TryGetValue("completed_boss", out currentValue);
             campaignInfo.TryGetValue("max_boss", out maxValue);
             SetupCampaignProgress(progressBar_: BossProgressBar, label_: BossProgressLabel, progress_: currentValue, progressMax_: maxValue, unlocked_: bossUnlocked);
             GuiHelper.SetActive(BossLockIcon, !bossUnlocked);
-            ToolTipExtensions.AddTooltip((MonoBehaviour)BossProgressWidget, string.Empty, (string)RPGData.LocString(bossModeTooltipKey), ToolTip.Align.Right);
+            ToolTipExtensions.AddTooltip(BossProgressWidget, string.Empty, RPGData.LocString(bossModeTooltipKey), ToolTip.Align.Right);
         }
 
         // ColorStats is rebuilt on every SetData, so counts never carry over from a profile shown
@@ -431,7 +431,7 @@ public class PlayerProfileInfo : PlayerProfileTabContentContainer
             toolTipText = RPGData.LocStringFormat("profile_champion_other_tooltip", profile.Name);
             toolTipDesc = RPGData.LocString("profile_champion_other_tooltip_desc");
         }
-        ToolTipExtensions.AddTooltip((MonoBehaviour)SharedHeroCard, toolTipText, toolTipDesc, ToolTip.Align.Right);
+        ToolTipExtensions.AddTooltip(SharedHeroCard, toolTipText, toolTipDesc, ToolTip.Align.Right);
     }
 
     private void SetupCampaignProgress(dfProgressBar progressBar_, dfLabel label_, int progress_, int progressMax_, bool unlocked_ = true)
