@@ -424,18 +424,18 @@ public class DungeonRoomUX : ScriptableUXObject, IScriptInspectable
     if(battleIndicatorNav != null) {
       for(int si = 0; si < battleIndicatorNav.transform.childCount; ++si) {
         ProtoBattleFormation currFormation = battleFormation;
-        GameObject wpgo = battleIndicatorNav.transform.GetChild(si).gameObject;
-        WaypointPathPoint wp = wpgo.GetComponent<WaypointPathPoint>();
+        GameObject spawnPointObject = battleIndicatorNav.transform.GetChild(si).gameObject;
+        WaypointPathPoint wp = spawnPointObject.GetComponent<WaypointPathPoint>();
         float scale = 1f;
         if(wp != null) {
           scale = wp.FormationScale;
           currFormation = RPGData.LoadedData.BattleFormations.GetOrDefault(wp.FormationName, battleFormation) as ProtoBattleFormation;
         }
         // Only the waypoint's yaw orients the formation.
-        var offsets = GetOffsetsFromProtoFormations(currFormation.Formations, wpgo.transform.rotation.eulerAngles.y, scale);
+        var offsets = GetOffsetsFromProtoFormations(currFormation.Formations, spawnPointObject.transform.rotation.eulerAngles.y, scale);
         // Spawn points are keyed by GameObject name. A later child with the same name replaces an
         // earlier one.
-        _spawnPoints[wpgo.name] = new NavigateEffect.WaypointInfo { Formation = new FormationTransform(wpgo.transform.ToFTransform(), offsets), NavigationEffect = wp != null ? wp.NavigationEffect : null };
+        _spawnPoints[spawnPointObject.name] = new NavigateEffect.WaypointInfo { Formation = new FormationTransform(spawnPointObject.transform.ToFTransform(), offsets), NavigationEffect = wp != null ? wp.NavigationEffect : null };
 
       }
     }
@@ -469,21 +469,21 @@ public class DungeonRoomUX : ScriptableUXObject, IScriptInspectable
     Transform camPaths = GameObject.transform.Find("CameraPaths");
     if(camPaths != null) {
       for(int i = 0; i < camPaths.gameObject.transform.childCount; i++) {
-        GameObject cpli = camPaths.gameObject.transform.GetChild(i).gameObject;
-        List<ITransform> newpath = new List<ITransform>();
-        for(int j = 0; j < cpli.transform.childCount; j++) {
-          GameObject cpp = cpli.transform.GetChild(j).gameObject;
-          WaypointPathPoint waypath = cpp.GetComponent<WaypointPathPoint>();
+        GameObject cameraPathObject = camPaths.gameObject.transform.GetChild(i).gameObject;
+        List<ITransform> path = new List<ITransform>();
+        for(int j = 0; j < cameraPathObject.transform.childCount; j++) {
+          GameObject pathPointObject = cameraPathObject.transform.GetChild(j).gameObject;
+          WaypointPathPoint waypoint = pathPointObject.GetComponent<WaypointPathPoint>();
 
           // Points with a WaypointPathPoint become WaypointInfo with no formation offsets. Others
           // are wrapped as TransformInspector, so one camera path can hold both kinds.
-          if(waypath != null) {
-            newpath.Add(new NavigateEffect.WaypointInfo { Formation = new FormationTransform(cpp.transform.ToFTransform(), null), NavigationEffect = waypath.NavigationEffect });
+          if(waypoint != null) {
+            path.Add(new NavigateEffect.WaypointInfo { Formation = new FormationTransform(pathPointObject.transform.ToFTransform(), null), NavigationEffect = waypoint.NavigationEffect });
           } else {
-            newpath.Add(new TransformInspector(cpp.transform));
+            path.Add(new TransformInspector(pathPointObject.transform));
           }
         }
-        _cameraPaths[cpli.gameObject.name] = newpath;
+        _cameraPaths[cameraPathObject.gameObject.name] = path;
       }
     }
 
