@@ -444,9 +444,9 @@ public class BFProgressBar : BFWidget, IScriptInspectable
 				GuiHelper.SetVisible(BackBar, true);  // make back bar visible
 				if (FX != null)
 				{ // if has FX
-					GameObject fxo = FX.GetNamedChild(b ? "Up" : "Down");
-					_flash = fxo.GetNamedChild("Flash").GetNamedChild("FX");
-					_bits = fxo.GetNamedChild("Bits").GetNamedChild("FX");
+					GameObject directionFx = FX.GetNamedChild(b ? "Up" : "Down");
+					_flash = directionFx.GetNamedChild("Flash").GetNamedChild("FX");
+					_bits = directionFx.GetNamedChild("Bits").GetNamedChild("FX");
 					ToggleActive(_flash);
 				} // if
 				Animating = true;
