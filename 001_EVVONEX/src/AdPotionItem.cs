@@ -35,9 +35,9 @@ public class AdPotionItem : MonoBehaviour, IEventHandler
 
 		_shopItemProto = shopItem;
 
-		var uxm = Hammer.UX.Manager;
-		uxm.AddSubscriber("end_shop_purchase", this);
-		uxm.AddSubscriber("shop_stock_updated", this);
+		var uxManager = Hammer.UX.Manager;
+		uxManager.AddSubscriber("end_shop_purchase", this);
+		uxManager.AddSubscriber("shop_stock_updated", this);
 
 		if (QuantityLabel != null)
 		{
