@@ -466,9 +466,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
 				// With no default inspectable, the lookup reports failure and a null result
 				// instead of throwing.
 				default:
-					IScriptInspectable dsi = _scriptDefault.AsScriptInspectable();
-					if( dsi != null )
-						return dsi.ScriptTryGet( key_, out result_ );
+					IScriptInspectable defaultInspectable = _scriptDefault.AsScriptInspectable();
+					if( defaultInspectable != null )
+						return defaultInspectable.ScriptTryGet( key_, out result_ );
 					result_ = null;
 					return false;
 			}
@@ -1134,9 +1134,9 @@ namespace EVVONEX.PELMEVEL.ProtoData
 				// When Params yields no inspectable, the lookup fails with a null result instead
 				// of throwing.
 				default:
-					IScriptInspectable dsi = Params.AsScriptInspectable();
-					if( dsi != null )
-						return dsi.ScriptTryGet( key_, out result_ );
+					IScriptInspectable defaultInspectable = Params.AsScriptInspectable();
+					if( defaultInspectable != null )
+						return defaultInspectable.ScriptTryGet( key_, out result_ );
 					result_ = null;
 					return false;
 			}
