@@ -151,9 +151,9 @@ public static class RPGUIHelpers
     /// Returns a friendly string representing the elapsed time since the passed DateTime value.
     /// </summary>
     /// <param name="since_">The elapsed time since this moment. Can be <see cref="DateTime.MinValue"/> to represent "never".</param>
-    /// <param name="course">If true uses coarse time resolution (hours, minutes), otherwise uses a more verbose format (days, weeks, months).</param>
+    /// <param name="coarse">If true uses coarse time resolution (hours, minutes), otherwise uses a more verbose format (days, weeks, months).</param>
     /// <returns>A friendly display string of the elapsed time.</returns>
-    public static string ElapsedTime(DateTime since_, bool course = false)
+    public static string ElapsedTime(DateTime since_, bool coarse = false)
     {
         // Any moment at or before the Unix epoch counts as "never", so DateTime.MinValue and zero
         // timestamps both show the "never" string.
@@ -166,7 +166,7 @@ public static class RPGUIHelpers
         var elapsed = Hammer.Hammer.Sim.Now - since_;
         // Both branches pass the UX context and the elapsed span to global script functions; only
         // the function name differs.
-        return course
+        return coarse
             ? RPGData.LoadedData.GlobalFunctions.ScriptInvoke<LocalizedString>("elapsed_string_course", Hammer.Hammer.UX.Context, elapsed).ToString()
             : RPGData.LoadedData.GlobalFunctions.ScriptInvoke<LocalizedString>("elapsed_string", Hammer.Hammer.UX.Context, elapsed).ToString();
     }
