@@ -108,22 +108,19 @@ public class ExternalProfileData {
     public GeneratedCharacter MostUsedHeroPvE {
         get {
             var heroDict = _externalData.GetOrDefaultAs<Dictionary<string, object>>("most_used_pve");
-            var hero = GeneratedCharacter.FromDictionary(heroDict);
-            return hero;
+            return GeneratedCharacter.FromDictionary(heroDict);
         }
     }
     public GeneratedCharacter MostUsedHeroPvP {
         get {
             var heroDict = _externalData.GetOrDefaultAs<Dictionary<string, object>>("most_used_pvp");
-            var hero = GeneratedCharacter.FromDictionary(heroDict);
-            return hero;
+            return GeneratedCharacter.FromDictionary(heroDict);
         }
     }
     public GeneratedCharacter MostUsedHeroTower {
         get {
             var heroDict = _externalData.GetOrDefaultAs<Dictionary<string, object>>("most_used_tower");
-            var hero = GeneratedCharacter.FromDictionary(heroDict);
-            return hero;
+            return GeneratedCharacter.FromDictionary(heroDict);
         }
     }
     public bool CompletedAchievement(EVVONEX.PELMEVEL.ProtoData.ProtoAchievement achievement) {
