@@ -12,9 +12,9 @@ public class Vector2GetterSetter : GetterSetter<Vector2>, IScriptInspectable
     private GetterSetter<float> _y;
 
     /// <summary>
-    /// The base always receives true for strict, whatever is passed.
+    /// The strictness passed goes to the base, and the x and y channels share it.
     /// </summary>
-    public Vector2GetterSetter(Func<Vector2> get_, Action<Vector2> set_, string scope_ = null, bool strict_ = true) : base(get_, set_, scope_, true) {
+    public Vector2GetterSetter(Func<Vector2> get_, Action<Vector2> set_, string scope_ = null, bool strict_ = true) : base(get_, set_, scope_, strict_) {
     }
 
     public object ScriptGet(object key_) {
