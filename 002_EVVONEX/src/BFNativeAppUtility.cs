@@ -7,8 +7,6 @@ using System.Runtime.InteropServices;
 /// </summary>
 public class BFNativeAppUtility
 {
-    private static string button1CallbackID = null;
-    private static string button2CallbackID;
 	
 	//現在のデバイスの稼働時間を取得する
 	public static long GetSystemUptimeMilliseconds()
@@ -83,9 +81,6 @@ public class BFNativeAppUtility
             }
             button2Callback();
         });
-
-        button1CallbackID = localButton1ID;
-        button2CallbackID = localButton2ID;
 
         currentActivity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
         {
