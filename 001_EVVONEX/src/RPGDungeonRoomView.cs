@@ -263,11 +263,7 @@ public class RPGDungeonRoomView : DialogBase, IScriptInspectable
 
         // Unsubscribing must happen here, before the fade-out callback runs CleanupRoom, because
         // that resets _roomIndex to -1 and the old room could no longer be found.
-        SimObject room = rooms.GetOrDefault(_roomIndex, null);
-        if(room != null)
-        {
-            room.ScriptGetAs<IBindable>("team", null).OnChange -= LoadCharacters;
-        }
+        UnsubscribeRoomTeam();
 
         FadeOut(delegate {
 
@@ -507,13 +503,19 @@ public class RPGDungeonRoomView : DialogBase, IScriptInspectable
 
         // Unused assets are unloaded before the room is torn down.
         EVVONEX.Unity.AssetManager.RunUnloadUnusedResources();
+        UnsubscribeRoomTeam();
+        CleanupRoom();
+	}
+
+    // The shown room's team stops reloading the characters; _roomIndex must still name that room.
+    private void UnsubscribeRoomTeam()
+    {
         SimObject room = _dungeon != null ? _dungeon.Children.ToList().GetOrDefault(_roomIndex, null) : null;
         if(room != null)
         {
             room.ScriptGetAs<IBindable>("team", null).OnChange -= LoadCharacters;
         }
-        CleanupRoom();
-	}
+    }
 
     private void CleanupRoom()
     {
