@@ -149,12 +149,22 @@ namespace EVVONEX.PELMEVEL.RPG
         /// </summary>
         public override IGettable CreateValueInstance(IScriptInspectable context_, Simulation simulation_, CallbackToken dependencyToken_)
         {
+            IBindable[] dependsOn;
+            return this.CreateValueInstance(context_, out dependsOn);
+        }
+
+        /// <summary>
+        /// The same, giving the dependencies whose changes clear the instance's cache (null when none were subscribed).
+        /// </summary>
+        private IGettable CreateValueInstance(IScriptInspectable context_, out IBindable[] dependsOn_)
+        {
+            dependsOn_ = null;
             // With no values, effects, dependencies or cached flag, a plain invokable expression
             // is enough and no cache is involved.
             if (this.Values == null && this.Effects == null && this.DependsOn == null && this.Cached == null)
             { return new InvokableGettableExpression(this.Exp, this.Args, context_); }
             // Reached when at least one of those four members is set.
-            IBindable[] dependsOn = this.DependsOn.EvaluateAsArray<IBindable>(context_);
+            IBindable[] dependsOn = dependsOn_ = this.DependsOn.EvaluateAsArray<IBindable>(context_);
             // Caching is on when any dependency exists or Cached evaluates true; false is passed
             // as the fallback for Cached. For example, two dependencies turn caching on even if
             // cached is false.
@@ -183,9 +193,10 @@ namespace EVVONEX.PELMEVEL.RPG
         {
             // Each call builds a new value instance, so no cache carries over between calls made
             // this way.
-            IGettable instance = this.CreateValueInstance(context_, null, null);
+            IBindable[] dependsOn;
+            IGettable instance = this.CreateValueInstance(context_, out dependsOn);
             try { return ((IScriptInvokable)instance).TryInvoke(out result_, errors_, args_); }
-            finally { this.ReleaseValueInstance(context_, instance); }
+            finally { ReleaseValueInstance(instance, dependsOn); }
         }
 
         /// <summary>
@@ -217,20 +228,19 @@ namespace EVVONEX.PELMEVEL.RPG
                 }
             }
             // Argument values are computed in the caller's context before the function runs.
-            IGettable instance = this.CreateValueInstance(context, null, null);
+            IBindable[] dependsOn;
+            IGettable instance = this.CreateValueInstance(context, out dependsOn);
             try { return ((IScriptInvokable)instance).TryInvoke(out result_, errors_, initVariables); }
-            finally { this.ReleaseValueInstance(context, instance); }
+            finally { ReleaseValueInstance(instance, dependsOn); }
         }
 
-        private void ReleaseValueInstance(IScriptInspectable context_, IGettable instance_)
+        private static void ReleaseValueInstance(IGettable instance_, IBindable[] dependsOn_)
         {
             FuncValue func = instance_ as FuncValue;
-            if (func == null) return;
-            IBindable[] dependsOn;
-            if (!this.DependsOn.TryEvaluateAsArray(context_, out dependsOn) || dependsOn == null) return;
-            for (int i = 0; i < dependsOn.Length; i++)
+            if (func == null || dependsOn_ == null) return;
+            for (int i = 0; i < dependsOn_.Length; i++)
             {
-                dependsOn[i].OnChange -= func.ClearCache;
+                dependsOn_[i].OnChange -= func.ClearCache;
             }
         }
     }
