@@ -116,27 +116,10 @@ namespace EVVONEX.Tests
       }
     }
 
-    // The day's three ads watched from the town's ad offer: each purchase's end reaches the town, which then hides the offer.
+    // The day's three ads watched from the town's ad offer, just before midnight: each purchase's end reaches the town,
+    // which then hides the offer; the new day's ad, watched in the shop, brings it back to the town.
     [Fact]
     public void TheAdOfferHidesAfterTheDaysAds()
-    {
-      using (var server = new GameServer.LocalGameServer())
-      {
-        var root = TestGame.StartTown(server);
-        for (long ads = 1; ads <= 3; ads++)
-        {
-          TestGame.Click("TownDialogAlt/AdOfferButton");
-          TestGame.RunFramesUntil(() => Hammer.Hammer.Sim.Player.ScriptGetAs("ads_watched_today", 0L) == ads);
-        }
-        TestGame.RunFramesUntil(() => !dfGUIManager.RenderText().Contains("AdOfferIconBox"));
-        TestGame.End(root);
-      }
-    }
-
-    // The day's three ads watched just before midnight hide the offer; the new day's ad, watched in the shop, brings it
-    // back to the town.
-    [Fact]
-    public void TheAdOfferComesBackOnTheNewDay()
     {
       using (var server = new GameServer.LocalGameServer { ClockOffset = System.DateTime.UtcNow.Date.AddDays(1) - System.DateTime.UtcNow - System.TimeSpan.FromSeconds(15) })
       {
