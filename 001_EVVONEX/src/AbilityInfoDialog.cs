@@ -50,11 +50,12 @@ public class AbilityInfoDialog : DialogBase {
 		LevelLabel.Text = (mState.AbilityState.Level > 0) ? RPGData.LocStringFormat("ability_level", mState.AbilityState.Level).ToString() : string.Empty;
 		DescriptionLabel.Text = mState.AbilityState.ProtoAbility.FriendlyDescription;
 
-		// The upgraded description always comes from this fixed ability, whatever ability is
-		// shown.
-		var upgradedAbility = RPGData.LoadedData.Abilities.GetOrDefault("thunder_shout_2");
+		// The upgraded description comes from the shown ability's next level ("name_<level>"); none
+		// past the last level leaves it empty.
+		var name = mState.AbilityState.ProtoAbility.Name;
+		var upgradedAbility = RPGData.LoadedData.Abilities.GetOrDefault(name.Substring(0, name.LastIndexOf('_') + 1) + (mState.AbilityState.Level + 1));
 
-		UpgradedDescriptionLabel.Text = upgradedAbility.FriendlyDescription;
+		UpgradedDescriptionLabel.Text = upgradedAbility != null ? upgradedAbility.FriendlyDescription : null;
 	}
 
 	public override void Show() {
