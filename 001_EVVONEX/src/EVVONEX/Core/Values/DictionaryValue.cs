@@ -80,14 +80,11 @@ namespace EVVONEX.Core.Values
 						}
 					}
 
-					// Only keys not already present are added; values of keys that exist in both
-					// are left unchanged.
+					// Every key is set through its entry view, which changes and notifies only a new
+					// key or a changed value.
 					foreach (DictionaryEntry pair in dictionary_)
 					{
-						if (!_dictionary.ContainsKey(pair.Key))
-						{
-							Set(pair.Key, pair.Value);
-						}
+						Set(pair.Key, pair.Value);
 					}
 				}
 			}
@@ -141,7 +138,7 @@ namespace EVVONEX.Core.Values
 			if (_dictionary.Remove(key_))
 			{
 				// The entry cache exists only once an entry view has been requested.
-				var entry = _entries.GetOrDefault(key_);
+				var entry = _entries != null ? _entries.GetOrDefault(key_) : null;
 				if (entry != null)
 				{
 					entry.OnChange.Invoke();
