@@ -67,7 +67,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
                     get_ : () => {
                         // Hue is recomputed from the live colour on every read and is never
                         // stored, so it always tracks the current value.
-                        return ColorUtils.ToHSVA(Get()).h / 255f;
+                        return ColorUtils.ToHSVA(Get()).h;
                     },
                     set_: (float f) => {
                         Set(Get().WithH(f));
@@ -79,7 +79,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
     public IValue<float> S { get {
             return _s ?? (_s = new GetterSetter<float>(
                     get_ : () => {
-                        return ColorUtils.ToHSVA(Get()).s / 255f;
+                        return ColorUtils.ToHSVA(Get()).s;
                     },
                     set_: (float f) => {
                         Set(Get().WithS(f));
@@ -91,7 +91,7 @@ public class Color32GetterSetter : GetterSetter<Color32>, IScriptInspectable {
     public IValue<float> V { get {
             return _v ?? (_v = new GetterSetter<float>(
                     get_ : () => {
-                        return ColorUtils.ToHSVA(Get()).v / 255f;
+                        return ColorUtils.ToHSVA(Get()).v;
                     },
                     set_: (float f) => {
                         Set(Get().WithV(f));

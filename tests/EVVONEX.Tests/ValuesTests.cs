@@ -41,6 +41,34 @@ namespace EVVONEX.Tests
       Assert.False(binding.IsBound);
     }
 
+    // Setting a dictionary takes its values for the keys both share, and a key added only by Merge can be removed.
+    [Fact]
+    public void ADictionaryValueTakesTheValuesItIsSetTo()
+    {
+      var value = new DictionaryValue(new Dictionary<object, object> { { "gold", 1 }, { "gems", 2 } });
+      int changes = 0;
+      value.OnChange += () => changes++;
+      value.Set(new Dictionary<object, object> { { "gold", 5 } });
+      Assert.Equal(new Dictionary<object, object> { { "gold", 5 } }, value.Get());
+      Assert.Equal(1, changes);
+
+      var merged = new DictionaryValue(null);
+      merged.Merge(new Dictionary<object, object> { { "wood", 3 } });
+      merged.Remove("wood");
+      Assert.Equal(0, merged.Get().Count);
+    }
+
+    // A colour's hue, saturation and value channels read 0..1, as they are set.
+    [Fact]
+    public void AColoursHsvChannelsReadAsTheyAreSet()
+    {
+      UnityEngine.Color32 colour = new UnityEngine.Color32(0, 255, 0, 255);
+      var channels = new Color32GetterSetter(() => colour, c => colour = c, null, false);
+      Assert.Equal(1f, channels.V.Get());
+      channels.S.Set(channels.S.Get());
+      Assert.Equal(new UnityEngine.Color32(0, 255, 0, 255), colour);
+    }
+
     [Fact]
     public void PlayerPrefsStoreAndReadBackAComplexValue()
     {
