@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using EVVONEX.Core;
 
 namespace EVVONEX.Networking
 {
@@ -63,14 +64,15 @@ namespace EVVONEX.Networking
 			while (_completed.Count > 0)
 			{
 				var finished = _completed[0];
-				var callback = _callbacks[finished];
+				// An earlier callback this frame may have unregistered it: then nothing is called.
+				var callback = _callbacks.GetOrDefault(finished);
 				
 				// Removed before invoking so a callback that throws does not leave the entry to
 				// fire again next frame.
 				_callbacks.Remove(finished);
 				_completed.RemoveAt(0);
 				
-				callback(finished);
+				if (callback != null) callback(finished);
 			}
 		}
 	}
