@@ -220,11 +220,10 @@ public class RPGCharacterCardRunes : MonoBehaviour
             ShowRuneInfo(false);
         }
 
-        // This callback runs before the slot and category fields are updated, so it still sees the
-        // previous values.
-        _state.RuneSelectedAction();
+        // The slot and category fields are set before the callback, so it sees the new values.
         _currentRuneSlot = slot;
         _currentCategory = category;
+        _state.RuneSelectedAction();
     }
 
     #endregion
