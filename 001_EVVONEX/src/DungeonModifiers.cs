@@ -192,7 +192,7 @@ public class DungeonModifiers : MonoBehaviour, EVVONEX.Core.BFScript.IScriptInsp
                 GuiHelper.SetText(_label, GetModText(value));
                 // Values of one or less hide the icon or override label's parent rather than
                 // destroying it.
-                GuiHelper.SetVisible(_label.Parent, value > 1);
+                GuiHelper.SetVisible(_label != null ? _label.Parent : null, value > 1);
             }
             else
             {
