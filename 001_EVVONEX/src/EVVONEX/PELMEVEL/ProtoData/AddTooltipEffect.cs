@@ -14,6 +14,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
         [ ProtoSchema( "@to", Parse.As.Type ) ]
         public Expression       To;
 
+        [ ProtoSchema( ".tooltip", Parse.As.Type ) ]
         public ProtoTooltip     Tooltip;
 
         #region Serialization
