@@ -88,8 +88,9 @@ public class BundleComp
 	static Queue<UnpackRequest> _unpackRequests = new Queue<UnpackRequest>();
 
 	/// <summary>
-	/// Returns at once. The caller polls status and outputFilenames. When AutoStartUnpackThread is
-	/// false, the caller must call StartUnpackThread.
+	/// Returns at once. The caller polls status, and reads outputFilenames once it is Succeeded or
+	/// Failed: until then the unpack thread adds to it. When AutoStartUnpackThread is false, the
+	/// caller must call StartUnpackThread.
 	/// </summary>
 	public static UnpackRequest UnpackArchiveAsync( string inputPath, string outputPath )
 	{
