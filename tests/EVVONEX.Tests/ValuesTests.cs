@@ -41,7 +41,7 @@ namespace EVVONEX.Tests
       Assert.False(binding.IsBound);
     }
 
-    // Setting a dictionary takes its values for the keys both share, and a key added only by Merge can be removed.
+    // Setting a dictionary takes its values for the keys both share, a removed key is told of, and a key added only by Merge can be removed.
     [Fact]
     public void ADictionaryValueTakesTheValuesItIsSetTo()
     {
@@ -51,6 +51,8 @@ namespace EVVONEX.Tests
       value.Set(new Dictionary<object, object> { { "gold", 5 } });
       Assert.Equal(new Dictionary<object, object> { { "gold", 5 } }, value.Get());
       Assert.Equal(1, changes);
+      value.Remove("gold");
+      Assert.Equal(2, changes);
 
       var merged = new DictionaryValue(null);
       merged.Merge(new Dictionary<object, object> { { "wood", 3 } });

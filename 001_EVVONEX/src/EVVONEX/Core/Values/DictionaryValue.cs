@@ -59,6 +59,7 @@ namespace EVVONEX.Core.Values
 							// Clearing skips per-key removal, so every cached entry view is
 							// notified directly.
 							_dictionary.Clear();
+							OnChange.Invoke();
 
 							if (_entries != null)
 							{
@@ -153,6 +154,8 @@ namespace EVVONEX.Core.Values
 				{
 					_bindableVals.OnChange.Invoke();
 				}
+
+				OnChange.Invoke();
 			}
 		}
 
